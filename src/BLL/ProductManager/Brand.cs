@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Selnotec.Common;
 using Selnotec.ERP.Common;
-using Selnotec.ERP.Common.Privilege;
 using Selnotec.ERP.DAL.Product;
 using Selnotec.ERP.Model.Product;
-using Selnotec.Services;
 using Selnotec.Domain.Repository;
 namespace Selnotec.ERP.BLL.Product
 {

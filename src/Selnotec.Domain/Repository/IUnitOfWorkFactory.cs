@@ -1,0 +1,7 @@
+namespace Selnotec.Domain.Repository
+{
+    public interface IUnitOfWorkFactory
+    {
+        IUnitOfWork GetInstance(UnitOfWorkDefinition definition);
+    }
+}

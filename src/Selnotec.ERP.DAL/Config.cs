@@ -1,0 +1,28 @@
+using System;
+
+namespace Selnotec.ERP.DAL
+{
+    /// <summary>
+    /// 系统配置
+    /// </summary>
+    public class Config
+    {
+        public string View(string configID)
+        {
+            return Convert.ToString(SqlHelper.ExecuteScalar("select ConfigValue from Config where ConfigID = @ConfigID",
+                SqlHelper.Param("@ConfigID", configID)));
+        }
+
+        public void Add(string configID, string configValue)
+        {
+            SqlHelper.ExecuteNonQuery("insert into Config(ConfigID, ConfigValue) values(@ConfigID, @ConfigValue)",
+                SqlHelper.Param("@ConfigID", configID), SqlHelper.Param("@ConfigValue", configValue));
+        }
+
+        public void Edit(string configID, string configValue)
+        {
+            SqlHelper.ExecuteNonQuery("update Config set ConfigValue = @ConfigValue where ConfigID = @ConfigID",
+                SqlHelper.Param("@ConfigID", configID), SqlHelper.Param("@ConfigValue", configValue));
+        }
+    }
+}

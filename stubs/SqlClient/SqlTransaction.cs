@@ -1,0 +1,38 @@
+// Stand-in for SQL Server's client over PostgreSQL: SqlTransaction hands on to NpgsqlTransaction.
+using System;
+using Npgsql;
+
+namespace System.Data.SqlClient
+{
+    public sealed class SqlTransaction : IDisposable
+    {
+        internal readonly NpgsqlTransaction Inner;
+        private readonly SqlConnection mConnection;
+
+        internal SqlTransaction(SqlConnection connection, NpgsqlTransaction inner)
+        {
+            mConnection = connection;
+            Inner = inner;
+        }
+
+        public SqlConnection Connection
+        {
+            get { return mConnection; }
+        }
+
+        public void Commit()
+        {
+            Inner.Commit();
+        }
+
+        public void Rollback()
+        {
+            Inner.Rollback();
+        }
+
+        public void Dispose()
+        {
+            Inner.Dispose();
+        }
+    }
+}
