@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Selnotec.ERP.Common.Security;
+using Security = Selnotec.ERP.Common.Security;
 using DataProvider = Selnotec.ERP.DAL.Customer;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.BLL.Customer;
@@ -321,7 +322,7 @@ namespace Selnotec.ERP.BLL.Customer
         /// <param name="pUserPassword">用户的新登录密码</param>
         public void ChangePwd(string pUserName, string pUserPassword)
         {
-            mUsersData.ChangePwd(pUserName, pUserPassword);
+            mUsersData.ChangePwd(pUserName, Security.MD5.Encrypt(pUserPassword));
         }
 
         /// <summary>

@@ -1,0 +1,402 @@
+using System;
+using System.Data;
+using System.Linq;
+using Selnotec.ERP.BLL.Customer;
+using Xunit;
+
+namespace Selnotec.ERP.Tests
+{
+    [Collection("db")]
+    public class CustomerTests
+    {
+        private static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        private static Users NewUser(string password = "secret1")
+        {
+            Users user = new Users { UserName = Unique("u"), UserPwd = password, TrueName = "张三", Phone = Unique("0"), Mobile = Unique("1"),
+                Address = "朝阳路1号", Postalcode = "100000", Question = "宠物", Answer = "旺财狗", LastIP = "10.0.0.1", Province = "北京市", City = "北京市", Area = "朝阳区",
+                EduLevel = "本科", Vocation = "IT", SourceID = "101", Sex = Users.EnumSex.Boy, SendOrderEmail = 1 };
+            user.Email = user.UserName + "@test.cn";
+            Assert.Equal("", user.Add());
+            return user;
+        }
+
+        private static Users Load(int userID)
+        {
+            Users user = new Users { UserID = userID };
+            user.View();
+            return user;
+        }
+
+        private static long NewOrder(int userID, int status)
+        {
+            long formCode = Convert.ToInt64(DatabaseFixture.Scalar("select coalesce(max(FormCode), 100000) + 1 from OrderForm"));
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Status) values(" + formCode + ", " + userID + ", " + status + ")");
+            return formCode;
+        }
+
+        [Fact]
+        public void UserRegistersWithHashedPasswordAndIsViewed()
+        {
+            Users user = NewUser();
+            Assert.True(user.UserID > 0);
+            Users read = Load(user.UserID);
+            Assert.Equal(user.UserName, read.UserName);
+            Assert.Equal(Common.Security.MD5.Encrypt("secret1"), read.UserPwd);
+            Assert.NotEqual("secret1", read.UserPwd);
+            Assert.Equal("张三", read.TrueName);
+            Assert.Equal(Users.EnumSex.Boy, read.Sex);
+            Assert.Equal("搜索引擎", read.MediaSourceName);
+            Assert.Equal("中国", read.Country);
+            Assert.Equal("个人用户", read.TypeName);
+            Assert.Equal("普通用户", read.LevelName);
+            Assert.Equal(1m, read.Discount);
+            Assert.Equal(0m, read.UserMoney);
+            Assert.Equal(DateTime.MaxValue, read.FirstShopping);
+            Assert.False(read.IsBlacklist);
+        }
+
+        [Fact]
+        public void AddRefusesBadInputAndTakenNameOrEmail()
+        {
+            Users user = NewUser();
+            Assert.Equal("用户名不能小于4个字符", new Users { UserName = "abc", UserPwd = "secret1", Email = "" }.Add());
+            Assert.Equal("密码不能小于6位", new Users { UserName = Unique("u"), UserPwd = "123", Email = "" }.Add());
+            Assert.Equal("机密问题答案不能小于3个字符", new Users { UserName = Unique("u"), UserPwd = "secret1", Answer = "a", Email = "" }.Add());
+            Assert.StartsWith("用户名只能包括", new Users { UserName = "_" + Unique("u"), UserPwd = "secret1", Email = "" }.Add());
+            Assert.Equal("填入的Email格式错误，请重新输入", new Users { UserName = Unique("u"), UserPwd = "secret1", Email = "wrong" }.Add());
+            Assert.Equal("用户名已被注册,请换一个", new Users { UserName = user.UserName.ToUpper(), UserPwd = "secret1", Email = "" }.Add());
+            Assert.Equal("Email已被注册,请换一个", new Users { UserName = Unique("u"), UserPwd = "secret1", Email = user.Email }.Add());
+        }
+
+        [Fact]
+        public void UserIsEdited()
+        {
+            Users user = NewUser();
+            user.TrueName = "李四";
+            user.City = "上海市";
+            user.SendPromotionEmail = 0;
+            user.Edit();
+            Users read = Load(user.UserID);
+            Assert.Equal("李四", read.TrueName);
+            Assert.Equal("上海市", read.City);
+            Assert.Equal(0, read.SendPromotionEmail);
+            Assert.Equal(1, read.SendOrderEmail);
+        }
+
+        [Fact]
+        public void UserIsViewedByName()
+        {
+            Users user = NewUser();
+            Users read = new Users();
+            read.View(user.UserName.ToUpper());
+            Assert.Equal(user.UserID, read.UserID);
+            read.View("nosuchuser" + Guid.NewGuid().ToString("N"));
+            Assert.Equal(0, read.UserID);
+            Assert.Equal("", read.UserName);
+        }
+
+        [Fact]
+        public void UserIsViewedByOrder()
+        {
+            Users user = NewUser();
+            long formCode = NewOrder(user.UserID, 1);
+            Users read = new Users();
+            read.ViewByOrder(formCode);
+            Assert.Equal(user.UserName, read.UserName);
+            read.ViewByOrder(-1);
+            Assert.Equal(0, read.UserID);
+        }
+
+        [Fact]
+        public void LoginGivesEachOutcome()
+        {
+            Users user = NewUser();
+            Users login = new Users();
+            Assert.Equal(LoginMsg.pwdFail, login.Login(user.UserName, "wrongpwd", "10.0.0.2"));
+            Assert.Equal(LoginMsg.idFail, login.Login("nosuch" + user.UserName, "secret1", "10.0.0.2"));
+            Assert.Equal(0, login.UserID);
+            Assert.Equal(LoginMsg.success, login.Login(user.UserName, "secret1", "10.0.0.3"));
+            Assert.Equal(user.UserID, login.UserID);
+            Users read = Load(user.UserID);
+            Assert.Equal("10.0.0.3", read.LastIP);
+            Assert.NotEqual(DateTime.MinValue, read.LastLogin);
+        }
+
+        [Fact]
+        public void PasswordIsResetByName()
+        {
+            Users user = NewUser();
+            new Users().ChangePwd(user.UserName, "newpass1");
+            Assert.Equal(LoginMsg.success, new Users().Login(user.UserName, "newpass1", "ip"));
+        }
+
+        [Fact]
+        public void PasswordIsModifiedOnlyWithTheOldOne()
+        {
+            Users user = NewUser();
+            Assert.False(user.ModifyPwd("wrongold", "newpass2"));
+            Assert.True(user.ModifyPwd("secret1", "newpass2"));
+            Assert.Equal(LoginMsg.success, new Users().Login(user.UserName, "newpass2", "ip"));
+            Assert.Equal(LoginMsg.pwdFail, new Users().Login(user.UserName, "secret1", "ip"));
+        }
+
+        [Fact]
+        public void PasswordIsRebuilt()
+        {
+            Users user = NewUser();
+            string password = user.RebuildPwd();
+            Assert.Matches("^[0-9]{10}$", password);
+            Assert.Equal(LoginMsg.success, new Users().Login(user.UserName, password, "ip"));
+        }
+
+        [Fact]
+        public void SecurityQuestionIsModifiedAndAnswered()
+        {
+            Users user = NewUser();
+            Assert.False(user.ModifyQuestion("上海", "出生地", "wrongpwd"));
+            Assert.True(user.ModifyQuestion("上海", "出生地", "secret1"));
+            Assert.Equal("出生地", new Users().GetQuestionByName(user.UserName));
+            Assert.True(new Users { UserName = user.UserName }.AnswerQuestion("上海"));
+            Assert.False(new Users { UserName = user.UserName }.AnswerQuestion("旺财狗"));
+        }
+
+        [Fact]
+        public void EmailIsFoundByNameOrID()
+        {
+            Users user = NewUser();
+            Assert.Equal(user.Email, new Users().GetEmailByUserName(user.UserName));
+            Assert.Equal(user.Email, new Users { UserID = user.UserID }.GetEmailByUserName(user.UserName));
+            Assert.Equal("", new Users { UserID = NewUser().UserID }.GetEmailByUserName(user.UserName));
+            Assert.Equal(user.Email, new Users { UserID = user.UserID }.GetEmailByUserID());
+        }
+
+        [Fact]
+        public void NameAndEmailInUseAreFound()
+        {
+            Users user = NewUser();
+            Users check = new Users();
+            Assert.True(check.chackName(user.UserName));
+            Assert.True(check.IsUsedUserName(user.UserName.ToUpper()));
+            Assert.False(check.IsUsedUserName("free" + user.UserName));
+            Assert.True(check.IsUsedEmail(user.Email.ToUpper()));
+            Assert.False(check.IsUsedEmail("free" + user.Email));
+        }
+
+        [Fact]
+        public void UsersAreSelectedByConditionAndPhone()
+        {
+            Users user = NewUser();
+            DataSet byArea = new Users().UserSelect(" AND Area='朝阳区'" + " AND UserName = '" + user.UserName + "'");
+            Assert.Equal(user.UserID, Convert.ToInt32(byArea.Tables[0].Rows.Cast<DataRow>().Single()["UserID"]));
+            Assert.Empty(new Users().UserSelect(" AND Area='黄浦区'" + " AND UserName = '" + user.UserName + "'").Tables[0].Rows);
+            DataSet byPhone = new Users().SelectByPhone(user.Mobile);
+            Assert.Equal(user.UserName, byPhone.Tables[0].Rows[0]["UserName"]);
+        }
+
+        [Fact]
+        public void FirstPurchaseLooksAtOtherValidOrders()
+        {
+            Users user = NewUser();
+            Assert.True(new Users().IsFirstShop(1));
+            long first = NewOrder(user.UserID, 1);
+            Assert.True(user.IsFirstShop(first));
+            NewOrder(user.UserID, -1);
+            Assert.True(user.IsFirstShop(first));
+            long second = NewOrder(user.UserID, 5);
+            Assert.False(user.IsFirstShop(first));
+            Assert.False(user.IsFirstShop(second));
+        }
+
+        [Fact]
+        public void OldCustomerHasMoreThanTwoValidOrders()
+        {
+            Users user = NewUser();
+            NewOrder(user.UserID, 1);
+            NewOrder(user.UserID, 2);
+            NewOrder(user.UserID, -5);
+            Assert.False(user.IsOldUser(user.UserID));
+            NewOrder(user.UserID, 6);
+            Assert.True(user.IsOldUser(user.UserID));
+            Users original = NewUser();
+            DatabaseFixture.Scalar("update Users set IsOld = true where UserID = " + original.UserID);
+            Assert.True(original.IsOldUser(original.UserID));
+            Assert.True(Load(original.UserID).IsOld);
+        }
+
+        [Fact]
+        public void OldCustomerTrousersOnlyOnceAfterAValidOrder()
+        {
+            Users user = NewUser();
+            Assert.False(user.CanBuyOldUserTrousers(user.UserID));
+            NewOrder(user.UserID, 1);
+            Assert.True(user.CanBuyOldUserTrousers(user.UserID));
+            long withTrousers = NewOrder(user.UserID, 0);
+            DatabaseFixture.Scalar("insert into OrderDetail(FormCode, ProductCode) values(" + withTrousers + ", 'TR1002')");
+            Assert.False(user.CanBuyOldUserTrousers(user.UserID));
+        }
+
+        [Fact]
+        public void VipIsActivatedByCard()
+        {
+            Users user = NewUser();
+            string card = Unique("C");
+            DatabaseFixture.Scalar("insert into VIPCard(CardID, LevelID, ExpireTime) values('" + card + "', 2, localtimestamp + interval '1 year')");
+            Assert.Equal(Users.ActiveRsEnum.Succ, user.ActiveToVIP(card, "cs01"));
+            Users read = Load(user.UserID);
+            Assert.Equal("金卡会员", read.LevelName);
+            Assert.Equal(0.9m, read.Discount);
+            Assert.Equal(card, user.GetValidCardsByUserID().Tables[0].Rows[0]["CardID"]);
+            Assert.Equal("金卡会员", user.GetUserLevelName(user.UserID));
+        }
+
+        [Fact]
+        public void VipActivationRefusesEachWrongCase()
+        {
+            Users user = NewUser();
+            string card = Unique("C"), other = Unique("C");
+            DatabaseFixture.Scalar("insert into VIPCard(CardID, LevelID, ExpireTime) values('" + card + "', 1, localtimestamp + interval '1 year'), ('" + other + "', 1, localtimestamp + interval '1 year')");
+            Assert.Equal(Users.ActiveRsEnum.ErrorCrad, user.ActiveToVIP("nosuchcard", "cs01"));
+            Assert.Equal(Users.ActiveRsEnum.ErrorUser, new Users { UserID = -5 }.ActiveToVIP(card, "cs01"));
+            Assert.Equal(Users.ActiveRsEnum.Succ, user.ActiveToVIP(card, "cs01"));
+            Assert.Equal(Users.ActiveRsEnum.UsedCard, NewUser().ActiveToVIP(card, "cs01"));
+            Assert.Equal(Users.ActiveRsEnum.VIPUser, user.ActiveToVIP(other, "cs01"));
+            Assert.Null(new Users().GetValidCardsByUserID());
+            Assert.Equal("普通用户", user.GetUserLevelName(NewUser().UserID));
+        }
+
+        [Fact]
+        public void BlacklistIsSetAndLifted()
+        {
+            Users user = NewUser();
+            Assert.Equal(1, user.UpdateBlacklist(0, user.UserID, true, "恶意下单"));
+            Assert.Equal(1, user.UpdateBlacklist(1, user.UserID, true, "频繁退货"));
+            Users read = Load(user.UserID);
+            Assert.True(read.IsBlacklist);
+            Assert.Equal("恶意下单", read.BlackReason);
+            Assert.True(read.IsReturnBlack);
+            Assert.Equal("频繁退货", read.ReturnBlackReason);
+            user.UpdateBlacklist(0, user.UserID, false, "已核实");
+            Assert.False(Load(user.UserID).IsBlacklist);
+            Assert.Equal(0, user.UpdateBlacklist(0, -1, true, "无此用户"));
+        }
+
+        [Fact]
+        public void ProtectivePriceIsPagedAndItsLogRead()
+        {
+            Users user = NewUser();
+            for (int i = 0; i < 3; i++)
+            {
+                DatabaseFixture.Scalar("insert into ProtectivePrice(UserID, FormCode, ProductCode, OldPrice, NewPrice, Status) values(" + user.UserID + ", 900" + i + ", 'P" + i + "', 100, 80, 1)");
+            }
+            DatabaseFixture.Scalar("insert into ProtectivePrice(UserID, FormCode, ProductCode, OldPrice, NewPrice, Status) values(" + user.UserID + ", 9009, 'P9', 100, 80, 0)");
+            int records, pages;
+            DataSet page = user.GetProtectivePrice(1, 2, 2, out records, out pages);
+            Assert.Equal(3, records);
+            Assert.Equal(2, pages);
+            Assert.Equal("P0", page.Tables[0].Rows.Cast<DataRow>().Single()["ProductCode"]);
+            Assert.Null(new Users().GetProtectivePrice(1, 1, 2, out records, out pages));
+
+            int id = Convert.ToInt32(page.Tables[0].Rows[0]["ProtectivePriceID"]);
+            DatabaseFixture.Scalar("insert into ProtectivePriceLog(ProtectivePriceID, Oper, Content) values(" + id + ", 'cs01', '已返还差价')");
+            Assert.Equal("已返还差价", user.GetProtectivePriceLog(id).Rows[0]["Content"]);
+        }
+
+        [Fact]
+        public void SourceTypeIsReadForTheUser()
+        {
+            Users user = NewUser();
+            DatabaseFixture.Scalar("update Users set Source = 2 where UserID = " + user.UserID);
+            UserSourceType source = Load(user.UserID).SourceType;
+            Assert.Equal(2, source.Source);
+            Assert.Equal("淘宝B2C", source.SourceText);
+            Assert.False(source.AllowCsOrder);
+            Assert.True(source.AllowRefund);
+            Assert.True(new Users().SourceType.AllowCsOrder);
+        }
+
+        [Fact]
+        public void CustomerServiceIsAssigned()
+        {
+            Users user = NewUser();
+            user.AddCStoUser("cs07", "小王", user.UserID);
+            Assert.Equal("小王", DatabaseFixture.Scalar("select CSName from CSToUser where UserID = " + user.UserID));
+        }
+
+        [Fact]
+        public void BankIsViewed()
+        {
+            Users user = NewUser();
+            Bank bank = new Bank { UserID = user.UserID };
+            bank.SetUserMoney(50.456m, "张三", "ip", "充值");
+            bank.View();
+            Assert.Equal(50.46m, bank.UserMoney);
+            Assert.Equal(0, bank.Points);
+            Assert.Equal(50.46m, bank.GetUserMoney());
+        }
+
+        [Fact]
+        public void UserMoneyIsSetWithItsLedger()
+        {
+            Users user = NewUser();
+            Bank bank = new Bank { UserID = user.UserID };
+            bank.SetUserMoney(100m, 8001, "张三", "ip", "订单充值", "31", 5m, "cs01");
+            bank.SetUserMoney(-30m, "张三", "ip", "退款", "");
+            Assert.Equal(70m, bank.GetUserMoney());
+            Assert.Equal(70m, Load(user.UserID).UserMoney);
+            DataTable ledger = new BankIO { UserID = user.UserID }.ListByUserID().Tables[0];
+            Assert.Equal(2, ledger.Rows.Count);
+            Assert.Equal(30m, ledger.Rows[0]["MoneySum"]);
+            Assert.Equal(false, ledger.Rows[0]["Direction"]);
+            Assert.Equal(8001L, ledger.Rows[1]["FormCode"]);
+            Assert.Equal("31", ledger.Rows[1]["PaymentTypeID"]);
+
+            Assert.Equal("金额不可为0", Assert.Throws<Exception>(() => bank.SetUserMoney(0m, "张三", "ip", "")).Message);
+            Assert.Equal("用户编号错误", Assert.Throws<Exception>(() => new Bank().SetUserMoney(1m, 1, "张三", "ip", "")).Message);
+        }
+
+        [Fact]
+        public void PointsAreSetAndUpdated()
+        {
+            Users user = NewUser();
+            Bank bank = new Bank { UserID = user.UserID };
+            bank.SetUserPoint(100, "cs01", "ip", "赠送");
+            bank.UpdateUserPoints(user.UserID, -30, "R1", "cs01", "兑换", "ip", 3m);
+            bank.UpdateUserPoints(0, 999, "R2", "cs01", "无用户", "ip", 0m);
+            Assert.Equal(70, bank.GetUserPoints(user.UserID));
+            Assert.Equal(0, bank.GetUserPoints(0));
+            Assert.Equal(70, Load(user.UserID).Points);
+            DataTable points = new BankIO { UserID = user.UserID }.ListPointsByUserID().Tables[0];
+            Assert.Equal(-30, points.Rows[0]["Points"]);
+            Assert.Equal("R1", points.Rows[0]["RelateCode"]);
+        }
+
+        [Fact]
+        public void PointsOfAnOrderAreReset()
+        {
+            Users user = NewUser();
+            Bank bank = new Bank { UserID = user.UserID };
+            bank.UpdateUserPoints(user.UserID, 50, "7001", "sys", "订单积分", "ip", 50m);
+            bank.UpdateUserPoints(user.UserID, 10, "7002", "sys", "订单积分", "ip", 10m);
+            bank.SetPointsByFormCode(7001, 20, "部分退货");
+            Assert.Equal(30, bank.GetUserPoints(user.UserID));
+            DataRow entry = new BankIO { UserID = user.UserID }.ListPointsByUserID().Tables[0].Rows.Cast<DataRow>().Single(r => (string)r["RelateCode"] == "7001");
+            Assert.Equal(20, entry["Points"]);
+            Assert.Equal("部分退货", entry["Remark"]);
+        }
+
+        [Fact]
+        public void LedgerEntryIsAddedAndListed()
+        {
+            Users user = NewUser();
+            new BankIO { UserID = user.UserID, FormCode = 6001, MoneySum = 12.5m, Direction = true, PaymentTypeID = "2", GiftSum = 1m, InputMan = "cs01", ByPeople = "张三", Remark = "补录", IP = "ip" }.Add();
+            DataRow row = new BankIO { UserID = user.UserID }.ListByUserID().Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal(12.5m, row["MoneySum"]);
+            Assert.Equal("补录", row["Remark"]);
+            Assert.Equal(0m, new Bank { UserID = user.UserID }.GetUserMoney());
+        }
+    }
+}
