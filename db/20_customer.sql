@@ -323,3 +323,18 @@ create table UserMarketing (
 
 -- 老顾客专享裤子的商品编码
 insert into Config(ConfigID, ConfigValue) values ('OldUserTrousers', 'TR1001,TR1002');
+
+-- 清空电话后的变更记录
+create table PhoneClearLog (
+    LogID serial primary key,
+    FormCode varchar(50) not null,
+    ChangeType varchar(50) not null,
+    RefundPrice numeric(18, 2) not null default 0,
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 地区的发货仓
+create table AreaStorehouse (
+    AreaID varchar(20) primary key,
+    HouseCode varchar(20) not null
+);

@@ -398,5 +398,170 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("补录", row["Remark"]);
             Assert.Equal(0m, new Bank { UserID = user.UserID }.GetUserMoney());
         }
+        private static Addressee NewAddressee(int userID)
+        {
+            Addressee a = new Addressee { UserID = userID, Addresser = "王五", Province = "北京市", City = "北京市", Area = "东城区", Address = "东四1号",
+                Postalcode = "100010", Phone = "010-1", MobilePhone = "139", Email = "w@test.cn", IM = "qq1" };
+            a.AddresseeID = a.Add();
+            return a;
+        }
+
+        [Fact]
+        public void AddresseeIsAddedAndViewed()
+        {
+            Addressee a = NewAddressee(NewUser().UserID);
+            Assert.True(a.AddresseeID > 0);
+            Addressee read = new Addressee { AddresseeID = a.AddresseeID };
+            read.View();
+            Assert.Equal(a.UserID, read.UserID);
+            Assert.Equal("王五", read.Addresser);
+            Assert.Equal("东城区", read.Area);
+            Assert.Equal("qq1", read.IM);
+        }
+
+        [Fact]
+        public void AddresseeIsEdited()
+        {
+            Addressee a = NewAddressee(NewUser().UserID);
+            a.Addresser = "赵六";
+            a.Address = "东四2号";
+            a.Edit();
+            Addressee read = new Addressee { AddresseeID = a.AddresseeID };
+            read.View();
+            Assert.Equal("赵六", read.Addresser);
+            Assert.Equal("东四2号", read.Address);
+        }
+
+        [Fact]
+        public void AddresseesAreListedByUserAndDeleted()
+        {
+            int userID = NewUser().UserID;
+            Addressee first = NewAddressee(userID);
+            NewAddressee(userID);
+            Assert.Equal(2, new Addressee { UserID = userID }.ListByUserID().Count);
+            first.Delete();
+            AddresseeCollection left = new Addressee { UserID = userID }.ListByUserID();
+            Assert.Single(left);
+            Assert.NotEqual(first.AddresseeID, left[0].AddresseeID);
+            Assert.Equal("王五", left[0].Addresser);
+        }
+
+        [Fact]
+        public void DeliverInfoChangeIsLogged()
+        {
+            Addressee a = NewAddressee(NewUser().UserID);
+            Assert.Equal(1, a.InsertDeliverInfoLog(a.AddresseeID, "Addressee"));
+            Assert.Equal(3, a.InsertDeliverInfoLog(0, "Addressee"));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from DeliverInfoLog where InfoType = 'Addressee' and InfoID = " + a.AddresseeID));
+        }
+
+        [Fact]
+        public void VocationIsAddedAndEdited()
+        {
+            string name = Unique("职业");
+            new Vocation { VocationName = name }.Add();
+            Vocation added = new Vocation().ListAll().Cast<Vocation>().Single(v => v.VocationName == name);
+            added.VocationName = name + "改";
+            added.Edit();
+            Assert.Contains(new Vocation().GetAll().Rows.Cast<DataRow>(), r => (int)r["VocationID"] == added.VocationID && (string)r["VocationName"] == name + "改");
+        }
+
+        [Fact]
+        public void VocationsAreListed()
+        {
+            VocationCollection all = new Vocation().ListAll();
+            Assert.Equal("IT", all[0].VocationName);
+            Assert.Contains(Vocation.GetStaticData().Rows.Cast<DataRow>(), r => (string)r["VocationName"] == "教师");
+        }
+
+        [Fact]
+        public void EduLevelsAreListed()
+        {
+            EduLevelCollection all = new EduLevel().ListAll();
+            Assert.Equal(4, all.Count);
+            Assert.Equal("本科", all[2].EduLevelName);
+            Assert.Equal(3, all[2].EduLevelID);
+            Assert.Equal("硕士及以上", EduLevel.GetStaticData().Rows[3]["EduLevelName"]);
+        }
+
+        private static void Marketing(bool fromExcel, int userID, string email, string addresseeID, string label1, string label2, string memo)
+        {
+            UserMarketingBLL bll = new UserMarketingBLL();
+            if (fromExcel)
+            {
+                bll.UpdateUserMarketingFromExcel(userID.ToString(), email, "", addresseeID, "", "", "", "", "", "", "", label1, label2, "", "", "", "", "", "", "", "", "", memo);
+            }
+            else
+            {
+                bll.UpdateUserMarketing(userID.ToString(), email, "允许", addresseeID, "张三", "北京市", "北京市", "朝阳区", "朝阳路1号", "100000", "有效", label1, label2, "", "", "", "", "", "", "", "", "", memo);
+            }
+        }
+
+        private static object MarketingValue(int userID, string column)
+        {
+            return DatabaseFixture.Scalar("select " + column + " from UserMarketing where UserID = " + userID);
+        }
+
+        [Fact]
+        public void UserMarketingIsUpdated()
+        {
+            Users user = NewUser();
+            Addressee a = NewAddressee(user.UserID);
+            Marketing(false, user.UserID, "允许", a.AddresseeID.ToString(), "高价值", "男装", "首次");
+            Marketing(false, user.UserID, "拒绝", "", "", "男装", "");
+            Assert.Equal("拒绝", MarketingValue(user.UserID, "EmailValidName"));
+            Assert.Equal("", MarketingValue(user.UserID, "Label1"));
+            Assert.Equal(DBNull.Value, MarketingValue(user.UserID, "AddresseeID"));
+            Assert.Equal("朝阳区", MarketingValue(user.UserID, "Area"));
+        }
+
+        [Fact]
+        public void UserMarketingFromImportKeepsValuesLeftBlank()
+        {
+            Users user = NewUser();
+            Addressee a = NewAddressee(user.UserID);
+            Marketing(false, user.UserID, "允许", a.AddresseeID.ToString(), "高价值", "男装", "首次");
+            Marketing(true, user.UserID, "", "", "", "女装", "导入");
+            Assert.Equal("允许", MarketingValue(user.UserID, "EmailValidName"));
+            Assert.Equal("高价值", MarketingValue(user.UserID, "Label1"));
+            Assert.Equal("女装", MarketingValue(user.UserID, "Label2"));
+            Assert.Equal(a.AddresseeID, MarketingValue(user.UserID, "AddresseeID"));
+            Assert.Equal("朝阳区", MarketingValue(user.UserID, "Area"));
+            Assert.Equal("导入", MarketingValue(user.UserID, "Memo"));
+
+            Users imported = NewUser();
+            Marketing(true, imported.UserID, "允许", "", "", "童装", "");
+            Assert.Equal("童装", MarketingValue(imported.UserID, "Label2"));
+        }
+
+        [Fact]
+        public void UserLabelIsClearedForEveryone()
+        {
+            Users user = NewUser();
+            Marketing(false, user.UserID, "允许", "", "老客户", "男装", "");
+            new UserMarketingBLL().UpdateUserLabel("Label2");
+            Assert.Equal(DBNull.Value, MarketingValue(user.UserID, "Label2"));
+            Assert.Equal("老客户", MarketingValue(user.UserID, "Label1"));
+            Assert.Throws<ArgumentException>(() => new UserMarketingBLL().UpdateUserLabel("Memo = null; --"));
+        }
+
+        [Fact]
+        public void PhoneClearingIsRecorded()
+        {
+            string formCode = Unique("F");
+            Assert.True(new BLL.Transfer { TransferID = formCode, TransferWay = "清空电话", TransferPrice = 12.5m }.Add());
+            Assert.Equal("清空电话", DatabaseFixture.Scalar("select ChangeType from PhoneClearLog where FormCode = '" + formCode + "'"));
+            Assert.Equal(12.5m, DatabaseFixture.Scalar("select RefundPrice from PhoneClearLog where FormCode = '" + formCode + "'"));
+        }
+
+        [Fact]
+        public void AreaStorehouseIsEditedAndRead()
+        {
+            BLL.AreaStorehouse house = new BLL.AreaStorehouse();
+            house.Edit("110105", "BJ01");
+            house.Edit("110105", "BJ02");
+            Assert.Equal("BJ02", house.GetHousecode("110105"));
+            Assert.Equal("", house.GetHousecode("999999"));
+        }
     }
 }
