@@ -338,3 +338,106 @@ create table AreaStorehouse (
     AreaID varchar(20) primary key,
     HouseCode varchar(20) not null
 );
+
+-- 大区
+create table District (
+    DistrictID integer primary key,
+    DistrictName varchar(50) not null
+);
+
+insert into District(DistrictID, DistrictName) values (1, '华北'), (2, '华东'), (3, '华南');
+
+-- 省(AreaLevel 1)、市(2)、区县(3), Father 为上级
+create table Area (
+    AreaID varchar(20) primary key,
+    AreaName varchar(50) not null,
+    Father varchar(20) references Area(AreaID),
+    AreaLevel integer not null,
+    IsShow boolean not null default true,
+    DistrictID integer references District(DistrictID),
+    ExpressCompanyID integer not null default 0,
+    IsReplacement integer not null default 0,
+    IsPhoneCmbChina integer not null default 0,
+    IsPOS integer not null default 0,
+    ExpressPrice numeric(18, 2) not null default 0,
+    ExpressPercent numeric(18, 4) not null default 0
+);
+
+insert into Area(AreaID, AreaName, Father, AreaLevel, DistrictID) values
+('110000', '北京市', null, 1, 1), ('310000', '上海市', null, 1, 2), ('440000', '广东省', null, 1, 3);
+insert into Area(AreaID, AreaName, Father, AreaLevel) values
+('110100', '北京市', '110000', 2), ('310100', '上海市', '310000', 2), ('440100', '广州市', '440000', 2), ('440300', '深圳市', '440000', 2);
+insert into Area(AreaID, AreaName, Father, AreaLevel, ExpressCompanyID, IsReplacement, IsPOS) values
+('110101', '东城区', '110100', 3, 1, 1, 1), ('110105', '朝阳区', '110100', 3, 5, 1, 0), ('310101', '黄浦区', '310100', 3, 2, 1, 0),
+('440106', '天河区', '440100', 3, 3, 0, 0), ('440305', '南山区', '440300', 3, 5, 1, 1);
+
+-- 区县及其所属市、省
+create view vw_AreaFull as
+select a.AreaID, a.AreaName as Area, c.AreaID as CityID, c.AreaName as City, p.AreaID as ProvinceID, p.AreaName as Province,
+    a.ExpressCompanyID, a.IsReplacement, a.IsPhoneCmbChina, a.IsPOS, a.ExpressPrice, a.ExpressPercent
+from Area a
+join Area c on c.AreaID = a.Father
+join Area p on p.AreaID = c.Father
+where a.AreaLevel = 3;
+
+-- 如风达的配送商编号
+insert into Config(ConfigID, ConfigValue) values ('RuFengDaExpressID', '5');
+
+-- 发货方式
+create table Transfer (
+    TransferID varchar(20) primary key,
+    TransferWay varchar(50) not null,
+    TransferPrice numeric(18, 2) not null default 0
+);
+
+insert into Transfer(TransferID, TransferWay, TransferPrice) values ('1', '普通快递', 10), ('2', 'EMS', 20), ('3', '上门自提', 0);
+
+-- 地区允许的发货方式
+create table AreaTransfer (
+    AreaID varchar(20) not null references Area(AreaID),
+    TransferID varchar(20) not null references Transfer(TransferID),
+    primary key (AreaID, TransferID)
+);
+
+-- 地区的发货设置: 仓库、配送商、发货方式、时限、权重、优先级
+create table AreaSetting (
+    ID serial primary key,
+    AreaID varchar(20) not null references Area(AreaID),
+    HouseCode varchar(20) not null,
+    ExpressCompanyID integer not null,
+    TransferID varchar(20) not null,
+    LimitTime integer,
+    Weight integer not null default 0,
+    Seq integer not null default 0,
+    BeginTime varchar(20),
+    EndTime varchar(20),
+    Remark varchar(500),
+    Oper varchar(50),
+    IP varchar(50),
+    UpdateTime timestamp not null default localtimestamp,
+    unique (AreaID, HouseCode, ExpressCompanyID, TransferID)
+);
+
+-- 地区配送商新增(新版设置)
+create table AreaSettingNew (like AreaSetting including all);
+
+create table AreaSettingLog (
+    LogID serial primary key,
+    AreaID varchar(20) not null,
+    Content varchar(500) not null,
+    Oper varchar(50),
+    IP varchar(50),
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 地区的揽件仓
+create table AreaWarehouse (
+    AreaID varchar(20) not null references Area(AreaID),
+    HouseCode varchar(20) not null,
+    OrderBy integer not null default 0,
+    Oper varchar(50),
+    AddTime timestamp not null default localtimestamp,
+    primary key (AreaID, HouseCode)
+);
+
+create table AreaWarehouseNew (like AreaWarehouse including all);

@@ -190,9 +190,9 @@ namespace Selnotec.ERP.Tests
         public void UsersAreSelectedByConditionAndPhone()
         {
             Users user = NewUser();
-            DataSet byArea = new Users().UserSelect(" AND Area='朝阳区'" + " AND UserName = '" + user.UserName + "'");
+            DataSet byArea = new Users().UserSelect(BLL.Area.GetSqlForArea("朝阳区", "北京市", "北京市") + " AND UserName = '" + user.UserName + "'");
             Assert.Equal(user.UserID, Convert.ToInt32(byArea.Tables[0].Rows.Cast<DataRow>().Single()["UserID"]));
-            Assert.Empty(new Users().UserSelect(" AND Area='黄浦区'" + " AND UserName = '" + user.UserName + "'").Tables[0].Rows);
+            Assert.Empty(new Users().UserSelect(BLL.Area.GetSqlForArea("黄浦区", "", "") + " AND UserName = '" + user.UserName + "'").Tables[0].Rows);
             DataSet byPhone = new Users().SelectByPhone(user.Mobile);
             Assert.Equal(user.UserName, byPhone.Tables[0].Rows[0]["UserName"]);
         }
@@ -562,6 +562,248 @@ namespace Selnotec.ERP.Tests
             house.Edit("110105", "BJ02");
             Assert.Equal("BJ02", house.GetHousecode("110105"));
             Assert.Equal("", house.GetHousecode("999999"));
+        }
+        private static DataRow[] Rows(DataSet ds)
+        {
+            return ds.Tables[0].Rows.Cast<DataRow>().ToArray();
+        }
+
+        [Fact]
+        public void ProvincesCitiesAndDistrictsAreListed()
+        {
+            BLL.Area area = new BLL.Area { ProvinceID = "440000" };
+            Assert.Contains(Rows(area.GetProvinces()), r => (string)r["Province"] == "广东省" && (string)r["ProvinceID"] == "440000");
+            Assert.Equal(new[] { "广州市", "深圳市" }, Rows(area.GetCitiesByProvince()).Take(2).Select(r => (string)r["City"]));
+            Assert.Equal("天河区", Rows(area.GetAreasByCity("440100"))[0]["AreaName"]);
+            Assert.Contains(Rows(area.GetAllProvinceAndCity()), r => (string)r["Province"] == "上海市" && (string)r["CityID"] == "310100");
+            Assert.Contains(area.GetDistrict().Rows.Cast<DataRow>(), r => (string)r["DistrictName"] == "华南" && (string)r["Province"] == "广东省");
+        }
+
+        [Fact]
+        public void AreasAreFoundByNameAndAddress()
+        {
+            BLL.Area area = new BLL.Area { ProvinceID = "310000" };
+            Assert.Equal("440000", area.GetProvinceID("深圳市"));
+            Assert.Equal("440305", BLL.Area.GetAreaID("广东省", "深圳市", "南山区"));
+            Assert.Equal("", BLL.Area.GetAreaID("广东省", "广州市", "南山区"));
+            DataRow found = Rows(area.FindAddr("广东省深圳市南山区科技园"))[0];
+            Assert.Equal("440305", found["AreaID"]);
+            Assert.Equal("深圳市", found["City"]);
+            Assert.Equal(310101, area.GetMaxAreaIDByProvince());
+        }
+
+        [Fact]
+        public void CityIsAddedAndHidden()
+        {
+            string name = Unique("市");
+            BLL.Area area = new BLL.Area { ProvinceID = "310000", City = name };
+            Assert.True(area.AddCity());
+            Assert.StartsWith("310", area.CityID);
+            Assert.False(new BLL.Area { ProvinceID = "310000", City = name }.AddCity());
+            Assert.Contains(Rows(area.GetCitiesByProvince()), r => (string)r["City"] == name);
+            area.SetCityShow(false);
+            Assert.DoesNotContain(Rows(area.GetCitiesByProvince()), r => (string)r["City"] == name);
+            Assert.Contains(Rows(area.GetAllCitiesByProvinceID()), r => (string)r["CityID"] == area.CityID && !(bool)r["IsShow"]);
+        }
+
+        [Fact]
+        public void AreaTableIsSaved()
+        {
+            BLL.Area city = new BLL.Area { ProvinceID = "440000", City = Unique("市") };
+            Assert.True(city.AddCity());
+            DataSet areas = city.GetAllAreasByCity();
+            Assert.Empty(areas.Tables[0].Rows);
+            DataTable table = areas.Tables[0];
+            table.Rows.Add(city.CityID.Substring(0, 4) + "01", "新区", city.CityID, true);
+            table.Rows.Add(city.CityID.Substring(0, 4) + "02", "旧区", city.CityID, false);
+            city.UpdateAreaDataTable(table);
+            table.Rows[0]["AreaName"] = "新城区";
+            city.UpdateAreaDataTable(table);
+            Assert.Equal(new[] { "新城区", "旧区" }, Rows(city.GetAllAreasByCity()).Select(r => (string)r["AreaName"]));
+            Assert.Single(Rows(city.GetAreasByCity(city.CityID)));
+            Assert.Equal("440000", city.GetProvinceID(city.City));
+        }
+
+        [Fact]
+        public void ProvinceIsParsedFromAddress()
+        {
+            Assert.Equal("广东省", BLL.Area.GetProvinceFormAddress("广东省深圳市南山区"));
+            Assert.Equal("广西壮族自治区", BLL.Area.GetProvinceFormAddress("广西壮族自治区南宁市"));
+            Assert.Equal("上海市", BLL.Area.GetProvinceFormAddress("上海市黄浦区"));
+            Assert.Equal("", BLL.Area.GetProvinceFormAddress("黄浦区"));
+            Assert.Equal("", BLL.Area.GetProvinceFormAddress(null));
+        }
+
+        [Fact]
+        public void AreaConditionsSelectTheRightRows()
+        {
+            Assert.Equal(" AND Area='朝阳区'", BLL.Area.GetSqlForArea("朝阳区", "北京市", "北京市"));
+            Assert.Equal(" AND v.City='深圳市'", BLL.Area.GetSqlForArea("", "深圳市", "广东省", "v"));
+            Assert.Equal(" AND Province='O''Neil'", BLL.Area.GetSqlForArea("", "", "O'Neil"));
+            Assert.Equal("", BLL.Area.GetSqlForArea("", "", ""));
+            string[] special = { "深圳市", "北京市" };
+            Assert.Equal(" AND City<>'深圳市' and Province<>'北京市'", BLL.Area.GetSqlForArea("", "", "", "其他地区", special));
+            Assert.Equal(" AND City='深圳市'", BLL.Area.GetSqlForArea("南山区", "", "", "深圳市", special));
+            Assert.Equal(" AND Province='上海市'", BLL.Area.GetSqlForArea("", "", "", "上海市", special));
+            Assert.Equal(" AND v.City<>'深圳市' and  v.Province<>'北京市'", BLL.Area.GetSqlForArea("", "", "", "其他地区", special, "v"));
+
+            BLL.Area area = new BLL.Area();
+            string[] others = Rows(area.ListByCondition(BLL.Area.GetSqlForArea("", "", "", "其他地区", special), "", 0)).Select(r => (string)r["Area"]).ToArray();
+            Assert.Contains("天河区", others);
+            Assert.Contains("黄浦区", others);
+            Assert.DoesNotContain("南山区", others);
+            Assert.DoesNotContain("朝阳区", others);
+            Assert.Equal(new[] { "黄浦区" }, Rows(area.ListByCondition(BLL.Area.GetSqlForArea("", "上海市", "上海市", "", special, "v"), "", 0)).Select(r => (string)r["Area"]).Distinct());
+            Users user = NewUser();
+            Assert.Single(Rows(new Users().UserSelect(BLL.Area.GetSqlForArea("朝阳区", "", "") + " AND UserName = '" + user.UserName + "'")));
+        }
+
+        [Fact]
+        public void DefaultExpressCompanyOfAreaIsSet()
+        {
+            BLL.Area area = new BLL.Area { AreaID = "440106", ExpressCompanyID = 7 };
+            area.UpdateAreaExpressCompanyID();
+            Assert.Equal("7", area.GetDefaultExpress("天河区", "广州市", "广东省"));
+            Assert.Equal("", area.GetDefaultExpress("天河区", "深圳市", "广东省"));
+            Assert.Contains(area.GetAreaByRuFengDa().Rows.Cast<DataRow>(), r => (string)r["AreaID"] == "440305");
+            Assert.DoesNotContain(area.GetAreaByRuFengDa().Rows.Cast<DataRow>(), r => (string)r["AreaID"] == "440106");
+        }
+
+        [Fact]
+        public void AreaSettingIsAddedListedExportedAndDeleted()
+        {
+            BLL.Area area = new BLL.Area();
+            string house = Unique("H");
+            area.AreaSetting("110101", house, "3", "24", "1", "60", "09:00", "18:00", "周末不送", "tester", "ip", 0);
+            area.AreaSetting("110101", house, "4", "48", "1", "40", "", "", "", "tester", "ip", 0);
+            area.AreaSetting("110101", house, "3", "12", "1", "70", "09:00", "18:00", "周末不送", "tester", "ip", 0);
+            DataRow[] express = Rows(area.GetAreaExpress("110101")).Where(r => (string)r["HouseCode"] == house).ToArray();
+            Assert.Equal(2, express.Length);
+            Assert.Equal(12, express[0]["LimitTime"]);
+            Assert.Equal(1, express[0]["Seq"]);
+            Assert.Equal(2, express[1]["Seq"]);
+            Assert.Equal("普通快递", express[0]["TransferWay"]);
+            Assert.Contains("周末不送", area.GetRemark("110101"));
+            Assert.Equal("3", area.GetDefaultExpress("110101"));
+
+            DataRow[] listed = Rows(area.ListByCondition(BLL.Area.GetSqlForArea("东城区", "", ""), house, 4));
+            Assert.Equal("110101", listed.Single()["AreaID"]);
+            Assert.Equal(40, listed[0]["Weight"]);
+            Assert.Contains(area.ExportAreaSetting().Rows.Cast<DataRow>(), r => (string)r["仓库"] == house && (string)r["地区"] == "东城区" && (string)r["发货方式"] == "普通快递");
+
+            area.AreaSetting("110101", house, "3", "", "1", "", "", "", "", "tester", "ip", 1);
+            Assert.Equal(4, Rows(area.ListByCondition("", house, 0)).Single()["ExpressCompanyID"]);
+            Assert.True(Convert.ToInt64(DatabaseFixture.Scalar("select count(*) from AreaSettingLog where Content like '%" + house + "%'")) >= 4);
+        }
+
+        [Fact]
+        public void AreaExpressWeightAndPriorityAreKept()
+        {
+            BLL.Area area = new BLL.Area();
+            string house = Unique("H");
+            area.AreaSetting("310101", house, "1", "24", "2", "30", "", "", "", "tester", "ip", 0);
+            area.AreaSetting("310101", house, "2", "24", "2", "50", "", "", "", "tester", "ip", 0);
+            Assert.Equal(80, area.GetWeight("310101", house, "2"));
+            Assert.True(area.QuerySeqIsExist("310101", house, "2", 2));
+            Assert.False(area.QuerySeqIsExist("310101", house, "2", 3));
+            area.UpdateAreaExpress("310101", house, 2, "2", 20, 3);
+            Assert.Equal(50, area.GetWeight("310101", house, "2"));
+            Assert.True(area.QuerySeqIsExist("310101", house, "2", 3));
+            area.DeleteAreaExpress("310101", house, 1, "2");
+            Assert.Equal(20, area.GetWeight("310101", house, "2"));
+            Assert.Equal(0, area.GetWeight("310101", house, "1"));
+        }
+
+        [Fact]
+        public void AreaBusinessIsSet()
+        {
+            BLL.Area area = new BLL.Area();
+            BLL.Area setting = new BLL.Area { AreaID = "440106", IsReplacement = 1, IsPOS = 1 };
+            Assert.True(area.AreaBusinessSetting(0, setting, "tester", "ip"));
+            Assert.True(area.QueryIsReplacement("440106"));
+            Assert.False(area.IsPos("440106"));
+            Assert.True(area.AreaBusinessSetting(2, setting, "tester", "ip"));
+            Assert.True(area.IsPos("440106"));
+            Assert.False(area.IsPos(""));
+            Assert.False(area.AreaBusinessSetting(0, new BLL.Area { AreaID = "440100" }, "tester", "ip"));
+            Assert.False(area.QueryIsReplacement("999999"));
+        }
+
+        [Fact]
+        public void AreaExpressPriceIsSet()
+        {
+            BLL.Area area = new BLL.Area();
+            Assert.True(area.UpdateAreaExpressPrice("440305", 8m));
+            DataRow row = Rows(area.ListByCondition(BLL.Area.GetSqlForArea("南山区", "", ""), "", 0))[0];
+            Assert.Equal(8m, row["ExpressPrice"]);
+            Assert.True(area.UpdateAreaExpressPrice("440305", 9m, 0.05m));
+            row = Rows(area.ListByCondition(BLL.Area.GetSqlForArea("南山区", "", ""), "", 0))[0];
+            Assert.Equal(9m, row["ExpressPrice"]);
+            Assert.Equal(0.05m, row["ExpressPercent"]);
+            Assert.False(area.UpdateAreaExpressPrice("999999", 1m));
+        }
+
+        [Fact]
+        public void NewAreaSettingIsKeptApart()
+        {
+            BLL.Area area = new BLL.Area { ProvinceID = "440000" };
+            string house = Unique("H");
+            area.AreaSettingNew("440305", house, "5", "24", "3", "100", "", "", "自提点", "tester", "ip", 0);
+            Assert.Empty(Rows(area.ListByCondition("", house, 0)));
+            Assert.Equal("5", Rows(area.ListByConditionNew(BLL.Area.GetSqlForArea("", "深圳市", ""), house, 5)).Single()["ExpressCompanyID"].ToString());
+            Assert.Equal("自提点", area.GetRemarkNew("440305"));
+            Assert.Equal("上门自提", Rows(area.GetAreaExpressNew("440305")).Single(r => (string)r["HouseCode"] == house)["TransferWay"]);
+            Assert.Contains(area.ExportAreaSettingNew().Rows.Cast<DataRow>(), r => (string)r["仓库"] == house);
+            Assert.Contains(Rows(area.GetProvincesNew()), r => (string)r["ProvinceID"] == "440000");
+            Assert.True(Convert.ToInt64(Rows(area.GetCitiesByProvinceNew()).Single(r => (string)r["CityID"] == "440300")["SettingCount"]) >= 1);
+            Assert.True(Convert.ToInt64(Rows(area.GetAreasByCityNew("440300")).Single()["SettingCount"]) >= 1);
+            area.AreaSettingNew("440305", house, "5", "", "3", "", "", "", "", "tester", "ip", 1);
+            Assert.Empty(Rows(area.ListByConditionNew("", house, 0)));
+        }
+
+        [Fact]
+        public void AreaWarehousesAreAddedListedAndDeleted()
+        {
+            BLL.Area area = new BLL.Area();
+            string first = Unique("H"), second = Unique("H");
+            area.AddAreaWarehouse("310101", second, 2, "tester");
+            area.AddAreaWarehouse("310101", first, 1, "tester");
+            Assert.StartsWith(first + "," + second, area.GetAreaWarehouseList("310101"));
+            Assert.Contains(area.GetAreaWarehouse("310101").Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == second && (int)r["OrderBy"] == 2);
+            area.DeleteAreaWareHouse("310101", first + "," + second);
+            Assert.DoesNotContain(first, area.GetAreaWarehouseList("310101"));
+
+            area.AddAreaWarehouseNew("310101", first, 1, "tester");
+            Assert.Contains(first, area.GetAreaWarehouseListNew("310101"));
+            Assert.DoesNotContain(first, area.GetAreaWarehouseList("310101"));
+            Assert.Single(area.GetAreaWarehouseNew("310101").Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == first);
+            area.DeleteAreaWareHouseNew("310101", first);
+            Assert.DoesNotContain(first, area.GetAreaWarehouseListNew("310101"));
+        }
+
+        [Fact]
+        public void AreaTransfersAreAddedListedAndDeleted()
+        {
+            BLL.AreaTransfer transfer = new BLL.AreaTransfer { AreaID = "440106", TransferID = "2" };
+            Assert.True(transfer.Add());
+            Assert.False(transfer.Add());
+            new BLL.AreaTransfer { AreaID = "440106", TransferID = "3" }.Add();
+            DataRow[] listed = Rows(transfer.ListByAreaID());
+            Assert.Equal(new[] { "2", "3" }, listed.Select(r => (string)r["TransferID"]));
+            Assert.Equal("天河区", listed[0]["AreaName"]);
+            Assert.Equal(20m, listed[0]["TransferPrice"]);
+            Assert.Equal(new[] { false, true, true }, Rows(transfer.ListByAreaIDNew()).Select(r => (bool)r["IsSelected"]));
+
+            transfer.Delete();
+            Assert.Equal("3", Rows(transfer.ListByAreaID()).Single()["TransferID"]);
+            new BLL.AreaTransfer { AreaID = "440106" }.DelByAreaID();
+            Assert.Empty(Rows(transfer.ListByAreaID()));
+
+            new BLL.AreaTransfer { AreaID = "440305", TransferID = "1" }.Add();
+            new BLL.AreaTransfer { AreaID = "110101", TransferID = "1" }.Add();
+            new BLL.AreaTransfer { TransferID = "1" }.DelByTransferID();
+            Assert.Empty(Rows(new BLL.AreaTransfer { AreaID = "440305" }.ListByAreaID()));
+            Assert.Empty(Rows(new BLL.AreaTransfer { AreaID = "110101" }.ListByAreaID()));
         }
     }
 }
