@@ -31,10 +31,12 @@ namespace Selnotec.ERP.Tests
             return user;
         }
 
+        private static long mNextForm = 8800000000000;
+
         private static long NewOrder(int userID, int status)
         {
-            long formCode = Convert.ToInt64(DatabaseFixture.Scalar("select coalesce(max(FormCode), 100000) + 1 from OrderForm"));
-            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Status) values(" + formCode + ", " + userID + ", " + status + ")");
+            long formCode = System.Threading.Interlocked.Increment(ref mNextForm);
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Status) values('" + formCode + "', " + userID + ", " + status + ")");
             return formCode;
         }
 
@@ -235,7 +237,7 @@ namespace Selnotec.ERP.Tests
             NewOrder(user.UserID, 1);
             Assert.True(user.CanBuyOldUserTrousers(user.UserID));
             long withTrousers = NewOrder(user.UserID, 0);
-            DatabaseFixture.Scalar("insert into OrderDetail(FormCode, ProductCode) values(" + withTrousers + ", 'TR1002')");
+            DatabaseFixture.Scalar("insert into OrderDetail(FormCode, ProductCode) values('" + withTrousers + "', 'TR1002')");
             Assert.False(user.CanBuyOldUserTrousers(user.UserID));
         }
 

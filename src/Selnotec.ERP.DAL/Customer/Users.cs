@@ -60,7 +60,7 @@ namespace Selnotec.ERP.DAL.Customer
 
         public SqlDataReader ViewByOrder(long orderNo)
         {
-            return SqlHelper.ExecuteReader(Fields + "where UserID = (select UserID from OrderForm where FormCode = @FormCode)", SqlHelper.Param("@FormCode", orderNo));
+            return SqlHelper.ExecuteReader(Fields + "where UserID = (select UserID from OrderForm where FormCode::text = @FormCode)", SqlHelper.Param("@FormCode", orderNo.ToString()));
         }
 
         /// <summary>
@@ -138,8 +138,8 @@ namespace Selnotec.ERP.DAL.Customer
 
         public bool IsFirstShop(int userID, long formCode)
         {
-            return Convert.ToInt32(SqlHelper.ExecuteScalar("select count(*) from OrderForm where UserID = @UserID and FormCode <> @FormCode and " + ValidOrder,
-                SqlHelper.Param("@UserID", userID), SqlHelper.Param("@FormCode", formCode))) == 0;
+            return Convert.ToInt32(SqlHelper.ExecuteScalar("select count(*) from OrderForm where UserID = @UserID and FormCode::text <> @FormCode and " + ValidOrder,
+                SqlHelper.Param("@UserID", userID), SqlHelper.Param("@FormCode", formCode.ToString()))) == 0;
         }
 
         public bool IsUsedUserName(string userName)
