@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
-using Selnotec.ERP.Common.Utility;
 using Selnotec.ERP.Common.Data;
 
 namespace Selnotec.ERP.BLL.Product
@@ -388,7 +387,7 @@ namespace Selnotec.ERP.BLL.Product
             if (curOff != isOff)
             {
                 dal.UpdateLatestIsOnOffTime(clothesCode, isOff);
-                OperationLog olog = new OperationLog(productCode, clothesCode, isOff ? OperationLog.OperationType.Up : OperationLog.OperationType.Down, oper, remark); ;
+                OperationLog olog = new OperationLog(productCode, clothesCode, isOff ? OperationLog.OperationType.off : OperationLog.OperationType.on, oper, remark); ;
                 olog.Create();
             }
         }
@@ -406,7 +405,7 @@ namespace Selnotec.ERP.BLL.Product
             dal.UpdateStatus(mClothesCode, isOff, statusId);
             if (curOff != isOff)
             {
-                OperationLog olog = new OperationLog(ProductCode, mClothesCode, isOff ? OperationLog.OperationType.Up : OperationLog.OperationType.Down, oper, remark); ;
+                OperationLog olog = new OperationLog(ProductCode, mClothesCode, isOff ? OperationLog.OperationType.off : OperationLog.OperationType.on, oper, remark); ;
                 olog.Create();
             }
         }

@@ -5,7 +5,6 @@ using Selnotec.ERP.DAL.Product;
 
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Data;
-using Selnotec.ERP.Common.Web;
 
 namespace Selnotec.ERP.BLL.Product
 {
