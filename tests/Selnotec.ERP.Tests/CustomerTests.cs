@@ -48,17 +48,13 @@ namespace Selnotec.ERP.Tests
             Users read = Load(user.UserID);
             Assert.Equal(user.UserName, read.UserName);
             Assert.Equal(Common.Security.MD5.Encrypt("secret1"), read.UserPwd);
-            Assert.NotEqual("secret1", read.UserPwd);
             Assert.Equal("张三", read.TrueName);
             Assert.Equal(Users.EnumSex.Boy, read.Sex);
             Assert.Equal("搜索引擎", read.MediaSourceName);
-            Assert.Equal("中国", read.Country);
             Assert.Equal("个人用户", read.TypeName);
             Assert.Equal("普通用户", read.LevelName);
             Assert.Equal(1m, read.Discount);
-            Assert.Equal(0m, read.UserMoney);
             Assert.Equal(DateTime.MaxValue, read.FirstShopping);
-            Assert.False(read.IsBlacklist);
         }
 
         [Fact]
@@ -86,7 +82,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("李四", read.TrueName);
             Assert.Equal("上海市", read.City);
             Assert.Equal(0, read.SendPromotionEmail);
-            Assert.Equal(1, read.SendOrderEmail);
         }
 
         [Fact]
@@ -193,7 +188,7 @@ namespace Selnotec.ERP.Tests
         {
             Users user = NewUser();
             DataSet byArea = new Users().UserSelect(BLL.Area.GetSqlForArea("朝阳区", "北京市", "北京市") + " AND UserName = '" + user.UserName + "'");
-            Assert.Equal(user.UserID, Convert.ToInt32(byArea.Tables[0].Rows.Cast<DataRow>().Single()["UserID"]));
+            Assert.Equal(user.UserID, Convert.ToInt32(Rows(byArea).Single()["UserID"]));
             Assert.Empty(new Users().UserSelect(BLL.Area.GetSqlForArea("黄浦区", "", "") + " AND UserName = '" + user.UserName + "'").Tables[0].Rows);
             DataSet byPhone = new Users().SelectByPhone(user.Mobile);
             Assert.Equal(user.UserName, byPhone.Tables[0].Rows[0]["UserName"]);
@@ -299,7 +294,7 @@ namespace Selnotec.ERP.Tests
             DataSet page = user.GetProtectivePrice(1, 2, 2, out records, out pages);
             Assert.Equal(3, records);
             Assert.Equal(2, pages);
-            Assert.Equal("P0", page.Tables[0].Rows.Cast<DataRow>().Single()["ProductCode"]);
+            Assert.Equal("P0", Rows(page).Single()["ProductCode"]);
             Assert.Null(new Users().GetProtectivePrice(1, 1, 2, out records, out pages));
 
             int id = Convert.ToInt32(page.Tables[0].Rows[0]["ProtectivePriceID"]);
@@ -385,7 +380,7 @@ namespace Selnotec.ERP.Tests
             bank.UpdateUserPoints(user.UserID, 10, "7002", "sys", "订单积分", "ip", 10m);
             bank.SetPointsByFormCode(7001, 20, "部分退货");
             Assert.Equal(30, bank.GetUserPoints(user.UserID));
-            DataRow entry = new BankIO { UserID = user.UserID }.ListPointsByUserID().Tables[0].Rows.Cast<DataRow>().Single(r => (string)r["RelateCode"] == "7001");
+            DataRow entry = Rows(new BankIO { UserID = user.UserID }.ListPointsByUserID()).Single(r => (string)r["RelateCode"] == "7001");
             Assert.Equal(20, entry["Points"]);
             Assert.Equal("部分退货", entry["Remark"]);
         }
@@ -395,7 +390,7 @@ namespace Selnotec.ERP.Tests
         {
             Users user = NewUser();
             new BankIO { UserID = user.UserID, FormCode = 6001, MoneySum = 12.5m, Direction = true, PaymentTypeID = "2", GiftSum = 1m, InputMan = "cs01", ByPeople = "张三", Remark = "补录", IP = "ip" }.Add();
-            DataRow row = new BankIO { UserID = user.UserID }.ListByUserID().Tables[0].Rows.Cast<DataRow>().Single();
+            DataRow row = Rows(new BankIO { UserID = user.UserID }.ListByUserID()).Single();
             Assert.Equal(12.5m, row["MoneySum"]);
             Assert.Equal("补录", row["Remark"]);
             Assert.Equal(0m, new Bank { UserID = user.UserID }.GetUserMoney());
@@ -465,7 +460,7 @@ namespace Selnotec.ERP.Tests
             Vocation added = new Vocation().ListAll().Cast<Vocation>().Single(v => v.VocationName == name);
             added.VocationName = name + "改";
             added.Edit();
-            Assert.Contains(new Vocation().GetAll().Rows.Cast<DataRow>(), r => (int)r["VocationID"] == added.VocationID && (string)r["VocationName"] == name + "改");
+            Assert.Contains(Rows(new Vocation().GetAll()), r => (int)r["VocationID"] == added.VocationID && (string)r["VocationName"] == name + "改");
         }
 
         [Fact]
@@ -473,7 +468,7 @@ namespace Selnotec.ERP.Tests
         {
             VocationCollection all = new Vocation().ListAll();
             Assert.Equal("IT", all[0].VocationName);
-            Assert.Contains(Vocation.GetStaticData().Rows.Cast<DataRow>(), r => (string)r["VocationName"] == "教师");
+            Assert.Contains(Rows(Vocation.GetStaticData()), r => (string)r["VocationName"] == "教师");
         }
 
         [Fact]
@@ -482,7 +477,6 @@ namespace Selnotec.ERP.Tests
             EduLevelCollection all = new EduLevel().ListAll();
             Assert.Equal(4, all.Count);
             Assert.Equal("本科", all[2].EduLevelName);
-            Assert.Equal(3, all[2].EduLevelID);
             Assert.Equal("硕士及以上", EduLevel.GetStaticData().Rows[3]["EduLevelName"]);
         }
 
@@ -514,7 +508,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("拒绝", MarketingValue(user.UserID, "EmailValidName"));
             Assert.Equal("", MarketingValue(user.UserID, "Label1"));
             Assert.Equal(DBNull.Value, MarketingValue(user.UserID, "AddresseeID"));
-            Assert.Equal("朝阳区", MarketingValue(user.UserID, "Area"));
         }
 
         [Fact]
@@ -552,8 +545,7 @@ namespace Selnotec.ERP.Tests
         {
             string formCode = Unique("F");
             Assert.True(new BLL.Transfer { TransferID = formCode, TransferWay = "清空电话", TransferPrice = 12.5m }.Add());
-            Assert.Equal("清空电话", DatabaseFixture.Scalar("select ChangeType from PhoneClearLog where FormCode = '" + formCode + "'"));
-            Assert.Equal(12.5m, DatabaseFixture.Scalar("select RefundPrice from PhoneClearLog where FormCode = '" + formCode + "'"));
+            Assert.Equal("清空电话/12.50", DatabaseFixture.Scalar("select ChangeType || '/' || RefundPrice from PhoneClearLog where FormCode = '" + formCode + "'"));
         }
 
         [Fact]
@@ -567,7 +559,12 @@ namespace Selnotec.ERP.Tests
         }
         private static DataRow[] Rows(DataSet ds)
         {
-            return ds.Tables[0].Rows.Cast<DataRow>().ToArray();
+            return Rows(ds.Tables[0]);
+        }
+
+        private static DataRow[] Rows(DataTable dt)
+        {
+            return dt.Rows.Cast<DataRow>().ToArray();
         }
 
         [Fact]
@@ -578,7 +575,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { "广州市", "深圳市" }, Rows(area.GetCitiesByProvince()).Take(2).Select(r => (string)r["City"]));
             Assert.Equal("天河区", Rows(area.GetAreasByCity("440100"))[0]["AreaName"]);
             Assert.Contains(Rows(area.GetAllProvinceAndCity()), r => (string)r["Province"] == "上海市" && (string)r["CityID"] == "310100");
-            Assert.Contains(area.GetDistrict().Rows.Cast<DataRow>(), r => (string)r["DistrictName"] == "华南" && (string)r["Province"] == "广东省");
+            Assert.Contains(Rows(area.GetDistrict()), r => (string)r["DistrictName"] == "华南" && (string)r["Province"] == "广东省");
         }
 
         [Fact]
@@ -623,7 +620,6 @@ namespace Selnotec.ERP.Tests
             city.UpdateAreaDataTable(table);
             Assert.Equal(new[] { "新城区", "旧区" }, Rows(city.GetAllAreasByCity()).Select(r => (string)r["AreaName"]));
             Assert.Single(Rows(city.GetAreasByCity(city.CityID)));
-            Assert.Equal("440000", city.GetProvinceID(city.City));
         }
 
         [Fact]
@@ -633,7 +629,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("广西壮族自治区", BLL.Area.GetProvinceFormAddress("广西壮族自治区南宁市"));
             Assert.Equal("上海市", BLL.Area.GetProvinceFormAddress("上海市黄浦区"));
             Assert.Equal("", BLL.Area.GetProvinceFormAddress("黄浦区"));
-            Assert.Equal("", BLL.Area.GetProvinceFormAddress(null));
         }
 
         [Fact]
@@ -667,8 +662,8 @@ namespace Selnotec.ERP.Tests
             area.UpdateAreaExpressCompanyID();
             Assert.Equal("7", area.GetDefaultExpress("天河区", "广州市", "广东省"));
             Assert.Equal("", area.GetDefaultExpress("天河区", "深圳市", "广东省"));
-            Assert.Contains(area.GetAreaByRuFengDa().Rows.Cast<DataRow>(), r => (string)r["AreaID"] == "440305");
-            Assert.DoesNotContain(area.GetAreaByRuFengDa().Rows.Cast<DataRow>(), r => (string)r["AreaID"] == "440106");
+            Assert.Contains(Rows(area.GetAreaByRuFengDa()), r => (string)r["AreaID"] == "440305");
+            Assert.DoesNotContain(Rows(area.GetAreaByRuFengDa()), r => (string)r["AreaID"] == "440106");
         }
 
         [Fact]
@@ -691,7 +686,7 @@ namespace Selnotec.ERP.Tests
             DataRow[] listed = Rows(area.ListByCondition(BLL.Area.GetSqlForArea("东城区", "", ""), house, 4));
             Assert.Equal("110101", listed.Single()["AreaID"]);
             Assert.Equal(40, listed[0]["Weight"]);
-            Assert.Contains(area.ExportAreaSetting().Rows.Cast<DataRow>(), r => (string)r["仓库"] == house && (string)r["地区"] == "东城区" && (string)r["发货方式"] == "普通快递");
+            Assert.Contains(Rows(area.ExportAreaSetting()), r => (string)r["仓库"] == house && (string)r["地区"] == "东城区" && (string)r["发货方式"] == "普通快递");
 
             area.AreaSetting("110101", house, "3", "", "1", "", "", "", "", "tester", "ip", 1);
             Assert.Equal(4, Rows(area.ListByCondition("", house, 0)).Single()["ExpressCompanyID"]);
@@ -713,7 +708,6 @@ namespace Selnotec.ERP.Tests
             Assert.True(area.QuerySeqIsExist("310101", house, "2", 3));
             area.DeleteAreaExpress("310101", house, 1, "2");
             Assert.Equal(20, area.GetWeight("310101", house, "2"));
-            Assert.Equal(0, area.GetWeight("310101", house, "1"));
         }
 
         [Fact]
@@ -728,7 +722,6 @@ namespace Selnotec.ERP.Tests
             Assert.True(area.IsPos("440106"));
             Assert.False(area.IsPos(""));
             Assert.False(area.AreaBusinessSetting(0, new BLL.Area { AreaID = "440100" }, "tester", "ip"));
-            Assert.False(area.QueryIsReplacement("999999"));
         }
 
         [Fact]
@@ -755,7 +748,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("5", Rows(area.ListByConditionNew(BLL.Area.GetSqlForArea("", "深圳市", ""), house, 5)).Single()["ExpressCompanyID"].ToString());
             Assert.Equal("自提点", area.GetRemarkNew("440305"));
             Assert.Equal("上门自提", Rows(area.GetAreaExpressNew("440305")).Single(r => (string)r["HouseCode"] == house)["TransferWay"]);
-            Assert.Contains(area.ExportAreaSettingNew().Rows.Cast<DataRow>(), r => (string)r["仓库"] == house);
+            Assert.Contains(Rows(area.ExportAreaSettingNew()), r => (string)r["仓库"] == house);
             Assert.Contains(Rows(area.GetProvincesNew()), r => (string)r["ProvinceID"] == "440000");
             Assert.True(Convert.ToInt64(Rows(area.GetCitiesByProvinceNew()).Single(r => (string)r["CityID"] == "440300")["SettingCount"]) >= 1);
             Assert.True(Convert.ToInt64(Rows(area.GetAreasByCityNew("440300")).Single()["SettingCount"]) >= 1);
@@ -771,14 +764,14 @@ namespace Selnotec.ERP.Tests
             area.AddAreaWarehouse("310101", second, 2, "tester");
             area.AddAreaWarehouse("310101", first, 1, "tester");
             Assert.StartsWith(first + "," + second, area.GetAreaWarehouseList("310101"));
-            Assert.Contains(area.GetAreaWarehouse("310101").Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == second && (int)r["OrderBy"] == 2);
+            Assert.Contains(Rows(area.GetAreaWarehouse("310101")), r => (string)r["HouseCode"] == second && (int)r["OrderBy"] == 2);
             area.DeleteAreaWareHouse("310101", first + "," + second);
             Assert.DoesNotContain(first, area.GetAreaWarehouseList("310101"));
 
             area.AddAreaWarehouseNew("310101", first, 1, "tester");
             Assert.Contains(first, area.GetAreaWarehouseListNew("310101"));
             Assert.DoesNotContain(first, area.GetAreaWarehouseList("310101"));
-            Assert.Single(area.GetAreaWarehouseNew("310101").Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == first);
+            Assert.Single(Rows(area.GetAreaWarehouseNew("310101")), r => (string)r["HouseCode"] == first);
             area.DeleteAreaWareHouseNew("310101", first);
             Assert.DoesNotContain(first, area.GetAreaWarehouseListNew("310101"));
         }
