@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text;
+
+namespace Selnotec.ERP.DAL.Order
+{
+    /// <summary>
+    /// 订单明细
+    /// </summary>
+    public class OrderDetail
+    {
+        private const string Insert = "insert into OrderDetail(FormCode, ProductCode, ProductName, Unit, OrderAmount, SellPrice, Size, SuitCode, SuitRowNo, Points, ProductType) values({0}FormCode, {0}ProductCode, {0}ProductName, {0}Unit, {0}OrderAmount, {0}SellPrice, {0}Size, {0}SuitCode, {0}SuitRowNo, {0}Points, {0}ProductType);";
+
+        public void Add(long formCode, string productCode, string productName, string unit, int orderAmount, decimal sellPrice, string size, string suitCode, int suitRowNo, int points, string productType)
+        {
+            SqlHelper.ExecuteNonQuery(string.Format(Insert, "@"), DetailParams("@", formCode, productCode, productName, unit, orderAmount, sellPrice, size, suitCode, suitRowNo, points, productType));
+        }
+
+        public void Delete(long formCode, string productCode, string suitCode, int suitRowNo)
+        {
+            SqlHelper.ExecuteNonQuery("delete from OrderDetail where FormCode = @FormCode and ProductCode = @ProductCode and SuitCode = @SuitCode and SuitRowNo = @SuitRowNo",
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@SuitCode", suitCode), SqlHelper.Param("@SuitRowNo", suitRowNo));
+        }
+
+        public void Delete(long formCode)
+        {
+            SqlHelper.ExecuteNonQuery("delete from OrderDetail where FormCode = @FormCode", SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 删除订单中的卡类明细
+        /// </summary>
+        public bool DelCard(long formCode)
+        {
+            return SqlHelper.ExecuteNonQuery("delete from OrderDetail where FormCode = @FormCode and ProductType = 'Card'", SqlHelper.Param("@FormCode", formCode)) > 0;
+        }
+
+        /// <summary>
+        /// 修改订单中卡类明细的数量
+        /// </summary>
+        public bool UpdateCardNum(long formCode, int newNum)
+        {
+            return SqlHelper.ExecuteNonQuery("update OrderDetail set OrderAmount = @OrderAmount where FormCode = @FormCode and ProductType = 'Card'",
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@OrderAmount", newNum)) > 0;
+        }
+
+        public void UpdateSellPrice(long formCode, string productCode, string suitCode, int suitRowNo, decimal newPrice)
+        {
+            SqlHelper.ExecuteNonQuery("update OrderDetail set SellPrice = @SellPrice where FormCode = @FormCode and ProductCode = @ProductCode and SuitCode = @SuitCode and SuitRowNo = @SuitRowNo",
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@SuitCode", suitCode), SqlHelper.Param("@SuitRowNo", suitRowNo), SqlHelper.Param("@SellPrice", newPrice));
+        }
+
+        /// <summary>
+        /// 清空订单的明细和套装后重新写入, 并更新订单状态 (一条语句)
+        /// </summary>
+        public bool ClearAndAdd(long formCode, DataTable dtDetail, DataTable dtSuit, int status)
+        {
+            StringBuilder sql = new StringBuilder("delete from OrderDetail where FormCode = @FormCode; delete from OrderSuit where FormCode = @FormCode;");
+            List<SqlParameter> parms = new List<SqlParameter>();
+            parms.Add(SqlHelper.Param("@FormCode", formCode));
+            parms.Add(SqlHelper.Param("@Status", status));
+            for (int i = 0; i < dtDetail.Rows.Count; i++)
+            {
+                DataRow row = dtDetail.Rows[i];
+                string p = "@d" + i + "_";
+                sql.Append(string.Format(Insert, p));
+                parms.AddRange(DetailParams(p, formCode, row["ProductCode"].ToString(), row["ProductName"].ToString(), row["Unit"].ToString(), Convert.ToInt32(row["OrderAmount"]),
+                    Convert.ToDecimal(row["SellPrice"]), row["Size"].ToString(), row["SuitCode"].ToString(), Convert.ToInt32(row["SuitRowNo"]),
+                    row["Points"] == DBNull.Value ? 0 : Convert.ToInt32(row["Points"]), row["ProductType"].ToString()));
+            }
+            for (int i = 0; dtSuit != null && i < dtSuit.Rows.Count; i++)
+            {
+                DataRow row = dtSuit.Rows[i];
+                string p = "@s" + i + "_";
+                sql.Append(string.Format("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, VPrice, Price) values(@FormCode, {0}SuitRowNo, {0}SuitCode, {0}SuitName, {0}VPrice, {0}Price);", p));
+                parms.Add(SqlHelper.Param(p + "SuitRowNo", Convert.ToInt32(row["SuitRowNo"])));
+                parms.Add(SqlHelper.Param(p + "SuitCode", row["SuitCode"].ToString()));
+                parms.Add(SqlHelper.Param(p + "SuitName", row["SuitName"].ToString()));
+                parms.Add(SqlHelper.Param(p + "VPrice", Convert.ToDecimal(row["VPrice"])));
+                parms.Add(SqlHelper.Param(p + "Price", Convert.ToDecimal(row["Price"])));
+            }
+            sql.Append("update OrderForm set Status = @Status, UpdateTime = localtimestamp where FormCode = @FormCode;");
+            return SqlHelper.ExecuteNonQuery(sql.ToString(), parms.ToArray()) > 0;
+        }
+
+        /// <summary>
+        /// 某地区某时段内各商品的销量
+        /// </summary>
+        public DataSet GetByArea(string province, string city, string area, DateTime beginTime, DateTime endTime)
+        {
+            return SqlHelper.ExecuteDataSet(SumSql + " where Province = @Province and City = @City and Area = @Area and PostTime between @BeginTime and @EndTime" + SumGroup,
+                SqlHelper.Param("@Province", province), SqlHelper.Param("@City", city), SqlHelper.Param("@Area", area), SqlHelper.Param("@BeginTime", beginTime), SqlHelper.Param("@EndTime", endTime));
+        }
+
+        public DataSet GetByProvince(string province, DateTime beginTime, DateTime endTime)
+        {
+            return SqlHelper.ExecuteDataSet(SumSql + " where Province = @Province and PostTime between @BeginTime and @EndTime" + SumGroup,
+                SqlHelper.Param("@Province", province), SqlHelper.Param("@BeginTime", beginTime), SqlHelper.Param("@EndTime", endTime));
+        }
+
+        public DataSet GetByCondition(string condition)
+        {
+            return SqlHelper.ExecuteDataSet("select * from vOrderDetail" + Where(condition) + " order by FormCode, AutoID");
+        }
+
+        public DataSet GetSumByCondition(string condition)
+        {
+            return SqlHelper.ExecuteDataSet(SumSql + Where(condition) + SumGroup);
+        }
+
+        public DataSet GetSumAndUnitByCondition(string condition)
+        {
+            return SqlHelper.ExecuteDataSet("select ProductCode, ProductName, Unit, sum(OrderAmount) as OrderAmount, sum(SellPrice * OrderAmount) as SumPrice from vOrderDetail"
+                + Where(condition) + " group by ProductCode, ProductName, Unit order by ProductCode");
+        }
+
+        public int SumProductsByCondition(string condition)
+        {
+            return Convert.ToInt32(SqlHelper.ExecuteScalar("select coalesce(sum(OrderAmount), 0) from vOrderDetail" + Where(condition)));
+        }
+
+        /// <summary>
+        /// 作废订单的明细
+        /// </summary>
+        public DataSet GetDisuseOrderDetail(string formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select d.*, u.DisuseFlow, u.UserName as DisuseMan, u.DisuseTime from OrderDetail d inner join DisuseOrder u on u.FormCode = d.FormCode where d.FormCode = cast(@FormCode as bigint) order by d.AutoID",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        public SqlDataReader ListByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteReader("select FormCode, ProductCode, ProductName, Unit, OrderAmount, SellPrice, Discount, Size, SuitCode, SuitRowNo, DistributeAmount, Points as OrderPoints, ProductType from OrderDetail where FormCode = @FormCode order by AutoID",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 订单(单据)中的所有单品及数量
+        /// </summary>
+        public DataSet ListEveryProducts(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select ProductCode, ProductName, Size, sum(OrderAmount) as OrderAmount from OrderDetail where FormCode = @FormCode group by ProductCode, ProductName, Size order by ProductCode, Size",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        public DataSet ListSuitProduct(long formCode, string suitCode, int suitRowNo)
+        {
+            return SqlHelper.ExecuteDataSet("select * from OrderDetail where FormCode = @FormCode and SuitCode = @SuitCode and SuitRowNo = @SuitRowNo order by AutoID",
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@SuitCode", suitCode), SqlHelper.Param("@SuitRowNo", suitRowNo));
+        }
+
+        private const string SumSql = "select ProductCode, ProductName, Size, sum(OrderAmount) as OrderAmount, sum(SellPrice * OrderAmount) as SumPrice from vOrderDetail";
+        private const string SumGroup = " group by ProductCode, ProductName, Size order by ProductCode, Size";
+
+        private static string Where(string condition)
+        {
+            return string.IsNullOrEmpty(condition) ? "" : " where " + condition;
+        }
+
+        private static SqlParameter[] DetailParams(string p, long formCode, string productCode, string productName, string unit, int orderAmount, decimal sellPrice, string size, string suitCode, int suitRowNo, int points, string productType)
+        {
+            return new SqlParameter[] { SqlHelper.Param(p + "FormCode", formCode), SqlHelper.Param(p + "ProductCode", productCode), SqlHelper.Param(p + "ProductName", productName),
+                SqlHelper.Param(p + "Unit", unit), SqlHelper.Param(p + "OrderAmount", orderAmount), SqlHelper.Param(p + "SellPrice", sellPrice), SqlHelper.Param(p + "Size", size),
+                SqlHelper.Param(p + "SuitCode", suitCode), SqlHelper.Param(p + "SuitRowNo", suitRowNo), SqlHelper.Param(p + "Points", points), SqlHelper.Param(p + "ProductType", productType) };
+        }
+    }
+}
