@@ -13,6 +13,14 @@ namespace Selnotec.ERP.DAL.Order
     {
         private const string Insert = "insert into OrderDetail(FormCode, ProductCode, ProductName, Unit, OrderAmount, SellPrice, Size, SuitCode, SuitRowNo, Points, ProductType) values({0}FormCode, {0}ProductCode, {0}ProductName, {0}Unit, {0}OrderAmount, {0}SellPrice, {0}Size, {0}SuitCode, {0}SuitRowNo, {0}Points, {0}ProductType);";
 
+        /// <summary>
+        /// 产品 (或它的单件) 是否已被下单
+        /// </summary>
+        public bool ExistsProduct(string productCode)
+        {
+            return Convert.ToInt32(SqlHelper.ExecuteScalar("select count(*) from OrderDetail where ProductCode like @ProductCode || '%'", SqlHelper.Param("@ProductCode", productCode))) > 0;
+        }
+
         public void Add(long formCode, string productCode, string productName, string unit, int orderAmount, decimal sellPrice, string size, string suitCode, int suitRowNo, int points, string productType)
         {
             SqlHelper.ExecuteNonQuery(string.Format(Insert, "@"), DetailParams("@", formCode, productCode, productName, unit, orderAmount, sellPrice, size, suitCode, suitRowNo, points, productType));
