@@ -141,3 +141,131 @@ create table GiftCardLog (
     Remark varchar(500),
     LogTime timestamp not null default localtimestamp
 );
+
+-- 用客户账户余额 (Bank, 客户区) 支付订单未付金额: Result 1 已支付, 0 余额为零, -1 订单无需支付或不存在
+create or replace function PayByUserAccount(p_FormCode bigint, p_ByPeople varchar)
+returns table(Result integer, Balance numeric, PaidSum numeric) language plpgsql as $$
+declare
+    o record;
+    v_Money numeric;
+    v_Pay numeric;
+begin
+    select * into o from OrderForm where FormCode = p_FormCode for update;
+    if not found then
+        return query select -1, 0::numeric, 0::numeric;
+        return;
+    end if;
+    select coalesce(max(b.UserMoney), 0) into v_Money from Bank b where b.UserID = o.UserID;
+    v_Pay := least(v_Money, o.Price + o.TransferPrice + o.AdditionalPrice - o.PaidPrice);
+    if o.Price + o.TransferPrice + o.AdditionalPrice - o.PaidPrice <= 0 then
+        return query select -1, v_Money, o.PaidPrice;
+        return;
+    end if;
+    if v_Pay <= 0 then
+        return query select 0, v_Money, o.PaidPrice;
+        return;
+    end if;
+    update Bank set UserMoney = UserMoney - v_Pay where UserID = o.UserID;
+    insert into BankIO(UserID, FormCode, MoneySum, Direction, PaymentTypeID, InputMan, ByPeople, Remark)
+    values(o.UserID, p_FormCode, v_Pay, false, '11', '系统', p_ByPeople, '账户余额支付订单');
+    insert into OrderPayment(FormCode, PaymentTypeID, PaymentSum, InputMan, ByPeople, PaymentComment)
+    values(p_FormCode, '11', v_Pay, '系统', p_ByPeople, '账户余额支付');
+    update OrderForm set PaidPrice = PaidPrice + v_Pay, PayTime = localtimestamp where FormCode = p_FormCode;
+    return query select 1, v_Money - v_Pay, o.PaidPrice + v_Pay;
+end $$;
+
+-- 退款方式
+create table RefundType (
+    RefundTypeID integer primary key,
+    Codedesc varchar(50) not null
+);
+
+insert into RefundType(RefundTypeID, Codedesc) values
+(1, '邮局退款'),
+(2, '银行退款'),
+(3, '现金退款'),
+(4, '网银退款'),
+(5, '余额账户');
+
+-- 退款单: Status -1 已取消, 0 录入, 1 已处理
+create table Refund (
+    RefundID serial primary key,
+    FormCode bigint not null,
+    NoticeCode varchar(50),
+    ReturnsCode varchar(50),
+    RefundType integer not null references RefundType(RefundTypeID),
+    RefundTime timestamp,
+    Refunder varchar(50),
+    RefundAddr varchar(200),
+    PostalCode varchar(20),
+    CreateTime timestamp not null default localtimestamp,
+    FinishTime timestamp,
+    InputMan varchar(50),
+    InputManName varchar(50),
+    GatherSum numeric(18, 2) not null default 0,
+    Remark varchar(500),
+    Status integer not null default 0,
+    Phone varchar(50),
+    Mobile varchar(50),
+    Poundage numeric(18, 2) not null default 0,
+    UserID integer,
+    UserName varchar(50),
+    AbnormityDesc varchar(500),
+    AbnormityAnswer varchar(500),
+    RemarkFinance varchar(500),
+    Type integer not null default 0,
+    BankName varchar(50),
+    OpenAccountBank varchar(100),
+    AccountNumber varchar(50),
+    HandlingCharge numeric(18, 2),
+    RefundBank varchar(50),
+    CheckMoney numeric(18, 2),
+    FinanceUserID integer
+);
+create index IX_Refund_FormCode on Refund(FormCode);
+create index IX_Refund_ReturnsCode on Refund(ReturnsCode);
+
+-- 下传退款单: 与退款单同结构
+create table PreRefund (like Refund including defaults including constraints);
+create sequence PreRefund_RefundID_seq owned by PreRefund.RefundID;
+alter table PreRefund alter column RefundID set default nextval('PreRefund_RefundID_seq'), add primary key (RefundID);
+
+create view vRefund as
+select r.*, t.Codedesc, case r.Status when -1 then '已取消' when 0 then '录入' when 1 then '已处理' end as StatusName
+from Refund r left join RefundType t on t.RefundTypeID = r.RefundType;
+
+create view vPreRefund as
+select r.*, t.Codedesc, case r.Status when -1 then '已取消' when 0 then '录入' when 1 then '已处理' end as StatusName
+from PreRefund r left join RefundType t on t.RefundTypeID = r.RefundType;
+
+-- 电话日志类型
+create table PhoneLogType (
+    TypeID serial primary key,
+    TypeName varchar(50) not null,
+    Desp varchar(500),
+    ParentID integer not null default 0,
+    IsExpire boolean not null default false
+);
+
+-- 客户账户 (中转账户等, 类型即领域类名) 及其流水
+create table Account (
+    AccountID serial primary key,
+    UserID varchar(20) not null,
+    AccountType varchar(50) not null,
+    Balance numeric(18, 2) not null default 0,
+    unique (UserID, AccountType)
+);
+
+create table AccountLog (
+    LogID serial primary key,
+    AccountID integer not null references Account(AccountID),
+    Amount numeric(18, 2) not null,
+    FormCode varchar(50),
+    Remark varchar(500),
+    DepositDirection boolean not null,
+    InputMan varchar(50),
+    ByPeople varchar(50),
+    Ip varchar(50),
+    Balance numeric(18, 2) not null,
+    LogTime timestamp not null default localtimestamp
+);

@@ -15,6 +15,7 @@ namespace Selnotec.Common
         static ServiceLocator()
         {
             mObjects["adoNetUnitOfWorkFactory"] = new AdoNetUnitOfWorkFactory();
+            mServices[typeof(Selnotec.Domain.Repository.Accounts.IAccountRepos)] = new Selnotec.Domain.Repository.Accounts.AccountRepos();
         }
 
         public static T GetService<T>()

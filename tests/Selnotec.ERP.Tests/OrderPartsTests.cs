@@ -271,6 +271,27 @@ namespace Selnotec.ERP.Tests
         }
 
         [Fact]
+        public void OrderPaymentPaysAnOrderFromTheCustomersAccount()
+        {
+            long formCode = NewOrder(price: 100m, userId: 7201);
+            DatabaseFixture.Scalar("insert into Bank(UserID, UserMoney) values(7201, 80)");
+            decimal balance, paid;
+            OrderPayment payment = new OrderPayment();
+            Assert.Equal(1, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
+            Assert.Equal(0m, balance);
+            Assert.Equal(80m, paid);
+            Assert.Equal(0, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
+            Assert.Equal("账户余额", new OrderPayment { FormCode = formCode }.ListByFormCode()[0].PaymentType);
+
+            DatabaseFixture.Scalar("update Bank set UserMoney = 50 where UserID = 7201");
+            Assert.Equal(1, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
+            Assert.Equal(20m, balance);
+            Assert.Equal(110m, paid);
+            Assert.Equal(-1, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
+            Assert.Equal(-1, payment.PayByUserAccount(-1, "客户", out balance, out paid));
+        }
+
+        [Fact]
         public void OrderSnapshotConverterTurnsAnOrderIntoItsSnapshot()
         {
             OrderInfo order = new OrderInfo { Id = 8001, OrderType = OrderType.OrdinaryOrder, UserLevel = 2, WebSourceUserName = "media-7", TotalSum = 259m };

@@ -22,6 +22,14 @@ namespace Selnotec.ERP.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
         }
 
+        /// <summary>
+        /// 订单号为 bigint (30_order.sql)
+        /// </summary>
+        private static string UniqueFormCode()
+        {
+            return (1000000000L + (Guid.NewGuid().GetHashCode() & 0x7fffffff)).ToString();
+        }
+
         private static BLL.Product.Product ViewProduct(string code)
         {
             BLL.Product.Product product = new BLL.Product.Product { ProductCode = code };
@@ -170,7 +178,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ProductIsOrderedWhenAnOrderHoldsOneOfItsClothes()
         {
-            string form = Unique("OF");
+            string form = UniqueFormCode();
             DatabaseFixture.Scalar("insert into OrderForm(FormCode) values('" + form + "'); insert into OrderDetail(FormCode, ProductCode, OrderAmount, SellPrice) values('" + form + "', '1T1116WM', 1, 45)");
             Assert.True(BLL.Product.Product.IsOrdered("1T1116W"));
             Assert.False(BLL.Product.Product.IsOrdered("1A1117W"));
@@ -670,7 +678,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void CallCenterStatisticsCountPhoneOrdersByCategoryAndExpress()
         {
-            string a = Unique("CC"), b = Unique("CC"), c = Unique("CC");
+            string a = UniqueFormCode(), b = UniqueFormCode(), c = UniqueFormCode();
             DatabaseFixture.Scalar(
                 "insert into OrderForm(FormCode, Price, PostTime, FormType, ExpressCompanyID) values" +
                 "('" + a + "', 135, '2031-03-02 10:00', 1, 11), ('" + b + "', 45, '2031-03-03 10:00', 1, 12), ('" + c + "', 90, '2031-03-03 11:00', 2, 11);" +
