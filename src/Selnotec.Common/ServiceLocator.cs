@@ -15,6 +15,7 @@ namespace Selnotec.Common
         static ServiceLocator()
         {
             mObjects["adoNetUnitOfWorkFactory"] = new AdoNetUnitOfWorkFactory();
+            mServices[typeof(Selnotec.Services.IMail)] = new Selnotec.Services.SmtpMail();
         }
 
         public static T GetService<T>()
