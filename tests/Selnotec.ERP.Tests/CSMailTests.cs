@@ -464,7 +464,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("分配给李客服", task.GetLog().Last().Action);
 
             // 四参数形式: 留在工单当前的部门; 执行者无邮箱时不发邮件
-            Assert.True(task.SetExecutor(task.ID, "E004", "E001", "换人"));
+            Assert.True(new CSWork().SetExecutor(task.ID, "E004", "E001", "换人"));
             task.GetModel();
             Assert.Equal("CS01", task.ToDept);
             Assert.Equal("E004", task.CurrentExecutor);

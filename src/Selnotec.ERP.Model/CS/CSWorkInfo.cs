@@ -118,11 +118,11 @@ namespace Selnotec.ERP.Model.CS
         public abstract bool SetExecutor(string id, string executor, string deptID, string oper, string comment);
 
         /// <summary>
-        /// 设置执行者, 部门为工单当前的部门
+        /// 设置执行者, 工单留在当前的部门(部门为 null)
         /// </summary>
         public virtual bool SetExecutor(string id, string executor, string oper, string comment)
         {
-            return SetExecutor(id, executor, ToDept, oper, comment);
+            return SetExecutor(id, executor, null, oper, comment);
         }
 
         public abstract string GetStatus(string id);
