@@ -63,9 +63,8 @@ namespace Selnotec.ERP.Tests
 
         private static long NewOrder()
         {
-            long formCode = DateTime.Now.Ticks / 10 + new Random().Next(1000);
-            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) values(" + formCode + ", 'buyer', '买家', '北京朝阳', '13800000000', 1, 199)");
-            return formCode;
+            return (long)DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) " +
+                "select coalesce(max(FormCode), 0) + 1, 'buyer', '买家', '北京朝阳', '13800000000', 1, 199 from OrderForm returning FormCode");
         }
 
         private static CSWork NewTask(string title, string creator = "E001")
@@ -172,7 +171,7 @@ namespace Selnotec.ERP.Tests
             bll.AllocateMailReceive(m3, "E001", "张客服", p2, "乙");
             new MailSendBLL().AddMailSend(m1, "cs@selnotec.com", "客服", from, "Re: s", "已处理", "1", 0, 0, p1, null, null);
 
-            DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
+            DateTime begin = DateTime.Now.AddDays(-1), end = DateTime.Now.AddDays(1);
             DataRow row = bll.MailStatByTime(begin, end, p1, "", from).Rows.Cast<DataRow>().Single();
             Assert.Equal(2L, row["MailCount"]);
             Assert.Equal(1L, row["ReplyCount"]);
@@ -560,9 +559,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("客服部", task.QueryForExport("TaskID = " + task.ID).Rows[0]["部门"]);
             Assert.Equal("请补充照片", Column(task.GetCommentsByTaskIds(task.ID + ",0"), "Comment").Single());
 
-            DataRow stat = task.GetAfterSalesData(DateTime.Today, DateTime.Today.AddDays(1)).Rows.Cast<DataRow>().Single(r => r["CategoryID"] == DBNull.Value);
+            DataRow stat = task.GetAfterSalesData(DateTime.Today.AddDays(-1), DateTime.Today.AddDays(2)).Rows.Cast<DataRow>().Single(r => r["CategoryID"] == DBNull.Value);
             Assert.True((long)stat["TaskCount"] >= 1);
-            Assert.Empty(task.GetAfterSalesData(DateTime.Today.AddDays(1), DateTime.Today.AddDays(2)).Rows);
+            Assert.Empty(task.GetAfterSalesData(DateTime.Today.AddDays(2), DateTime.Today.AddDays(3)).Rows);
         }
 
         [Fact]
@@ -588,7 +587,7 @@ namespace Selnotec.ERP.Tests
             {
                 t.SetExecutor(t.ID, "E003", "CS02", "E001", "");
             }
-            DateTime begin = DateTime.Now.AddMinutes(-5), end = DateTime.Now.AddMinutes(5);
+            DateTime begin = DateTime.Now.AddDays(-1), end = DateTime.Now.AddDays(1);
             Assert.Empty(phone.GetComplainingCallBackData(begin, end, "TaskID in (" + phone.ID + "," + web.ID + ")", "E003").Rows);
             phone.ResolveDirectly(phone.ID, "E003");
             web.ResolveDirectly(web.ID, "E003");
@@ -682,7 +681,7 @@ namespace Selnotec.ERP.Tests
             Assert.False(bll.IsValidDiffByFormCode(formCode));
             Assert.True(bll.IsStockDiff(formCode));
 
-            DateTime begin = DateTime.Now.AddMinutes(-5), end = DateTime.Now.AddMinutes(5);
+            DateTime begin = DateTime.Now.AddDays(-1), end = DateTime.Now.AddDays(1);
             DataRow all = bll.StatByTime(begin, end, "ST01").Tables[0].Rows[0];
             Assert.True((long)all["TaskCount"] >= 1);
             Assert.Equal(0L, bll.StatByTime(begin, end, "CS01").Tables[0].Rows[0]["TaskCount"]);
