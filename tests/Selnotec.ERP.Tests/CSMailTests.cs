@@ -22,6 +22,8 @@ namespace Selnotec.ERP.Tests
     [Collection("db")]
     public class CSMailTests
     {
+        private static int mOrderSeq;
+
         private static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -63,8 +65,9 @@ namespace Selnotec.ERP.Tests
 
         private static long NewOrder()
         {
-            return (long)DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) " +
-                "select coalesce(max(FormCode), 0) + 1, 'buyer', '买家', '北京朝阳', '13800000000', 1, 199 from OrderForm returning FormCode");
+            long formCode = long.Parse(DateTime.Now.ToString("yyMMddHHmmss")) * 1000 + ++mOrderSeq % 1000;
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) values('" + formCode + "', 'buyer', '买家', '北京朝阳', '13800000000', 1, 199)");
+            return formCode;
         }
 
         private static CSWork NewTask(string title, string creator = "E001")
@@ -627,7 +630,7 @@ namespace Selnotec.ERP.Tests
             CSWork task = new CSWork();
             task.OrderTaskUpdateStatus(taskId.ToString(), "4");
             Assert.Equal("4", task.GetStatus(taskId.ToString()));
-            Assert.Equal(4, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = " + formCode));
+            Assert.Equal(4, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = '" + formCode + "'"));
             DataSet order = new MailSendBLL().SearchOrderForm(formCode.ToString());
             Assert.Equal("买家", order.Tables[0].Rows[0]["Addressee"]);
             Assert.Equal(taskId, Convert.ToInt32(order.Tables[1].Rows[0]["TaskID"]));
@@ -700,8 +703,8 @@ namespace Selnotec.ERP.Tests
             bll.CloseExpressTimeOut(long.Parse(second), "E001", "张客服", "10.0.0.3", true);
             Assert.Equal("4", bll.GetStatus(first));
             Assert.Equal("4", bll.GetStatus(second));
-            Assert.Equal(DBNull.Value, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = " + kept));
-            Assert.Equal(4, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = " + updated));
+            Assert.Equal(DBNull.Value, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = '" + kept + "'"));
+            Assert.Equal(4, DatabaseFixture.Scalar("select TaskStatus from OrderForm where FormCode = '" + updated + "'"));
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Selnotec.ERP.DAL.CS
         public void OrderTaskUpdateStatus(string TaskID, string TaskStatus)
         {
             SqlHelper.ExecuteNonQuery("with t as (update OrderTask set TaskStatus = cast(@Status as integer), LastHandleTime = localtimestamp where TaskID = cast(@TaskID as bigint) returning FormCode) " +
-                "update OrderForm set TaskStatus = cast(@Status as integer) where FormCode in (select FormCode from t)",
+                "update OrderForm set TaskStatus = cast(@Status as integer) where cast(FormCode as varchar) in (select cast(FormCode as varchar) from t)",
                 SqlHelper.Param("@TaskID", TaskID), SqlHelper.Param("@Status", TaskStatus));
         }
 
@@ -394,8 +394,8 @@ namespace Selnotec.ERP.DAL.CS
         private static string InsertExceptional(long formCode, int type, string problem, string oper, string ip)
         {
             return Convert.ToString(SqlHelper.ExecuteScalar("with t as (insert into OrderTask(Title, FormCode, Problem, ToDept, TypeId, InputMan, UserName, TrueName, Address, Phone) " +
-                "select (select CodeName from StatusCode where CodeType = 'ExceptionalOrderType' and Code = @Type) || '：' || o.FormCode, o.FormCode, @Problem, " +
-                "(select ConfigValue from Config where ConfigID = 'ExceptionalOrderDept'), @Type, @Oper, o.UserID, o.Addressee, o.Address, o.Phone from OrderForm o where o.FormCode = @FormCode returning TaskID), " +
+                "select (select CodeName from StatusCode where CodeType = 'ExceptionalOrderType' and Code = @Type) || '：' || @FormCode, @FormCode, @Problem, " +
+                "(select ConfigValue from Config where ConfigID = 'ExceptionalOrderDept'), @Type, @Oper, o.UserID, o.Addressee, o.Address, o.Phone from OrderForm o where cast(o.FormCode as varchar) = cast(@FormCode as varchar) returning TaskID), " +
                 "l as (insert into OrderTaskLog(TaskID, Operator, Action, Comment, IP) select TaskID, @Oper, '创建异常订单工单', @Problem, @IP from t) select TaskID from t",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Type", type), SqlHelper.Param("@Problem", problem), SqlHelper.Param("@Oper", oper), SqlHelper.Param("@IP", ip)));
         }
@@ -409,7 +409,7 @@ namespace Selnotec.ERP.DAL.CS
         {
             return Convert.ToInt32(SqlHelper.ExecuteScalar("with c as (update OrderTask set TaskStatus = 4, CloseTime = localtimestamp, LastHandleTime = localtimestamp where " + where +
                 " and TaskStatus <> 4 returning TaskID, FormCode), l as (insert into OrderTaskLog(TaskID, Operator, Action, Comment, IP) select TaskID, @Oper, @Action, @Remark, @IP from c), " +
-                "o as (update OrderForm set TaskStatus = 4 where @UpdateOrder and FormCode in (select FormCode from c)) select count(*) from c",
+                "o as (update OrderForm set TaskStatus = 4 where @UpdateOrder and cast(FormCode as varchar) in (select cast(FormCode as varchar) from c)) select count(*) from c",
                 SqlHelper.Param("@Key", key), SqlHelper.Param("@Oper", oper), SqlHelper.Param("@Action", action), SqlHelper.Param("@Remark", remark), SqlHelper.Param("@IP", ip),
                 SqlHelper.Param("@UpdateOrder", updateOrder)));
         }

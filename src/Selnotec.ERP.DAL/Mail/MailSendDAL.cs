@@ -93,8 +93,8 @@ namespace Selnotec.ERP.DAL.Mail
         /// </summary>
         public DataSet SearchOrderForm(string FormCode)
         {
-            return SqlHelper.ExecuteDataSet("select FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice, PostTime from OrderForm where FormCode = cast(@FormCode as bigint); " +
-                "select TaskID, Title, TaskStatus from OrderTask where FormCode = cast(@FormCode as bigint) order by TaskID", SqlHelper.Param("@FormCode", FormCode));
+            return SqlHelper.ExecuteDataSet("select FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice, PostTime from OrderForm where cast(FormCode as varchar) = @FormCode; " +
+                "select TaskID, Title, TaskStatus from OrderTask where cast(FormCode as varchar) = @FormCode order by TaskID", SqlHelper.Param("@FormCode", FormCode));
         }
 
         /// <summary>
