@@ -66,7 +66,7 @@ namespace Selnotec.ERP.Tests
         private static long NewOrder()
         {
             long formCode = long.Parse(DateTime.Now.ToString("yyMMddHHmmss")) * 1000 + ++mOrderSeq % 1000;
-            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) values('" + formCode + "', 'buyer', '买家', '北京朝阳', '13800000000', 1, 199)");
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, Addressee, Address, Phone, Status, TotalPrice) values('" + formCode + "', 1001, '买家', '北京朝阳', '13800000000', 1, 199)");
             return formCode;
         }
 

@@ -395,7 +395,7 @@ namespace Selnotec.ERP.DAL.CS
         {
             return Convert.ToString(SqlHelper.ExecuteScalar("with t as (insert into OrderTask(Title, FormCode, Problem, ToDept, TypeId, InputMan, UserName, TrueName, Address, Phone) " +
                 "select (select CodeName from StatusCode where CodeType = 'ExceptionalOrderType' and Code = @Type) || '：' || @FormCode, @FormCode, @Problem, " +
-                "(select ConfigValue from Config where ConfigID = 'ExceptionalOrderDept'), @Type, @Oper, o.UserID, o.Addressee, o.Address, o.Phone from OrderForm o where cast(o.FormCode as varchar) = cast(@FormCode as varchar) returning TaskID), " +
+                "(select ConfigValue from Config where ConfigID = 'ExceptionalOrderDept'), @Type, @Oper, cast(o.UserID as varchar), o.Addressee, o.Address, o.Phone from OrderForm o where cast(o.FormCode as varchar) = cast(@FormCode as varchar) returning TaskID), " +
                 "l as (insert into OrderTaskLog(TaskID, Operator, Action, Comment, IP) select TaskID, @Oper, '创建异常订单工单', @Problem, @IP from t) select TaskID from t",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Type", type), SqlHelper.Param("@Problem", problem), SqlHelper.Param("@Oper", oper), SqlHelper.Param("@IP", ip)));
         }
