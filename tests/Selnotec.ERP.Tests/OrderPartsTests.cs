@@ -3,9 +3,16 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading;
+using Selnotec.Common;
+using Selnotec.Domain.Model.Accounts;
+using Selnotec.Domain.Repository;
+using Selnotec.Domain.Repository.Accounts;
+using Selnotec.ERP.BLL.Customer;
 using Selnotec.ERP.BLL.GiftCard;
 using Selnotec.ERP.BLL.Order;
+using Selnotec.ERP.BLL.Order.AfterSales;
 using Selnotec.ERP.BLL.ThirdExpress;
+using Selnotec.ERP.Model.Financy;
 using Selnotec.ERP.Model.GiftCard;
 using Selnotec.ERP.Model.Order;
 using Selnotec.Services.Order.DTO;
@@ -273,17 +280,20 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrderPaymentPaysAnOrderFromTheCustomersAccount()
         {
-            long formCode = NewOrder(price: 100m, userId: 7201);
-            DatabaseFixture.Scalar("insert into Bank(UserID, UserMoney) values(7201, 80)");
+            Users user = NewUser();
+            long formCode = NewOrder(price: 100m, userId: user.UserID);
+            Bank bank = new Bank { UserID = user.UserID };
+            bank.SetUserMoney(80m, "tester", "", "充值");
             decimal balance, paid;
             OrderPayment payment = new OrderPayment();
             Assert.Equal(1, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
             Assert.Equal(0m, balance);
             Assert.Equal(80m, paid);
+            Assert.Equal(0m, bank.GetUserMoney());
             Assert.Equal(0, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
             Assert.Equal("账户余额", new OrderPayment { FormCode = formCode }.ListByFormCode()[0].PaymentType);
 
-            DatabaseFixture.Scalar("update Bank set UserMoney = 50 where UserID = 7201");
+            bank.SetUserMoney(50m, "tester", "", "充值");
             Assert.Equal(1, payment.PayByUserAccount(formCode, "客户", out balance, out paid));
             Assert.Equal(20m, balance);
             Assert.Equal(110m, paid);
@@ -355,6 +365,401 @@ namespace Selnotec.ERP.Tests
             DataTable logs = new OrderThirdPartylog { FormCode = formCode }.ListByFormCode();
             Assert.Equal(2, logs.Rows.Count);
             Assert.Equal("已配送", logs.Rows[1]["StatusName"]);
+        }
+            private static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        private static RefundLog Log(string text)
+        {
+            return new RefundLog { Operater = "财务A", LogTxt = text, IP = "10.2.0.1" };
+        }
+
+        private static Refund NewRefund(long formCode, decimal sum, string returnsCode = null)
+        {
+            return new Refund { FormCode = formCode, ReturnsCode = returnsCode, NoticeCode = Unique("N"), RefundTypeID = 2, RefundTime = new DateTime(2026, 12, 1), Refunder = "张三",
+                RefundAddr = "朝阳路1号", PostalCode = "100000", InputMan = "cs01", InputManName = "客服甲", GatherSum = sum, Remark = "退货退款", Phone = "010-1234", Mobile = "13800000000",
+                UserID = 7301, UserName = "zhangsan", Type = 1, BankName = "工商银行", OpenAccountBank = "朝阳支行", AccountNumber = "6222000011112222" };
+        }
+
+        private static List<string> Logs(Refund refund, string condition)
+        {
+            List<string> logs = new List<string>();
+            using (System.Data.SqlClient.SqlDataReader dr = refund.ExportUserLog(condition))
+            {
+                while (dr.Read())
+                {
+                    logs.Add((string)dr["LogTxt"]);
+                }
+            }
+            return logs;
+        }
+
+        [Fact]
+        public void RefundIsCreatedViewedAndEditedWithItsLog()
+        {
+            long formCode = NewOrder();
+            Refund refund = NewRefund(formCode, 50m);
+            int id = refund.Add(Log("创建退款单"));
+
+            Refund read = new Refund { RefundID = id };
+            read.View();
+            Assert.Equal(formCode, read.FormCode);
+            Assert.Equal(EnumRefundType.Bank, read.RefundType);
+            Assert.Equal("银行退款", read.RefundTypeName);
+            Assert.Equal(50m, read.GatherSum);
+            Assert.Equal(EnumStatus.Input, read.Status);
+            Assert.Equal("录入", read.StatusName);
+            Assert.Equal("6222000011112222", read.AccountNumber);
+            Assert.Equal(new DateTime(2026, 12, 1), read.RefundTime);
+
+            read.GatherSum = 45m;
+            read.AbnormityAnswer = "客户同意";
+            read.RefundTypeID = 4;
+            read.Edit(Log("修改退款单"));
+            Refund edited = new Refund { RefundID = id };
+            edited.View();
+            Assert.Equal(45m, edited.GatherSum);
+            Assert.Equal("客户同意", edited.AbnormityAnswer);
+            Assert.Equal(EnumRefundType.NetBank, edited.RefundType);
+            Assert.Equal(new[] { "创建退款单", "修改退款单" }, Logs(edited, "RefundID = " + id));
+
+            Refund missing = new Refund { RefundID = int.MaxValue };
+            missing.View();
+            Assert.Equal(0, missing.RefundID);
+        }
+
+        [Fact]
+        public void RefundAddWithoutLogUsesTheRefundTypeAndIsDeleted()
+        {
+            long formCode = NewOrder();
+            Refund refund = NewRefund(formCode, 20m);
+            refund.RefundType = EnumRefundType.Postoffice;
+            int id = refund.Add();
+            Assert.Equal(id, refund.GetRefundId(formCode));
+            Refund read = new Refund { RefundID = id };
+            read.View();
+            Assert.Equal("邮局退款", read.RefundTypeName);
+
+            read.Delete();
+            Assert.Equal(0, refund.GetRefundId(formCode));
+        }
+
+        [Fact]
+        public void RefundCreateMakesADoneCashRefundForAnOrder()
+        {
+            long formCode = NewOrder();
+            Refund refund = new Refund();
+            refund.Create(formCode, 0m, "cs01", "客服甲", "客服甲", "10.0.0.1");
+            Assert.Equal(0, refund.GetRefundId(formCode));
+
+            refund.Create(formCode, 30m, "cs01", "客服甲", "客服甲", "10.0.0.1");
+            Refund read = new Refund { RefundID = refund.GetRefundId(formCode) };
+            read.View();
+            Assert.Equal(EnumRefundType.Cash, read.RefundType);
+            Assert.Equal(EnumStatus.Done, read.Status);
+            Assert.Equal("已处理", read.StatusName);
+            Assert.Equal(30m, read.GatherSum);
+            Assert.NotEqual(DateTime.MinValue, read.FinishTime);
+        }
+
+        [Fact]
+        public void RefundStatusChangesAndAddsWithoutUnitWorkHoldOnlyWhenTheCallersWorkCompletes()
+        {
+            long formCode = NewOrder();
+            Refund refund = NewRefund(formCode, 10m);
+            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            {
+                refund.UpdateStatusWithoutUnitWork(refund.AddWithoutUnitWork(Log("创建")), (int)EnumStatus.Done);
+            }
+            Assert.Equal(0, refund.GetRefundId(formCode));
+
+            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            {
+                refund.UpdateStatusWithoutUnitWork(refund.AddWithoutUnitWork(Log("创建")), (int)EnumStatus.Done);
+                work.Complete();
+            }
+            Refund read = new Refund { RefundID = refund.GetRefundId(formCode) };
+            read.View();
+            Assert.Equal(EnumStatus.Done, read.Status);
+
+            read.UpdateStatus(read.RefundID, (int)EnumStatus.Input);
+            read.View();
+            Assert.Equal(EnumStatus.Input, read.Status);
+            Assert.Equal(DateTime.MinValue, read.FinishTime);
+            read.Status = EnumStatus.Cancel;
+            read.UpdateStatus();
+            read.View();
+            Assert.Equal("已取消", read.StatusName);
+        }
+
+        [Fact]
+        public void RefundFinanceEditCancelsOrCompletesARefund()
+        {
+            long formCode = NewOrder();
+            int cancelled = NewRefund(formCode, 40m).Add(Log("创建"));
+            int done = NewRefund(formCode, 60m).Add(Log("创建"));
+            Refund refund = new Refund();
+            refund.FinanceEdit(1, cancelled, "账号有误", "退回客服", 0m, 0m, null, Log("取消退款"), 9);
+            refund.FinanceEdit(2, done, "", "已核款", 60m, 2m, "工行", Log("完成核款"), 9);
+
+            Refund read = new Refund { RefundID = cancelled };
+            read.View();
+            Assert.Equal(EnumStatus.Cancel, read.Status);
+            Assert.Equal("账号有误", read.AbnormityDesc);
+            read = new Refund { RefundID = done };
+            read.View();
+            Assert.Equal(EnumStatus.Done, read.Status);
+            Assert.Equal(2m, read.HandlingCharge);
+            Assert.Equal("工行", read.RefundBank);
+            Assert.Equal(new[] { "创建", "完成核款" }, Logs(refund, "RefundID = " + done));
+        }
+
+        [Fact]
+        public void RefundsArePagedSearchedAndExported()
+        {
+            long formCode = NewOrder();
+            int first = NewRefund(formCode, 10m).Add(Log("创建"));
+            NewRefund(formCode, 20m).Add(Log("创建"));
+            NewRefund(formCode, 30m).Add(Log("创建"));
+            new Refund().UpdateStatus(first, (int)EnumStatus.Done);
+            string condition = "FormCode = " + formCode;
+
+            Refund refund = new Refund { PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 2, PageNo = 2 } };
+            DataTable page = refund.PagingByCondition(condition).Tables[0];
+            Assert.Equal(3, refund.PageInfo.Records);
+            Assert.Equal(2, refund.PageInfo.Pages);
+            Assert.Equal(first, page.Rows.Cast<DataRow>().Single()["RefundID"]);
+
+            refund.PageInfo.PageNo = 1;
+            Assert.Equal(2, refund.PagingByCondition(1, condition).Tables[0].Rows.Count);
+            Assert.Equal(50m, refund.TotalGatherSum);
+            Assert.Equal(2, refund.PageInfo.Records);
+            refund.PagingByCondition(0, condition);
+            Assert.Equal(60m, refund.TotalGatherSum);
+
+            int rows = 0;
+            using (System.Data.SqlClient.SqlDataReader dr = refund.GetReaderByCondition(condition)) { while (dr.Read()) rows++; }
+            Assert.Equal(3, rows);
+            using (System.Data.SqlClient.SqlDataReader dr = refund.GetReaderByCondition(2, condition))
+            {
+                Assert.True(dr.Read());
+                Assert.Equal(first, dr["RefundID"]);
+                Assert.False(dr.Read());
+            }
+            using (System.Data.SqlClient.SqlDataReader dr = refund.ExportUser(condition))
+            {
+                Assert.True(dr.Read());
+                Assert.Equal("工商银行", dr["BankName"]);
+                Assert.Equal("银行退款", dr["RefundTypeName"]);
+            }
+        }
+
+        private static string NewReturns(long formCode, string noticeCode, decimal? freight, decimal money)
+        {
+            string code = Unique("R");
+            DatabaseFixture.Scalar(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, NoticeCode, TransferPrice, ReturnMoney) values('{0}', {1}, '{2}', {3}, {4})",
+                code, formCode, noticeCode, freight.HasValue ? freight.Value.ToString() : "null", money));
+            return code;
+        }
+
+        [Fact]
+        public void RefundsOfReturnsReadTheReturnsFormFreightAndMoney()
+        {
+            long formCode = NewOrder();
+            DatabaseFixture.Scalar("update OrderForm set Address = '朝阳路2号', Postalcode = '100020', Phone = '010-5678', MobilePhone = '13900000000', UserID = 7302 where FormCode = " + formCode);
+            string notice = Unique("N");
+            string returns = NewReturns(formCode, notice, 12m, 88m), other = NewReturns(formCode, notice, null, 40m);
+            Refund refund = new Refund();
+            Assert.False(refund.IsFreightInput(returns));
+            Assert.True(refund.IsFreightInput(other));
+            Assert.Equal(12m, refund.FreightMoney(returns));
+
+            Refund info = refund.GetRefundInfoByReturnCode(returns);
+            Assert.Equal(formCode, info.FormCode);
+            Assert.Equal(notice, info.NoticeCode);
+            Assert.Equal("现金退款", info.RefundTypeName);
+            Assert.Equal(88m, info.GatherSum);
+            Assert.Equal("13900000000", info.Mobile);
+            Assert.Equal(7302, info.UserID);
+
+            Assert.False(refund.IsExistRefund(returns));
+            NewRefund(formCode, 88m, returns).Add(Log("创建"));
+            NewRefund(formCode, 40m, other).Add(Log("创建"));
+            Assert.True(refund.IsExistRefund(returns));
+            Assert.Equal(88m, refund.GetRefundMoney(returns, formCode));
+            Assert.Equal(128m, refund.GetRefundMoneyByUnit(returns, formCode));
+
+            Refund update = NewRefund(formCode, 0m, returns);
+            update.UpdateRefund(returns, 80m, "cs02", "客服乙", "客服乙", "10.0.0.2");
+            Assert.Equal(80m, refund.GetRefundMoney(returns, formCode));
+        }
+
+        [Fact]
+        public void RefundFreightExportCarriesTheReturnReasons()
+        {
+            long formCode = NewOrder();
+            string returns = NewReturns(formCode, Unique("N"), 15m, 99m);
+            DatabaseFixture.Scalar("insert into ReturnReason(ReasonID, Reason) values('" + returns + "1', '尺寸偏大'), ('" + returns + "2', '尺寸偏小'), ('" + returns + "3', '颜色不符');"
+                + "insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('" + returns + "', 'P1', '" + returns + "1'), ('" + returns + "', 'P2', '" + returns + "2'), ('" + returns + "', 'P3', '" + returns + "3'), ('" + returns + "', 'P4', null)");
+            NewRefund(formCode, 99m, returns).Add(Log("创建"));
+
+            Refund refund = new Refund();
+            DataTable dt = refund.GetReaderTransferForExcelByCondition("ReturnsCode = '" + returns + "'");
+            Assert.Equal(15m, dt.Rows[0]["TransferPrice"]);
+            refund.AddFreightReasonColumn(dt);
+            Assert.Equal("尺寸大小，颜色不符", dt.Rows[0]["TransferPriceReason"]);
+        }
+
+        [Fact]
+        public void PreRefundIsAddedViewedPagedAndTurnedIntoARefund()
+        {
+            long formCode = NewOrder();
+            string returns = Unique("R");
+            PreRefund pre = new PreRefund { FormCode = formCode, ReturnsCode = returns, RefundTypeID = 2, Refunder = "李四", GatherSum = 35m, UserID = 7303, UserName = "lisi", BankName = "建设银行" };
+            Assert.True(pre.IsNeedInput(returns));
+            int id = pre.Add(Log("下传退款单"));
+            Assert.False(pre.IsNeedInput(returns));
+
+            PreRefund read = new PreRefund { RefundID = id };
+            read.View();
+            Assert.Equal(35m, read.GatherSum);
+            Assert.Equal("银行退款", read.RefundTypeName);
+            PreRefund byApplication = new PreRefund();
+            byApplication.GetByAplicationId(returns);
+            Assert.Equal(id, byApplication.RefundID);
+            byApplication.GetByAplicationId("");
+            Assert.Equal(0, byApplication.RefundID);
+            byApplication.GetByAplicationId(Unique("R"));
+            Assert.Equal(0, byApplication.RefundID);
+
+            string condition = "FormCode = " + formCode;
+            Assert.Single(pre.GetPreRefundsByCondition(condition).Rows);
+            pre.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 };
+            Assert.Single(pre.PagingByCondition(condition).Rows);
+            Assert.Equal(1, pre.PageInfo.Records);
+            pre.prePageSize = 10;
+            pre.prePageNo = 1;
+            Assert.Single(pre.PagingByCondition1(condition).Rows);
+            Assert.Equal(1, pre.prePages);
+
+            Refund refund = new Refund();
+            refund.CreateRefundByPreRefundId(id.ToString());
+            refund.CreateRefundByPreRefundId(id.ToString());
+            Assert.True(refund.IsExistRefund(returns));
+            Assert.Equal(35m, refund.GetRefundMoney(returns, formCode));
+            read.View();
+            Assert.Equal(EnumStatus.Done, read.Status);
+
+            int cancelled = new PreRefund { FormCode = formCode, ReturnsCode = Unique("R"), RefundTypeID = 1, GatherSum = 5m }.Add(Log("下传退款单"));
+            pre.UpdatePreRefundStatusCancel(cancelled.ToString());
+            read = new PreRefund { RefundID = cancelled };
+            read.View();
+            Assert.Equal(EnumStatus.Cancel, read.Status);
+        }
+
+        [Fact]
+        public void PhoneLogTypesFormATreeThatIsEditedListedAndSearched()
+        {
+            string name = Unique("咨询");
+            PhoneLogType parent = new PhoneLogType { TypeName = name, Desp = "客户咨询" };
+            parent.Add();
+            PhoneLogType child = new PhoneLogType { TypeName = name + "-尺码", Desp = "尺码咨询", ParentID = parent.TypeID };
+            child.Add();
+            PhoneLogType other = new PhoneLogType { TypeName = Unique("投诉") };
+            other.Add();
+
+            child.TypeName = name + "-尺寸";
+            child.Rename();
+            child.Desp = "尺寸咨询";
+            child.EditDesp();
+            PhoneLogType read = new PhoneLogType { TypeID = child.TypeID };
+            read.View();
+            Assert.Equal(name + "-尺寸", read.TypeName);
+            Assert.Equal(parent.TypeID, read.ParentID);
+            read.Desp = null;
+            read.GetDesp();
+            Assert.Equal("尺寸咨询", read.Desp);
+
+            Assert.Equal(2, parent.Search(name).Rows.Count);
+            other.TypeName = other.TypeName + "已停用";
+            other.IsExpire = true;
+            other.Edit();
+            Assert.Contains(parent.ListAll().Rows.Cast<DataRow>(), r => (string)r["TypeName"] == other.TypeName);
+            Assert.DoesNotContain(parent.ListValid().Rows.Cast<DataRow>(), r => (int)r["TypeID"] == other.TypeID);
+            DataTable withHeader = parent.ListAllWithHeader();
+            Assert.Equal("请选择电话类型...", withHeader.Rows[0]["TypeName"]);
+
+            Assert.False(parent.Del());
+            child.ParentID = other.TypeID;
+            child.Move();
+            Assert.True(parent.Del());
+            Assert.Equal(other.TypeID, parent.Search(name + "-尺寸").Rows[0]["ParentID"]);
+        }
+
+        private static Users NewUser()
+        {
+            Users user = new Users { UserName = Unique("r"), UserPwd = "secret1", Email = "" };
+            Assert.Equal("", user.Add());
+            return user;
+        }
+
+        private static void OpenTransferAccount(Users user, decimal balance)
+        {
+            ServiceLocator.GetService<IAccountRepos>().SaveOrCreate(new TransferAccount { UserId = user.UserID.ToString(), Balance = balance });
+        }
+
+        private static decimal TransferBalance(Users user)
+        {
+            return ServiceLocator.GetService<IAccountRepos>().GetByUserId<TransferAccount>(user.UserID.ToString()).Balance;
+        }
+
+        [Fact]
+        public void RefundFormTakesTheMoneyFromTheTransferAccount()
+        {
+            Users user = NewUser();
+            OpenTransferAccount(user, 100m);
+            long formCode = NewOrder(userId: user.UserID);
+            Refund refund = NewRefund(formCode, 60m);
+            refund.RefundTypeName = "银行退款";
+            refund.CreateRefundForm(user, 60m, Log("创建退款单"), "客户", "10.3.0.1", false);
+
+            Assert.True(refund.RefundID > 0);
+            Assert.Equal(refund.RefundID, refund.GetRefundId(formCode));
+            Assert.Equal(40m, TransferBalance(user));
+            Assert.Equal("退款编号：" + refund.RefundID + " 退款方式:银行退款",
+                DatabaseFixture.Scalar("select l.Remark from AccountLog l join Account a on a.AccountID = l.AccountID where a.UserID = '" + user.UserID + "'"));
+        }
+
+        [Fact]
+        public void RefundToTheVirtualAccountMovesTheMoneyToTheCustomersBalance()
+        {
+            Users user = NewUser();
+            OpenTransferAccount(user, 100m);
+            long formCode = NewOrder(userId: user.UserID);
+            Refund refund = NewRefund(formCode, 25m);
+            refund.CreateRefundForm(user, 25m, Log("退虚拟账户"), "客户", "10.3.0.1", true);
+
+            Assert.Equal(0, refund.GetRefundId(formCode));
+            Assert.Equal(75m, TransferBalance(user));
+            Assert.Equal(25m, new Bank { UserID = user.UserID }.GetUserMoney());
+        }
+
+        [Fact]
+        public void RefundFormIsUndoneWhenTheTransferAccountIsMissingOrShort()
+        {
+            Users user = NewUser();
+            long formCode = NewOrder(userId: user.UserID);
+            Exception missing = Assert.Throws<Exception>(() => NewRefund(formCode, 10m).CreateRefundForm(user, 10m, Log("创建"), "客户", "", false));
+            Assert.Equal("账户不存在。", missing.Message);
+            Assert.Equal(0, new Refund().GetRefundId(formCode));
+
+            OpenTransferAccount(user, 5m);
+            Assert.Throws<InvalidOperationException>(() => NewRefund(formCode, 10m).CreateRefundForm(user, 10m, Log("创建"), "客户", "", true));
+            Assert.Equal(0m, new Bank { UserID = user.UserID }.GetUserMoney());
+            Assert.Equal(0, new Refund().GetRefundId(formCode));
+            Assert.Equal(5m, TransferBalance(user));
         }
     }
 }

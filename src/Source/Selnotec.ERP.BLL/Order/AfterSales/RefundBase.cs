@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Model;
-using Selnotec.ERP.DAL.MicroForm;
 using Selnotec.ERP.BLL.Order;
 using Selnotec.ERP.Model.Financy;
 using Selnotec.Domain.Repository.Accounts;
