@@ -601,8 +601,9 @@ namespace Selnotec.ERP.Tests
         {
             long formCode = NewOrder();
             string returns = NewReturns(formCode, Unique("N"), 15m, 99m);
-            DatabaseFixture.Scalar("insert into ReturnReason(ReasonID, Reason) values('" + returns + "1', '尺寸偏大'), ('" + returns + "2', '尺寸偏小'), ('" + returns + "3', '颜色不符');"
-                + "insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('" + returns + "', 'P1', '" + returns + "1'), ('" + returns + "', 'P2', '" + returns + "2'), ('" + returns + "', 'P3', '" + returns + "3'), ('" + returns + "', 'P4', null)");
+            string r = (Interlocked.Increment(ref mNextFormCode) * 10).ToString();
+            DatabaseFixture.Scalar("insert into ReturnReason(ReasonID, Reason) values('" + r + "1', '尺寸偏大'), ('" + r + "2', '尺寸偏小'), ('" + r + "3', '颜色不符');"
+                + "insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('" + returns + "', 'P1', '" + r + "1'), ('" + returns + "', 'P2', '" + r + "2'), ('" + returns + "', 'P3', '" + r + "3'), ('" + returns + "', 'P4', null)");
             NewRefund(formCode, 99m, returns).Add(Log("创建"));
 
             Refund refund = new Refund();

@@ -135,7 +135,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         public DataTable GetReturnsDetailReason(string returnsCode)
         {
-            return SqlHelper.ExecuteDataTable("select d.ProductCode, rr.Reason from ReturnsDetail d left join ReturnReason rr on rr.ReasonID = d.ReasonID where d.ReturnsCode = @ReturnsCode order by d.ProductCode",
+            return SqlHelper.ExecuteDataTable("select d.ProductCode, rr.Reason from ReturnsDetail d left join ReturnReason rr on cast(rr.ReasonID as varchar) = cast(d.ReasonID as varchar) where d.ReturnsCode = @ReturnsCode order by d.ProductCode",
                 SqlHelper.Param("@ReturnsCode", returnsCode));
         }
 
