@@ -16,6 +16,7 @@ namespace Selnotec.Common
         {
             mObjects["adoNetUnitOfWorkFactory"] = new AdoNetUnitOfWorkFactory();
             mServices[typeof(Selnotec.Domain.Repository.Accounts.IAccountRepos)] = new Selnotec.Domain.Repository.Accounts.AccountRepos();
+            mServices[typeof(Selnotec.Services.IMail)] = new Selnotec.Services.SmtpMail();
         }
 
         public static T GetService<T>()
