@@ -1,7 +1,6 @@
 using System.Data;
 using Selnotec.ERP.DAL.Finance;
 using Selnotec.ERP.Model.Financy;
-using Selnotec.ERP.BLL.Customer;
 
 namespace Selnotec.ERP.BLL.Finance
 {

@@ -1,0 +1,74 @@
+-- 财务与报表
+
+-- 退款单日志
+create table RefundLog (
+    LogID serial primary key,
+    RefundID integer not null,
+    Operater varchar(50),
+    LogTxt varchar(500),
+    IP varchar(50),
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 快递公司账目
+create table ExpressAccount (
+    ID serial primary key,
+    ExpressID integer not null,
+    FormCode bigint not null,
+    Amount numeric(18, 2) not null,
+    Remark varchar(200),
+    InputMan varchar(50),
+    InputTime timestamp not null default localtimestamp
+);
+
+-- 预付款月报
+create table PrepayMonthReport (
+    Code varchar(20) primary key,
+    MonthNo varchar(7) not null,
+    BeginBalance numeric(18, 2) not null default 0,
+    Income numeric(18, 2) not null default 0,
+    Expense numeric(18, 2) not null default 0,
+    EndBalance numeric(18, 2) not null default 0,
+    CreateTime timestamp not null default localtimestamp
+);
+
+create table PrepayMonthReportDetail (
+    ID serial primary key,
+    Code varchar(20) not null references PrepayMonthReport(Code),
+    UserID integer not null,
+    UserName varchar(50),
+    BeginBalance numeric(18, 2) not null default 0,
+    Income numeric(18, 2) not null default 0,
+    Expense numeric(18, 2) not null default 0,
+    EndBalance numeric(18, 2) not null default 0
+);
+
+-- 电话银行支付 (BankIndex: 银行通道)
+create table PhoneBankCredit (
+    CreditID serial primary key,
+    BankIndex integer not null,
+    FormCode bigint not null,
+    CreditCard varchar(30),
+    IDCard varchar(20),
+    ExpiryDate varchar(10),
+    Type varchar(20),
+    PaymentType varchar(2),
+    Status integer not null default 0,
+    CreateTime timestamp not null default localtimestamp,
+    NoPayPrice numeric(18, 2) not null default 0,
+    FailureReason varchar(200),
+    UpdateTime timestamp
+);
+
+-- 银行账批导入日志
+create table PhoneBankIO (
+    ID serial primary key,
+    BankIndex integer not null,
+    CreditID integer not null,
+    FormCode bigint not null,
+    Status integer not null,
+    FailureReason varchar(200),
+    Operator varchar(50),
+    IP varchar(50),
+    LogTime timestamp not null default localtimestamp
+);
