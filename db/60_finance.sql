@@ -72,3 +72,35 @@ create table PhoneBankIO (
     IP varchar(50),
     LogTime timestamp not null default localtimestamp
 );
+
+-- T-SQL 的 isnull()
+create or replace function isnull(anyelement, anyelement) returns anyelement language sql immutable as $$ select coalesce($1, $2) $$;
+
+-- 财务查询日志
+create table FinanceQueryLog (
+    ID serial primary key,
+    QueryName varchar(100) not null,
+    UserCode varchar(50),
+    UserName varchar(50),
+    IP varchar(50),
+    HostName varchar(100),
+    QueryTime timestamp not null default localtimestamp
+);
+
+-- 期末结存实点数 (倒分成本、库龄用)
+create table FinanceStockBalance (
+    ID serial primary key,
+    MonthNo varchar(7) not null,
+    HouseCode varchar(20) not null,
+    ProductCode varchar(50) not null,
+    CountTime timestamp not null,
+    Quantity numeric(18, 2) not null
+);
+
+-- 内部部门
+create table Dept (
+    DeptNo varchar(20) primary key,
+    DeptName varchar(50) not null
+);
+
+insert into Dept(DeptNo, DeptName) values ('01', '财务部'), ('02', '采购部'), ('03', '客服部'), ('04', '仓储部');

@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using Selnotec.ERP.BLL.Finance;
 using Selnotec.ERP.Common.Data;
+using Selnotec.ERP.Model;
 using Selnotec.ERP.Model.Financy;
 using Xunit;
 
@@ -178,6 +179,121 @@ namespace Selnotec.ERP.Tests
             bad.Columns.Add("产品编码", typeof(string));
             bad.Rows.Add("P1");
             Assert.IsType<string>(new Algorithm().mInvertedMethod(ref purchases, ref bad, XSortType.ASC, XIntelligenceType.AutoSplit));
+        }
+
+        private static FinanceParameter Lookup(string method, object obligate03)
+        {
+            return new FinanceParameter { vTableName = method, vObligate_03 = obligate03 };
+        }
+
+        [Fact]
+        public void FinanceQueryListsHousesSuppliersDepartmentsAndBrands()
+        {
+            string house = "H" + NewId();
+            DatabaseFixture.Scalar("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '北京库'); insert into Supplier(SupplierName) values('供应商" + house + "')");
+            BLL.Finance.FinanceQuery query = new BLL.Finance.FinanceQuery("王会计", "E01", "10.0.0.3", "pc-01");
+
+            DataTable houses = query.mHouseInfo(Lookup("GetHouse", null));
+            Assert.Equal(new[] { "%%", "%01", "%02" }, houses.Rows.Cast<DataRow>().Take(3).Select(r => (string)r["仓库编码"]));
+            Assert.Contains(houses.Rows.Cast<DataRow>(), r => (string)r["仓库编码"] == house && (string)r["仓库名称"] == "北京库");
+            Assert.Equal(houses.Rows.Count - 3, query.mHouseInfo2(Lookup("GetHouse", null)).Rows.Count);
+
+            FinanceParameter fp = Lookup("GetSupplier", "true");
+            DataTable suppliers = query.mSupplier(ref fp);
+            Assert.Equal("所有供应商", suppliers.Rows[0]["供应商名称"]);
+            Assert.Contains(suppliers.Rows.Cast<DataRow>(), r => (string)r["供应商名称"] == "供应商" + house);
+            fp = Lookup("GetSupplier", "false");
+            Assert.Equal(suppliers.Rows.Count - 1, query.mSupplier(ref fp).Rows.Count);
+            fp = Lookup("GetSupplier", "true");
+            Assert.Equal(new[] { "#1", "#2", "#3" }, query.mSupplier1(ref fp).Rows.Cast<DataRow>().Take(3).Select(r => (string)r["供应商编号"]));
+
+            fp = Lookup("GetDept", null);
+            DataTable depts = query.mDept(ref fp);
+            Assert.Equal("所有部门", depts.Rows[0]["deptname"]);
+            Assert.Equal("财务部", depts.Rows[1]["deptname"]);
+
+            DataTable brands = query.mBusinessBrand(Lookup("GetBusinessBrand", null));
+            Assert.Equal("所有品牌", brands.Rows[0]["品牌名称"]);
+            Assert.Equal("经营品牌", brands.TableName);
+            Assert.True(Convert.ToInt64(DatabaseFixture.Scalar("select count(*) from FinanceQueryLog where UserCode = 'E01' and HostName = 'pc-01'")) >= 6);
+        }
+
+        [Fact]
+        public void FinanceQueryLoadsQueriesByParametersAndFeedsTheApportionment()
+        {
+            string month = "19" + NewId().ToString().Substring(0, 2) + "-03";
+            DatabaseFixture.Scalar("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values"
+                + "('" + month + "', 'BJ', 'P1', '2026-03-31', 4), ('" + month + "', 'BJ', 'P2', '2026-03-31', 1), ('" + month + "', 'SH', 'P1', '2026-03-31', 7)");
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fq" + NewId());
+            System.IO.Directory.CreateDirectory(dir);
+            FinanceParameter fp = new FinanceParameter { vMonthNo = month, vHouseCode = "BJ", vBeginDate = new DateTime(2026, 3, 1), vEndDate = new DateTime(2026, 3, 31),
+                vProcName = new SortedList<string, string> { { "期末结存", "GetEndStock" } }, vPrimaryKey = new[] { "仓库编码", "产品编码" }, vSavePath = dir, vOutputXml = true };
+            DataSet ds;
+            new BLL.Finance.FinanceQuery("王会计", "E02", "10.0.0.3", "pc-02").mLoadData(ref fp, out ds);
+            DataTable stock = ds.Tables["期末结存"];
+            Assert.Equal(new[] { "P1", "P2" }, stock.Rows.Cast<DataRow>().Select(r => (string)r["产品编码"]));
+            Assert.Equal(2, stock.PrimaryKey.Length);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "期末结存.xml")));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from FinanceQueryLog where UserCode = 'E02' and QueryName = 'GetEndStock'"));
+
+            DataTable purchases = Purchases(false);
+            purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 9m);
+            object result = new Algorithm().mInvertedMethod(0, ref purchases, ref stock, XSortType.DESC, XIntelligenceType.AutoSplit, false);
+            Assert.Equal(40m, stock.Rows.Find(new object[] { "BJ", "P1" })["成本金额"]);
+            Assert.Equal("P2", ((DataSet)result).Tables["未分摊商品"].Rows[0]["产品编码"]);
+
+            fp.vProcName = new SortedList<string, string> { { "不存在", "NoSuchQuery" } };
+            fp.vOutputXml = false;
+            Assert.Throws<Exception>(() => new BLL.Finance.FinanceQuery("王会计", "E02", "", "").mLoadData(ref fp, out ds));
+            Assert.Null(ds);
+        }
+
+        [Fact]
+        public void FinanceQueryStatisticsOrdersByStatus()
+        {
+            long code = 7000000000L + NewId();
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, CreateTime, Status, OrderSum, Freight) values"
+                + "(" + code + ", '1998-05-02', 1, 100, 10), (" + (code + 1) + ", '1998-05-03', 1, 50, 0), (" + (code + 2) + ", '1998-05-04', 4, 30, 5)");
+            DataTable dt = new BLL.Finance.FinanceQuery("", "", "", "").GetOrderStatistic(new DateTime(1998, 5, 1), new DateTime(1998, 5, 31)).Tables[0];
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal(2L, dt.Rows[0]["订单数"]);
+            Assert.Equal(150m, dt.Rows[0]["订单金额"]);
+            Assert.Equal(5m, dt.Rows[1]["运费"]);
+        }
+
+        [Fact]
+        public void FinanceQuerySeparatesCustomersIntoTheirOwnTable()
+        {
+            DataSet ds = new DataSet();
+            DataTable sales = ds.Tables.Add("销售");
+            sales.Columns.Add("客户", typeof(string));
+            sales.Columns.Add("金额", typeof(decimal));
+            sales.Rows.Add("A", 1m);
+            sales.Rows.Add(" B ", 2m);
+            sales.Rows.Add(null, 3m);
+            new BLL.Finance.FinanceQuery("", "", "", "").mProcessNoneOwnCustomer(ref ds, "销售", "客户", "代销", "'B','C'");
+            Assert.Equal(2, ds.Tables["销售"].Rows.Count);
+            Assert.Equal(2m, ds.Tables["销售（代销）"].Rows[0]["金额"]);
+            new BLL.Finance.FinanceQuery("", "", "", "").mProcessNoneOwnCustomer(ref ds, "销售", "无此列", "x", "'A'");
+            Assert.Equal(2, ds.Tables.Count);
+        }
+
+        [Fact]
+        public void ReflectCallDALCallsAQueryByNameAndChecksItsParameters()
+        {
+            string month = "18" + NewId().ToString().Substring(0, 2) + "-06";
+            DatabaseFixture.Scalar("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values('" + month + "', 'GZ', 'P9', '2026-06-30', 3)");
+            DataTable dt;
+            new ReflectCallDAL("GetEndStockByHouse", " 广州结存 ", new object[] { month, "GZ" }, new object[] { "产品编码", "无此列" }).mCallBack(out dt);
+            Assert.Equal("广州结存", dt.TableName);
+            Assert.Equal(3m, dt.Rows.Find("P9")["数量"]);
+
+            new ReflectCallDAL("NoSuchQuery", "x", new object[] { month, "GZ" }, null).mCallBack(out dt);
+            Assert.Null(dt);
+            Exception ex = Assert.Throws<Exception>(() => new ReflectCallDAL("GetEndStockByHouse", "x", new object[] { month, 5 }, null).mCallBack(out dt));
+            Assert.Equal(new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.E_019), ex.Message);
+            Assert.Equal("查询传递参数类型不匹配", ex.Message);
+            Assert.Equal("错误", new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.P_016));
         }
     }
 }
