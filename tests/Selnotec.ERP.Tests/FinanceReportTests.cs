@@ -252,8 +252,8 @@ namespace Selnotec.ERP.Tests
         public void FinanceQueryStatisticsOrdersByStatus()
         {
             long code = 7000000000L + NewId();
-            DatabaseFixture.Scalar("insert into OrderForm(FormCode, CreateTime, Status, OrderSum, Freight) values"
-                + "(" + code + ", '1998-05-02', 1, 100, 10), (" + (code + 1) + ", '1998-05-03', 1, 50, 0), (" + (code + 2) + ", '1998-05-04', 4, 30, 5)");
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, PostTime, Status, Price, TransferPrice) values"
+                + "(" + code + ", 0, '1998-05-02', 1, 100, 10), (" + (code + 1) + ", 0, '1998-05-03', 1, 50, 0), (" + (code + 2) + ", 0, '1998-05-04', 4, 30, 5)");
             DataTable dt = new BLL.Finance.FinanceQuery("", "", "", "").GetOrderStatistic(new DateTime(1998, 5, 1), new DateTime(1998, 5, 31)).Tables[0];
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(2L, dt.Rows[0]["订单数"]);
@@ -294,6 +294,73 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.E_019), ex.Message);
             Assert.Equal("查询传递参数类型不匹配", ex.Message);
             Assert.Equal("错误", new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.P_016));
+        }
+
+        /// <summary>
+        /// 用户 (类型, 来源) 与其在 day 下的订单 (金额, 发货与否), 每单一行明细
+        /// </summary>
+        private static long[] SeedOrders(DateTime day, params object[][] orders)
+        {
+            long[] codes = new long[orders.Length];
+            System.Text.StringBuilder sql = new System.Text.StringBuilder();
+            for (int i = 0; i < orders.Length; i++)
+            {
+                int userId = NewId();
+                codes[i] = 8000000000L + NewId();
+                string time = day.AddHours(i).ToString("yyyy-MM-dd HH:mm:ss");
+                sql.Append("insert into Users(UserID, UserName, UserPwd, UserType, Source, RegTime) values(" + userId + ", 'u" + userId + "', 'x', " + orders[i][0] + ", " + orders[i][1] + ", '" + time + "');");
+                sql.Append("insert into OrderForm(FormCode, UserID, Price, PostTime, SendTime) values(" + codes[i] + ", " + userId + ", " + orders[i][2] + ", '" + time + "', " + ((bool)orders[i][3] ? "'" + time + "'" : "null") + ");");
+                sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + orders[i][4] + "', '商品', 1, " + orders[i][2] + ", 10);");
+            }
+            DatabaseFixture.Scalar(sql.ToString());
+            return codes;
+        }
+
+        [Fact]
+        public void ReportSummarizesUsersOrdersAndAfterSales()
+        {
+            DateTime day = new DateTime(1990, 1, 1).AddDays(NewId() % 3000);
+            long[] codes = SeedOrders(day, new object[] { 0, 0, 100, true, "R1" }, new object[] { 1, 0, 200, false, "R1" }, new object[] { 0, 1, 50, true, "R2" });
+            DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
+                + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, '" + day.ToString("yyyy-MM-dd") + " 12:00', null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, '" + day.ToString("yyyy-MM-dd") + " 12:00', '" + day.ToString("yyyy-MM-dd") + " 13:00')");
+            BLL.Report.Report report = new BLL.Report.Report();
+            report.GetSummary(day, day.AddDays(1).AddSeconds(-1));
+            Assert.Equal(new[] { 3, 2, 1, 2, 1, 3 }, new[] { report.Users, report.PUsers, report.CUsers, report.NetUsers, report.CallUsers, report.UsersNew });
+            Assert.Equal(new[] { 3, 2, 1, 2, 1, 1, 1 }, new[] { report.Orders, report.SentOrders, report.COrders, report.FromNet, report.FromNetP, report.FromNetC, report.FromCallP });
+            Assert.Equal(new[] { 350m, 150m, 30m, 350m, 200m, 50m }, new[] { report.OrdersSum, report.SentOrdersSum, report.OrdersCost, report.OrdersSell, report.COrdersSum, report.FromCallSum });
+            Assert.Equal(new object[] { 1, 80m, 1, 50m, 1, 50m, 0, 0m }, new object[] { report.ReturnOrders, report.ReturnSum, report.ChangeOrders, report.ChangeSum, report.ChangeIn, report.ChangeInSum, report.RejectOrders, report.RejectSum });
+
+            DataTable hourly = BLL.Report.Report.GetHourlySales(day);
+            Assert.Equal(new[] { 0, 1, 2 }, hourly.Rows.Cast<DataRow>().Select(r => (int)r["时段"]));
+            Assert.Equal(200m, hourly.Rows[1]["订单金额"]);
+
+            DataSet after = new BLL.Report.ReportFinancy().GetAfterSaleDetail(day.Year, day.Month);
+            Assert.Contains(after.Tables[0].Rows.Cast<DataRow>(), r => (long)r["订单号"] == codes[2] && (string)r["类型"] == "换货");
+        }
+
+        [Fact]
+        public void ReportListsProductSalesByFilterAndPage()
+        {
+            DateTime day = new DateTime(1980, 1, 1).AddDays(NewId() % 3000);
+            string p = "Z" + (NewId() % 100000).ToString("00000");
+            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "1', '白衬衫', '1', 'A', 1), ('" + p + "2', '蓝裤子', '1', 'B', 2)");
+            SeedOrders(day, new object[] { 0, 0, 100, true, p + "1" }, new object[] { 0, 0, 100, true, p + "1" }, new object[] { 0, 0, 60, true, p + "2" });
+            BLL.Report.Report report = new BLL.Report.Report();
+            DateTime end = day.AddDays(1);
+            DataTable all = report.QueryProductSales(p, 1, null, day, end, null, null);
+            Assert.Equal(new[] { p + "1", p + "2" }, all.Rows.Cast<DataRow>().Select(r => (string)r["商品编码"]));
+            Assert.Equal(2L, all.Rows[0]["销售数量"]);
+            Assert.Equal("白衬衫", all.Rows[0]["商品名称"]);
+            Assert.Single(report.QueryProductSales(p, 0, new Dictionary<int, int> { { 7, 2 } }, day, end, null, null).Rows);
+            Assert.Equal(p + "2", report.QueryProductSales(p, 0, null, day, end, new List<string> { "B" }, null).Rows[0]["商品编码"]);
+            Assert.Empty(report.QueryProductSales(p, 0, null, day, end, null, new List<string> { "99" }).Rows);
+            Assert.Empty(report.QueryProductSales(p, 2, null, day, end, null, null).Rows);
+
+            PagingInfo pager = new PagingInfo { PageSize = 1, PageNo = 2 };
+            DataTable page = report.QueryProductSalesByPager(pager, p, 0, null, day, end, null, new List<string> { "1", "2" });
+            Assert.Equal(p + "2", page.Rows[0]["商品编码"]);
+            Assert.Equal(2, pager.Records);
+            Assert.Equal(2, pager.Pages);
         }
     }
 }

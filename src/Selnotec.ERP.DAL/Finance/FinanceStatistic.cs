@@ -13,8 +13,8 @@ namespace Selnotec.ERP.DAL.Finance
         /// </summary>
         public DataSet GetOrderStatistic(DateTime begin, DateTime end)
         {
-            return SqlHelper.ExecuteDataSet("select Status as 状态, count(*) as 订单数, coalesce(sum(OrderSum), 0) as 订单金额, coalesce(sum(Freight), 0) as 运费"
-                + " from OrderForm where CreateTime between @Begin and @End group by Status order by Status",
+            return SqlHelper.ExecuteDataSet("select Status as 状态, count(*) as 订单数, coalesce(sum(Price), 0) as 订单金额, coalesce(sum(TransferPrice), 0) as 运费"
+                + " from OrderForm where PostTime between @Begin and @End group by Status order by Status",
                 SqlHelper.Param("@Begin", begin), SqlHelper.Param("@End", end));
         }
     }
