@@ -104,3 +104,38 @@ create table Dept (
 );
 
 insert into Dept(DeptNo, DeptName) values ('01', '财务部'), ('02', '采购部'), ('03', '客服部'), ('04', '仓储部');
+
+-- 库存日报 (每日每仓每商品尺码的进出与结存)
+create table StorageDaily (
+    DateNo date not null,
+    HouseCode varchar(20) not null,
+    ProductCode varchar(30) not null,
+    ProductName varchar(100),
+    Size varchar(20) not null default '',
+    Purchase integer not null default 0,
+    Orders integer not null default 0,
+    Sent integer not null default 0,
+    Reject integer not null default 0,
+    Borrow integer not null default 0,
+    ReturnBack integer not null default 0,
+    RedeployOut integer not null default 0,
+    RedeployIn integer not null default 0,
+    Backtrack integer not null default 0,
+    LastStorage integer not null default 0,
+    Storage integer not null default 0,
+    primary key (DateNo, HouseCode, ProductCode, Size)
+);
+
+-- KPI 销售日报 (每日每仓每商品)
+create table SalesDaily (
+    DateNo date not null,
+    HouseCode varchar(20) not null,
+    ProductCode varchar(30) not null,
+    ProductName varchar(100),
+    SaleQuantity integer not null default 0,
+    SaleSum numeric(18, 2) not null default 0,
+    ForOrder integer not null default 0,
+    PurchaseOnWay integer not null default 0,
+    RedeployQuantity integer not null default 0,
+    primary key (DateNo, HouseCode, ProductCode)
+);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Selnotec.ERP.BLL.Finance;
+using Selnotec.ERP.BLL.Report;
 using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.Model;
 using Selnotec.ERP.Model.Financy;
@@ -361,6 +362,68 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(p + "2", page.Rows[0]["商品编码"]);
             Assert.Equal(2, pager.Records);
             Assert.Equal(2, pager.Pages);
+        }
+
+        [Fact]
+        public void ReportStoragePagesListsAndExportsTheStockOfADay()
+        {
+            DateTime day = new DateTime(1970, 1, 1).AddDays(NewId() % 3000);
+            string d = "'" + day.ToString("yyyy-MM-dd") + "'";
+            DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, ProductName, Size, Purchase, Sent, LastStorage, Storage) values"
+                + "(" + d + ", 'BJ', 'S1', '衬衫', 'M', 10, 2, 5, 13), (" + d + ", 'BJ', 'S1', '衬衫', 'L', 0, 1, 4, 3), (" + d + ", 'BJ', 'S2', '裤子', 'M', 0, 0, 7, 7), (" + d + ", 'SH', 'S1', '衬衫', 'M', 1, 0, 0, 1)");
+            ReportStorage report = new ReportStorage { DateNo = day, HouseCode = "BJ" };
+            report.PageInfo = new PagingInfo { PageSize = 2, PageNo = 2 };
+            DataTable page = report.PagingByDateNo();
+            Assert.Equal("S2", page.Rows[0]["ProductCode"]);
+            Assert.Equal(3, report.PageInfo.Records);
+            Assert.Equal(2, report.PageInfo.Pages);
+            Assert.Equal(2m, report.SumType);
+            Assert.Equal(23m, report.SumStorage);
+            Assert.Equal(10L, report.DtSum.Rows[0]["Purchase"]);
+
+            report.ProductCode = "S1";
+            report.HouseCode = null;
+            DataTable sizes = report.GetStockByProductCode();
+            Assert.Equal(3, sizes.Rows.Count);
+            Assert.Equal(17m, report.SumType);
+
+            report.HouseCode = "SH";
+            DataTable excel = report.GetStocksExcel();
+            Assert.Single(excel.Rows);
+            Assert.Equal("衬衫", excel.Rows[0]["商品名称"]);
+        }
+
+        [Fact]
+        public void SalesQueryPagesCollectsAndLoadsWorksheets()
+        {
+            DateTime day = new DateTime(1960, 1, 1).AddDays(NewId() % 3000);
+            string d1 = "'" + day.ToString("yyyy-MM-dd") + "'", d2 = "'" + day.AddDays(1).ToString("yyyy-MM-dd") + "'";
+            DatabaseFixture.Scalar("insert into SalesDaily(DateNo, HouseCode, ProductCode, ProductName, SaleQuantity, SaleSum, ForOrder, PurchaseOnWay, RedeployQuantity) values"
+                + "(" + d1 + ", 'BJ', 'K1', '衬衫', 5, 500, 1, 10, 0), (" + d2 + ", 'BJ', 'K1', '衬衫', 3, 300, 0, 0, 2), (" + d1 + ", 'SH', 'K1', '衬衫', 4, 400, 2, 0, 0), (" + d1 + ", 'SH', 'K2', '裤子', 1, 90, 0, 0, 0)");
+            string begin = day.ToString("yyyy-MM-dd"), end = day.AddDays(1).ToString("yyyy-MM-dd");
+            SalesQuery query = new SalesQuery();
+            query.PageInfo = new PagingInfo { PageSize = 2, PageNo = 1 };
+            decimal forOrder, orderTotal, onWay, redeploy, types;
+            DataTable page = query.GetSalesInfo(begin, end, null, null, 0, out forOrder, out orderTotal, out onWay, out redeploy, out types);
+            Assert.Equal(new[] { "BJ", "SH" }, page.Rows.Cast<DataRow>().Select(r => (string)r["仓库"]));
+            Assert.Equal(8L, page.Rows[0]["销售数量"]);
+            Assert.Equal(3, query.PageInfo.Records);
+            Assert.Equal(new[] { 3m, 13m, 10m, 2m, 2m }, new[] { forOrder, orderTotal, onWay, redeploy, types });
+
+            DataTable collected = query.GetSalesInfo("ProductCode = 'K1'", 1, begin, end, null);
+            Assert.Single(collected.Rows);
+            Assert.Equal(12L, collected.Rows[0]["销售数量"]);
+            Assert.Equal(2, query.GetSalesInfo(null, 0, begin, begin, "SH").Rows.Count);
+
+            Hashtable hs = new Hashtable { { "BeginDate", begin }, { "EndDate", end }, { "HouseCode", "BJ" } };
+            Assert.Equal(2, ((DataTable)query.mLoadData(hs)).Rows.Count);
+            Assert.Equal(800m, ((DataTable)query.mLoadData1(hs)).Rows[0]["销售金额"]);
+            Assert.Single(((DataTable)query.mLoadData2(hs)).Rows);
+            Assert.Equal(2, ((DataTable)query.mLoadData3(hs)).Rows.Count);
+            Assert.Equal(10, ((DataTable)query.mLoadData4(hs)).Rows[0]["采购在途"]);
+            Assert.Equal(2, ((DataTable)query.mLoadData5(hs)).Rows[0]["调拨数量"]);
+            Assert.Equal(1, ((DataTable)query.mLoadData6(hs)).Rows[0]["占用数量"]);
+            Assert.IsType<string>(query.mLoadData(new Hashtable { { "EndDate", end } }));
         }
     }
 }

@@ -109,5 +109,149 @@ namespace Selnotec.ERP.DAL.Report
                 + " where r.CreateTime >= make_date(@Y, @M, 1) and r.CreateTime < make_date(@Y, @M, 1) + interval '1 month' order by r.CreateTime, r.ReturnsCode",
                 SqlHelper.Param("@Y", y), SqlHelper.Param("@M", m));
         }
+
+        #region 库存日报
+        private const string StorageFields = "DateNo, HouseCode, ProductCode, ProductName, Size, Purchase, Orders, Sent, Reject, Borrow, ReturnBack, RedeployOut, RedeployIn, Backtrack, LastStorage, Storage";
+
+        private static string StorageWhere(string productCode, string houseCode)
+        {
+            return "DateNo = @DateNo" + (string.IsNullOrEmpty(productCode) ? "" : " and ProductCode like @ProductCode") + (string.IsNullOrEmpty(houseCode) ? "" : " and HouseCode = @HouseCode");
+        }
+
+        private static SqlParameter[] StorageParams(DateTime dateNo, string productCode, string houseCode)
+        {
+            return new SqlParameter[] { SqlHelper.Param("@DateNo", dateNo.Date), SqlHelper.Param("@ProductCode", productCode + "%"), SqlHelper.Param("@HouseCode", houseCode) };
+        }
+
+        /// <summary>
+        /// 某日库存日报分页; 第二个表为合计, sumType 为品种数, sumStorage 为库存合计
+        /// </summary>
+        public DataSet PagingByDateNo(DateTime dateNo, string productCode, string houseCode, int pageSize, int pageNo, out int records, out int pages, out decimal sumType, out decimal sumStorage)
+        {
+            DataSet ds = SqlHelper.Paging(StorageFields, "StorageDaily", StorageWhere(productCode, houseCode), "order by HouseCode, ProductCode, Size",
+                pageSize, pageNo, out records, out pages, StorageParams(dateNo, productCode, houseCode));
+            DataTable sum = SqlHelper.ExecuteDataTable("select count(distinct ProductCode) as SumType, coalesce(sum(Purchase), 0) as Purchase, coalesce(sum(Orders), 0) as Orders, coalesce(sum(Sent), 0) as Sent,"
+                + " coalesce(sum(Reject), 0) as Reject, coalesce(sum(Borrow), 0) as Borrow, coalesce(sum(ReturnBack), 0) as ReturnBack, coalesce(sum(RedeployOut), 0) as RedeployOut,"
+                + " coalesce(sum(RedeployIn), 0) as RedeployIn, coalesce(sum(Backtrack), 0) as Backtrack, coalesce(sum(LastStorage), 0) as LastStorage, coalesce(sum(Storage), 0) as Storage"
+                + " from StorageDaily where " + StorageWhere(productCode, houseCode), StorageParams(dateNo, productCode, houseCode));
+            sum.DataSet.Tables.Remove(sum);
+            sum.TableName = "Sum";
+            ds.Tables.Add(sum);
+            sumType = Convert.ToDecimal(sum.Rows[0]["SumType"]);
+            sumStorage = Convert.ToDecimal(sum.Rows[0]["Storage"]);
+            return ds;
+        }
+
+        /// <summary>
+        /// 某日某商品各尺码的库存, sumType 为库存合计
+        /// </summary>
+        public DataSet GetStockByProductCode(DateTime dateNo, string productCode, string houseCode, out decimal sumType)
+        {
+            DataSet ds = SqlHelper.ExecuteDataSet("select " + StorageFields + " from StorageDaily where " + StorageWhere(productCode, houseCode) + " order by HouseCode, ProductCode, Size",
+                StorageParams(dateNo, productCode, houseCode));
+            sumType = 0;
+            foreach (DataRow row in ds.Tables[0].Rows)
+            {
+                sumType += Convert.ToDecimal(row["Storage"]);
+            }
+            return ds;
+        }
+
+        public DataSet GetStocksExcel(DateTime dateNo, string houseCode)
+        {
+            return SqlHelper.ExecuteDataSet("select DateNo as 日期, HouseCode as 仓库, ProductCode as 商品编码, ProductName as 商品名称, Size as 尺码, Purchase as 采购, Orders as 订单, Sent as 发货,"
+                + " Reject as 拒收, Borrow as 借出, ReturnBack as 退回, RedeployOut as 调出, RedeployIn as 调入, Backtrack as 返厂, LastStorage as 上日库存, Storage as 库存"
+                + " from StorageDaily where " + StorageWhere(null, houseCode) + " order by HouseCode, ProductCode, Size", StorageParams(dateNo, null, houseCode));
+        }
+        #endregion
+
+        #region KPI 销售查询
+        private static string SalesWhere(string houseCode, string condition)
+        {
+            return "DateNo between cast(@StartDate as date) and cast(@EndDate as date)" + (string.IsNullOrEmpty(houseCode) ? "" : " and HouseCode = @HouseCode")
+                + (string.IsNullOrEmpty(condition) ? "" : " and (" + condition + ")");
+        }
+
+        /// <summary>
+        /// isCollect 为 1 时各仓库汇总到商品, 否则按仓库和商品
+        /// </summary>
+        private static string SalesSql(string houseCode, string condition, byte isCollect)
+        {
+            string keys = isCollect == 1 ? "'' as 仓库, ProductCode as 商品编码" : "HouseCode as 仓库, ProductCode as 商品编码";
+            return "select " + keys + ", max(ProductName) as 商品名称, sum(SaleQuantity) as 销售数量, sum(SaleSum) as 销售金额, sum(ForOrder) as 占用数量,"
+                + " sum(PurchaseOnWay) as 采购在途, sum(RedeployQuantity) as 调拨数量 from SalesDaily where " + SalesWhere(houseCode, condition)
+                + " group by " + (isCollect == 1 ? "ProductCode" : "HouseCode, ProductCode");
+        }
+
+        private static SqlParameter[] SalesParams(string startDate, string endDate, string houseCode)
+        {
+            return new SqlParameter[] { SqlHelper.Param("@StartDate", startDate), SqlHelper.Param("@EndDate", endDate), SqlHelper.Param("@HouseCode", houseCode) };
+        }
+
+        public DataSet GetSalesInfo(string startDate, string endDate, string houseCode, string condition, byte isCollect, int pageSize, int pageNo, out int records, out int pages,
+            out decimal sumForOrder, out decimal sumOrderTotal, out decimal sumPurchaseOnWay, out decimal sumRedeployQuantity, out decimal sumType)
+        {
+            DataSet ds = SqlHelper.Paging("*", "(" + SalesSql(houseCode, condition, isCollect) + ") t", null, "order by 销售数量 desc, 仓库, 商品编码",
+                pageSize, pageNo, out records, out pages, SalesParams(startDate, endDate, houseCode));
+            DataRow sum = SqlHelper.ExecuteDataTable("select coalesce(sum(ForOrder), 0), coalesce(sum(SaleQuantity), 0), coalesce(sum(PurchaseOnWay), 0), coalesce(sum(RedeployQuantity), 0),"
+                + " count(distinct ProductCode) from SalesDaily where " + SalesWhere(houseCode, condition), SalesParams(startDate, endDate, houseCode)).Rows[0];
+            sumForOrder = Convert.ToDecimal(sum[0]);
+            sumOrderTotal = Convert.ToDecimal(sum[1]);
+            sumPurchaseOnWay = Convert.ToDecimal(sum[2]);
+            sumRedeployQuantity = Convert.ToDecimal(sum[3]);
+            sumType = Convert.ToDecimal(sum[4]);
+            return ds;
+        }
+
+        public DataSet GetSalesInfo(string condition, byte isCollect, string startDate, string endDate, string houseCode)
+        {
+            return SqlHelper.ExecuteDataSet(SalesSql(houseCode, condition, isCollect) + " order by 销售数量 desc, 仓库, 商品编码", SalesParams(startDate, endDate, houseCode));
+        }
+
+        /// <summary>
+        /// 明细表: hsParam 含 BeginDate, EndDate, HouseCode (可空)
+        /// </summary>
+        private static DataTable SaleQuery(Hashtable hsParam, string fields, string filter, string groupBy)
+        {
+            string houseCode = (string)hsParam["HouseCode"];
+            return SqlHelper.ExecuteDataTable("select " + fields + " from SalesDaily where " + SalesWhere(houseCode, filter) + (groupBy == null ? " order by DateNo, HouseCode, ProductCode" : " group by " + groupBy + " order by " + groupBy),
+                SalesParams(DateTime.Parse(hsParam["BeginDate"].ToString()).ToString("yyyy-MM-dd"), DateTime.Parse(hsParam["EndDate"].ToString()).ToString("yyyy-MM-dd"), houseCode));
+        }
+
+        public object mGetSaleQuery(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "DateNo as 日期, HouseCode as 仓库, ProductCode as 商品编码, ProductName as 商品名称, SaleQuantity as 销售数量, SaleSum as 销售金额", null, null);
+        }
+
+        public object mGetSaleQuery1(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "HouseCode as 仓库, sum(SaleQuantity) as 销售数量, sum(SaleSum) as 销售金额", null, "HouseCode");
+        }
+
+        public object mGetSaleQuery2(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "ProductCode as 商品编码, sum(SaleQuantity) as 销售数量, sum(SaleSum) as 销售金额", null, "ProductCode");
+        }
+
+        public object mGetSaleQuery3(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "DateNo as 日期, sum(SaleQuantity) as 销售数量, sum(SaleSum) as 销售金额", null, "DateNo");
+        }
+
+        public object mGetSaleQuery4(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "DateNo as 日期, HouseCode as 仓库, ProductCode as 商品编码, PurchaseOnWay as 采购在途", "PurchaseOnWay <> 0", null);
+        }
+
+        public object mGetSaleQuery5(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "DateNo as 日期, HouseCode as 仓库, ProductCode as 商品编码, RedeployQuantity as 调拨数量", "RedeployQuantity <> 0", null);
+        }
+
+        public object mGetSaleQuery6(Hashtable hsParam)
+        {
+            return SaleQuery(hsParam, "DateNo as 日期, HouseCode as 仓库, ProductCode as 商品编码, ForOrder as 占用数量", "ForOrder <> 0", null);
+        }
+        #endregion
     }
 }

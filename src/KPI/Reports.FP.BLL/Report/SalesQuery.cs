@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections;
 using System.Data.SqlClient;
 using Selnotec.ERP.DAL.Report;
-using Selnotec.ERP.Common.Configuration;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Data;
 using CommD = Selnotec.ERP.Common.Data;
