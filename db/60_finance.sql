@@ -139,3 +139,21 @@ create table SalesDaily (
     RedeployQuantity integer not null default 0,
     primary key (DateNo, HouseCode, ProductCode)
 );
+
+-- 快递公司事件 (EventType: AnQi 安全, JuShou 拒收, TouShu 投诉, ZhiLiu 滞留, ZiXun 咨询, Kuan 代收货款)
+create table ExpressEvent (
+    ID serial primary key,
+    ExpressID integer not null,
+    FormCode bigint,
+    EventType varchar(10) not null,
+    Amount numeric(18, 2) not null default 0,
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 网站下单记录 (与订单表比对找出丢失的订单)
+create table WebOrderLog (
+    FormCode bigint primary key,
+    UserID integer,
+    Price numeric(18, 2) not null default 0,
+    PostTime timestamp not null default localtimestamp
+);

@@ -425,5 +425,43 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, ((DataTable)query.mLoadData6(hs)).Rows[0]["占用数量"]);
             Assert.IsType<string>(query.mLoadData(new Hashtable { { "EndDate", end } }));
         }
+
+        [Fact]
+        public void SCReportFindsStockLackAndLostWebOrders()
+        {
+            DateTime day = new DateTime(1950, 1, 1).AddDays(NewId() % 3000);
+            string p = "L" + NewId();
+            long[] codes = SeedOrders(day, new object[] { 0, 0, 10, false, p + "A" }, new object[] { 0, 0, 10, false, p + "A" }, new object[] { 0, 0, 10, false, p + "B" }, new object[] { 0, 0, 10, true, p + "C" });
+            DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, Storage) values('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "A', 1), ('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "B', 1);"
+                + "insert into WebOrderLog(FormCode, Price, PostTime) values(" + codes[0] + ", 10, '" + day.ToString("yyyy-MM-dd") + " 01:00'), (" + (codes[0] + 7) + ", 20, '" + day.ToString("yyyy-MM-dd") + " 02:00')");
+            SCReport report = new SCReport();
+            Model.SCReportModel.StockLackReportInfo lack = report.GetStockLackReport(day.AddHours(23));
+            Assert.Equal(new[] { 1, 1, 2 }, new[] { lack.LackProducts, lack.LackAmount, lack.LackOrders });
+            Assert.Equal(0, report.GetStockLackReport(day.AddSeconds(-1)).LackProducts);
+
+            DataTable lost = report.QueryWebLostOrders(day);
+            Assert.Single(lost.Rows);
+            Assert.Equal(codes[0] + 7, lost.Rows[0]["FormCode"]);
+        }
+
+        [Fact]
+        public void SCReportCountsExpressEventsByPeriod()
+        {
+            int express = NewId();
+            DateTime end = new DateTime(2026, 6, 30, 23, 0, 0);
+            DatabaseFixture.Scalar("insert into ExpressEvent(ExpressID, EventType, Amount, CreateTime) values"
+                + "(" + express + ", 'JuShou', 0, '2026-06-30 10:00'), (" + express + ", 'JuShou', 0, '2026-06-25'), (" + express + ", 'JuShou', 0, '2026-04-10'),"
+                + "(" + express + ", 'TouShu', 0, '2026-02-01'), (" + express + ", 'ZiXun', 0, '2026-06-30 09:00'), (" + express + ", 'Kuan', 120, '2026-06-30 08:00'), (" + express + ", 'Kuan', 80, '2026-01-05')");
+            DateTime day = end.Date, week = new DateTime(2026, 6, 29), month = new DateTime(2026, 6, 1), quarter = new DateTime(2026, 4, 1), year = new DateTime(2026, 1, 1);
+            string condition = "ExpressID = " + express;
+            SCReport report = new SCReport();
+            Assert.Equal("1,1,2,3,3", report.GetExpressReportJuShou(day, week, month, quarter, year, end, condition));
+            Assert.Equal("0,0,0,0,1", report.GetExpressReportTouShu(day, week, month, quarter, year, end, condition));
+            Assert.Equal("1,1,1,1,1", report.GetExpressReportZiXun(day, week, month, quarter, year, end, condition));
+            Assert.Equal("0,0,0,0,0", report.GetExpressReportAnQi(day, week, month, quarter, year, end, condition));
+            Assert.Equal("0,0,0,0,0", report.GetExpressReportZhiLiu(day, week, month, quarter, year, end, condition));
+            Assert.Equal("2,2,3,4,5", report.GetExpressReportZongDe(day, week, month, quarter, year, end, condition));
+            Assert.Equal("120.00,120.00,120.00,120.00,200.00", report.GetExpressReportKuan(day, week, month, quarter, year, end, null, express));
+        }
     }
 }

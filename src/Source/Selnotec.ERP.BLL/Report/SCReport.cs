@@ -4,7 +4,6 @@ using Selnotec.ERP.Model.SCReportModel;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.DAL.Report;
-using Selnotec.ERP.Model.Report;
 using System.Data;
 
 namespace Selnotec.ERP.BLL.Report
