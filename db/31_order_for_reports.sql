@@ -30,3 +30,33 @@ alter table ReturnsForm
     add column if not exists CanReturnMoney numeric(18, 2) default 0,
     add column if not exists CreateTime timestamp default localtimestamp,
     add column if not exists InTime timestamp;
+
+alter table ReturnsForm
+    add column if not exists NewFormCode bigint,
+    add column if not exists Operator varchar(50);
+
+create table if not exists ReturnsDetail (ID serial primary key);
+alter table ReturnsDetail
+    add column if not exists ReturnsCode varchar(30),
+    add column if not exists ProductCode varchar(30),
+    add column if not exists ProductName varchar(100),
+    add column if not exists Amount integer default 0;
+
+-- 退换货原因
+create table if not exists ReturnReason (ReasonID serial primary key);
+alter table ReturnReason
+    add column if not exists ReasonName varchar(50),
+    add column if not exists IsUse boolean default true;
+
+-- 订单号与订单表同型
+create table if not exists OrderSuit as select FormCode, 0 as SuitRowNo, cast('' as varchar(30)) as SuitCode from OrderForm with no data;
+alter table OrderSuit
+    add column if not exists SuitName varchar(100),
+    add column if not exists Price numeric(18, 2) default 0;
+
+create table if not exists GiftCard (CardID varchar(50) primary key);
+alter table GiftCard
+    add column if not exists CardSum numeric(18, 2) default 0,
+    add column if not exists Balance numeric(18, 2) default 0,
+    add column if not exists BatchID varchar(50),
+    add column if not exists EndTime timestamp;

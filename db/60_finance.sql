@@ -157,3 +157,12 @@ create table WebOrderLog (
     Price numeric(18, 2) not null default 0,
     PostTime timestamp not null default localtimestamp
 );
+
+-- 货到付款配送结果 (PayType: COD 货到付款, DAP 先付款后配送; Result: 0 不支持, 1 失败, 2 签收, 3 确认回款, 4 退回)
+create table CODDelivery (
+    FormCode bigint primary key,
+    City varchar(50) not null,
+    PayType varchar(5) not null,
+    Result integer not null default 0,
+    SendTime timestamp not null default localtimestamp
+);

@@ -463,5 +463,201 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("2,2,3,4,5", report.GetExpressReportZongDe(day, week, month, quarter, year, end, condition));
             Assert.Equal("120.00,120.00,120.00,120.00,200.00", report.GetExpressReportKuan(day, week, month, quarter, year, end, null, express));
         }
+
+        /// <summary>
+        /// 订单: (省份, 城市, 金额, 发货与否, 商品编码, 尺码, 数量), 用户来源为 source
+        /// </summary>
+        private static long[] SeedCityOrders(DateTime day, int source, params object[][] orders)
+        {
+            long[] codes = new long[orders.Length];
+            int userId = NewId();
+            System.Text.StringBuilder sql = new System.Text.StringBuilder("insert into Users(UserID, UserName, UserPwd, UserType, Source) values(" + userId + ", 'u" + userId + "', 'x', 0, " + source + ");");
+            for (int i = 0; i < orders.Length; i++)
+            {
+                codes[i] = 6000000000L + NewId();
+                string time = "'" + day.AddHours(i).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                sql.Append("insert into OrderForm(FormCode, UserID, Province, City, Price, PostTime, SendTime) values(" + codes[i] + ", " + userId + ", '" + orders[i][0] + "', '" + orders[i][1] + "', "
+                    + orders[i][2] + ", " + time + ", " + ((bool)orders[i][3] ? time : "null") + ");");
+                sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + orders[i][4] + "', '商品" + orders[i][4] + "', '"
+                    + orders[i][5] + "', " + orders[i][6] + ", 10, 4);");
+            }
+            DatabaseFixture.Scalar(sql.ToString());
+            return codes;
+        }
+
+        [Fact]
+        public void StatCountsOrdersCostsAreasCitiesAndMedia()
+        {
+            DateTime day = new DateTime(1940, 1, 1).AddDays(NewId() % 3000);
+            SeedCityOrders(day, 1, new object[] { "北京", "北京", 100, true, "X1", "M", 2 }, new object[] { "河北", "保定", 30, false, "X1", "M", 1 }, new object[] { "河北", "石家庄", 70, true, "X2", "L", 3 });
+            DateTime end = day.AddHours(20);
+            Stat stat = new Stat();
+            int orders;
+            decimal sum;
+            Assert.Equal(20m, stat.GetSentOrderCost(day, day, out orders, out sum));
+            Assert.Equal(2, orders);
+            Assert.Equal(170m, sum);
+            Assert.Equal(new[] { "订单数", "3" }, stat.GetSummary2(day, end)[0]);
+            Assert.Equal(new[] { "有效订单金额", "170.00" }, stat.GetSummary2(day, end)[3]);
+
+            Assert.Equal(new[] { "北京", "河北" }, stat.AreaStat(day, end).Rows.Cast<DataRow>().Select(r => (string)r["省份"]).OrderBy(x => x));
+            DataTable allAreas = stat.GetAreaAllOrderStat(day, end);
+            Assert.Equal("河北", allAreas.Rows[0]["省份"]);
+            Assert.Equal(2L, allAreas.Rows[0]["订单数"]);
+            Assert.Equal(2, stat.CityStat(day, end).Rows.Count);
+            Assert.Equal(3, stat.GetCityAllOrderStat(day, end).Rows.Count);
+            Assert.Equal(2L, stat.MediaStat(day, end).Rows[0]["订单数"]);
+            Assert.Equal(200m, stat.GetAllOrderByMedia(day, end).Rows[0]["订单金额"]);
+        }
+
+        [Fact]
+        public void StatCountsProductSalesByCategoryBrandShirtsPantsAndHotSales()
+        {
+            DateTime day = new DateTime(1930, 1, 1).AddDays(NewId() % 3000);
+            string p = "W" + (NewId() % 100000).ToString("00000");
+            object brandId = DatabaseFixture.Scalar("insert into Brand(Name) values('品牌" + p + "') returning BrandID");
+            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "A', '衬衫', '1', 'A', " + brandId + "), ('" + p + "B', '裤子', '1', 'B', " + brandId + ")");
+            SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, p + "A", "M", 2 }, new object[] { "北京", "北京", 10, false, p + "A", "L", 1 }, new object[] { "北京", "北京", 30, true, p + "B", "32", 4 });
+            DateTime end = day.AddHours(20);
+            Stat stat = new Stat();
+            DataTable categories = stat.GetProductCategoryAllStat(day, end);
+            Assert.Equal(new[] { "B", "A" }, categories.Rows.Cast<DataRow>().Select(r => (string)r["类别"]));
+            Assert.Equal("裤子", categories.Rows[0]["类别名称"]);
+            Assert.Equal(2L, stat.CategoryStat(day, end).Rows[1]["销售数量"]);
+            Assert.Single(stat.ShirtStat(day, end).Rows);
+            Assert.Equal(2, stat.GetShirtStatAllOrders(day, end).Rows.Count);
+            Assert.Equal("32", stat.PantsStat(day, end).Rows[0]["尺码"]);
+            Assert.Single(stat.PantsStatAllOrders(day, end).Rows);
+            Assert.Equal(7L, stat.StatAllOrderByBrand(day, end).Rows[0]["销售数量"]);
+            Assert.Equal(60m, stat.StatValidOrderByBrand(day, end).Rows[0]["销售金额"]);
+            Assert.Equal(p + "B", stat.GetHotSales(day, end, 1).Rows.Cast<DataRow>().Single()["商品编码"]);
+            Assert.Equal(2, stat.GetValidHotSales(day, end, 5).Rows.Count);
+            DataTable hourly = stat.GetBrandHourlySalesData(day);
+            Assert.Equal(new[] { 0, 1, 2 }, hourly.Rows.Cast<DataRow>().Select(r => (int)r["时段"]));
+        }
+
+        [Fact]
+        public void StatCountsSuitsAndNamesThemFromPromotions()
+        {
+            DateTime day = new DateTime(1920, 1, 1).AddDays(NewId() % 3000);
+            long[] codes = SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, "S1", "M", 1 }, new object[] { "北京", "北京", 20, false, "S1", "M", 1 });
+            DatabaseFixture.Scalar("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, Price) values(" + codes[0] + ", 1, 'T100', '西装套装', 300), (" + codes[1] + ", 1, 'T100', '西装套装', 300), ("
+                + codes[1] + ", 2, 'T200', '无名套装', 90)");
+            DateTime end = day.AddHours(20);
+            Stat stat = new Stat();
+            IList<Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO> suits = new List<Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO> { new Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO("T100", "春季西装") };
+            DataTable named = stat.StatSuitSalesData(day, end, suits, false);
+            Assert.Single(named.Rows);
+            Assert.Equal("春季西装", named.Rows[0]["套装名称"]);
+            Assert.Equal(2L, named.Rows[0]["套数"]);
+            Assert.Equal(1L, stat.StatSuitSalesData(day, end, suits, true).Rows[0]["套数"]);
+            Assert.Empty(stat.StatSuitSalesData(day, end, null, false).Rows);
+            Assert.Single(stat.GetSuitStat(day, end).Rows);
+            Assert.Equal("无名套装", stat.GetSuitStatAllOrders(day, end).Rows[1]["套装名称"]);
+        }
+
+        [Fact]
+        public void StatViewsReturnsAndExchanges()
+        {
+            DateTime day = new DateTime(1910, 1, 1).AddDays(NewId() % 3000);
+            long[] codes = SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, "E1", "M", 2 }, new object[] { "北京", "北京", 30, true, "E2", "L", 1 }, new object[] { "北京", "北京", 15, true, "E3", "S", 3 });
+            string t = day.ToString("yyyy-MM-dd");
+            string emp = "emp" + NewId();
+            DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
+                + "('R" + codes[0] + "', " + codes[0] + ", 0, 20, 20, '" + t + " 10:00', '" + t + " 18:00', null, '" + emp + "'),"
+                + "('C" + codes[0] + "', " + codes[0] + ", 1, 0, 10, '" + t + " 11:00', null, " + codes[2] + ", '" + emp + "'),"
+                + "('D" + codes[0] + "', " + codes[0] + ", 1, 0, 5, '" + t + " 12:00', null, null, 'other'),"
+                + "('J" + codes[1] + "', " + codes[1] + ", 2, 0, 30, '" + t + " 13:00', null, null, 'other');"
+                + "insert into ReturnsDetail(ReturnsCode, ProductCode, ProductName, Amount) values('R" + codes[0] + "', 'E1', '衬衫', 2), ('C" + codes[0] + "', 'E1', '衬衫', 1)");
+            DateTime end = day.AddHours(20);
+            Stat stat = new Stat();
+            int orders, ordersSum, returns, rejects, changes, changeOut;
+            decimal returnsSum, rejectsSum, changesSum, changeOutSum;
+            stat.AfterSalesView(day, end, out orders, out ordersSum, out returns, out returnsSum, out rejects, out rejectsSum, out changes, out changesSum, out changeOut, out changeOutSum);
+            Assert.Equal(new[] { 3, 6, 1, 1, 2, 1 }, new[] { orders, ordersSum, returns, rejects, changes, changeOut });
+            Assert.Equal(new[] { 20m, 30m, 15m, 30m }, new[] { returnsSum, rejectsSum, changesSum, changeOutSum });
+            Assert.Equal(2L, stat.RepetitiousChangeView(day, end).Tables[0].Rows[0]["换货次数"]);
+            Assert.Equal(new[] { "换货", "2", "15.00" }, stat.GetReturnReplaceBaseStat(day, end)[1]);
+
+            DataTable products = stat.GetReturnReplaceProductsStat(day, end, "d.ProductCode = 'E1'", true, true, true);
+            Assert.Equal(new object[] { day.ToString("yyyy-MM"), "E1", "衬衫", 2L, 1L }, products.Rows[0].ItemArray);
+            Assert.Single(stat.GetReturnReplaceProductsStat(day, end, null, false, false, false).Rows);
+            Assert.Equal(3, stat.GetSendProductAmount(day, end, null, null, false, false, false).Rows.Count);
+            DataTable sent = stat.GetSendProductAmount(day, end, "o.Price > 16", "d.ProductCode <> 'E2'", true, false, true);
+            Assert.Equal(new object[] { "E1", "商品E1", 2L }, sent.Rows[0].ItemArray);
+
+            Assert.Equal(new object[] { emp, 1L, 1L, 0L, 2L }, stat.GetReturnReplaceStatForPerson(day, 0, emp).Rows[0].ItemArray);
+            Assert.Equal(2, stat.GetReturnReplaceStatForPerson(day, 1, "").Rows.Count);
+            Assert.Equal(4L, stat.GetReturnReplaceStatForTotal(day, 0).Rows[0]["合计"]);
+        }
+
+        [Fact]
+        public void StatListsHousesBrandsReasonsAndCategories()
+        {
+            string house = "RH" + NewId();
+            DatabaseFixture.Scalar("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
+            Stat stat = new Stat();
+            Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
+            Assert.NotEmpty(stat.GetAllBrand().Rows);
+            Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
+            Assert.DoesNotContain(stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
+            Hashtable categories = stat.GetCategoryCodeAndName();
+            Assert.Equal("服装", categories["1"]);
+        }
+
+        [Fact]
+        public void StatSumsDeliveriesOnPaymentWithATotalRow()
+        {
+            DateTime day = new DateTime(1900, 1, 1).AddDays(NewId() % 3000);
+            long code = 5000000000L + NewId();
+            string t = "'" + day.ToString("yyyy-MM-dd") + "'";
+            DatabaseFixture.Scalar("insert into CODDelivery(FormCode, City, PayType, Result, SendTime) values(" + code + ", '北京', 'COD', 2, " + t + "), (" + (code + 1) + ", '北京', 'COD', 4, " + t + "), ("
+                + (code + 2) + ", '上海', 'COD', 0, " + t + "), (" + (code + 3) + ", '上海', 'DAP', 3, " + t + ")");
+            Stat stat = new Stat();
+            DataTable cod = stat.GetCODStat(day, day.AddHours(1));
+            Assert.Equal(3, cod.Rows.Count);
+            Assert.Equal(new object[] { "合计", 3m, 1m, 0m, 1m, 0m, 1m }, cod.Rows[2].ItemArray);
+            DataTable dap = stat.GetDAPStat(day, day.AddHours(1));
+            Assert.Equal(new object[] { "合计", 1m, 0m, 0m, 0m, 1m, 0m }, dap.Rows[1].ItemArray);
+        }
+
+        [Fact]
+        public void StatForecastsStockAndSuggestsRedeploys()
+        {
+            DateTime day = new DateTime(1890, 1, 1).AddDays(NewId() % 3000);
+            string p = "F" + NewId();
+            string d = "'" + day.ToString("yyyy-MM-dd") + "'";
+            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode) values('" + p + "', '衬衫', '1', 'A');"
+                + "insert into SalesDaily(DateNo, HouseCode, ProductCode, SaleQuantity) values(" + d + ", 'BJ', '" + p + "', 6), ('" + day.AddDays(1).ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "', 4);"
+                + "insert into StorageDaily(DateNo, HouseCode, ProductCode, Size, Storage) values(" + d + ", 'BJ', '" + p + "', 'M', 20), (" + d + ", 'SH', '" + p + "', 'M', -3), (" + d + ", 'GZ', '" + p + "', 'L', 5)");
+            Stat stat = new Stat();
+            string forecast = stat.GetProductForecast(p, 50, day.AddDays(2).ToString("yyyy-MM-dd"), day, day.AddDays(1));
+            Assert.Equal(p + " 日均销量5, 现有库存22可售至" + day.AddDays(5).ToString("yyyy-MM-dd") + ", 采购50件到货后可售至" + day.AddDays(15).ToString("yyyy-MM-dd"), forecast);
+            Assert.EndsWith("无法预测", stat.GetProductForecast(p, 50, "2026-01-01", day.AddDays(-9), day.AddDays(-1)));
+
+            DataSet categories = stat.GetCategoryStocksStat(day);
+            Assert.Contains(categories.Tables[0].Rows.Cast<DataRow>(), r => (string)r["类别"] == "A" && (long)r["库存"] >= 22);
+            DataTable suggestion = stat.GetRedeploySuggestion(day);
+            DataRow row = suggestion.Rows.Cast<DataRow>().Single(r => (string)r["商品编码"] == p);
+            Assert.Equal(new object[] { p, "M", "BJ", "SH", 3 }, row.ItemArray);
+        }
+
+        [Fact]
+        public void StatReportsGiftCardUsageAndCustomerServiceWork()
+        {
+            string batch = "B" + NewId();
+            DatabaseFixture.Scalar("insert into GiftCard(CardID, CardSum, Balance, BatchID, EndTime) values('" + batch + "-1', 100, 100, '" + batch + "', '2030-01-01'), ('" + batch + "-2', 100, 40, '" + batch + "', '2030-01-01')");
+            DataTable usage = new Stat().GetGiftCardUsage(batch);
+            Assert.Equal(new object[] { batch, 2L, 1L, 60m, 140m }, usage.Rows[0].ItemArray);
+
+            DateTime day = new DateTime(1880, 1, 1).AddDays(NewId() % 3000);
+            string t = "'" + day.ToString("yyyy-MM-dd") + "'";
+            DatabaseFixture.Scalar("insert into OrderTask(ToDept, InputMan, CreateTime, OffTime) values('客服一部', '甲', " + t + ", " + t + "), ('客服一部', '乙', " + t + ", null), ('客服二部', '甲', " + t + ", null)");
+            Stat stat = new Stat();
+            DataTable byDept = stat.GetCSReport(day, day.AddHours(1));
+            Assert.Equal(new object[] { "客服一部", 2L, 1L }, byDept.Rows[0].ItemArray);
+            DataTable byMan = stat.GetCSReport(day, day.AddHours(1), "InputMan <> '乙'", "InputMan", "客服一部");
+            Assert.Equal(new object[] { "甲", 1L, 1L }, byMan.Rows.Cast<DataRow>().Single().ItemArray);
+        }
     }
 }
