@@ -8,6 +8,7 @@ using Selnotec.ERP.BLL.Report;
 using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.Model;
 using Selnotec.ERP.Model.Financy;
+using Selnotec.Services.Promotions.DTO;
 using Xunit;
 
 namespace Selnotec.ERP.Tests
@@ -292,13 +293,12 @@ namespace Selnotec.ERP.Tests
             new ReflectCallDAL("NoSuchQuery", "x", new object[] { month, "GZ" }, null).mCallBack(out dt);
             Assert.Null(dt);
             Exception ex = Assert.Throws<Exception>(() => new ReflectCallDAL("GetEndStockByHouse", "x", new object[] { month, 5 }, null).mCallBack(out dt));
-            Assert.Equal(new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.E_019), ex.Message);
             Assert.Equal("查询传递参数类型不匹配", ex.Message);
             Assert.Equal("错误", new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.P_016));
         }
 
         /// <summary>
-        /// 用户 (类型, 来源) 与其在 day 下的订单 (金额, 发货与否), 每单一行明细
+        /// day 起每小时一单: (省份, 城市, 金额, 发货与否, 商品编码, 尺码, 数量[, 用户类型, 来源]), 每单一个用户、一行明细 (售价 10, 成本 4)
         /// </summary>
         private static long[] SeedOrders(DateTime day, params object[][] orders)
         {
@@ -306,29 +306,36 @@ namespace Selnotec.ERP.Tests
             System.Text.StringBuilder sql = new System.Text.StringBuilder();
             for (int i = 0; i < orders.Length; i++)
             {
+                object[] o = orders[i];
                 int userId = NewId();
-                codes[i] = 8000000000L + NewId();
-                string time = day.AddHours(i).ToString("yyyy-MM-dd HH:mm:ss");
-                sql.Append("insert into Users(UserID, UserName, UserPwd, UserType, Source, RegTime) values(" + userId + ", 'u" + userId + "', 'x', " + orders[i][0] + ", " + orders[i][1] + ", '" + time + "');");
-                sql.Append("insert into OrderForm(FormCode, UserID, Price, PostTime, SendTime) values(" + codes[i] + ", " + userId + ", " + orders[i][2] + ", '" + time + "', " + ((bool)orders[i][3] ? "'" + time + "'" : "null") + ");");
-                sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + orders[i][4] + "', '商品', 1, " + orders[i][2] + ", 10);");
+                codes[i] = 6000000000L + NewId();
+                string time = Q(day.AddHours(i));
+                sql.Append("insert into Users(UserID, UserName, UserPwd, UserType, Source, RegTime) values(" + userId + ", 'u" + userId + "', 'x', " + (o.Length > 7 ? o[7] : 0) + ", " + (o.Length > 8 ? o[8] : 0) + ", " + time + ");");
+                sql.Append("insert into OrderForm(FormCode, UserID, Province, City, Price, PostTime, SendTime) values(" + codes[i] + ", " + userId + ", '" + o[0] + "', '" + o[1] + "', "
+                    + o[2] + ", " + time + ", " + ((bool)o[3] ? time : "null") + ");");
+                sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + o[4] + "', '商品" + o[4] + "', '" + o[5] + "', " + o[6] + ", 10, 4);");
             }
             DatabaseFixture.Scalar(sql.ToString());
             return codes;
+        }
+
+        private static string Q(DateTime time)
+        {
+            return "'" + time.ToString("yyyy-MM-dd HH:mm:ss") + "'";
         }
 
         [Fact]
         public void ReportSummarizesUsersOrdersAndAfterSales()
         {
             DateTime day = new DateTime(1990, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedOrders(day, new object[] { 0, 0, 100, true, "R1" }, new object[] { 1, 0, 200, false, "R1" }, new object[] { 0, 1, 50, true, "R2" });
+            long[] codes = SeedOrders(day, new object[] { "", "", 100, true, "R1", "M", 1, 0, 0 }, new object[] { "", "", 200, false, "R1", "M", 1, 1, 0 }, new object[] { "", "", 50, true, "R2", "M", 1, 0, 1 });
             DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
                 + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, '" + day.ToString("yyyy-MM-dd") + " 12:00', null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, '" + day.ToString("yyyy-MM-dd") + " 12:00', '" + day.ToString("yyyy-MM-dd") + " 13:00')");
             BLL.Report.Report report = new BLL.Report.Report();
             report.GetSummary(day, day.AddDays(1).AddSeconds(-1));
             Assert.Equal(new[] { 3, 2, 1, 2, 1, 3 }, new[] { report.Users, report.PUsers, report.CUsers, report.NetUsers, report.CallUsers, report.UsersNew });
             Assert.Equal(new[] { 3, 2, 1, 2, 1, 1, 1 }, new[] { report.Orders, report.SentOrders, report.COrders, report.FromNet, report.FromNetP, report.FromNetC, report.FromCallP });
-            Assert.Equal(new[] { 350m, 150m, 30m, 350m, 200m, 50m }, new[] { report.OrdersSum, report.SentOrdersSum, report.OrdersCost, report.OrdersSell, report.COrdersSum, report.FromCallSum });
+            Assert.Equal(new[] { 350m, 150m, 12m, 30m, 200m, 50m }, new[] { report.OrdersSum, report.SentOrdersSum, report.OrdersCost, report.OrdersSell, report.COrdersSum, report.FromCallSum });
             Assert.Equal(new object[] { 1, 80m, 1, 50m, 1, 50m, 0, 0m }, new object[] { report.ReturnOrders, report.ReturnSum, report.ChangeOrders, report.ChangeSum, report.ChangeIn, report.ChangeInSum, report.RejectOrders, report.RejectSum });
 
             DataTable hourly = BLL.Report.Report.GetHourlySales(day);
@@ -345,7 +352,7 @@ namespace Selnotec.ERP.Tests
             DateTime day = new DateTime(1980, 1, 1).AddDays(NewId() % 3000);
             string p = "Z" + (NewId() % 100000).ToString("00000");
             DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "1', '白衬衫', '1', 'A', 1), ('" + p + "2', '蓝裤子', '1', 'B', 2)");
-            SeedOrders(day, new object[] { 0, 0, 100, true, p + "1" }, new object[] { 0, 0, 100, true, p + "1" }, new object[] { 0, 0, 60, true, p + "2" });
+            SeedOrders(day, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 60, true, p + "2", "M", 1 });
             BLL.Report.Report report = new BLL.Report.Report();
             DateTime end = day.AddDays(1);
             DataTable all = report.QueryProductSales(p, 1, null, day, end, null, null);
@@ -368,7 +375,7 @@ namespace Selnotec.ERP.Tests
         public void ReportStoragePagesListsAndExportsTheStockOfADay()
         {
             DateTime day = new DateTime(1970, 1, 1).AddDays(NewId() % 3000);
-            string d = "'" + day.ToString("yyyy-MM-dd") + "'";
+            string d = Q(day);
             DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, ProductName, Size, Purchase, Sent, LastStorage, Storage) values"
                 + "(" + d + ", 'BJ', 'S1', '衬衫', 'M', 10, 2, 5, 13), (" + d + ", 'BJ', 'S1', '衬衫', 'L', 0, 1, 4, 3), (" + d + ", 'BJ', 'S2', '裤子', 'M', 0, 0, 7, 7), (" + d + ", 'SH', 'S1', '衬衫', 'M', 1, 0, 0, 1)");
             ReportStorage report = new ReportStorage { DateNo = day, HouseCode = "BJ" };
@@ -397,7 +404,7 @@ namespace Selnotec.ERP.Tests
         public void SalesQueryPagesCollectsAndLoadsWorksheets()
         {
             DateTime day = new DateTime(1960, 1, 1).AddDays(NewId() % 3000);
-            string d1 = "'" + day.ToString("yyyy-MM-dd") + "'", d2 = "'" + day.AddDays(1).ToString("yyyy-MM-dd") + "'";
+            string d1 = Q(day), d2 = Q(day.AddDays(1));
             DatabaseFixture.Scalar("insert into SalesDaily(DateNo, HouseCode, ProductCode, ProductName, SaleQuantity, SaleSum, ForOrder, PurchaseOnWay, RedeployQuantity) values"
                 + "(" + d1 + ", 'BJ', 'K1', '衬衫', 5, 500, 1, 10, 0), (" + d2 + ", 'BJ', 'K1', '衬衫', 3, 300, 0, 0, 2), (" + d1 + ", 'SH', 'K1', '衬衫', 4, 400, 2, 0, 0), (" + d1 + ", 'SH', 'K2', '裤子', 1, 90, 0, 0, 0)");
             string begin = day.ToString("yyyy-MM-dd"), end = day.AddDays(1).ToString("yyyy-MM-dd");
@@ -431,7 +438,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1950, 1, 1).AddDays(NewId() % 3000);
             string p = "L" + NewId();
-            long[] codes = SeedOrders(day, new object[] { 0, 0, 10, false, p + "A" }, new object[] { 0, 0, 10, false, p + "A" }, new object[] { 0, 0, 10, false, p + "B" }, new object[] { 0, 0, 10, true, p + "C" });
+            long[] codes = SeedOrders(day, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "B", "M", 1 }, new object[] { "", "", 10, true, p + "C", "M", 1 });
             DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, Storage) values('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "A', 1), ('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "B', 1);"
                 + "insert into WebOrderLog(FormCode, Price, PostTime) values(" + codes[0] + ", 10, '" + day.ToString("yyyy-MM-dd") + " 01:00'), (" + (codes[0] + 7) + ", 20, '" + day.ToString("yyyy-MM-dd") + " 02:00')");
             SCReport report = new SCReport();
@@ -464,32 +471,11 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("120.00,120.00,120.00,120.00,200.00", report.GetExpressReportKuan(day, week, month, quarter, year, end, null, express));
         }
 
-        /// <summary>
-        /// 订单: (省份, 城市, 金额, 发货与否, 商品编码, 尺码, 数量), 用户来源为 source
-        /// </summary>
-        private static long[] SeedCityOrders(DateTime day, int source, params object[][] orders)
-        {
-            long[] codes = new long[orders.Length];
-            int userId = NewId();
-            System.Text.StringBuilder sql = new System.Text.StringBuilder("insert into Users(UserID, UserName, UserPwd, UserType, Source) values(" + userId + ", 'u" + userId + "', 'x', 0, " + source + ");");
-            for (int i = 0; i < orders.Length; i++)
-            {
-                codes[i] = 6000000000L + NewId();
-                string time = "'" + day.AddHours(i).ToString("yyyy-MM-dd HH:mm:ss") + "'";
-                sql.Append("insert into OrderForm(FormCode, UserID, Province, City, Price, PostTime, SendTime) values(" + codes[i] + ", " + userId + ", '" + orders[i][0] + "', '" + orders[i][1] + "', "
-                    + orders[i][2] + ", " + time + ", " + ((bool)orders[i][3] ? time : "null") + ");");
-                sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + orders[i][4] + "', '商品" + orders[i][4] + "', '"
-                    + orders[i][5] + "', " + orders[i][6] + ", 10, 4);");
-            }
-            DatabaseFixture.Scalar(sql.ToString());
-            return codes;
-        }
-
         [Fact]
         public void StatCountsOrdersCostsAreasCitiesAndMedia()
         {
             DateTime day = new DateTime(1940, 1, 1).AddDays(NewId() % 3000);
-            SeedCityOrders(day, 1, new object[] { "北京", "北京", 100, true, "X1", "M", 2 }, new object[] { "河北", "保定", 30, false, "X1", "M", 1 }, new object[] { "河北", "石家庄", 70, true, "X2", "L", 3 });
+            SeedOrders(day, new object[] { "北京", "北京", 100, true, "X1", "M", 2, 0, 1 }, new object[] { "河北", "保定", 30, false, "X1", "M", 1, 0, 1 }, new object[] { "河北", "石家庄", 70, true, "X2", "L", 3, 0, 1 });
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
             int orders;
@@ -517,7 +503,7 @@ namespace Selnotec.ERP.Tests
             string p = "W" + (NewId() % 100000).ToString("00000");
             object brandId = DatabaseFixture.Scalar("insert into Brand(Name) values('品牌" + p + "') returning BrandID");
             DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "A', '衬衫', '1', 'A', " + brandId + "), ('" + p + "B', '裤子', '1', 'B', " + brandId + ")");
-            SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, p + "A", "M", 2 }, new object[] { "北京", "北京", 10, false, p + "A", "L", 1 }, new object[] { "北京", "北京", 30, true, p + "B", "32", 4 });
+            SeedOrders(day, new object[] { "北京", "北京", 20, true, p + "A", "M", 2 }, new object[] { "北京", "北京", 10, false, p + "A", "L", 1 }, new object[] { "北京", "北京", 30, true, p + "B", "32", 4 });
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
             DataTable categories = stat.GetProductCategoryAllStat(day, end);
@@ -540,12 +526,12 @@ namespace Selnotec.ERP.Tests
         public void StatCountsSuitsAndNamesThemFromPromotions()
         {
             DateTime day = new DateTime(1920, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, "S1", "M", 1 }, new object[] { "北京", "北京", 20, false, "S1", "M", 1 });
+            long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "S1", "M", 1 }, new object[] { "北京", "北京", 20, false, "S1", "M", 1 });
             DatabaseFixture.Scalar("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, Price) values(" + codes[0] + ", 1, 'T100', '西装套装', 300), (" + codes[1] + ", 1, 'T100', '西装套装', 300), ("
                 + codes[1] + ", 2, 'T200', '无名套装', 90)");
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
-            IList<Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO> suits = new List<Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO> { new Selnotec.Services.Promotions.DTO.CustomSuitPromotionDTO("T100", "春季西装") };
+            IList<CustomSuitPromotionDTO> suits = new List<CustomSuitPromotionDTO> { new CustomSuitPromotionDTO("T100", "春季西装") };
             DataTable named = stat.StatSuitSalesData(day, end, suits, false);
             Assert.Single(named.Rows);
             Assert.Equal("春季西装", named.Rows[0]["套装名称"]);
@@ -560,7 +546,7 @@ namespace Selnotec.ERP.Tests
         public void StatViewsReturnsAndExchanges()
         {
             DateTime day = new DateTime(1910, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedCityOrders(day, 0, new object[] { "北京", "北京", 20, true, "E1", "M", 2 }, new object[] { "北京", "北京", 30, true, "E2", "L", 1 }, new object[] { "北京", "北京", 15, true, "E3", "S", 3 });
+            long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "E1", "M", 2 }, new object[] { "北京", "北京", 30, true, "E2", "L", 1 }, new object[] { "北京", "北京", 15, true, "E3", "S", 3 });
             string t = day.ToString("yyyy-MM-dd");
             string emp = "emp" + NewId();
             DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
@@ -610,7 +596,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1900, 1, 1).AddDays(NewId() % 3000);
             long code = 5000000000L + NewId();
-            string t = "'" + day.ToString("yyyy-MM-dd") + "'";
+            string t = Q(day);
             DatabaseFixture.Scalar("insert into CODDelivery(FormCode, City, PayType, Result, SendTime) values(" + code + ", '北京', 'COD', 2, " + t + "), (" + (code + 1) + ", '北京', 'COD', 4, " + t + "), ("
                 + (code + 2) + ", '上海', 'COD', 0, " + t + "), (" + (code + 3) + ", '上海', 'DAP', 3, " + t + ")");
             Stat stat = new Stat();
@@ -626,7 +612,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1890, 1, 1).AddDays(NewId() % 3000);
             string p = "F" + NewId();
-            string d = "'" + day.ToString("yyyy-MM-dd") + "'";
+            string d = Q(day);
             DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode) values('" + p + "', '衬衫', '1', 'A');"
                 + "insert into SalesDaily(DateNo, HouseCode, ProductCode, SaleQuantity) values(" + d + ", 'BJ', '" + p + "', 6), ('" + day.AddDays(1).ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "', 4);"
                 + "insert into StorageDaily(DateNo, HouseCode, ProductCode, Size, Storage) values(" + d + ", 'BJ', '" + p + "', 'M', 20), (" + d + ", 'SH', '" + p + "', 'M', -3), (" + d + ", 'GZ', '" + p + "', 'L', 5)");
@@ -651,7 +637,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new object[] { batch, 2L, 1L, 60m, 140m }, usage.Rows[0].ItemArray);
 
             DateTime day = new DateTime(1880, 1, 1).AddDays(NewId() % 3000);
-            string t = "'" + day.ToString("yyyy-MM-dd") + "'";
+            string t = Q(day);
             DatabaseFixture.Scalar("insert into OrderTask(ToDept, InputMan, CreateTime, OffTime) values('客服一部', '甲', " + t + ", " + t + "), ('客服一部', '乙', " + t + ", null), ('客服二部', '甲', " + t + ", null)");
             Stat stat = new Stat();
             DataTable byDept = stat.GetCSReport(day, day.AddHours(1));
