@@ -44,14 +44,14 @@ namespace Selnotec.ERP.Tests
         {
             long formCode = NewId();
             new ExpressAccount().Insert(new ExpressAccountInfo { ExpressID = 3, FormCode = formCode, Amount = 12.5m, Remark = "运费", InputMan = "tester" });
-            Assert.Equal(12.5m, DatabaseFixture.Scalar("select Amount from ExpressAccount where FormCode = " + formCode));
+            Assert.Equal(12.5m, Sql("select Amount from ExpressAccount where FormCode = " + formCode));
         }
 
         [Fact]
         public void MonthReportListsMastersDetailsAndAnalysis()
         {
             string code = "M" + NewId();
-            DatabaseFixture.Scalar("insert into PrepayMonthReport(Code, MonthNo, BeginBalance, Income, Expense, EndBalance) values('" + code + "', '1999-01', 0, 300, 100, 200);"
+            Sql("insert into PrepayMonthReport(Code, MonthNo, BeginBalance, Income, Expense, EndBalance) values('" + code + "', '1999-01', 0, 300, 100, 200);"
                 + "insert into PrepayMonthReportDetail(Code, UserID, UserName, Income, Expense, EndBalance) values('" + code + "', 1, '张三', 100, 0, 100), ('" + code + "', 2, '李四', 200, 100, 100)");
             MonthReport report = new MonthReport();
             Assert.Contains(report.GetPrepayMonthReport().Rows.Cast<DataRow>(), r => (string)r["Code"] == code && (decimal)r["EndBalance"] == 200m);
@@ -68,7 +68,7 @@ namespace Selnotec.ERP.Tests
         {
             int bank = NewId();
             long formCode = NewId();
-            DatabaseFixture.Scalar("insert into PhoneBankCredit(BankIndex, FormCode, CreditCard, Type, PaymentType, NoPayPrice) values(" + bank + ", " + formCode + ", '6225001', '招行', '00', 99)," +
+            Sql("insert into PhoneBankCredit(BankIndex, FormCode, CreditCard, Type, PaymentType, NoPayPrice) values(" + bank + ", " + formCode + ", '6225001', '招行', '00', 99)," +
                 "(" + bank + ", " + (formCode + 1) + ", '6225002', '招行', '01', 50), (" + bank + ", " + (formCode + 2) + ", '6225003', '工行', '00', 10)");
             PhoneBank phoneBank = new PhoneBank();
             phoneBank.PageInfo = new PagingInfo { PageSize = 2, PageNo = 1 };
@@ -192,7 +192,7 @@ namespace Selnotec.ERP.Tests
         public void FinanceQueryListsHousesSuppliersDepartmentsAndBrands()
         {
             string house = "H" + NewId();
-            DatabaseFixture.Scalar("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '北京库'); insert into Supplier(SupplierName) values('供应商" + house + "')");
+            Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '北京库'); insert into Supplier(SupplierName) values('供应商" + house + "')");
             BLL.Finance.FinanceQuery query = new BLL.Finance.FinanceQuery("王会计", "E01", "10.0.0.3", "pc-01");
 
             DataTable houses = query.mHouseInfo(Lookup("GetHouse", null));
@@ -217,14 +217,14 @@ namespace Selnotec.ERP.Tests
             DataTable brands = query.mBusinessBrand(Lookup("GetBusinessBrand", null));
             Assert.Equal("所有品牌", brands.Rows[0]["品牌名称"]);
             Assert.Equal("经营品牌", brands.TableName);
-            Assert.True(Convert.ToInt64(DatabaseFixture.Scalar("select count(*) from FinanceQueryLog where UserCode = 'E01' and HostName = 'pc-01'")) >= 6);
+            Assert.True(Convert.ToInt64(Sql("select count(*) from FinanceQueryLog where UserCode = 'E01' and HostName = 'pc-01'")) >= 6);
         }
 
         [Fact]
         public void FinanceQueryLoadsQueriesByParametersAndFeedsTheApportionment()
         {
             string month = "19" + NewId().ToString().Substring(0, 2) + "-03";
-            DatabaseFixture.Scalar("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values"
+            Sql("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values"
                 + "('" + month + "', 'BJ', 'P1', '2026-03-31', 4), ('" + month + "', 'BJ', 'P2', '2026-03-31', 1), ('" + month + "', 'SH', 'P1', '2026-03-31', 7)");
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fq" + NewId());
             System.IO.Directory.CreateDirectory(dir);
@@ -236,7 +236,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { "P1", "P2" }, stock.Rows.Cast<DataRow>().Select(r => (string)r["产品编码"]));
             Assert.Equal(2, stock.PrimaryKey.Length);
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "期末结存.xml")));
-            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from FinanceQueryLog where UserCode = 'E02' and QueryName = 'GetEndStock'"));
+            Assert.Equal(1L, Sql("select count(*) from FinanceQueryLog where UserCode = 'E02' and QueryName = 'GetEndStock'"));
 
             DataTable purchases = Purchases(false);
             purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 9m);
@@ -254,7 +254,7 @@ namespace Selnotec.ERP.Tests
         public void FinanceQueryStatisticsOrdersByStatus()
         {
             long code = 7000000000L + NewId();
-            DatabaseFixture.Scalar("insert into OrderForm(FormCode, UserID, PostTime, Status, Price, TransferPrice) values"
+            Sql("insert into OrderForm(FormCode, UserID, PostTime, Status, Price, TransferPrice) values"
                 + "(" + code + ", 0, '1998-05-02', 1, 100, 10), (" + (code + 1) + ", 0, '1998-05-03', 1, 50, 0), (" + (code + 2) + ", 0, '1998-05-04', 4, 30, 5)");
             DataTable dt = new BLL.Finance.FinanceQuery("", "", "", "").GetOrderStatistic(new DateTime(1998, 5, 1), new DateTime(1998, 5, 31)).Tables[0];
             Assert.Equal(2, dt.Rows.Count);
@@ -284,7 +284,7 @@ namespace Selnotec.ERP.Tests
         public void ReflectCallDALCallsAQueryByNameAndChecksItsParameters()
         {
             string month = "18" + NewId().ToString().Substring(0, 2) + "-06";
-            DatabaseFixture.Scalar("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values('" + month + "', 'GZ', 'P9', '2026-06-30', 3)");
+            Sql("insert into FinanceStockBalance(MonthNo, HouseCode, ProductCode, CountTime, Quantity) values('" + month + "', 'GZ', 'P9', '2026-06-30', 3)");
             DataTable dt;
             new ReflectCallDAL("GetEndStockByHouse", " 广州结存 ", new object[] { month, "GZ" }, new object[] { "产品编码", "无此列" }).mCallBack(out dt);
             Assert.Equal("广州结存", dt.TableName);
@@ -315,8 +315,13 @@ namespace Selnotec.ERP.Tests
                     + o[2] + ", " + time + ", " + ((bool)o[3] ? time : "null") + ");");
                 sql.Append("insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice, CostPrice) values(" + codes[i] + ", '" + o[4] + "', '商品" + o[4] + "', '" + o[5] + "', " + o[6] + ", 10, 4);");
             }
-            DatabaseFixture.Scalar(sql.ToString());
+            Sql(sql.ToString());
             return codes;
+        }
+
+        private static object Sql(string sql)
+        {
+            return DatabaseFixture.Scalar(sql);
         }
 
         private static string Q(DateTime time)
@@ -329,8 +334,8 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1990, 1, 1).AddDays(NewId() % 3000);
             long[] codes = SeedOrders(day, new object[] { "", "", 100, true, "R1", "M", 1, 0, 0 }, new object[] { "", "", 200, false, "R1", "M", 1, 1, 0 }, new object[] { "", "", 50, true, "R2", "M", 1, 0, 1 });
-            DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
-                + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, '" + day.ToString("yyyy-MM-dd") + " 12:00', null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, '" + day.ToString("yyyy-MM-dd") + " 12:00', '" + day.ToString("yyyy-MM-dd") + " 13:00')");
+            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
+                + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, " + Q(day.AddHours(12)) + ", null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, " + Q(day.AddHours(12)) + ", " + Q(day.AddHours(13)) + ")");
             BLL.Report.Report report = new BLL.Report.Report();
             report.GetSummary(day, day.AddDays(1).AddSeconds(-1));
             Assert.Equal(new[] { 3, 2, 1, 2, 1, 3 }, new[] { report.Users, report.PUsers, report.CUsers, report.NetUsers, report.CallUsers, report.UsersNew });
@@ -351,7 +356,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1980, 1, 1).AddDays(NewId() % 3000);
             string p = "Z" + (NewId() % 100000).ToString("00000");
-            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "1', '白衬衫', '1', 'A', 1), ('" + p + "2', '蓝裤子', '1', 'B', 2)");
+            Sql("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "1', '白衬衫', '1', 'A', 1), ('" + p + "2', '蓝裤子', '1', 'B', 2)");
             SeedOrders(day, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 60, true, p + "2", "M", 1 });
             BLL.Report.Report report = new BLL.Report.Report();
             DateTime end = day.AddDays(1);
@@ -376,7 +381,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1970, 1, 1).AddDays(NewId() % 3000);
             string d = Q(day);
-            DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, ProductName, Size, Purchase, Sent, LastStorage, Storage) values"
+            Sql("insert into StorageDaily(DateNo, HouseCode, ProductCode, ProductName, Size, Purchase, Sent, LastStorage, Storage) values"
                 + "(" + d + ", 'BJ', 'S1', '衬衫', 'M', 10, 2, 5, 13), (" + d + ", 'BJ', 'S1', '衬衫', 'L', 0, 1, 4, 3), (" + d + ", 'BJ', 'S2', '裤子', 'M', 0, 0, 7, 7), (" + d + ", 'SH', 'S1', '衬衫', 'M', 1, 0, 0, 1)");
             ReportStorage report = new ReportStorage { DateNo = day, HouseCode = "BJ" };
             report.PageInfo = new PagingInfo { PageSize = 2, PageNo = 2 };
@@ -405,7 +410,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1960, 1, 1).AddDays(NewId() % 3000);
             string d1 = Q(day), d2 = Q(day.AddDays(1));
-            DatabaseFixture.Scalar("insert into SalesDaily(DateNo, HouseCode, ProductCode, ProductName, SaleQuantity, SaleSum, ForOrder, PurchaseOnWay, RedeployQuantity) values"
+            Sql("insert into SalesDaily(DateNo, HouseCode, ProductCode, ProductName, SaleQuantity, SaleSum, ForOrder, PurchaseOnWay, RedeployQuantity) values"
                 + "(" + d1 + ", 'BJ', 'K1', '衬衫', 5, 500, 1, 10, 0), (" + d2 + ", 'BJ', 'K1', '衬衫', 3, 300, 0, 0, 2), (" + d1 + ", 'SH', 'K1', '衬衫', 4, 400, 2, 0, 0), (" + d1 + ", 'SH', 'K2', '裤子', 1, 90, 0, 0, 0)");
             string begin = day.ToString("yyyy-MM-dd"), end = day.AddDays(1).ToString("yyyy-MM-dd");
             SalesQuery query = new SalesQuery();
@@ -439,8 +444,8 @@ namespace Selnotec.ERP.Tests
             DateTime day = new DateTime(1950, 1, 1).AddDays(NewId() % 3000);
             string p = "L" + NewId();
             long[] codes = SeedOrders(day, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "B", "M", 1 }, new object[] { "", "", 10, true, p + "C", "M", 1 });
-            DatabaseFixture.Scalar("insert into StorageDaily(DateNo, HouseCode, ProductCode, Storage) values('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "A', 1), ('" + day.ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "B', 1);"
-                + "insert into WebOrderLog(FormCode, Price, PostTime) values(" + codes[0] + ", 10, '" + day.ToString("yyyy-MM-dd") + " 01:00'), (" + (codes[0] + 7) + ", 20, '" + day.ToString("yyyy-MM-dd") + " 02:00')");
+            Sql("insert into StorageDaily(DateNo, HouseCode, ProductCode, Storage) values(" + Q(day) + ", 'BJ', '" + p + "A', 1), (" + Q(day) + ", 'BJ', '" + p + "B', 1);"
+                + "insert into WebOrderLog(FormCode, Price, PostTime) values(" + codes[0] + ", 10, " + Q(day) + "), (" + (codes[0] + 7) + ", 20, " + Q(day) + ")");
             SCReport report = new SCReport();
             Model.SCReportModel.StockLackReportInfo lack = report.GetStockLackReport(day.AddHours(23));
             Assert.Equal(new[] { 1, 1, 2 }, new[] { lack.LackProducts, lack.LackAmount, lack.LackOrders });
@@ -456,9 +461,9 @@ namespace Selnotec.ERP.Tests
         {
             int express = NewId();
             DateTime end = new DateTime(2026, 6, 30, 23, 0, 0);
-            DatabaseFixture.Scalar("insert into ExpressEvent(ExpressID, EventType, Amount, CreateTime) values"
-                + "(" + express + ", 'JuShou', 0, '2026-06-30 10:00'), (" + express + ", 'JuShou', 0, '2026-06-25'), (" + express + ", 'JuShou', 0, '2026-04-10'),"
-                + "(" + express + ", 'TouShu', 0, '2026-02-01'), (" + express + ", 'ZiXun', 0, '2026-06-30 09:00'), (" + express + ", 'Kuan', 120, '2026-06-30 08:00'), (" + express + ", 'Kuan', 80, '2026-01-05')");
+            string e = "(" + express + ", ";
+            Sql("insert into ExpressEvent(ExpressID, EventType, Amount, CreateTime) values" + e + "'JuShou', 0, '2026-06-30 10:00'), " + e + "'JuShou', 0, '2026-06-25'), " + e + "'JuShou', 0, '2026-04-10'),"
+                + e + "'TouShu', 0, '2026-02-01'), " + e + "'ZiXun', 0, '2026-06-30 09:00'), " + e + "'Kuan', 120, '2026-06-30 08:00'), " + e + "'Kuan', 80, '2026-01-05')");
             DateTime day = end.Date, week = new DateTime(2026, 6, 29), month = new DateTime(2026, 6, 1), quarter = new DateTime(2026, 4, 1), year = new DateTime(2026, 1, 1);
             string condition = "ExpressID = " + express;
             SCReport report = new SCReport();
@@ -501,8 +506,8 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1930, 1, 1).AddDays(NewId() % 3000);
             string p = "W" + (NewId() % 100000).ToString("00000");
-            object brandId = DatabaseFixture.Scalar("insert into Brand(Name) values('品牌" + p + "') returning BrandID");
-            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "A', '衬衫', '1', 'A', " + brandId + "), ('" + p + "B', '裤子', '1', 'B', " + brandId + ")");
+            object brandId = Sql("insert into Brand(Name) values('品牌" + p + "') returning BrandID");
+            Sql("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "A', '衬衫', '1', 'A', " + brandId + "), ('" + p + "B', '裤子', '1', 'B', " + brandId + ")");
             SeedOrders(day, new object[] { "北京", "北京", 20, true, p + "A", "M", 2 }, new object[] { "北京", "北京", 10, false, p + "A", "L", 1 }, new object[] { "北京", "北京", 30, true, p + "B", "32", 4 });
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
@@ -527,7 +532,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1920, 1, 1).AddDays(NewId() % 3000);
             long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "S1", "M", 1 }, new object[] { "北京", "北京", 20, false, "S1", "M", 1 });
-            DatabaseFixture.Scalar("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, Price) values(" + codes[0] + ", 1, 'T100', '西装套装', 300), (" + codes[1] + ", 1, 'T100', '西装套装', 300), ("
+            Sql("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, Price) values(" + codes[0] + ", 1, 'T100', '西装套装', 300), (" + codes[1] + ", 1, 'T100', '西装套装', 300), ("
                 + codes[1] + ", 2, 'T200', '无名套装', 90)");
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
@@ -549,7 +554,7 @@ namespace Selnotec.ERP.Tests
             long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "E1", "M", 2 }, new object[] { "北京", "北京", 30, true, "E2", "L", 1 }, new object[] { "北京", "北京", 15, true, "E3", "S", 3 });
             string t = day.ToString("yyyy-MM-dd");
             string emp = "emp" + NewId();
-            DatabaseFixture.Scalar("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
+            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
                 + "('R" + codes[0] + "', " + codes[0] + ", 0, 20, 20, '" + t + " 10:00', '" + t + " 18:00', null, '" + emp + "'),"
                 + "('C" + codes[0] + "', " + codes[0] + ", 1, 0, 10, '" + t + " 11:00', null, " + codes[2] + ", '" + emp + "'),"
                 + "('D" + codes[0] + "', " + codes[0] + ", 1, 0, 5, '" + t + " 12:00', null, null, 'other'),"
@@ -581,7 +586,7 @@ namespace Selnotec.ERP.Tests
         public void StatListsHousesBrandsReasonsAndCategories()
         {
             string house = "RH" + NewId();
-            DatabaseFixture.Scalar("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
+            Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
             Stat stat = new Stat();
             Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
             Assert.NotEmpty(stat.GetAllBrand().Rows);
@@ -597,7 +602,7 @@ namespace Selnotec.ERP.Tests
             DateTime day = new DateTime(1900, 1, 1).AddDays(NewId() % 3000);
             long code = 5000000000L + NewId();
             string t = Q(day);
-            DatabaseFixture.Scalar("insert into CODDelivery(FormCode, City, PayType, Result, SendTime) values(" + code + ", '北京', 'COD', 2, " + t + "), (" + (code + 1) + ", '北京', 'COD', 4, " + t + "), ("
+            Sql("insert into CODDelivery(FormCode, City, PayType, Result, SendTime) values(" + code + ", '北京', 'COD', 2, " + t + "), (" + (code + 1) + ", '北京', 'COD', 4, " + t + "), ("
                 + (code + 2) + ", '上海', 'COD', 0, " + t + "), (" + (code + 3) + ", '上海', 'DAP', 3, " + t + ")");
             Stat stat = new Stat();
             DataTable cod = stat.GetCODStat(day, day.AddHours(1));
@@ -613,7 +618,7 @@ namespace Selnotec.ERP.Tests
             DateTime day = new DateTime(1890, 1, 1).AddDays(NewId() % 3000);
             string p = "F" + NewId();
             string d = Q(day);
-            DatabaseFixture.Scalar("insert into Product(ProductCode, ProductName, RootCode, DirCode) values('" + p + "', '衬衫', '1', 'A');"
+            Sql("insert into Product(ProductCode, ProductName, RootCode, DirCode) values('" + p + "', '衬衫', '1', 'A');"
                 + "insert into SalesDaily(DateNo, HouseCode, ProductCode, SaleQuantity) values(" + d + ", 'BJ', '" + p + "', 6), ('" + day.AddDays(1).ToString("yyyy-MM-dd") + "', 'BJ', '" + p + "', 4);"
                 + "insert into StorageDaily(DateNo, HouseCode, ProductCode, Size, Storage) values(" + d + ", 'BJ', '" + p + "', 'M', 20), (" + d + ", 'SH', '" + p + "', 'M', -3), (" + d + ", 'GZ', '" + p + "', 'L', 5)");
             Stat stat = new Stat();
@@ -632,13 +637,13 @@ namespace Selnotec.ERP.Tests
         public void StatReportsGiftCardUsageAndCustomerServiceWork()
         {
             string batch = "B" + NewId();
-            DatabaseFixture.Scalar("insert into GiftCard(CardID, CardSum, Balance, BatchID, EndTime) values('" + batch + "-1', 100, 100, '" + batch + "', '2030-01-01'), ('" + batch + "-2', 100, 40, '" + batch + "', '2030-01-01')");
+            Sql("insert into GiftCard(CardID, CardSum, Balance, BatchID, EndTime) values('" + batch + "-1', 100, 100, '" + batch + "', '2030-01-01'), ('" + batch + "-2', 100, 40, '" + batch + "', '2030-01-01')");
             DataTable usage = new Stat().GetGiftCardUsage(batch);
             Assert.Equal(new object[] { batch, 2L, 1L, 60m, 140m }, usage.Rows[0].ItemArray);
 
             DateTime day = new DateTime(1880, 1, 1).AddDays(NewId() % 3000);
             string t = Q(day);
-            DatabaseFixture.Scalar("insert into OrderTask(ToDept, InputMan, CreateTime, OffTime) values('客服一部', '甲', " + t + ", " + t + "), ('客服一部', '乙', " + t + ", null), ('客服二部', '甲', " + t + ", null)");
+            Sql("insert into OrderTask(ToDept, InputMan, CreateTime, OffTime) values('客服一部', '甲', " + t + ", " + t + "), ('客服一部', '乙', " + t + ", null), ('客服二部', '甲', " + t + ", null)");
             Stat stat = new Stat();
             DataTable byDept = stat.GetCSReport(day, day.AddHours(1));
             Assert.Equal(new object[] { "客服一部", 2L, 1L }, byDept.Rows[0].ItemArray);
