@@ -1,6 +1,7 @@
 using System.Data;
 using Selnotec.ERP.DAL.Finance;
 using Selnotec.ERP.Model.Financy;
+using Selnotec.ERP.BLL.Customer;
 
 namespace Selnotec.ERP.BLL.Finance
 {
