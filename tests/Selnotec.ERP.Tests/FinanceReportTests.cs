@@ -102,6 +102,9 @@ namespace Selnotec.ERP.Tests
             {
                 dt.Columns.Add("单据编码", typeof(string));
                 dt.Columns.Add("入库仓库", typeof(string));
+                dt.Columns.Add("单据类型", typeof(string));
+                dt.Columns.Add("出库仓库", typeof(string));
+                dt.Columns.Add("供应商", typeof(string));
             }
             return dt;
         }
@@ -120,6 +123,8 @@ namespace Selnotec.ERP.Tests
                 dt.Columns.Add("出库时间", typeof(string));
                 dt.Columns.Add("出库仓库", typeof(string));
                 dt.Columns.Add("相关单据", typeof(string));
+                dt.Columns.Add("相关仓库", typeof(string));
+                dt.Columns.Add("供应商", typeof(string));
             }
             return dt;
         }
@@ -176,6 +181,19 @@ namespace Selnotec.ERP.Tests
             // 只取同仓库且出库前的入库: CG001, 负数量得负金额
             Assert.Equal("CG001", stock.Rows[0]["相关单据"]);
             Assert.Equal(-20m, stock.Rows[0]["成本金额"]);
+
+            // 混合分摊: 按单据类型、仓库, 记下供应商; 仓库入库不足的部分计入未分摊
+            purchases = Purchases(true);
+            purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 5m, "CG001", "BJ", "采购", "BJ", "S01");
+            purchases.Rows.Add("P1", 12m, new DateTime(2026, 2, 1), 5m, "CG002", "SH", "采购", "SH", "S02");
+            stock = StockToApportion(true);
+            stock.Rows.Add("P1", new DateTime(2026, 3, 31), 7m, null, null, null, null, "BJ");
+            algorithm.vBillTypeF = "单据类型";
+            algorithm.vRelatedHouseCodeF = "相关仓库";
+            algorithm.vRelatedSupplierCode = "供应商";
+            DataSet mixed = (DataSet)algorithm.mInvertedMethod(ref purchases, ref stock, XSortType.DESC, false);
+            Assert.Equal(new object[] { 5m, 50m, "CG001", "BJ", "S01" }, new[] { stock.Rows[0]["待分数量"], stock.Rows[0]["成本金额"], stock.Rows[0]["相关单据"], stock.Rows[0]["相关仓库"], stock.Rows[0]["供应商"] });
+            Assert.Equal(new object[] { "BJ", "P1", 2m }, mixed.Tables["未分摊商品"].Rows[0].ItemArray.Take(3));
 
             DataTable bad = new DataTable();
             bad.Columns.Add("产品编码", typeof(string));
