@@ -148,8 +148,8 @@ namespace Selnotec.ERP.Tests
 
             // 4 件: 最近一次入库 3 件 @12, 余下 1 件拆出一行, 按上一次入库 @10
             Assert.Equal(4, stock.Rows.Count);
-            Assert.Equal(new object[] { "P1", 3m, new DateTime(2026, 2, 1), 12m, 36m }, new[] { stock.Rows[0]["产品编码"], stock.Rows[0]["待分数量"], stock.Rows[0]["相关日期"], stock.Rows[0]["成本单价"], stock.Rows[0]["成本金额"] });
-            Assert.Equal(new object[] { "P1", 1m, new DateTime(2026, 1, 1), 10m, 10m }, new[] { stock.Rows[1]["产品编码"], stock.Rows[1]["待分数量"], stock.Rows[1]["相关日期"], stock.Rows[1]["成本单价"], stock.Rows[1]["成本金额"] });
+            Assert.Equal(new object[] { "P1", 3m, new DateTime(2026, 2, 1), 12m, 36m }, Cells(stock.Rows[0], "产品编码", "待分数量", "相关日期", "成本单价", "成本金额"));
+            Assert.Equal(new object[] { "P1", 1m, new DateTime(2026, 1, 1), 10m, 10m }, Cells(stock.Rows[1], "产品编码", "待分数量", "相关日期", "成本单价", "成本金额"));
             Assert.Equal(4m, purchases.Select("产品编码 = 'P1'").Single()["入库数量"]);
             Assert.Equal(new double[] { 0, 1, 2, 3 }, progress);
             // 无采购入库的商品和负采入商品各成一表
@@ -192,7 +192,7 @@ namespace Selnotec.ERP.Tests
             algorithm.vRelatedHouseCodeF = "相关仓库";
             algorithm.vRelatedSupplierCode = "供应商";
             DataSet mixed = (DataSet)algorithm.mInvertedMethod(ref purchases, ref stock, XSortType.DESC, false);
-            Assert.Equal(new object[] { 5m, 50m, "CG001", "BJ", "S01" }, new[] { stock.Rows[0]["待分数量"], stock.Rows[0]["成本金额"], stock.Rows[0]["相关单据"], stock.Rows[0]["相关仓库"], stock.Rows[0]["供应商"] });
+            Assert.Equal(new object[] { 5m, 50m, "CG001", "BJ", "S01" }, Cells(stock.Rows[0], "待分数量", "成本金额", "相关单据", "相关仓库", "供应商"));
             Assert.Equal(new object[] { "BJ", "P1", 2m }, mixed.Tables["未分摊商品"].Rows[0].ItemArray.Take(3));
 
             DataTable bad = new DataTable();
@@ -337,6 +337,16 @@ namespace Selnotec.ERP.Tests
             return codes;
         }
 
+        private static object[] O(params object[] values)
+        {
+            return values;
+        }
+
+        private static object[] Cells(DataRow row, params string[] columns)
+        {
+            return Array.ConvertAll(columns, delegate(string c) { return row[c]; });
+        }
+
         private static object Sql(string sql)
         {
             return DatabaseFixture.Scalar(sql);
@@ -351,7 +361,7 @@ namespace Selnotec.ERP.Tests
         public void ReportSummarizesUsersOrdersAndAfterSales()
         {
             DateTime day = new DateTime(1990, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedOrders(day, new object[] { "", "", 100, true, "R1", "M", 1, 0, 0 }, new object[] { "", "", 200, false, "R1", "M", 1, 1, 0 }, new object[] { "", "", 50, true, "R2", "M", 1, 0, 1 });
+            long[] codes = SeedOrders(day, O("", "", 100, true, "R1", "M", 1, 0, 0), O("", "", 200, false, "R1", "M", 1, 1, 0), O("", "", 50, true, "R2", "M", 1, 0, 1));
             Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
                 + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, " + Q(day.AddHours(12)) + ", null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, " + Q(day.AddHours(12)) + ", " + Q(day.AddHours(13)) + ")");
             BLL.Report.Report report = new BLL.Report.Report();
@@ -375,7 +385,7 @@ namespace Selnotec.ERP.Tests
             DateTime day = new DateTime(1980, 1, 1).AddDays(NewId() % 3000);
             string p = "Z" + (NewId() % 100000).ToString("00000");
             Sql("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "1', '白衬衫', '1', 'A', 1), ('" + p + "2', '蓝裤子', '1', 'B', 2)");
-            SeedOrders(day, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 100, true, p + "1", "M", 1 }, new object[] { "", "", 60, true, p + "2", "M", 1 });
+            SeedOrders(day, O("", "", 100, true, p + "1", "M", 1), O("", "", 100, true, p + "1", "M", 1), O("", "", 60, true, p + "2", "M", 1));
             BLL.Report.Report report = new BLL.Report.Report();
             DateTime end = day.AddDays(1);
             DataTable all = report.QueryProductSales(p, 1, null, day, end, null, null);
@@ -461,7 +471,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1950, 1, 1).AddDays(NewId() % 3000);
             string p = "L" + NewId();
-            long[] codes = SeedOrders(day, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "A", "M", 1 }, new object[] { "", "", 10, false, p + "B", "M", 1 }, new object[] { "", "", 10, true, p + "C", "M", 1 });
+            long[] codes = SeedOrders(day, O("", "", 10, false, p + "A", "M", 1), O("", "", 10, false, p + "A", "M", 1), O("", "", 10, false, p + "B", "M", 1), O("", "", 10, true, p + "C", "M", 1));
             Sql("insert into StorageDaily(DateNo, HouseCode, ProductCode, Storage) values(" + Q(day) + ", 'BJ', '" + p + "A', 1), (" + Q(day) + ", 'BJ', '" + p + "B', 1);"
                 + "insert into WebOrderLog(FormCode, Price, PostTime) values(" + codes[0] + ", 10, " + Q(day) + "), (" + (codes[0] + 7) + ", 20, " + Q(day) + ")");
             SCReport report = new SCReport();
@@ -498,7 +508,7 @@ namespace Selnotec.ERP.Tests
         public void StatCountsOrdersCostsAreasCitiesAndMedia()
         {
             DateTime day = new DateTime(1940, 1, 1).AddDays(NewId() % 3000);
-            SeedOrders(day, new object[] { "北京", "北京", 100, true, "X1", "M", 2, 0, 1 }, new object[] { "河北", "保定", 30, false, "X1", "M", 1, 0, 1 }, new object[] { "河北", "石家庄", 70, true, "X2", "L", 3, 0, 1 });
+            SeedOrders(day, O("北京", "北京", 100, true, "X1", "M", 2, 0, 1), O("河北", "保定", 30, false, "X1", "M", 1, 0, 1), O("河北", "石家庄", 70, true, "X2", "L", 3, 0, 1));
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
             int orders;
@@ -526,7 +536,7 @@ namespace Selnotec.ERP.Tests
             string p = "W" + (NewId() % 100000).ToString("00000");
             object brandId = Sql("insert into Brand(Name) values('品牌" + p + "') returning BrandID");
             Sql("insert into Product(ProductCode, ProductName, RootCode, DirCode, BrandID) values('" + p + "A', '衬衫', '1', 'A', " + brandId + "), ('" + p + "B', '裤子', '1', 'B', " + brandId + ")");
-            SeedOrders(day, new object[] { "北京", "北京", 20, true, p + "A", "M", 2 }, new object[] { "北京", "北京", 10, false, p + "A", "L", 1 }, new object[] { "北京", "北京", 30, true, p + "B", "32", 4 });
+            SeedOrders(day, O("北京", "北京", 20, true, p + "A", "M", 2), O("北京", "北京", 10, false, p + "A", "L", 1), O("北京", "北京", 30, true, p + "B", "32", 4));
             DateTime end = day.AddHours(20);
             Stat stat = new Stat();
             DataTable categories = stat.GetProductCategoryAllStat(day, end);
@@ -549,7 +559,7 @@ namespace Selnotec.ERP.Tests
         public void StatCountsSuitsAndNamesThemFromPromotions()
         {
             DateTime day = new DateTime(1920, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "S1", "M", 1 }, new object[] { "北京", "北京", 20, false, "S1", "M", 1 });
+            long[] codes = SeedOrders(day, O("北京", "北京", 20, true, "S1", "M", 1), O("北京", "北京", 20, false, "S1", "M", 1));
             Sql("insert into OrderSuit(FormCode, SuitRowNo, SuitCode, SuitName, Price) values(" + codes[0] + ", 1, 'T100', '西装套装', 300), (" + codes[1] + ", 1, 'T100', '西装套装', 300), ("
                 + codes[1] + ", 2, 'T200', '无名套装', 90)");
             DateTime end = day.AddHours(20);
@@ -569,7 +579,7 @@ namespace Selnotec.ERP.Tests
         public void StatViewsReturnsAndExchanges()
         {
             DateTime day = new DateTime(1910, 1, 1).AddDays(NewId() % 3000);
-            long[] codes = SeedOrders(day, new object[] { "北京", "北京", 20, true, "E1", "M", 2 }, new object[] { "北京", "北京", 30, true, "E2", "L", 1 }, new object[] { "北京", "北京", 15, true, "E3", "S", 3 });
+            long[] codes = SeedOrders(day, O("北京", "北京", 20, true, "E1", "M", 2), O("北京", "北京", 30, true, "E2", "L", 1), O("北京", "北京", 15, true, "E3", "S", 3));
             string t = day.ToString("yyyy-MM-dd");
             string emp = "emp" + NewId();
             Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
