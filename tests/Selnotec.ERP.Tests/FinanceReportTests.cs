@@ -347,6 +347,11 @@ namespace Selnotec.ERP.Tests
             return Array.ConvertAll(columns, delegate(string c) { return row[c]; });
         }
 
+        private static IEnumerable<DataRow> Rows(DataTable dt)
+        {
+            return dt.Rows.Cast<DataRow>();
+        }
+
         private static object Sql(string sql)
         {
             return DatabaseFixture.Scalar(sql);
@@ -617,7 +622,8 @@ namespace Selnotec.ERP.Tests
             Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
             Stat stat = new Stat();
             Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
-            Assert.NotEmpty(stat.GetAllBrand().Rows);
+            Sql("insert into Brand(Name) values('品牌" + house + "')");
+            Assert.Contains(Rows(stat.GetAllBrand()), r => (string)r["Name"] == "品牌" + house);
             Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
             Assert.DoesNotContain(stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
             Hashtable categories = stat.GetCategoryCodeAndName();
