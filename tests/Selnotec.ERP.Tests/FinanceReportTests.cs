@@ -618,7 +618,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void StatListsHousesBrandsReasonsAndCategories()
         {
-            string house = "RH" + NewId();
+            string house = "RH" + NewId() % 10000000;
             Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
             Stat stat = new Stat();
             Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
