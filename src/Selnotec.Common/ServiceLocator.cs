@@ -17,6 +17,8 @@ namespace Selnotec.Common
             mObjects["adoNetUnitOfWorkFactory"] = new AdoNetUnitOfWorkFactory();
             mServices[typeof(Selnotec.Domain.Repository.Accounts.IAccountRepos)] = new Selnotec.Domain.Repository.Accounts.AccountRepos();
             mServices[typeof(Selnotec.Services.IMail)] = new Selnotec.Services.SmtpMail();
+            mServices[typeof(Selnotec.Services.Order.ISnapshotService)] = new Selnotec.Services.Order.SnapshotService();
+            mServices[typeof(Selnotec.Services.Marketing.IVipMemberAreaService)] = new Selnotec.Services.Marketing.VipMemberAreaService();
         }
 
         public static T GetService<T>()

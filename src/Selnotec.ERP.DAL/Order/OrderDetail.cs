@@ -173,5 +173,71 @@ namespace Selnotec.ERP.DAL.Order
                 SqlHelper.Param(p + "Unit", unit), SqlHelper.Param(p + "OrderAmount", orderAmount), SqlHelper.Param(p + "SellPrice", sellPrice), SqlHelper.Param(p + "Size", size),
                 SqlHelper.Param(p + "SuitCode", suitCode), SqlHelper.Param(p + "SuitRowNo", suitRowNo), SqlHelper.Param(p + "Points", points), SqlHelper.Param(p + "ProductType", productType) };
         }
+
+        private const string DetailFields = "d.ProductCode, d.ProductName, d.Unit, d.OrderAmount, d.SellPrice, d.Size, d.SuitCode, d.SuitRowNo, (d.SellPrice - d.Discount) * d.OrderAmount as TotalPrice, "
+            + "coalesce(p.IsSpe, false) as IsSpe, d.Points, d.Points * d.OrderAmount as TotalPoints, d.PresentPoint, d.ProductType, d.SellPrice as SellPriceOriginal, d.Discount";
+
+        /// <summary>
+        /// 订单明细三表: 非套装明细、套装、全部明细
+        /// </summary>
+        public DataSet ListDataTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select " + DetailFields + " from OrderDetail d left join Clothes c on c.ClothesCode = d.ProductCode left join Product p on p.ProductCode = coalesce(c.ProductCode, d.ProductCode) where d.FormCode = @FormCode and d.SuitCode = '0' order by d.AutoID; "
+                + "select SuitRowNo, SuitCode, SuitName, VPrice, Price from OrderSuit where FormCode = @FormCode order by SuitRowNo; "
+                + "select " + DetailFields + " from OrderDetail d left join Clothes c on c.ClothesCode = d.ProductCode left join Product p on p.ProductCode = coalesce(c.ProductCode, d.ProductCode) where d.FormCode = @FormCode order by d.AutoID",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 打印: 订单头与明细
+        /// </summary>
+        public DataSet PrintTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select * from vOrderForm where FormCode = @FormCode; select ProductCode, ProductName, Size, OrderAmount, SellPrice - Discount as SellPrice, (SellPrice - Discount) * OrderAmount as TotalPrice "
+                + "from OrderDetail where FormCode = @FormCode order by AutoID", SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 换货打印: 新订单明细与原订单明细
+        /// </summary>
+        public DataSet PrintExchangeTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select ProductCode, ProductName, Size, OrderAmount, SellPrice - Discount as SellPrice from OrderDetail where FormCode = @FormCode order by AutoID; "
+                + "select d.ProductCode, d.ProductName, d.Size, d.OrderAmount, d.SellPrice - d.Discount as SellPrice from OrderDetail d join OrderForm o on o.OldFormCode = d.FormCode where o.FormCode = @FormCode order by d.AutoID",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 退货打印: 订单的退换货单及退货商品
+        /// </summary>
+        public DataSet PrintReturnTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select r.ReturnsCode, r.ReturnMoney, d.ProductCode, d.ReasonID from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode where r.FormCode = @FormCode order by r.ReturnsCode, d.ProductCode",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        public decimal GetReturnCash(string formCode)
+        {
+            return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(ReturnMoney), 0) from ReturnsForm where FormCode = cast(@FormCode as bigint)", SqlHelper.Param("@FormCode", formCode)));
+        }
+
+        /// <summary>
+        /// 库房打印: 按单品汇总的配货单
+        /// </summary>
+        public DataSet PrintHouseTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select o.FormCode, o.HouseCode, d.ProductCode, d.ProductName, d.Size, sum(d.OrderAmount) as OrderAmount, sum(d.DistributeAmount) as DistributeAmount "
+                + "from OrderDetail d join OrderForm o on o.FormCode = d.FormCode where d.FormCode = @FormCode group by o.FormCode, o.HouseCode, d.ProductCode, d.ProductName, d.Size order by d.ProductCode",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 明细及所属套装名称
+        /// </summary>
+        public DataSet GetDetailWithForOrder(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select d.ProductCode, d.ProductName, d.Size, d.OrderAmount, d.SellPrice, d.Discount, d.SuitCode, d.SuitRowNo, s.SuitName from OrderDetail d "
+                + "left join OrderSuit s on s.FormCode = d.FormCode and s.SuitCode = d.SuitCode and s.SuitRowNo = d.SuitRowNo where d.FormCode = @FormCode order by d.AutoID", SqlHelper.Param("@FormCode", formCode));
+        }
     }
 }

@@ -127,5 +127,14 @@ namespace Selnotec.ERP.DAL.Order
             return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(p.PaymentSum), 0) from OrderPayment p left join PaymentType t on t.PaymentTypeID = p.PaymentTypeID where p.FormCode = @FormCode and not p.IsCancel" + filter,
                 SqlHelper.Param("@FormCode", formCode)));
         }
+
+        /// <summary>
+        /// 记录付款对象 (卡支付记卡号)
+        /// </summary>
+        public bool Add(Selnotec.ERP.Model.Order.OrderPaymentInfo pay, out decimal diff)
+        {
+            return Add(pay.Order.Id, pay.TypeId, pay.Paybank, pay.Comment, pay.PaySum, pay.PayTime == DateTime.MinValue ? DateTime.Now : pay.PayTime,
+                pay.Card == null ? null : pay.Card.CardID, "CNY", pay.ByPeople, pay.ByPeople, out diff);
+        }
     }
 }

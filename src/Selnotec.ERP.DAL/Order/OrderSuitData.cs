@@ -30,5 +30,14 @@ namespace Selnotec.ERP.DAL.Order
             return SqlHelper.ExecuteDataSet("select FormCode, SuitRowNo, SuitCode, SuitName, VPrice, Price from OrderSuit where FormCode = @FormCode order by SuitRowNo",
                 SqlHelper.Param("@FormCode", formCode));
         }
+
+        /// <summary>
+        /// 由明细汇总的套装
+        /// </summary>
+        public DataSet ListByFormCodeFromOrderDetail(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select SuitCode, SuitRowNo, sum(OrderAmount) as Amount, sum((SellPrice - Discount) * OrderAmount) as Price from OrderDetail where FormCode = @FormCode and SuitCode <> '0' "
+                + "group by SuitCode, SuitRowNo order by SuitRowNo", SqlHelper.Param("@FormCode", formCode));
+        }
     }
 }

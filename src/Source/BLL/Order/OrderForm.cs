@@ -11,29 +11,21 @@ using System.IO;
 using Common.Logging;
 
 using Selnotec.Card;
-using Selnotec.ERP.BLL.Basic.CustomerBaseInfo;
 using Selnotec.ERP.BLL.Customer;
 using Selnotec.ERP.BLL.GiftCard;
 using Selnotec.ERP.BLL.Order.AfterSales;
-using Selnotec.ERP.BLL.Order.Warehouse.OutStock;
-using Selnotec.ERP.BLL.RMI.InterF.IBLL.Order;
-using Selnotec.ERP.BLL.RMI.InterF.IBLL.Treatment;
 using Selnotec.ERP.Common;
 using Selnotec.ERP.Common.Data;
-using Selnotec.ERP.Common.ParamsChecker;
 using Selnotec.ERP.DAL;
 using Selnotec.ERP.DAL.Order;
 using Selnotec.ERP.DAL.Order.AfterSales;
 using Selnotec.ERP.Model.Order;
 
 using Selnotec.Common;
-using ICommonService = Selnotec.Services.Common.ICommonService;
 using Selnotec.Services.Order;
 using OrderLog = Selnotec.ERP.BLL.Order.OrderLog;
 using Selnotec.Services;
-using Selnotec.Services.Order.BLL;
 using SnapshotTimePoint = Selnotec.Services.Order.DTO.SnapshotTimePoint;
-using Selnotec.Services.Order.BLL.Converter;
 using Selnotec.Services.Marketing;
 using Selnotec.Domain.Repository;
 

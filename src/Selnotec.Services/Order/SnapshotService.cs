@@ -1,0 +1,25 @@
+using System.IO;
+using System.Xml.Serialization;
+using Selnotec.ERP.DAL;
+using Selnotec.Services.Order.DTO;
+
+namespace Selnotec.Services.Order
+{
+    /// <summary>
+    /// 订单快照以 XML 存入 OrderSnapshot 表
+    /// </summary>
+    public class SnapshotService : ISnapshotService
+    {
+        public void Save(SnapshotDTO snapshot)
+        {
+            XmlSerializer ser = new XmlSerializer(typeof(SnapshotDTO));
+            using (StringWriter writer = new StringWriter())
+            {
+                ser.Serialize(writer, snapshot);
+                SqlHelper.ExecuteNonQuery("insert into OrderSnapshot(FormCode, TimePoint, Status, Content) values(@FormCode, @TimePoint, @Status, @Content)",
+                    SqlHelper.Param("@FormCode", long.Parse(snapshot.OrderId)), SqlHelper.Param("@TimePoint", snapshot.TimePoint),
+                    SqlHelper.Param("@Status", snapshot.Status), SqlHelper.Param("@Content", writer.ToString()));
+            }
+        }
+    }
+}
