@@ -84,5 +84,128 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(of.FormCode, parsed);
             Assert.Throws<Exception>(() => new OrderForm().Create());
         }
+
+        private static decimal Money(int userId)
+        {
+            return new BLL.Customer.Bank { UserID = userId }.GetUserMoney();
+        }
+
+        private static void PayCash(OrderForm of, decimal sum)
+        {
+            of.Payment.PaymentSum = sum;
+            of.Payment.PaymentTypeID = OrderForm.AlipayCode;
+            of.Payment.PaymentTime = DateTime.Now;
+            of.Payment.ByPeople = "客服甲";
+            of.Payment.InputMan = "客服甲";
+            Assert.True(of.Pay(out decimal diff));
+        }
+
+        private static string NewCard(decimal balance, decimal needSum = 0, int status = 0, string type = "A")
+        {
+            string card = Unique("GC");
+            DatabaseFixture.Scalar(string.Format("insert into GiftCard(CardID, CardPass, Balance, CardSum, NeedSum, Status, EndTime, CardType) values('{0}', 'pw', {1}, {1}, {2}, {3}, localtimestamp + interval '30 days', '{4}')",
+                card, balance, needSum, status, type));
+            return card;
+        }
+
+        [Fact]
+        public void CreateFromOrderInfoSpreadsTheDiscountPaysByBalanceAndSavesTheSnapshot()
+        {
+            int userId = NewUser(money: 100m);
+            OrderInfo order = NewOrderInfo(userId);
+            order.Payments.Add(new OrderPaymentInfo { TypeId = OrderForm.BalanceCode, ByPeople = "客服甲", Order = order });
+            OrderForm of = new OrderForm();
+            of.Create(order, 0);
+
+            OrderForm read = new OrderForm(order.Id);
+            Assert.Equal(290m, read.Price);
+            Assert.Equal(100m, read.PaidPrice);
+            Assert.Equal(100m, read.CalculatePaid());
+            Assert.Equal(0m, Money(userId));
+            Assert.Single(read.ListValidPay().Rows.Cast<DataRow>());
+            OrderInfo model = of.GetModel(order.Id);
+            Assert.Equal(2, model.Details.Count);
+            Assert.Equal(10m, Math.Round(model.Details.Sum(d => d.Discount * d.OrderAmount), 1));
+            Assert.Equal(290m, Math.Round(read.CalculatePrice(), 1));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from OrderSnapshot where FormCode = " + order.Id));
+        }
+
+        [Fact]
+        public void GiftCardPaysUpToItsBalanceUnlessRefused()
+        {
+            int userId = NewUser();
+            string card = NewCard(50m, needSum: 100m);
+            OrderInfo order = NewOrderInfo(userId);
+            order.Payments.Add(new OrderPaymentInfo { ByPeople = "客服甲", Order = order, Card = new GiftCard { CardID = card, CardPass = "pw" } });
+            OrderForm of = new OrderForm();
+            of.Create(order, 0);
+            OrderForm read = new OrderForm(order.Id);
+            Assert.Equal(50m, read.PaidPrice);
+            Assert.Equal(50m, read.IsUsedCard);
+            Assert.True(of.IsUsedGiftCard(order.Id));
+            read.CheckPaidCard(out string cardId, out decimal needSum, out string typeId, out decimal paid);
+            Assert.Equal(card, cardId);
+            Assert.Equal(100m, needSum);
+            Assert.Equal(OrderForm.CardCode, typeId);
+            Assert.Single(read.GetCardValidPay().Rows.Cast<DataRow>());
+            Assert.Single(read.ListCardExp().Tables[0].Rows.Cast<DataRow>());
+
+            // 密码错、已停用、未达购物金额、余额用尽的卡都不付款
+            GiftCard wrong = new GiftCard();
+            Assert.Equal(GiftCard.EnumResult.wrongPass, wrong.Validate(card, "bad", new List<ProductOrPCIDDTO>(), out decimal usable));
+            foreach (GiftCard refused in new[] { new GiftCard { CardID = card, CardPass = "bad" }, new GiftCard { CardID = NewCard(50m, status: 2), CardPass = "pw" },
+                new GiftCard { CardID = NewCard(50m, needSum: 1000m), CardPass = "pw" }, new GiftCard { CardID = card, CardPass = "pw" } })
+            {
+                OrderInfo other = NewOrderInfo(userId);
+                other.Payments.Add(new OrderPaymentInfo { ByPeople = "客服甲", Order = other, Card = refused });
+                of.Create(other, 0);
+                Assert.Equal(0m, new OrderForm(other.Id).PaidPrice);
+                Assert.False(of.IsUsedGiftCard(other.Id));
+            }
+            Assert.Equal(OrderForm.GiftCashCode, GiftCard.GetPayType("B"));
+        }
+
+        [Fact]
+        public void PointsArePaidFromTheMembersAccount()
+        {
+            int userId = NewUser(points: 500);
+            OrderForm of = PlaceOrder(userId);
+            of.PayOrderFormPoints(of.FormCode, 200);
+            Assert.Equal(300, of.GetUserPoints(of.FormCode));
+            Assert.Equal(300, of.GetUserPointsFromBank(userId));
+            of.View();
+            Assert.Equal(0, of.GetOrderPoints(of.FormCode));
+        }
+
+        [Fact]
+        public void SwapOrderTakesTheOriginalPaymentAndRefundsTheRest()
+        {
+            int userId = NewUser();
+            OrderForm orig = PlaceOrder(userId, payment: OrderForm.AlipayCode);
+            PayCash(orig, 210m);
+            OrderForm of = new OrderForm();
+            SwapOrder swap = new SwapOrder { UserID = userId, OriginalOrder = of.GetModel(orig.FormCode), Status = (int)StatusEnum.Unsure };
+            swap.OperatorInfo.CsNo = "cs1";
+            swap.OperatorInfo.CsName = "客服甲";
+            swap.ShipInfo = new OrderShipInfo { Addressee = "李四", Address = "建国路1号", TransferId = "1", TransferWay = "普通快递" };
+            swap.SumInfo.GoodsSum = 100m;
+            swap.SumInfo.Freight = 10m;
+            swap.Details.Add(new OrderDetailInfo(0, "P0001002", "衬衫", "件", 1, 100m, 0, "M", "0", 1, 0, 0));
+            of.CreateSwapOrder(swap, true);
+
+            OrderForm read = new OrderForm(swap.Id);
+            Assert.Equal(110m, read.PaidPrice);
+            Assert.Equal(100m, Money(userId));
+            Assert.Equal(orig.FormCode, of.GetOrigOrder(swap.Id));
+            Assert.Contains(swap.Id, of.GetChildOrder(orig.FormCode));
+            orig.GetLogTable();
+            Assert.Contains(orig.LogTable.Rows.Cast<DataRow>(), r => r["LogTxt"].ToString().Contains(swap.Id.ToString()));
+
+            // 不退到账户时记退款单
+            SwapOrder second = new SwapOrder { UserID = userId, OriginalOrder = swap.OriginalOrder, SumInfo = swap.SumInfo, ShipInfo = swap.ShipInfo, OperatorInfo = swap.OperatorInfo, Details = swap.Details };
+            of.CreateSwapOrder(second, false);
+            Assert.Equal(100m, Money(userId));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from Refund where FormCode = " + second.Id));
+        }
     }
 }
