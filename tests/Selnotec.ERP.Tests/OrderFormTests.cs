@@ -207,5 +207,75 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(100m, Money(userId));
             Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from Refund where FormCode = " + second.Id));
         }
+
+        private static void Fill(OrderForm of, decimal price)
+        {
+            of.Price = price;
+            of.TransferPrice = 10m;
+            of.TransferID = "1";
+            of.TransferWay = "普通快递";
+            of.Addressee = "李四";
+            of.Address = "建国路2号";
+            of.CSNo = "cs2";
+            of.CSName = "客服乙";
+            of.HouseCode = "BJ";
+            of.DetailList.Add(new OrderDetailInfo(0, "P0001003", "衬衫", "件", 1, price, 0, "XL", "S1", 1, 0, 0));
+        }
+
+        [Fact]
+        public void ChangeOnSiteReplacementResendAndCopiedOrdersComeFromTheOriginal()
+        {
+            int userId = NewUser(points: 100);
+            OrderForm orig = PlaceOrder(userId, payment: OrderForm.AlipayCode);
+            PayCash(orig, 210m);
+            string notice = Unique("N");
+            DatabaseFixture.Scalar(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Size, Amount, SellPrice) values('{0}', {1}, 'P0001001', '衬衫', 'L', 1, 100)", notice, orig.FormCode));
+            string returns = Unique("R");
+            DatabaseFixture.Scalar(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, NoticeCode, ReturnMoney) values('{0}', {1}, '{2}', 100)", returns, orig.FormCode, notice));
+
+            // 换货: 差价退到账户, 同一通知单再换不退
+            OrderForm change = new OrderForm { UserID = userId };
+            Fill(change, 150m);
+            change.CreateChangeOrder(notice);
+            Assert.Equal(50m, Money(userId));
+            Assert.Equal(orig.FormCode, change.GetFormIdByNoticeId(notice));
+            Assert.Contains(notice, new OrderForm(orig.FormCode).GetNoticeIdByFormId());
+            OrderForm again = new OrderForm { UserID = userId };
+            Fill(again, 150m);
+            again.CreateChangeOrder(notice);
+            Assert.Equal(50m, Money(userId));
+
+            // 上门换货: 补差金额
+            OrderForm onSite = new OrderForm { UserID = userId };
+            Fill(onSite, 250m);
+            onSite.CreateOnSiteOrder(notice);
+            OrderForm site = new OrderForm(onSite.FormCode);
+            Assert.True(site.IsOnSite);
+            Assert.Equal(50m, site.OnSiteBalance);
+            Assert.Equal(0m, site.GetOnSiteReturnCash(onSite.FormCode, true));
+            Assert.True(OrderForm.OnSiteExchangEnd(onSite.FormCode.ToString()));
+            Assert.Single(site.GetOneSitePayment(" and FormCode = " + onSite.FormCode).Rows.Cast<DataRow>());
+
+            // 换货订单: 取消积分, 退款金额
+            OrderForm replace = new OrderForm { UserID = userId, IsReturnVirtualAccount = true };
+            Fill(replace, 100m);
+            Assert.Equal(100m, replace.CreateReplacementOrder(returns, true, 40));
+            Assert.Equal(60, replace.GetUserPointsFromBank(userId));
+            Assert.Equal(150m, Money(userId));
+            replace.GetLogTable();
+            Assert.Equal("创建订单（换货）", replace.LogTable.Rows[0]["LogTxt"]);
+
+            // 补发与复制
+            OrderForm resend = new OrderForm();
+            Fill(resend, 100m);
+            resend.CreateResendOrder(orig.FormCode);
+            Assert.Equal(userId, new OrderForm(resend.FormCode).UserID);
+            Assert.Equal("补发订单", OrderForm.GetVoucherTypeName(new OrderForm(resend.FormCode).OrderType));
+            OrderForm copy = new OrderForm();
+            Assert.True(copy.CreateByOld(1, orig.FormCode, "cs1", "客服甲", "ip"));
+            copy.GetDetail();
+            Assert.Equal(1, copy.AllDetailTable.Rows.Count);
+            Assert.Throws<Exception>(() => new OrderForm().CreateResendOrder(orig.FormCode));
+        }
     }
 }

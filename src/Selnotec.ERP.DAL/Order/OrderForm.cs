@@ -148,8 +148,8 @@ namespace Selnotec.ERP.DAL.Order
                 + "case when @Pay then least(o.PaidPrice, @Price + @TransferPrice) else 0 end, 0, case when @ReplacementType = 2 then @Price + @TransferPrice - o.PaidPrice else 0 end, "
                 + "case when @ReplacementType = 2 then greatest(@Price + @TransferPrice - o.PaidPrice, 0) else 0 end, case when @ReplacementType = 2 then greatest(o.PaidPrice - @Price - @TransferPrice, 0) else 0 end from o returning FormCode), "
                 + "d as (" + InsertDetails + "), "
-                + "p as (update Bank set Points = Bank.Points - @CancelPoints from o where Bank.UserID = o.UserID and @CancelPoints > 0), "
-                + "b as (update Bank set UserMoney = Bank.UserMoney + o.PaidPrice - @Price - @TransferPrice from o where Bank.UserID = o.UserID and @RefundToAccount and o.PaidPrice > @Price + @TransferPrice) "
+                + "b as (update Bank set Points = Bank.Points - @CancelPoints, UserMoney = Bank.UserMoney + case when @RefundToAccount then greatest(o.PaidPrice - @Price - @TransferPrice, 0) else 0 end "
+                + "from o where Bank.UserID = o.UserID and (@CancelPoints > 0 or @RefundToAccount)) "
                 + "select f.FormCode, o.PaidPrice - @Price - @TransferPrice as Refund from f, o",
                 Join(DetailParams(details), P("@Addressee", addressee), P("@Address", address), P("@Postalcode", postalcode), P("@Phone", phone), P("@MobilePhone", mobilePhone), P("@Province", province),
                     P("@City", city), P("@Area", area), P("@AreaID", areaID), P("@Price", price), P("@TransferPrice", transferPrice), P("@TransferID", transferID), P("@TransferWay", transferWay),
