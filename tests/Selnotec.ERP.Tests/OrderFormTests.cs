@@ -277,5 +277,100 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, copy.AllDetailTable.Rows.Count);
             Assert.Throws<Exception>(() => new OrderForm().CreateResendOrder(orig.FormCode));
         }
+
+        [Fact]
+        public void AnOrderMovesFromValidThroughTheHouseToDeliveredAndEachStepIsLogged()
+        {
+            OrderForm of = PlaceOrder(NewUser());
+            Assert.Contains(of.AutoValidList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Equal(1, of.AutoValid());
+            Assert.True(of.SetStatusToPrint("库管", "ip"));
+            Assert.False(of.SetStatusToPack("库管", "ip", "打包员", 1.5m, "B1"));
+            Assert.True(of.SetStatusToDistribute("库管", "ip", "配货员"));
+            Assert.True(of.SetStatusToPack("库管", "ip", "打包员", 1.5m, "B1"));
+            Assert.True(of.SetStatusToOutStock(of.FormCode, "库管", "ip", "BATCH1", 0, out string msg));
+            Assert.True(of.SetStatusToSent("库管", "ip", out msg));
+            of.View();
+            Assert.Equal(StatusEnum.SendOut, of.Status);
+            Assert.Equal("配货员", of.PickManName);
+            Assert.Equal(1.5m, of.Weight);
+            Assert.Equal("B1", of.BoxNo);
+            Assert.Equal(2, of.UpdateMan("新打包员", "库管", "ip", 2, out string before) + 1);
+            Assert.Equal("打包员", before);
+
+            // 站点、配送员、送达
+            of.ExpressCompanyID = 903;
+            of.SetStation("站长", "ip", "朝阳站");
+            Assert.True(of.IsRightExpress(902));
+            Assert.False(of.IsRightExpress(901));
+            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站长", "ip"));
+            Assert.True(of.UndoDeliverStatus(of.FormCode, "站长", "ip"));
+            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站长", "ip"));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站长", "ip"));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "签收", "", "", "", "", "站长", "ip"));
+            of.View();
+            Assert.Equal(StatusEnum.SendSuccess, of.Status);
+            Assert.Equal(1, of.DeliverTimes);
+            Assert.Equal("D01", of.DeliverMan);
+            Assert.Equal("宅急送朝阳站", of.ExpressCompanyName);
+
+            // 已送出的订单不能取消, 每一步都有日志
+            Assert.False(of.ChangeStatus(out msg, "cs1", "客服甲", StatusEnum.Cancel));
+            Assert.Equal("订单已送出,不能取消订单", msg);
+            of.GetLogTable();
+            Assert.True(of.LogTable.Rows.Count >= 12);
+            Assert.True(OrderForm.IsSentStatus((int)of.Status));
+        }
+
+        [Fact]
+        public void StatusChangesCancelRecycleAndRefuseOrders()
+        {
+            OrderForm of = PlaceOrder(NewUser());
+            Assert.True(of.ChangeStatus(out string msg, "cs1", "客服甲", StatusEnum.Cancel));
+            Assert.Equal(StatusEnum.Cancel, new OrderForm(of.FormCode).Status);
+            Assert.False(of.ChangeStatus(StatusEnum.Cancel));
+            Assert.False(new OrderForm().ChangeStatus(out msg, "", "", StatusEnum.Sure));
+            Assert.Equal("订单号错误", msg);
+
+            // 超时未付自动取消
+            OrderForm unpaid = PlaceOrder(NewUser(), status: StatusEnum.WaitPay, payment: OrderForm.AlipayCode);
+            DatabaseFixture.Scalar("update OrderForm set PostTime = localtimestamp - interval '10 days' where FormCode = " + unpaid.FormCode);
+            Assert.Contains(unpaid.AutoCancelList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == unpaid.FormCode);
+            Assert.Contains(unpaid.AutoRemindList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == unpaid.FormCode);
+            Assert.Equal(0, unpaid.AutoValid());
+            Assert.True(unpaid.AutoCancel());
+            Assert.Equal(StatusEnum.Cancel, new OrderForm(unpaid.FormCode).Status);
+
+            // 拒收入库, 打印异常转待核
+            OrderForm refused = PlaceOrder(NewUser());
+            Assert.True(refused.ChangeStatus(refused.FormCode, "库管", "ip", "R-1"));
+            Assert.Equal("R-1", new OrderForm(refused.FormCode).ReturnsCode);
+            refused.UpdatePrintOrderException(refused.FormCode, "库管", "ip");
+            Assert.Equal((int)StatusEnum.Wait, refused.GetOrderStausById(refused.FormCode.ToString()));
+            Assert.True(OrderForm.IsCanPay(1));
+            Assert.False(OrderForm.IsCanPay(-5));
+        }
+
+        [Fact]
+        public void ReleasingAnOrderRecyclesItAndTheRecreatedOrderTakesItsPayments()
+        {
+            int userId = NewUser();
+            OrderForm old = PlaceOrder(userId, payment: OrderForm.AlipayCode);
+            PayCash(old, 210m);
+            old.View();
+            OrderForm renewed = new OrderForm { UserID = userId, UserName = old.UserName, Addressee = "李四", Address = "建国路1号", Price = 100m, TransferPrice = 10m, TransferID = "1", TransferWay = "普通快递",
+                PaymentTypeID = OrderForm.AlipayCode, PaymentType = "支付宝", HouseCode = "BJ" };
+            renewed.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 1, 100m, "L", "0", 1, 100m, false, 0, 0, 0, "0", 100m, "", "", 0m);
+            Assert.True(old.OrderDefeasanceAndReCreate("客服甲", "ip", renewed, 0, 0m));
+
+            Assert.Equal(StatusEnum.Recycle, new OrderForm(old.FormCode).Status);
+            Assert.Equal(0m, new OrderForm(old.FormCode).PaidPrice);
+            Assert.Single(old.GetDisuseOrderByFormCode(old.FormCode.ToString()).Tables[0].Rows.Cast<DataRow>());
+            OrderForm read = new OrderForm(renewed.FormCode);
+            Assert.True(read.IsModify);
+            Assert.Equal(210m, read.ListValidPay().Rows[0]["PaymentSum"]);
+            Assert.Equal(100m, Money(userId));
+            Assert.False(old.ReleaseForOrder("客服甲", "ip", "again", 0));
+        }
     }
 }

@@ -522,8 +522,8 @@ namespace Selnotec.ERP.DAL.Order
         {
             return Step(formCode, "Status = @Status, EnterStationTime = case when @Status = 20 then localtimestamp else EnterStationTime end, "
                 + "OutStationTime = case when @Status = 22 then localtimestamp else OutStationTime end, DeliverTimes = DeliverTimes + case when @Status = 22 then 1 else 0 end, "
-                + "DeliverCompleteTime = case when @Status in (24, 25) then localtimestamp else DeliverCompleteTime end, AcceptType = coalesce(@AcceptType, AcceptType), "
-                + "Reject = coalesce(@Reject, Reject), Resort = coalesce(@Resort, Resort), DeliverComment = coalesce(nullif(concat_ws(' ', @RejectDesc, @ResortDesc), ''), DeliverComment)",
+                + "DeliverCompleteTime = case when @Status in (24, 25) then localtimestamp else DeliverCompleteTime end, AcceptType = coalesce(@AcceptType::varchar, AcceptType), "
+                + "Reject = coalesce(@Reject::varchar, Reject), Resort = coalesce(@Resort::varchar, Resort), DeliverComment = coalesce(nullif(concat_ws(' ', @RejectDesc::varchar, @ResortDesc::varchar), ''), DeliverComment)",
                 "5, 6, 20, 21, 22, 23, 24", oper, ip, "配送状态改为" + status, P("@Status", status), P("@AcceptType", acceptType), P("@Reject", reject), P("@Resort", resort),
                 P("@RejectDesc", rejectDesc), P("@ResortDesc", resortDesc));
         }
