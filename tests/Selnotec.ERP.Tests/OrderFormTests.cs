@@ -372,5 +372,177 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(100m, Money(userId));
             Assert.False(old.ReleaseForOrder("客服甲", "ip", "again", 0));
         }
+
+        [Fact]
+        public void OrdersShortOfStockWaitForRedeployOrNoStockAndComeBackWhenFilled()
+        {
+            string house = Unique("H");
+            OrderForm partial = PlaceOrder(NewUser(), status: StatusEnum.Sure);
+            OrderForm none = PlaceOrder(NewUser(), status: StatusEnum.Sure);
+            DatabaseFixture.Scalar(string.Format("update OrderForm set HouseCode = '{0}' where FormCode in ({1}, {2}); update OrderDetail set DistributeAmount = 1 where FormCode = {1}", house, partial.FormCode, none.FormCode));
+            Assert.Equal(1, partial.GetDistributeAmount(partial.FormCode, "P0001001", "0", 1));
+            partial.UpdateWaitRedeploy(house);
+            partial.UpdateNoStock();
+            Assert.Equal(new object[] { partial.FormCode }, partial.ListWaitRedeploy(house).ToArray());
+            Assert.Contains(none.FormCode, none.ListNoStock().ToArray());
+            Assert.Contains(none.GetAutoStock(DateTime.Today, DateTime.Now.AddMinutes(1)).Tables[0].Rows.Cast<DataRow>(), r => (string)r["ProductCode"] == "P0001001");
+
+            DatabaseFixture.Scalar("update OrderDetail set DistributeAmount = OrderAmount where FormCode = " + partial.FormCode);
+            partial.CheckAutoRedeploy(0);
+            none.CheckAutoRedeploy(0);
+            Assert.Equal(StatusEnum.Sure, new OrderForm(partial.FormCode).Status);
+            Assert.Equal(StatusEnum.NoStock, new OrderForm(none.FormCode).Status);
+            Assert.True(partial.GetOrderExistsByProductAndStatus("P0001001", house));
+        }
+
+        [Fact]
+        public void GroupPurchaseIsRepricedAuditedAndCampaignOrdersAudited()
+        {
+            int userId = NewUser();
+            OrderForm of = PlaceOrder(userId, price: 2000m, payment: OrderForm.AlipayCode);
+            PayCash(of, 2010m);
+            List<OrderDetailInfo> details = new List<OrderDetailInfo> { new OrderDetailInfo(of.FormCode, "P0001001", "衬衫", "件", 20, 95m, 0, "L", "0", 1, 0, 0) };
+            of.UpdateGroupPurchase(of.FormCode, "BJ", "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
+            OrderForm read = new OrderForm(of.FormCode);
+            Assert.True(read.IsGroupPurchase);
+            Assert.Equal(",团购订单(需刺绣)", read.GroupPurchaseDesc);
+            Assert.Equal(1900m, read.Price);
+            Assert.Equal(1910m, read.PaidPrice);
+            Assert.Equal(100m, Money(userId));
+            read.GetZhibanAndCixiu(out decimal zhiban, out decimal cixiu);
+            Assert.Equal(new[] { 50m, 30m }, new[] { zhiban, cixiu });
+            Assert.Equal(20, read.GetDetailList()[0].OrderAmount);
+
+            read.AuditGroupPurchase(of.FormCode, OrderForm.GroupPurchaseState.pass, "财务", "ip");
+            Assert.Equal(StatusEnum.Sure, new OrderForm(of.FormCode).Status);
+            Assert.Equal(1, read.GetEmbroideryValidOrderCount(" and FormCode = " + of.FormCode));
+            Assert.Equal(50m, read.GetEmbroideryZhiBanSum(" and FormCode = " + of.FormCode));
+            Assert.Equal(20, Convert.ToInt32(read.EmbroideryExportByCondition(" and FormCode = " + of.FormCode).Rows[0][4]));
+            Assert.Equal("审核通过", OrderForm.GetGroupPurchaseStateDescription(1));
+            Assert.Equal(8500m, OrderForm.GetGroupPrice(10000m));
+
+            OrderForm campaign = PlaceOrder(NewUser());
+            Assert.Equal(1, campaign.CampaignOrderAuditing(campaign.FormCode, "市场", "ip"));
+            Assert.Equal(0, campaign.CampaignOrderAuditing(campaign.FormCode, "市场", "ip"));
+        }
+
+        [Fact]
+        public void ModifyingAnOrderLogsTheChangesRepricesAndMovesVipFreightPoints()
+        {
+            int userId = NewUser(points: 2000);
+            DatabaseFixture.Scalar("insert into PointToTran(UserID, Points) values(" + userId + ", 1500)");
+            OrderInfo order = NewOrderInfo(userId);
+            order.IsPointsEqualFreight1500 = true;
+            OrderForm of = new OrderForm();
+            of.Create(order, 0);
+            Assert.Equal(500, of.GetUserPointsFromBank(userId));
+
+            OrderForm current = new OrderForm(order.Id);
+            OrderInfo changed = of.GetModel(order.Id);
+            changed.ShipInfo.Address = "新地址";
+            changed.ShipInfo.Comment = "改了";
+            changed.IsPointsEqualFreight1500 = false;
+            changed.Details.RemoveAt(1);
+            changed.SumInfo.GoodsSum = 100m;
+            changed.SumInfo.DiscountSum = 0m;
+            current.BuildModifyLog(changed, "客服甲", "ip");
+            Assert.Equal(2, changed.Logs.Count);
+            of.Modify(changed, true, 0);
+            OrderForm read = new OrderForm(order.Id);
+            Assert.Equal("新地址", read.Address);
+            Assert.Equal(100m, read.Price);
+            Assert.Single(read.GetDetailList());
+            Assert.Equal(2000, of.GetUserPointsFromBank(userId));
+            read.GetLogTable();
+            Assert.Contains(read.LogTable.Rows.Cast<DataRow>(), r => r["LogTxt"].ToString().Contains("新地址"));
+            Assert.Equal(2L, DatabaseFixture.Scalar("select count(*) from OrderSnapshot where FormCode = " + order.Id));
+
+            // 客服直接改订单信息与运费; 已发货的不能再改
+            read.Comment = "客服备注";
+            read.ModifyForOPS(0);
+            read.UpdateTransferPrice(0m);
+            Assert.Equal("客服备注", new OrderForm(order.Id).Comment);
+            Assert.Equal(0m, new OrderForm(order.Id).TransferPrice);
+            Assert.Throws<Exception>(() => new OrderForm().ModifyForOPS(0));
+            DatabaseFixture.Scalar("update OrderForm set Status = 6 where FormCode = " + order.Id);
+            Assert.Equal("订单已发货，不能再修改", Assert.Throws<Exception>(() => of.Modify(changed, false, 0)).Message);
+        }
+
+        /// <summary>
+        /// 已出库交配送公司的订单
+        /// </summary>
+        private static OrderForm ShippedOrder(string batch, int express = 902)
+        {
+            OrderForm of = PlaceOrder(NewUser(), status: StatusEnum.Packed);
+            DatabaseFixture.Scalar(string.Format("update OrderForm set ExpressCompanyID = {0}, BatchNo = '{1}', OutCode = '{1}', BatchPickCode = '{1}', PrintTime = localtimestamp, Status = 5, OutStockTime = localtimestamp where FormCode = {2}",
+                express, batch, of.FormCode));
+            return of;
+        }
+
+        [Fact]
+        public void BarCodesAndZjsCodesFindTheirOrder()
+        {
+            OrderForm of = PlaceOrder(NewUser());
+            string code = Unique("BC");
+            Assert.True(of.AddBarCode(code));
+            Assert.False(of.AddBarCode(code));
+            Assert.True(of.IsUsedBarCode(code));
+            Assert.Equal(of.FormCode, of.GetFormCode(code));
+            Assert.Equal(code, of.GetBigestBarCode(code));
+            OrderForm byCode = new OrderForm();
+            byCode.View(code);
+            Assert.Equal(of.FormCode, byCode.FormCode);
+            Assert.Single(of.GetBarCode(of.FormCode).Rows.Cast<DataRow>());
+            of.DelBarCode(code);
+            Assert.False(of.IsUsedBarCode(code));
+
+            string zjs = Unique("ZJS");
+            Assert.True(of.SaveZJSCode(zjs));
+            Assert.True(of.IsUsedzjxCode(zjs));
+            Assert.Single(of.ListForZJS("FormCode = " + of.FormCode, "库管", "ip", "宅急送打印").Rows.Cast<DataRow>());
+            OrderForm zjsView = new OrderForm { FormCode = of.FormCode };
+            zjsView.ViewForZJS();
+            Assert.Equal("李四", zjsView.Addressee);
+        }
+
+        [Fact]
+        public void HouseListsPrintingBatchPickingAndExpressCompaniesWork()
+        {
+            string batch = Unique("B");
+            OrderForm of = ShippedOrder(batch);
+            Assert.Single(of.GetByOutstock(batch).Rows.Cast<DataRow>());
+            Assert.Equal(new[] { of.FormCode }, of.GetFormCodesByBatchPickCode(batch));
+            Assert.Equal(batch, of.GetBatchPickCode(of.FormCode, "BJ"));
+            Assert.Equal(2, Convert.ToInt32(of.GetBatchPickPosition(batch, "BJ").Rows[0]["Amount"]));
+            Assert.Single(of.ListForRePrint("FormCode = " + of.FormCode, "FormCode").Rows.Cast<DataRow>());
+            Assert.Single(of.ListForStockByCondition("BatchNo = '" + batch + "'", "FormCode, Status").Rows.Cast<DataRow>());
+            Assert.Single(of.OrderBatchPrintSearch("FormCode", "BatchNo = '" + batch + "'").Rows.Cast<DataRow>());
+            Assert.Single(of.ListByPrint("BatchNo = '" + batch + "'", "库管", "ip", "打印").Rows.Cast<DataRow>());
+            Assert.Single(of.ListByOutCode(batch, "库管", "ip", "出库单").Rows.Cast<DataRow>());
+            of.Status = StatusEnum.OutStock;
+            of.HouseCode = "BJ";
+            of.TransferStatus = 1;
+            Assert.Contains(of.GetOutstock().Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Contains(of.GetSendByStatus(0).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Equal(2, of.GetPrintTable().Tables.Count);
+            Assert.Equal(1, of.GetPrintHouseTable().Tables[0].Rows.Count);
+
+            DateTime account = new DateTime(2026, 12, 1);
+            DataTable express = of.ListForExpressCompany("and FormCode = " + of.FormCode, "财务", "ip", "对账", 902, account, 0);
+            Assert.Single(express.Rows.Cast<DataRow>());
+            Assert.Equal(1, of.UpdateAccountTime(account.AddDays(1), "FormCode = " + of.FormCode));
+            Assert.Single(of.ListForExpressCompanyByBatch(batch, "", "财务", "ip", "对账", account, 0).Rows.Cast<DataRow>());
+            Assert.Single(of.ListForExpressCompanyByBatchEx(batch, "", 0).Rows.Cast<DataRow>());
+            Assert.Contains(of.ListForExpressCompanyByBatchListEx(902, "", 0).Rows.Cast<DataRow>(), r => (string)r["BatchNo"] == batch);
+            Assert.Equal(StatusEnum.OutStock, new OrderForm(of.FormCode).Status);
+            of.ExpressCompanyID = 902;
+            Assert.True(of.SetStationByStation("站长", "ip"));
+            of.PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 };
+            Assert.Single(of.GetDataOfStation(902, "FormCode", " and BatchNo = '" + batch + "'").Tables[0].Rows.Cast<DataRow>());
+            string postBatch = Unique("B");
+            OrderForm post = ShippedOrder(postBatch, 901);
+            Assert.Equal(post.FormCode, Convert.ToInt64(of.ListForChinaPostPrint(0, "", postBatch, "BJ").Rows.Cast<DataRow>().Single()["FormCode"]));
+            Assert.Equal(901, Selnotec.ERP.DAL.ExpressCompany.PostOfficeID);
+        }
     }
 }
