@@ -544,5 +544,222 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(post.FormCode, Convert.ToInt64(of.ListForChinaPostPrint(0, "", postBatch, "BJ").Rows.Cast<DataRow>().Single()["FormCode"]));
             Assert.Equal(901, Selnotec.ERP.DAL.ExpressCompany.PostOfficeID);
         }
+
+        [Fact]
+        public void OrdersArePagedSearchedAndExported()
+        {
+            string comment = Unique("C");
+            OrderForm of = PlaceOrder(NewUser());
+            of.Comment = comment;
+            of.ModifyForOPS(0);
+            string cond = "Comment = '" + comment + "'";
+            of.PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 };
+            Assert.Single(of.PagingByCondition(cond).Rows.Cast<DataRow>());
+            Assert.Equal(1, of.PageInfo.Records);
+            Assert.Equal(2, Convert.ToInt32(of.PagingByConditionEx(cond).Rows[0]["Amount"]));
+            Assert.Equal("李四", of.PagingByCondition(cond, "FormCode, Addressee").Rows[0]["Addressee"]);
+            DataTable paged = of.PagingByCondition(cond, out decimal allPrice, out decimal goodsPrice, false);
+            Assert.Equal(new[] { 210m, 200m }, new[] { allPrice, goodsPrice });
+            of.CibShopOrdersByCondition(cond, out int records, out allPrice, out decimal paidSum, out decimal premiumSum, out decimal paymentSum, true);
+            Assert.Equal(1, records);
+            Assert.Single(of.Search(cond, 5).Rows.Cast<DataRow>());
+            Assert.Single(of.ListByCondition(cond).Tables[0].Rows.Cast<DataRow>());
+            Assert.Single(of.ExportByCondition(cond).Rows.Cast<DataRow>());
+            Assert.Single(of.ListForMan(cond, "FormCode, CSName").Rows.Cast<DataRow>());
+            Assert.Equal(1, Convert.ToInt32(of.StatDealOrder(cond, "and CSName = '客服甲'").Tables[0].Rows[0]["Orders"]));
+            Assert.Single(of.GetOrdersByCodeStringAndStatus(of.FormCode.ToString(), StatusEnum.Unsure).Rows.Cast<DataRow>());
+            Assert.Equal(210m, of.ListForGatheringByCodeString(of.FormCode.ToString()).Rows[0]["Gathering"]);
+            Assert.True(of.IsExistFormCode());
+            Assert.True(of.CheckDetail());
+            Assert.False(of.CheckTransfer());
+            of.UpdateTransferPrice(0m);
+            Assert.True(of.CheckTransfer());
+            Assert.True(of.IsCanPhonePayment(of.FormCode.ToString()));
+            DataRow row = of.ListAllStatus().Tables[0].Select("Status = 25")[0];
+            Assert.Equal(OrderForm.StatusShow(StatusEnum.SendSuccess), row["StatusName"]);
+            Assert.True(of.ListAllStatusHouse().Tables[0].Rows.Count < of.ListAllStatus().Tables[0].Rows.Count);
+
+            DateTime now = DateTime.Now;
+            DatabaseFixture.Scalar("update OrderForm set UpdateTime = localtimestamp, ExpressCompanyID = 902, Status = 12 where FormCode = " + of.FormCode);
+            Assert.Contains(of.SearchDistributed("", "", "朝阳区", now.AddHours(-1), now.AddHours(1), 902).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+        }
+
+        [Fact]
+        public void FinanceListsDailyAccountsAndStatisticsAddUpTheOrders()
+        {
+            string batch = Unique("F");
+            OrderForm of = ShippedOrder(batch);
+            PayCash(of, 50m);
+            DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
+            of.PageInfo = new PagingInfo { PageSize = 1000, PageNo = 1 };
+            Assert.Contains(of.PagingForFinancy(902, begin, end, 0, 2, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.DoesNotContain(of.ListForFinancy(902, begin, end, 0, 1, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            of.SumPriceForFinancy(902, begin, end, 0, 0, -1, out decimal total, out decimal goods, out decimal paid);
+            Assert.True(total >= 210m && goods >= 200m && paid >= 50m);
+            Assert.Contains(of.PagingForHouse(3, 0, 902, begin, end, 0, 0, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Contains(of.ListForHouse(3, 0, "902,903", begin, end, 5, 2, 0).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Single(of.PagingForHouse1("BatchNo = '" + batch + "'", 10, 1, out int records, out int pages).Rows.Cast<DataRow>());
+            of.PriceStat(begin, end, 902, 0, out int orders, out total, out paid);
+            Assert.True(orders >= 1);
+            Assert.Contains(of.GetShipmentDelivery("and BatchNo = '" + batch + "'", "OutStock", begin, end).Rows.Cast<DataRow>(), r => (string)r["CompanyName"] == "宅急送");
+            Assert.Equal("北京", of.GetShipmentDeliveryWuZhou("and BatchNo = '" + batch + "'", "OutStock", begin, end).Rows[0]["Province"]);
+
+            // 送达后的日结与配送报表
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站长", "ip"));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "站长", "ip"));
+            DataTable daily = of.ListForDailyAccount(902, 1, 1, DateTime.Today.ToString("yyyy-MM-dd"), "BJ").Tables[0];
+            Assert.Equal(160m, daily.Select("FormCode = " + of.FormCode)[0]["Gathering"]);
+            Assert.Single(of.GetShipmentDeliveryDaily("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows.Cast<DataRow>());
+            Assert.Equal(1L, Convert.ToInt64(of.GetShipmentDeliveryDailyWuZhou("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows[0]["InDays"]));
+            Assert.NotEmpty(of.GetDeliverReport(begin, end, 902).Rows.Cast<DataRow>());
+            DataTable comments = new DataTable();
+            comments.Columns.Add("FormCode", typeof(long));
+            comments.Columns.Add("DeliverComment", typeof(string));
+            comments.Rows.Add(of.FormCode, "门卫代收");
+            of.UpdateDataTableDeliverComment(comments);
+            Assert.Equal("门卫代收", DatabaseFixture.Scalar("select DeliverComment from OrderForm where FormCode = " + of.FormCode));
+            of.UpdateDeliverComment(of.FormCode, "本人签收");
+            Assert.Single(of.PagingOutStaion(25, false, begin, end, 902, "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+        }
+
+        [Fact]
+        public void InvoicesRefundsDisusedOrdersAndDictionariesAreListed()
+        {
+            int userId = NewUser();
+            OrderForm of = PlaceOrder(userId, status: StatusEnum.Sure, payment: OrderForm.AlipayCode);
+            of.NeedInvoice = true;
+            of.InvoiceTitle = "某公司";
+            of.InvoiceType = "01";
+            of.ModifyForOPS(0);
+            DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
+            Assert.Contains(of.GetNeedInvoice(begin, end, 1, "北京", "", "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            of.SetInvoiced("财务", "ip");
+            Assert.DoesNotContain(of.GetNeedInvoice(begin, end, 1, "北京", "", "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Throws<Exception>(() => new OrderForm().SetInvoiced("财务", "ip"));
+
+            PayCash(of, 210m);
+            Assert.Equal(210m, of.GetCanReturnPaid());
+            Assert.True(of.Refundment(60m, "财务", "ip", "少发"));
+            Assert.Equal(150m, new OrderForm(of.FormCode).PaidPrice);
+            Assert.Equal(60m, Money(userId));
+            Assert.False(of.Refundment(1000m, "财务", "ip", "超额"));
+
+            of.AddDisuseOrder(of.FormCode, -5, 1, "客服甲");
+            DatabaseFixture.Scalar("update OrderForm set PrintTime = localtimestamp where FormCode = " + of.FormCode);
+            Assert.Contains(of.GetDisuseOrder(begin, end, -5, 1, "").Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Contains(of.GetDisusedOrder(begin, end).Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.Single(of.GetPrintOrderException("and FormCode = " + of.FormCode).Tables[0].Rows.Cast<DataRow>());
+
+            Assert.Contains(of.ListPayments().Tables[0].Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.BalanceCode);
+            Assert.DoesNotContain(of.ListPaymentsForCustomer().Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
+            Assert.Contains(of.ListPaymentsForCustomerPlus(1).Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
+            Assert.DoesNotContain(of.ListUnCODForCustomer().Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.CODCode);
+            Assert.Contains(of.ListUnCODForCustomerPlus(1).Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
+            Assert.Equal("服装", of.ListInvoiceType().Rows[0]["InvoiceType"]);
+            Assert.Equal(3, of.ListTransfer().Tables[0].Rows.Count);
+            Assert.Equal(3, of.ListUnD2DTransfer().Rows.Count);
+            Assert.Equal(4, OrderForm.GetDeliveryTime().Length);
+            Assert.Equal(59m, new OrderForm { PostTime = new DateTime(2024, 5, 1) }.GetFreeTransferByOrderTime());
+            Assert.Equal(99m, new OrderForm().GetFreeTransferByOrderTime());
+        }
+
+        [Fact]
+        public void DetailsSuitsAndPrintDataAreReadAndEdited()
+        {
+            OrderForm of = PlaceOrder(NewUser(), payment: OrderForm.AlipayCode);
+            of.AllDetailTable.Rows.Add("P0001005", "西裤", "件", 1, 80m, "L", "S9", 2, 80m, false, 0, 0, 0, "0", 80m, "", "", 0m);
+            of.SuitTable.Rows.Add(2, "S9", "西服套装", 100m, 80m);
+            Assert.True(of.ClearAndAddDetail());
+            of.GetDetail();
+            Assert.Equal(2, of.AllDetailTable.Rows.Count);
+            Assert.Equal("西服套装", of.DetailDataTable.Select("SuitCode = 'S9'")[0]["ProductName"]);
+            Assert.Equal("西服套装", of.GetSuitDetail().Rows[0]["SuitName"]);
+            Assert.Equal(80m, of.GetSuitDetailFromOrderDetail().Rows[0]["Price"]);
+            Assert.Equal("西服套装", of.GetDetailWithForOrder().Select("SuitCode = 'S9'")[0]["SuitName"]);
+            of.DetailTableToList();
+            Assert.Equal(2, of.DetailList.Count);
+            of.CalculateDetailDiscount(250m, 280m);
+            Assert.Equal(250m, Math.Round(of.DetailList.Sum(d => (d.SellPrice - d.Discount) * d.OrderAmount), 1));
+            Assert.Throws<ArgumentException>(() => of.CalculateDetailDiscount(300m, 280m));
+
+            of.UpdateDetailSellPrice("P0001001", "0", 1, 90m);
+            Assert.Equal(260m, of.CalculatePrice());
+            Assert.Equal(2, of.GetPrintTable().Tables[1].Rows.Count);
+            Assert.Empty(of.GetPrintExchangeTable().Tables[1].Rows.Cast<DataRow>());
+            Assert.Equal(2, of.GetPrintHouseTable().Tables[0].Rows.Count);
+            string returns = Unique("R");
+            DatabaseFixture.Scalar(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('{0}', {1}, 80); insert into ReturnsDetail(ReturnsCode, ProductCode) values('{0}', 'P0001005')", returns, of.FormCode));
+            Assert.Equal(80m, of.GetReturnCash());
+            Assert.Single(of.GetPrintReturnTableByFormCode().Tables[0].Rows.Cast<DataRow>());
+            Assert.True(of.IsHaveCorrespondingAccept(of.FormCode));
+            Assert.Equal(returns, of.AcceptOrderQuery(of.FormCode).Tables[0].Rows[0]["ReturnsCode"]);
+            DatabaseFixture.Scalar(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Amount, SellPrice) values('{0}', {1}, 'P0001005', '西裤', 1, 80)", Unique("N"), of.FormCode));
+            Assert.Equal(80m, of.GetPrintBackTable().Tables[0].Rows[0]["TotalPrice"]);
+            Assert.False(of.DelCard());
+            Assert.Null(new OrderForm().GetPrintBackTable());
+        }
+
+        [Fact]
+        public void LogsMediaAwardsMembersAndPaymentChecksWork()
+        {
+            int userId = NewUser();
+            OrderForm of = PlaceOrder(userId, payment: OrderForm.AlipayCode);
+            Assert.Equal("请赋值操作日志", Assert.Throws<Exception>(() => new OrderForm { FormCode = of.FormCode }.AddLog()).Message);
+            new OrderForm().AddLog(of.FormCode, "库管", "ip", "退货", "T1");
+            of.MediaCode = "M1";
+            of.ChangeMedia("ip", "市场", "改媒体");
+            Assert.True(of.SetConfirmInfo(of.FormCode, "张(01)"));
+            of.GetLogTable();
+            Assert.Contains(of.LogTable.Rows.Cast<DataRow>(), r => (string)r["LogTxt"] == "退货入库，入库单号T1");
+            Assert.Equal("M1", DatabaseFixture.Scalar("select MediaCode from OrderForm where FormCode = " + of.FormCode));
+            of.WriteLog(new OrderInfo { Id = of.FormCode }, "备注日志");
+            of.GetOrderThirdPartyLogTable();
+            Assert.Empty(of.ThirdPartylogTable.Rows.Cast<DataRow>());
+            Assert.Equal(0, of.GetStatus(of.FormCode));
+            Assert.Throws<Exception>(() => of.GetStatus(-1));
+            Assert.True(new BLL.Customer.Users { UserID = userId }.SourceType.IsNet);
+            Assert.Equal(0, of.UserSourceType.Source);
+            Assert.False(of.IsPos);
+
+            DatabaseFixture.Scalar("insert into OrderAwards(FormCode, AwardID, AwardName, Amount) values(" + of.FormCode + ", 1, '抱枕', 1), (" + of.FormCode + ", 2, '杯子', 1)");
+            of.EditAwards(of.FormCode, userId, new System.Collections.Hashtable { { 1, true } }, new System.Collections.Hashtable { { 2, 3 } }, "客服甲", "ip");
+            DataTable awards = of.GetAwards().Tables[0];
+            Assert.True((bool)awards.Rows[0]["IsCancel"]);
+            Assert.Equal(3, awards.Rows[1]["Amount"]);
+
+            OrderForm guest = PlaceOrder(0, status: StatusEnum.Sure);
+            Assert.Contains(guest.BuildUserList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == guest.FormCode);
+            int built = guest.BuildUser();
+            Assert.Equal(built, new OrderForm(guest.FormCode).UserID);
+
+            of.Payment.CardNum = "ID-110";
+            of.Payment.PaymentTypeID = OrderForm.PhoneCmbChina;
+            of.Payment.PaymentSum = 10m;
+            Assert.True(of.Pay(out decimal diff));
+            Assert.Equal("ID-110", of.GetIDCardFromCreditCard(of.FormCode, OrderForm.PhoneCmbChina));
+            Assert.Equal(0m, of.GetAmt_Red());
+            Assert.False(of.GetOrderExCsIsFreightFree(of.FormCode));
+            Assert.False(of.GetOrderEnjoyVipAreaActivity(of.FormCode));
+            OrderForm check = new OrderForm { FormCode = of.FormCode };
+            check.ViewForCheck();
+            Assert.Equal(10m, check.PaidPrice);
+            Assert.True(check.ViewDistribute());
+            Assert.Equal(StatusEnum.Unsure, check.Status);
+            Assert.True(OrderForm.IsCardPay(OrderForm.DmCode));
+            Assert.Equal("网站", OrderForm.GetTypeName(2));
+        }
+
+        [Fact]
+        public void GoodsForOrderAreFoundBySkuProductOrCategory()
+        {
+            string code = Unique("G").Substring(0, 8);
+            DatabaseFixture.Scalar(string.Format("insert into Product(ProductCode, RootCode, DirCode, ProductName, Price) values('{0}', '1', 'D{0}', '风衣', 300); "
+                + "insert into Clothes(ClothesCode, ProductCode, Size) values('{0}M', '{0}', 'M'), ('{0}L', '{0}', 'L')", code));
+            OrderForm of = new OrderForm();
+            Assert.Equal(2, of.GetGoodsInSameSerail(code + "M").Count);
+            Assert.Equal(300m, of.GetGoodsByProductIds(new List<string> { code })[0].SellPrice);
+            Assert.Equal(2, of.GetGoodsByProductIdsOrSalesCategoryIds(new List<string>(), new List<string> { "D" + code }).Count);
+            Assert.Empty(of.GetGoodsByProductIds(new List<string> { "none" }));
+        }
     }
 }

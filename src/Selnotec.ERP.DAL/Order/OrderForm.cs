@@ -895,7 +895,7 @@ namespace Selnotec.ERP.DAL.Order
 
         public DataSet AcceptOrderQuery(long formCode)
         {
-            return SqlHelper.ExecuteDataSet("select ReturnsCode, FormCode, NoticeCode, ReturnMoney, Status, CreateTime from ReturnsForm where FormCode = @FormCode order by CreateTime", P("@FormCode", formCode));
+            return SqlHelper.ExecuteDataSet("select ReturnsCode, FormCode, ReturnMoney from ReturnsForm where FormCode = @FormCode order by ReturnsCode", P("@FormCode", formCode));
         }
 
         public bool CheckDetail(long formCode)

@@ -33,7 +33,7 @@ namespace Selnotec.ERP.DAL.Order
         public void ClearAndInsert(long formCode, List<OrderPromotionInfo> list)
         {
             object[] p = Params(formCode, list);
-            SqlHelper.ExecuteNonQuery("with x as (delete from OrderPromotion where FormCode = @FormCode) " + Insert0,
+            SqlHelper.ExecuteNonQuery("delete from OrderPromotion where FormCode = @FormCode; " + Insert0,
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Ids", p[0]), SqlHelper.Param("@Names", p[1]), SqlHelper.Param("@Discounts", p[2]));
         }
 
