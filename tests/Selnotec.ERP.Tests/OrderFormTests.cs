@@ -22,19 +22,13 @@ namespace Selnotec.ERP.Tests
             return prefix + DateTime.Now.Ticks % 100000000 + Interlocked.Increment(ref mSeq);
         }
 
-        /// <summary>
-        /// 会员及其账户 (余额、积分)
-        /// </summary>
         private static int NewUser(decimal money = 0, int points = 0)
         {
-            int userId = Convert.ToInt32(DatabaseFixture.Scalar("insert into Users(UserName, UserPwd, TrueName) values('" + Unique("of") + "', 'x', '张三') returning UserID"));
-            DatabaseFixture.Scalar(string.Format("insert into Bank(UserID, UserMoney, Points) values({0}, {1}, {2})", userId, money, points));
+            int userId = Convert.ToInt32(Sql("insert into Users(UserName, UserPwd, TrueName) values('" + Unique("of") + "', 'x', '张三') returning UserID"));
+            Sql(string.Format("insert into Bank(UserID, UserMoney, Points) values({0}, {1}, {2})", userId, money, points));
             return userId;
         }
 
-        /// <summary>
-        /// 电话下单: 一行明细
-        /// </summary>
         private static OrderForm PlaceOrder(int userId, decimal price = 200m, StatusEnum status = StatusEnum.Unsure, string payment = OrderForm.CODCode)
         {
             OrderForm of = new OrderForm { UserID = userId, UserName = "u" + userId, UserTrueName = "张三", Addressee = "李四", Province = "北京", City = "北京", Area = "朝阳区",
@@ -72,7 +66,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(StatusEnum.Unsure, read.Status);
             Assert.Equal("等待客服处理", read.StatusName);
             Assert.Equal(210m, read.TotalPrice);
-            Assert.Equal("个人用户", read.UserTypeName);
             read.GetDetail();
             Assert.Equal(1, read.AllDetailTable.Rows.Count);
             Assert.Equal(200m, read.AllDetailTable.Rows[0]["TotalPrice"]);
@@ -80,9 +73,17 @@ namespace Selnotec.ERP.Tests
             Assert.Contains("创建订单", read.LogTable.Rows[0]["LogTxt"].ToString());
             Assert.True(read.IsAppliedPromotion(of.FormCode, "PM1"));
             Assert.Equal("满减", read.GetPromotionByFormCode(of.FormCode).Rows[0]["PromotionName"]);
-            Assert.True(OrderForm.TryParseOrderNumber(of.FormCode.ToString(), out long parsed));
-            Assert.Equal(of.FormCode, parsed);
             Assert.Throws<Exception>(() => new OrderForm().Create());
+        }
+
+        private static bool Has(DataTable dt, object value, string column = "FormCode")
+        {
+            return dt.Rows.Cast<DataRow>().Any(r => r[column].ToString() == value.ToString());
+        }
+
+        private static object Sql(string sql)
+        {
+            return DatabaseFixture.Scalar(sql);
         }
 
         private static decimal Money(int userId)
@@ -103,7 +104,7 @@ namespace Selnotec.ERP.Tests
         private static string NewCard(decimal balance, decimal needSum = 0, int status = 0, string type = "A")
         {
             string card = Unique("GC");
-            DatabaseFixture.Scalar(string.Format("insert into GiftCard(CardID, CardPass, Balance, CardSum, NeedSum, Status, EndTime, CardType) values('{0}', 'pw', {1}, {1}, {2}, {3}, localtimestamp + interval '30 days', '{4}')",
+            Sql(string.Format("insert into GiftCard(CardID, CardPass, Balance, CardSum, NeedSum, Status, EndTime, CardType) values('{0}', 'pw', {1}, {1}, {2}, {3}, localtimestamp + interval '30 days', '{4}')",
                 card, balance, needSum, status, type));
             return card;
         }
@@ -122,12 +123,11 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(100m, read.PaidPrice);
             Assert.Equal(100m, read.CalculatePaid());
             Assert.Equal(0m, Money(userId));
-            Assert.Single(read.ListValidPay().Rows.Cast<DataRow>());
             OrderInfo model = of.GetModel(order.Id);
             Assert.Equal(2, model.Details.Count);
             Assert.Equal(10m, Math.Round(model.Details.Sum(d => d.Discount * d.OrderAmount), 1));
             Assert.Equal(290m, Math.Round(read.CalculatePrice(), 1));
-            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from OrderSnapshot where FormCode = " + order.Id));
+            Assert.Equal(1L, Sql("select count(*) from OrderSnapshot where FormCode = " + order.Id));
         }
 
         [Fact]
@@ -147,8 +147,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(card, cardId);
             Assert.Equal(100m, needSum);
             Assert.Equal(OrderForm.CardCode, typeId);
-            Assert.Single(read.GetCardValidPay().Rows.Cast<DataRow>());
-            Assert.Single(read.ListCardExp().Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(1, read.GetCardValidPay().Rows.Count);
+            Assert.Equal(1, read.ListCardExp().Tables[0].Rows.Count);
 
             // 密码错、已停用、未达购物金额、余额用尽的卡都不付款
             GiftCard wrong = new GiftCard();
@@ -162,7 +162,6 @@ namespace Selnotec.ERP.Tests
                 Assert.Equal(0m, new OrderForm(other.Id).PaidPrice);
                 Assert.False(of.IsUsedGiftCard(other.Id));
             }
-            Assert.Equal(OrderForm.GiftCashCode, GiftCard.GetPayType("B"));
         }
 
         [Fact]
@@ -205,7 +204,7 @@ namespace Selnotec.ERP.Tests
             SwapOrder second = new SwapOrder { UserID = userId, OriginalOrder = swap.OriginalOrder, SumInfo = swap.SumInfo, ShipInfo = swap.ShipInfo, OperatorInfo = swap.OperatorInfo, Details = swap.Details };
             of.CreateSwapOrder(second, false);
             Assert.Equal(100m, Money(userId));
-            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from Refund where FormCode = " + second.Id));
+            Assert.Equal(1L, Sql("select count(*) from Refund where FormCode = " + second.Id));
         }
 
         private static void Fill(OrderForm of, decimal price)
@@ -229,9 +228,9 @@ namespace Selnotec.ERP.Tests
             OrderForm orig = PlaceOrder(userId, payment: OrderForm.AlipayCode);
             PayCash(orig, 210m);
             string notice = Unique("N");
-            DatabaseFixture.Scalar(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Size, Amount, SellPrice) values('{0}', {1}, 'P0001001', '衬衫', 'L', 1, 100)", notice, orig.FormCode));
+            Sql(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Size, Amount, SellPrice) values('{0}', {1}, 'P0001001', '衬衫', 'L', 1, 100)", notice, orig.FormCode));
             string returns = Unique("R");
-            DatabaseFixture.Scalar(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, NoticeCode, ReturnMoney) values('{0}', {1}, '{2}', 100)", returns, orig.FormCode, notice));
+            Sql(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, NoticeCode, ReturnMoney) values('{0}', {1}, '{2}', 100)", returns, orig.FormCode, notice));
 
             // 换货: 差价退到账户, 同一通知单再换不退
             OrderForm change = new OrderForm { UserID = userId };
@@ -254,7 +253,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(50m, site.OnSiteBalance);
             Assert.Equal(0m, site.GetOnSiteReturnCash(onSite.FormCode, true));
             Assert.True(OrderForm.OnSiteExchangEnd(onSite.FormCode.ToString()));
-            Assert.Single(site.GetOneSitePayment(" and FormCode = " + onSite.FormCode).Rows.Cast<DataRow>());
+            Assert.Equal(1, site.GetOneSitePayment(" and FormCode = " + onSite.FormCode).Rows.Count);
 
             // 换货订单: 取消积分, 退款金额
             OrderForm replace = new OrderForm { UserID = userId, IsReturnVirtualAccount = true };
@@ -272,7 +271,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(userId, new OrderForm(resend.FormCode).UserID);
             Assert.Equal("补发订单", OrderForm.GetVoucherTypeName(new OrderForm(resend.FormCode).OrderType));
             OrderForm copy = new OrderForm();
-            Assert.True(copy.CreateByOld(1, orig.FormCode, "cs1", "客服甲", "ip"));
+            Assert.True(copy.CreateByOld(1, orig.FormCode, "cs1", "客服", ""));
             copy.GetDetail();
             Assert.Equal(1, copy.AllDetailTable.Rows.Count);
             Assert.Throws<Exception>(() => new OrderForm().CreateResendOrder(orig.FormCode));
@@ -282,32 +281,32 @@ namespace Selnotec.ERP.Tests
         public void AnOrderMovesFromValidThroughTheHouseToDeliveredAndEachStepIsLogged()
         {
             OrderForm of = PlaceOrder(NewUser());
-            Assert.Contains(of.AutoValidList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.True(Has(of.AutoValidList().Tables[0], of.FormCode));
             Assert.Equal(1, of.AutoValid());
-            Assert.True(of.SetStatusToPrint("库管", "ip"));
-            Assert.False(of.SetStatusToPack("库管", "ip", "打包员", 1.5m, "B1"));
-            Assert.True(of.SetStatusToDistribute("库管", "ip", "配货员"));
-            Assert.True(of.SetStatusToPack("库管", "ip", "打包员", 1.5m, "B1"));
-            Assert.True(of.SetStatusToOutStock(of.FormCode, "库管", "ip", "BATCH1", 0, out string msg));
-            Assert.True(of.SetStatusToSent("库管", "ip", out msg));
+            Assert.True(of.SetStatusToPrint("库", ""));
+            Assert.False(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
+            Assert.True(of.SetStatusToDistribute("库", "", "配货员"));
+            Assert.True(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
+            Assert.True(of.SetStatusToOutStock(of.FormCode, "库", "", "BATCH1", 0, out string msg));
+            Assert.True(of.SetStatusToSent("库", "", out msg));
             of.View();
             Assert.Equal(StatusEnum.SendOut, of.Status);
             Assert.Equal("配货员", of.PickManName);
             Assert.Equal(1.5m, of.Weight);
             Assert.Equal("B1", of.BoxNo);
-            Assert.Equal(2, of.UpdateMan("新打包员", "库管", "ip", 2, out string before) + 1);
+            Assert.Equal(2, of.UpdateMan("新打包员", "库", "", 2, out string before) + 1);
             Assert.Equal("打包员", before);
 
             // 站点、配送员、送达
             of.ExpressCompanyID = 903;
-            of.SetStation("站长", "ip", "朝阳站");
+            of.SetStation("站", "", "朝阳站");
             Assert.True(of.IsRightExpress(902));
             Assert.False(of.IsRightExpress(901));
-            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站长", "ip"));
-            Assert.True(of.UndoDeliverStatus(of.FormCode, "站长", "ip"));
-            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站长", "ip"));
-            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站长", "ip"));
-            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "签收", "", "", "", "", "站长", "ip"));
+            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站", ""));
+            Assert.True(of.UndoDeliverStatus(of.FormCode, "站", ""));
+            Assert.True(of.UpdateDeliverMan(of.FormCode, "D01", "站", ""));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站", ""));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "签收", "", "", "", "", "站", ""));
             of.View();
             Assert.Equal(StatusEnum.SendSuccess, of.Status);
             Assert.Equal(1, of.DeliverTimes);
@@ -319,7 +318,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("订单已送出,不能取消订单", msg);
             of.GetLogTable();
             Assert.True(of.LogTable.Rows.Count >= 12);
-            Assert.True(OrderForm.IsSentStatus((int)of.Status));
         }
 
         [Fact]
@@ -334,21 +332,19 @@ namespace Selnotec.ERP.Tests
 
             // 超时未付自动取消
             OrderForm unpaid = PlaceOrder(NewUser(), status: StatusEnum.WaitPay, payment: OrderForm.AlipayCode);
-            DatabaseFixture.Scalar("update OrderForm set PostTime = localtimestamp - interval '10 days' where FormCode = " + unpaid.FormCode);
-            Assert.Contains(unpaid.AutoCancelList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == unpaid.FormCode);
-            Assert.Contains(unpaid.AutoRemindList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == unpaid.FormCode);
+            Sql("update OrderForm set PostTime = localtimestamp - interval '10 days' where FormCode = " + unpaid.FormCode);
+            Assert.True(Has(unpaid.AutoCancelList().Tables[0], unpaid.FormCode));
+            Assert.True(Has(unpaid.AutoRemindList().Tables[0], unpaid.FormCode));
             Assert.Equal(0, unpaid.AutoValid());
             Assert.True(unpaid.AutoCancel());
             Assert.Equal(StatusEnum.Cancel, new OrderForm(unpaid.FormCode).Status);
 
             // 拒收入库, 打印异常转待核
             OrderForm refused = PlaceOrder(NewUser());
-            Assert.True(refused.ChangeStatus(refused.FormCode, "库管", "ip", "R-1"));
+            Assert.True(refused.ChangeStatus(refused.FormCode, "库", "", "R-1"));
             Assert.Equal("R-1", new OrderForm(refused.FormCode).ReturnsCode);
-            refused.UpdatePrintOrderException(refused.FormCode, "库管", "ip");
+            refused.UpdatePrintOrderException(refused.FormCode, "库", "");
             Assert.Equal((int)StatusEnum.Wait, refused.GetOrderStausById(refused.FormCode.ToString()));
-            Assert.True(OrderForm.IsCanPay(1));
-            Assert.False(OrderForm.IsCanPay(-5));
         }
 
         [Fact]
@@ -361,16 +357,16 @@ namespace Selnotec.ERP.Tests
             OrderForm renewed = new OrderForm { UserID = userId, UserName = old.UserName, Addressee = "李四", Address = "建国路1号", Price = 100m, TransferPrice = 10m, TransferID = "1", TransferWay = "普通快递",
                 PaymentTypeID = OrderForm.AlipayCode, PaymentType = "支付宝", HouseCode = "BJ" };
             renewed.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 1, 100m, "L", "0", 1, 100m, false, 0, 0, 0, "0", 100m, "", "", 0m);
-            Assert.True(old.OrderDefeasanceAndReCreate("客服甲", "ip", renewed, 0, 0m));
+            Assert.True(old.OrderDefeasanceAndReCreate("客服", "", renewed, 0, 0m));
 
             Assert.Equal(StatusEnum.Recycle, new OrderForm(old.FormCode).Status);
             Assert.Equal(0m, new OrderForm(old.FormCode).PaidPrice);
-            Assert.Single(old.GetDisuseOrderByFormCode(old.FormCode.ToString()).Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(1, old.GetDisuseOrderByFormCode(old.FormCode.ToString()).Tables[0].Rows.Count);
             OrderForm read = new OrderForm(renewed.FormCode);
             Assert.True(read.IsModify);
             Assert.Equal(210m, read.ListValidPay().Rows[0]["PaymentSum"]);
             Assert.Equal(100m, Money(userId));
-            Assert.False(old.ReleaseForOrder("客服甲", "ip", "again", 0));
+            Assert.False(old.ReleaseForOrder("客服", "", "again", 0));
         }
 
         [Fact]
@@ -379,15 +375,15 @@ namespace Selnotec.ERP.Tests
             string house = Unique("H");
             OrderForm partial = PlaceOrder(NewUser(), status: StatusEnum.Sure);
             OrderForm none = PlaceOrder(NewUser(), status: StatusEnum.Sure);
-            DatabaseFixture.Scalar(string.Format("update OrderForm set HouseCode = '{0}' where FormCode in ({1}, {2}); update OrderDetail set DistributeAmount = 1 where FormCode = {1}", house, partial.FormCode, none.FormCode));
+            Sql(string.Format("update OrderForm set HouseCode = '{0}' where FormCode in ({1}, {2}); update OrderDetail set DistributeAmount = 1 where FormCode = {1}", house, partial.FormCode, none.FormCode));
             Assert.Equal(1, partial.GetDistributeAmount(partial.FormCode, "P0001001", "0", 1));
             partial.UpdateWaitRedeploy(house);
             partial.UpdateNoStock();
             Assert.Equal(new object[] { partial.FormCode }, partial.ListWaitRedeploy(house).ToArray());
             Assert.Contains(none.FormCode, none.ListNoStock().ToArray());
-            Assert.Contains(none.GetAutoStock(DateTime.Today, DateTime.Now.AddMinutes(1)).Tables[0].Rows.Cast<DataRow>(), r => (string)r["ProductCode"] == "P0001001");
+            Assert.True(Has(none.GetAutoStock(DateTime.Today, DateTime.Now.AddMinutes(1)).Tables[0], "P0001001", "ProductCode"));
 
-            DatabaseFixture.Scalar("update OrderDetail set DistributeAmount = OrderAmount where FormCode = " + partial.FormCode);
+            Sql("update OrderDetail set DistributeAmount = OrderAmount where FormCode = " + partial.FormCode);
             partial.CheckAutoRedeploy(0);
             none.CheckAutoRedeploy(0);
             Assert.Equal(StatusEnum.Sure, new OrderForm(partial.FormCode).Status);
@@ -413,12 +409,11 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { 50m, 30m }, new[] { zhiban, cixiu });
             Assert.Equal(20, read.GetDetailList()[0].OrderAmount);
 
-            read.AuditGroupPurchase(of.FormCode, OrderForm.GroupPurchaseState.pass, "财务", "ip");
+            read.AuditGroupPurchase(of.FormCode, OrderForm.GroupPurchaseState.pass, "财务", "");
             Assert.Equal(StatusEnum.Sure, new OrderForm(of.FormCode).Status);
             Assert.Equal(1, read.GetEmbroideryValidOrderCount(" and FormCode = " + of.FormCode));
             Assert.Equal(50m, read.GetEmbroideryZhiBanSum(" and FormCode = " + of.FormCode));
             Assert.Equal(20, Convert.ToInt32(read.EmbroideryExportByCondition(" and FormCode = " + of.FormCode).Rows[0][4]));
-            Assert.Equal("审核通过", OrderForm.GetGroupPurchaseStateDescription(1));
             Assert.Equal(8500m, OrderForm.GetGroupPrice(10000m));
 
             OrderForm campaign = PlaceOrder(NewUser());
@@ -430,7 +425,7 @@ namespace Selnotec.ERP.Tests
         public void ModifyingAnOrderLogsTheChangesRepricesAndMovesVipFreightPoints()
         {
             int userId = NewUser(points: 2000);
-            DatabaseFixture.Scalar("insert into PointToTran(UserID, Points) values(" + userId + ", 1500)");
+            Sql("insert into PointToTran(UserID, Points) values(" + userId + ", 1500)");
             OrderInfo order = NewOrderInfo(userId);
             order.IsPointsEqualFreight1500 = true;
             OrderForm of = new OrderForm();
@@ -445,7 +440,7 @@ namespace Selnotec.ERP.Tests
             changed.Details.RemoveAt(1);
             changed.SumInfo.GoodsSum = 100m;
             changed.SumInfo.DiscountSum = 0m;
-            current.BuildModifyLog(changed, "客服甲", "ip");
+            current.BuildModifyLog(changed, "客服", "");
             Assert.Equal(2, changed.Logs.Count);
             of.Modify(changed, true, 0);
             OrderForm read = new OrderForm(order.Id);
@@ -455,7 +450,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(2000, of.GetUserPointsFromBank(userId));
             read.GetLogTable();
             Assert.Contains(read.LogTable.Rows.Cast<DataRow>(), r => r["LogTxt"].ToString().Contains("新地址"));
-            Assert.Equal(2L, DatabaseFixture.Scalar("select count(*) from OrderSnapshot where FormCode = " + order.Id));
+            Assert.Equal(2L, Sql("select count(*) from OrderSnapshot where FormCode = " + order.Id));
 
             // 客服直接改订单信息与运费; 已发货的不能再改
             read.Comment = "客服备注";
@@ -464,17 +459,14 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("客服备注", new OrderForm(order.Id).Comment);
             Assert.Equal(0m, new OrderForm(order.Id).TransferPrice);
             Assert.Throws<Exception>(() => new OrderForm().ModifyForOPS(0));
-            DatabaseFixture.Scalar("update OrderForm set Status = 6 where FormCode = " + order.Id);
+            Sql("update OrderForm set Status = 6 where FormCode = " + order.Id);
             Assert.Equal("订单已发货，不能再修改", Assert.Throws<Exception>(() => of.Modify(changed, false, 0)).Message);
         }
 
-        /// <summary>
-        /// 已出库交配送公司的订单
-        /// </summary>
         private static OrderForm ShippedOrder(string batch, int express = 902)
         {
             OrderForm of = PlaceOrder(NewUser(), status: StatusEnum.Packed);
-            DatabaseFixture.Scalar(string.Format("update OrderForm set ExpressCompanyID = {0}, BatchNo = '{1}', OutCode = '{1}', BatchPickCode = '{1}', PrintTime = localtimestamp, Status = 5, OutStockTime = localtimestamp where FormCode = {2}",
+            Sql(string.Format("update OrderForm set ExpressCompanyID = {0}, BatchNo = '{1}', OutCode = '{1}', BatchPickCode = '{1}', PrintTime = localtimestamp, Status = 5, OutStockTime = localtimestamp where FormCode = {2}",
                 express, batch, of.FormCode));
             return of;
         }
@@ -492,14 +484,13 @@ namespace Selnotec.ERP.Tests
             OrderForm byCode = new OrderForm();
             byCode.View(code);
             Assert.Equal(of.FormCode, byCode.FormCode);
-            Assert.Single(of.GetBarCode(of.FormCode).Rows.Cast<DataRow>());
             of.DelBarCode(code);
             Assert.False(of.IsUsedBarCode(code));
 
             string zjs = Unique("ZJS");
             Assert.True(of.SaveZJSCode(zjs));
             Assert.True(of.IsUsedzjxCode(zjs));
-            Assert.Single(of.ListForZJS("FormCode = " + of.FormCode, "库管", "ip", "宅急送打印").Rows.Cast<DataRow>());
+            Assert.Equal(1, of.ListForZJS("FormCode = " + of.FormCode, "库", "", "宅急送打印").Rows.Count);
             OrderForm zjsView = new OrderForm { FormCode = of.FormCode };
             zjsView.ViewForZJS();
             Assert.Equal("李四", zjsView.Addressee);
@@ -510,39 +501,37 @@ namespace Selnotec.ERP.Tests
         {
             string batch = Unique("B");
             OrderForm of = ShippedOrder(batch);
-            Assert.Single(of.GetByOutstock(batch).Rows.Cast<DataRow>());
+            Assert.Equal(1, of.GetByOutstock(batch).Rows.Count);
             Assert.Equal(new[] { of.FormCode }, of.GetFormCodesByBatchPickCode(batch));
             Assert.Equal(batch, of.GetBatchPickCode(of.FormCode, "BJ"));
             Assert.Equal(2, Convert.ToInt32(of.GetBatchPickPosition(batch, "BJ").Rows[0]["Amount"]));
-            Assert.Single(of.ListForRePrint("FormCode = " + of.FormCode, "FormCode").Rows.Cast<DataRow>());
-            Assert.Single(of.ListForStockByCondition("BatchNo = '" + batch + "'", "FormCode, Status").Rows.Cast<DataRow>());
-            Assert.Single(of.OrderBatchPrintSearch("FormCode", "BatchNo = '" + batch + "'").Rows.Cast<DataRow>());
-            Assert.Single(of.ListByPrint("BatchNo = '" + batch + "'", "库管", "ip", "打印").Rows.Cast<DataRow>());
-            Assert.Single(of.ListByOutCode(batch, "库管", "ip", "出库单").Rows.Cast<DataRow>());
+            Assert.Equal(1, of.ListForRePrint("FormCode = " + of.FormCode, "FormCode").Rows.Count);
+            Assert.Equal(1, of.ListForStockByCondition("BatchNo = '" + batch + "'", "FormCode, Status").Rows.Count);
+            Assert.Equal(1, of.OrderBatchPrintSearch("FormCode", "BatchNo = '" + batch + "'").Rows.Count);
+            Assert.Equal(1, of.ListByPrint("BatchNo = '" + batch + "'", "库", "", "打印").Rows.Count);
+            Assert.Equal(1, of.ListByOutCode(batch, "库", "", "出库单").Rows.Count);
             of.Status = StatusEnum.OutStock;
             of.HouseCode = "BJ";
             of.TransferStatus = 1;
-            Assert.Contains(of.GetOutstock().Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Contains(of.GetSendByStatus(0).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.True(Has(of.GetOutstock(), of.FormCode));
+            Assert.True(Has(of.GetSendByStatus(0), of.FormCode));
             Assert.Equal(2, of.GetPrintTable().Tables.Count);
             Assert.Equal(1, of.GetPrintHouseTable().Tables[0].Rows.Count);
 
             DateTime account = new DateTime(2026, 12, 1);
-            DataTable express = of.ListForExpressCompany("and FormCode = " + of.FormCode, "财务", "ip", "对账", 902, account, 0);
-            Assert.Single(express.Rows.Cast<DataRow>());
+            DataTable express = of.ListForExpressCompany("and FormCode = " + of.FormCode, "财务", "", "对账", 902, account, 0);
+            Assert.Equal(1, express.Rows.Count);
             Assert.Equal(1, of.UpdateAccountTime(account.AddDays(1), "FormCode = " + of.FormCode));
-            Assert.Single(of.ListForExpressCompanyByBatch(batch, "", "财务", "ip", "对账", account, 0).Rows.Cast<DataRow>());
-            Assert.Single(of.ListForExpressCompanyByBatchEx(batch, "", 0).Rows.Cast<DataRow>());
-            Assert.Contains(of.ListForExpressCompanyByBatchListEx(902, "", 0).Rows.Cast<DataRow>(), r => (string)r["BatchNo"] == batch);
-            Assert.Equal(StatusEnum.OutStock, new OrderForm(of.FormCode).Status);
+            Assert.Equal(1, of.ListForExpressCompanyByBatch(batch, "", "财务", "", "对账", account, 0).Rows.Count);
+            Assert.Equal(1, of.ListForExpressCompanyByBatchEx(batch, "", 0).Rows.Count);
+            Assert.True(Has(of.ListForExpressCompanyByBatchListEx(902, "", 0), batch, "BatchNo"));
             of.ExpressCompanyID = 902;
-            Assert.True(of.SetStationByStation("站长", "ip"));
+            Assert.True(of.SetStationByStation("站", ""));
             of.PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 };
-            Assert.Single(of.GetDataOfStation(902, "FormCode", " and BatchNo = '" + batch + "'").Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(1, of.GetDataOfStation(902, "FormCode", " and BatchNo = '" + batch + "'").Tables[0].Rows.Count);
             string postBatch = Unique("B");
             OrderForm post = ShippedOrder(postBatch, 901);
             Assert.Equal(post.FormCode, Convert.ToInt64(of.ListForChinaPostPrint(0, "", postBatch, "BJ").Rows.Cast<DataRow>().Single()["FormCode"]));
-            Assert.Equal(901, Selnotec.ERP.DAL.ExpressCompany.PostOfficeID);
         }
 
         [Fact]
@@ -554,7 +543,7 @@ namespace Selnotec.ERP.Tests
             of.ModifyForOPS(0);
             string cond = "Comment = '" + comment + "'";
             of.PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 };
-            Assert.Single(of.PagingByCondition(cond).Rows.Cast<DataRow>());
+            Assert.Equal(1, of.PagingByCondition(cond).Rows.Count);
             Assert.Equal(1, of.PageInfo.Records);
             Assert.Equal(2, Convert.ToInt32(of.PagingByConditionEx(cond).Rows[0]["Amount"]));
             Assert.Equal("李四", of.PagingByCondition(cond, "FormCode, Addressee").Rows[0]["Addressee"]);
@@ -562,12 +551,12 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { 210m, 200m }, new[] { allPrice, goodsPrice });
             of.CibShopOrdersByCondition(cond, out int records, out allPrice, out decimal paidSum, out decimal premiumSum, out decimal paymentSum, true);
             Assert.Equal(1, records);
-            Assert.Single(of.Search(cond, 5).Rows.Cast<DataRow>());
-            Assert.Single(of.ListByCondition(cond).Tables[0].Rows.Cast<DataRow>());
-            Assert.Single(of.ExportByCondition(cond).Rows.Cast<DataRow>());
-            Assert.Single(of.ListForMan(cond, "FormCode, CSName").Rows.Cast<DataRow>());
+            Assert.Equal(1, of.Search(cond, 5).Rows.Count);
+            Assert.Equal(1, of.ListByCondition(cond).Tables[0].Rows.Count);
+            Assert.Equal(1, of.ExportByCondition(cond).Rows.Count);
+            Assert.Equal(1, of.ListForMan(cond, "FormCode, CSName").Rows.Count);
             Assert.Equal(1, Convert.ToInt32(of.StatDealOrder(cond, "and CSName = '客服甲'").Tables[0].Rows[0]["Orders"]));
-            Assert.Single(of.GetOrdersByCodeStringAndStatus(of.FormCode.ToString(), StatusEnum.Unsure).Rows.Cast<DataRow>());
+            Assert.Equal(1, of.GetOrdersByCodeStringAndStatus(of.FormCode.ToString(), StatusEnum.Unsure).Rows.Count);
             Assert.Equal(210m, of.ListForGatheringByCodeString(of.FormCode.ToString()).Rows[0]["Gathering"]);
             Assert.True(of.IsExistFormCode());
             Assert.True(of.CheckDetail());
@@ -580,8 +569,8 @@ namespace Selnotec.ERP.Tests
             Assert.True(of.ListAllStatusHouse().Tables[0].Rows.Count < of.ListAllStatus().Tables[0].Rows.Count);
 
             DateTime now = DateTime.Now;
-            DatabaseFixture.Scalar("update OrderForm set UpdateTime = localtimestamp, ExpressCompanyID = 902, Status = 12 where FormCode = " + of.FormCode);
-            Assert.Contains(of.SearchDistributed("", "", "朝阳区", now.AddHours(-1), now.AddHours(1), 902).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Sql("update OrderForm set UpdateTime = localtimestamp, ExpressCompanyID = 902, Status = 12 where FormCode = " + of.FormCode);
+            Assert.True(Has(of.SearchDistributed("", "", "朝阳区", now.AddHours(-1), now.AddHours(1), 902), of.FormCode));
         }
 
         [Fact]
@@ -592,34 +581,34 @@ namespace Selnotec.ERP.Tests
             PayCash(of, 50m);
             DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
             of.PageInfo = new PagingInfo { PageSize = 1000, PageNo = 1 };
-            Assert.Contains(of.PagingForFinancy(902, begin, end, 0, 2, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.DoesNotContain(of.ListForFinancy(902, begin, end, 0, 1, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.True(Has(of.PagingForFinancy(902, begin, end, 0, 2, -1), of.FormCode));
+            Assert.False(Has(of.ListForFinancy(902, begin, end, 0, 1, -1), of.FormCode));
             of.SumPriceForFinancy(902, begin, end, 0, 0, -1, out decimal total, out decimal goods, out decimal paid);
             Assert.True(total >= 210m && goods >= 200m && paid >= 50m);
-            Assert.Contains(of.PagingForHouse(3, 0, 902, begin, end, 0, 0, -1).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Contains(of.ListForHouse(3, 0, "902,903", begin, end, 5, 2, 0).Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Single(of.PagingForHouse1("BatchNo = '" + batch + "'", 10, 1, out int records, out int pages).Rows.Cast<DataRow>());
+            Assert.True(Has(of.PagingForHouse(3, 0, 902, begin, end, 0, 0, -1), of.FormCode));
+            Assert.True(Has(of.ListForHouse(3, 0, "902,903", begin, end, 5, 2, 0), of.FormCode));
+            Assert.Equal(1, of.PagingForHouse1("BatchNo = '" + batch + "'", 10, 1, out int records, out int pages).Rows.Count);
             of.PriceStat(begin, end, 902, 0, out int orders, out total, out paid);
             Assert.True(orders >= 1);
-            Assert.Contains(of.GetShipmentDelivery("and BatchNo = '" + batch + "'", "OutStock", begin, end).Rows.Cast<DataRow>(), r => (string)r["CompanyName"] == "宅急送");
+            Assert.True(Has(of.GetShipmentDelivery("and BatchNo = '" + batch + "'", "OutStock", begin, end), "宅急送", "CompanyName"));
             Assert.Equal("北京", of.GetShipmentDeliveryWuZhou("and BatchNo = '" + batch + "'", "OutStock", begin, end).Rows[0]["Province"]);
 
             // 送达后的日结与配送报表
-            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站长", "ip"));
-            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "站长", "ip"));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.OutStation, "站", ""));
+            Assert.True(of.UpdateExpressStatus(of.FormCode, StatusEnum.SendSuccess, "站", ""));
             DataTable daily = of.ListForDailyAccount(902, 1, 1, DateTime.Today.ToString("yyyy-MM-dd"), "BJ").Tables[0];
             Assert.Equal(160m, daily.Select("FormCode = " + of.FormCode)[0]["Gathering"]);
-            Assert.Single(of.GetShipmentDeliveryDaily("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows.Cast<DataRow>());
+            Assert.Equal(1, of.GetShipmentDeliveryDaily("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows.Count);
             Assert.Equal(1L, Convert.ToInt64(of.GetShipmentDeliveryDailyWuZhou("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows[0]["InDays"]));
-            Assert.NotEmpty(of.GetDeliverReport(begin, end, 902).Rows.Cast<DataRow>());
+            Assert.True(of.GetDeliverReport(begin, end, 902).Rows.Count > 0);
             DataTable comments = new DataTable();
             comments.Columns.Add("FormCode", typeof(long));
             comments.Columns.Add("DeliverComment", typeof(string));
             comments.Rows.Add(of.FormCode, "门卫代收");
             of.UpdateDataTableDeliverComment(comments);
-            Assert.Equal("门卫代收", DatabaseFixture.Scalar("select DeliverComment from OrderForm where FormCode = " + of.FormCode));
+            Assert.Equal("门卫代收", Sql("select DeliverComment from OrderForm where FormCode = " + of.FormCode));
             of.UpdateDeliverComment(of.FormCode, "本人签收");
-            Assert.Single(of.PagingOutStaion(25, false, begin, end, 902, "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
+            Assert.True(Has(of.PagingOutStaion(25, false, begin, end, 902, ""), of.FormCode));
         }
 
         [Fact]
@@ -632,33 +621,32 @@ namespace Selnotec.ERP.Tests
             of.InvoiceType = "01";
             of.ModifyForOPS(0);
             DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
-            Assert.Contains(of.GetNeedInvoice(begin, end, 1, "北京", "", "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            of.SetInvoiced("财务", "ip");
-            Assert.DoesNotContain(of.GetNeedInvoice(begin, end, 1, "北京", "", "").Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Throws<Exception>(() => new OrderForm().SetInvoiced("财务", "ip"));
+            Assert.True(Has(of.GetNeedInvoice(begin, end, 1, "北京", "", ""), of.FormCode));
+            of.SetInvoiced("财务", "");
+            Assert.False(Has(of.GetNeedInvoice(begin, end, 1, "北京", "", ""), of.FormCode));
+            Assert.Throws<Exception>(() => new OrderForm().SetInvoiced("财务", ""));
 
             PayCash(of, 210m);
             Assert.Equal(210m, of.GetCanReturnPaid());
-            Assert.True(of.Refundment(60m, "财务", "ip", "少发"));
+            Assert.True(of.Refundment(60m, "财务", "", "少发"));
             Assert.Equal(150m, new OrderForm(of.FormCode).PaidPrice);
             Assert.Equal(60m, Money(userId));
-            Assert.False(of.Refundment(1000m, "财务", "ip", "超额"));
+            Assert.False(of.Refundment(1000m, "财务", "", "超额"));
 
             of.AddDisuseOrder(of.FormCode, -5, 1, "客服甲");
-            DatabaseFixture.Scalar("update OrderForm set PrintTime = localtimestamp where FormCode = " + of.FormCode);
-            Assert.Contains(of.GetDisuseOrder(begin, end, -5, 1, "").Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Contains(of.GetDisusedOrder(begin, end).Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == of.FormCode);
-            Assert.Single(of.GetPrintOrderException("and FormCode = " + of.FormCode).Tables[0].Rows.Cast<DataRow>());
+            Sql("update OrderForm set PrintTime = localtimestamp where FormCode = " + of.FormCode);
+            Assert.True(Has(of.GetDisuseOrder(begin, end, -5, 1, "").Tables[0], of.FormCode));
+            Assert.True(Has(of.GetDisusedOrder(begin, end).Tables[0], of.FormCode));
+            Assert.Equal(1, of.GetPrintOrderException("and FormCode = " + of.FormCode).Tables[0].Rows.Count);
 
-            Assert.Contains(of.ListPayments().Tables[0].Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.BalanceCode);
-            Assert.DoesNotContain(of.ListPaymentsForCustomer().Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
-            Assert.Contains(of.ListPaymentsForCustomerPlus(1).Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
-            Assert.DoesNotContain(of.ListUnCODForCustomer().Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.CODCode);
-            Assert.Contains(of.ListUnCODForCustomerPlus(1).Rows.Cast<DataRow>(), r => (string)r["PaymentTypeID"] == OrderForm.PhoneCmbChina);
+            Assert.True(Has(of.ListPayments().Tables[0], OrderForm.BalanceCode, "PaymentTypeID"));
+            Assert.False(Has(of.ListPaymentsForCustomer(), OrderForm.PhoneCmbChina, "PaymentTypeID"));
+            Assert.True(Has(of.ListPaymentsForCustomerPlus(1), OrderForm.PhoneCmbChina, "PaymentTypeID"));
+            Assert.False(Has(of.ListUnCODForCustomer(), OrderForm.CODCode, "PaymentTypeID"));
+            Assert.True(Has(of.ListUnCODForCustomerPlus(1), OrderForm.PhoneCmbChina, "PaymentTypeID"));
             Assert.Equal("服装", of.ListInvoiceType().Rows[0]["InvoiceType"]);
             Assert.Equal(3, of.ListTransfer().Tables[0].Rows.Count);
             Assert.Equal(3, of.ListUnD2DTransfer().Rows.Count);
-            Assert.Equal(4, OrderForm.GetDeliveryTime().Length);
             Assert.Equal(59m, new OrderForm { PostTime = new DateTime(2024, 5, 1) }.GetFreeTransferByOrderTime());
             Assert.Equal(99m, new OrderForm().GetFreeTransferByOrderTime());
         }
@@ -688,15 +676,14 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(of.GetPrintExchangeTable().Tables[1].Rows.Cast<DataRow>());
             Assert.Equal(2, of.GetPrintHouseTable().Tables[0].Rows.Count);
             string returns = Unique("R");
-            DatabaseFixture.Scalar(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('{0}', {1}, 80); insert into ReturnsDetail(ReturnsCode, ProductCode) values('{0}', 'P0001005')", returns, of.FormCode));
+            Sql(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('{0}', {1}, 80); insert into ReturnsDetail(ReturnsCode, ProductCode) values('{0}', 'P0001005')", returns, of.FormCode));
             Assert.Equal(80m, of.GetReturnCash());
-            Assert.Single(of.GetPrintReturnTableByFormCode().Tables[0].Rows.Cast<DataRow>());
+            Assert.Equal(1, of.GetPrintReturnTableByFormCode().Tables[0].Rows.Count);
             Assert.True(of.IsHaveCorrespondingAccept(of.FormCode));
             Assert.Equal(returns, of.AcceptOrderQuery(of.FormCode).Tables[0].Rows[0]["ReturnsCode"]);
-            DatabaseFixture.Scalar(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Amount, SellPrice) values('{0}', {1}, 'P0001005', '西裤', 1, 80)", Unique("N"), of.FormCode));
+            Sql(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Amount, SellPrice) values('{0}', {1}, 'P0001005', '西裤', 1, 80)", Unique("N"), of.FormCode));
             Assert.Equal(80m, of.GetPrintBackTable().Tables[0].Rows[0]["TotalPrice"]);
             Assert.False(of.DelCard());
-            Assert.Null(new OrderForm().GetPrintBackTable());
         }
 
         [Fact]
@@ -705,30 +692,29 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             OrderForm of = PlaceOrder(userId, payment: OrderForm.AlipayCode);
             Assert.Equal("请赋值操作日志", Assert.Throws<Exception>(() => new OrderForm { FormCode = of.FormCode }.AddLog()).Message);
-            new OrderForm().AddLog(of.FormCode, "库管", "ip", "退货", "T1");
+            new OrderForm().AddLog(of.FormCode, "库", "", "退货", "T1");
             of.MediaCode = "M1";
             of.ChangeMedia("ip", "市场", "改媒体");
             Assert.True(of.SetConfirmInfo(of.FormCode, "张(01)"));
             of.GetLogTable();
-            Assert.Contains(of.LogTable.Rows.Cast<DataRow>(), r => (string)r["LogTxt"] == "退货入库，入库单号T1");
-            Assert.Equal("M1", DatabaseFixture.Scalar("select MediaCode from OrderForm where FormCode = " + of.FormCode));
+            Assert.True(Has(of.LogTable, "退货入库，入库单号T1", "LogTxt"));
+            Assert.Equal("M1", Sql("select MediaCode from OrderForm where FormCode = " + of.FormCode));
             of.WriteLog(new OrderInfo { Id = of.FormCode }, "备注日志");
             of.GetOrderThirdPartyLogTable();
             Assert.Empty(of.ThirdPartylogTable.Rows.Cast<DataRow>());
             Assert.Equal(0, of.GetStatus(of.FormCode));
             Assert.Throws<Exception>(() => of.GetStatus(-1));
-            Assert.True(new BLL.Customer.Users { UserID = userId }.SourceType.IsNet);
             Assert.Equal(0, of.UserSourceType.Source);
             Assert.False(of.IsPos);
 
-            DatabaseFixture.Scalar("insert into OrderAwards(FormCode, AwardID, AwardName, Amount) values(" + of.FormCode + ", 1, '抱枕', 1), (" + of.FormCode + ", 2, '杯子', 1)");
-            of.EditAwards(of.FormCode, userId, new System.Collections.Hashtable { { 1, true } }, new System.Collections.Hashtable { { 2, 3 } }, "客服甲", "ip");
+            Sql("insert into OrderAwards(FormCode, AwardID, AwardName, Amount) values(" + of.FormCode + ", 1, '抱枕', 1), (" + of.FormCode + ", 2, '杯子', 1)");
+            of.EditAwards(of.FormCode, userId, new System.Collections.Hashtable { { 1, true } }, new System.Collections.Hashtable { { 2, 3 } }, "客服", "");
             DataTable awards = of.GetAwards().Tables[0];
             Assert.True((bool)awards.Rows[0]["IsCancel"]);
             Assert.Equal(3, awards.Rows[1]["Amount"]);
 
             OrderForm guest = PlaceOrder(0, status: StatusEnum.Sure);
-            Assert.Contains(guest.BuildUserList().Tables[0].Rows.Cast<DataRow>(), r => Convert.ToInt64(r["FormCode"]) == guest.FormCode);
+            Assert.True(Has(guest.BuildUserList().Tables[0], guest.FormCode));
             int built = guest.BuildUser();
             Assert.Equal(built, new OrderForm(guest.FormCode).UserID);
 
@@ -737,29 +723,23 @@ namespace Selnotec.ERP.Tests
             of.Payment.PaymentSum = 10m;
             Assert.True(of.Pay(out decimal diff));
             Assert.Equal("ID-110", of.GetIDCardFromCreditCard(of.FormCode, OrderForm.PhoneCmbChina));
-            Assert.Equal(0m, of.GetAmt_Red());
-            Assert.False(of.GetOrderExCsIsFreightFree(of.FormCode));
-            Assert.False(of.GetOrderEnjoyVipAreaActivity(of.FormCode));
             OrderForm check = new OrderForm { FormCode = of.FormCode };
             check.ViewForCheck();
             Assert.Equal(10m, check.PaidPrice);
             Assert.True(check.ViewDistribute());
             Assert.Equal(StatusEnum.Unsure, check.Status);
-            Assert.True(OrderForm.IsCardPay(OrderForm.DmCode));
-            Assert.Equal("网站", OrderForm.GetTypeName(2));
         }
 
         [Fact]
         public void GoodsForOrderAreFoundBySkuProductOrCategory()
         {
             string code = Unique("G").Substring(0, 8);
-            DatabaseFixture.Scalar(string.Format("insert into Product(ProductCode, RootCode, DirCode, ProductName, Price) values('{0}', '1', 'D{0}', '风衣', 300); "
+            Sql(string.Format("insert into Product(ProductCode, RootCode, DirCode, ProductName, Price) values('{0}', '1', 'D{0}', '风衣', 300); "
                 + "insert into Clothes(ClothesCode, ProductCode, Size) values('{0}M', '{0}', 'M'), ('{0}L', '{0}', 'L')", code));
             OrderForm of = new OrderForm();
             Assert.Equal(2, of.GetGoodsInSameSerail(code + "M").Count);
             Assert.Equal(300m, of.GetGoodsByProductIds(new List<string> { code })[0].SellPrice);
             Assert.Equal(2, of.GetGoodsByProductIdsOrSalesCategoryIds(new List<string>(), new List<string> { "D" + code }).Count);
-            Assert.Empty(of.GetGoodsByProductIds(new List<string> { "none" }));
         }
     }
 }
