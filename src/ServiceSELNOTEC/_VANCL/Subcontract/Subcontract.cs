@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Selnotec.ERP.Model.Subcontract;
 using Selnotec.ERP.DAL.Subcontract;
 
 

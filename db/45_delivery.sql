@@ -1,0 +1,124 @@
+-- 第三方配送与委外加工(分包)
+
+-- 委外单据号
+create sequence SubcontractSeq;
+
+-- 分包出货单: Status 0 新建 1 已审核 2 已驳回 3 已出库 4 已关闭
+create table SubcontractOutForm (
+    Id varchar(30) primary key,
+    SupplierId varchar(30) not null,
+    HouseCode varchar(30) not null,
+    Status integer not null default 0,
+    Remark varchar(500),
+    RejectReason varchar(500),
+    CreateBy varchar(50) not null,
+    CreateTime timestamp not null default localtimestamp,
+    OperateBy varchar(50),
+    OperateTime timestamp
+);
+
+create table SubcontractOutDetail (
+    Id bigserial primary key,
+    OutFormId varchar(30) not null references SubcontractOutForm(Id) on delete cascade,
+    ProductId varchar(30) not null,
+    ProductCode varchar(50),
+    Amount integer not null,
+    SingleLossPrice numeric(18, 2) not null default 0,
+    CreateBy varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 分包退货单: Status 0 新建 1 已审核 2 已驳回 3 已出库
+create table SubcontractBackToFactoryForm (
+    Id varchar(30) primary key,
+    SupplierId varchar(30) not null,
+    HouseCode varchar(30) not null,
+    OutFormId varchar(30),
+    Status integer not null default 0,
+    Remark varchar(500),
+    CreateBy varchar(50) not null,
+    CreateTime timestamp not null default localtimestamp,
+    OperateBy varchar(50),
+    OperateTime timestamp
+);
+
+create table SubcontractBackToFactoryDetail (
+    Id bigserial primary key,
+    BackToFactoryFormId varchar(30) not null references SubcontractBackToFactoryForm(Id),
+    ProductId varchar(30) not null,
+    ProductCode varchar(50),
+    Amount integer not null
+);
+
+-- 委外入库计划: Status 0 新建 1 已排程 2 已完成
+create table SubcontractInStorePlan (
+    Id varchar(30) primary key,
+    SupplierId varchar(30) not null,
+    HouseCode varchar(30) not null,
+    OutFormId varchar(30),
+    Status integer not null default 0,
+    PlanDate timestamp,
+    Remark varchar(500),
+    CreateBy varchar(50) not null,
+    CreateTime timestamp not null default localtimestamp,
+    OperateBy varchar(50),
+    OperateTime timestamp
+);
+
+create table SubcontractInStorePlanDetail (
+    Id bigserial primary key,
+    InStorePlanId varchar(30) not null references SubcontractInStorePlan(Id),
+    OutFormId varchar(30),
+    OutProductId varchar(30),
+    ProductId varchar(30) not null,
+    ProductCode varchar(50),
+    ProductBarId varchar(50),
+    Amount integer not null
+);
+
+create table SubcontractInStoreForm (
+    Id varchar(30) primary key,
+    InStorePlanId varchar(30) references SubcontractInStorePlan(Id),
+    OutFormId varchar(30),
+    HouseCode varchar(30),
+    CreateBy varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+create table SubcontractInStoreDetail (
+    Id bigserial primary key,
+    InStoreFormId varchar(30) not null references SubcontractInStoreForm(Id),
+    InStorePlanId varchar(30),
+    OutFormId varchar(30),
+    OutProductId varchar(30),
+    ProductId varchar(30) not null,
+    ProductCode varchar(50),
+    Amount integer not null,
+    CreateBy varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 单据明细之间的关联
+create table SubcontractDetailRelation (
+    Id bigserial primary key,
+    FormId varchar(30) not null,
+    DetailId bigint not null default 0,
+    RelationFormId varchar(30) not null,
+    RelationDetailId bigint not null default 0,
+    Amount integer not null default 0
+);
+
+-- 供应商处库存: 已出库的出货 - 已出库的退货 - 已入库(按出货单的原料)
+create view SubcontractStorage as
+select SupplierId, HouseCode, ProductId, max(ProductCode) as ProductCode, sum(Amount)::integer as Amount
+from (
+    select f.SupplierId, f.HouseCode, d.ProductId, d.ProductCode, d.Amount
+    from SubcontractOutForm f join SubcontractOutDetail d on d.OutFormId = f.Id where f.Status in (3, 4)
+    union all
+    select f.SupplierId, f.HouseCode, d.ProductId, d.ProductCode, -d.Amount
+    from SubcontractBackToFactoryForm f join SubcontractBackToFactoryDetail d on d.BackToFactoryFormId = f.Id where f.Status = 3
+    union all
+    select o.SupplierId, o.HouseCode, d.OutProductId, null, -d.Amount
+    from SubcontractInStoreDetail d join SubcontractOutForm o on o.Id = d.OutFormId
+) s
+group by SupplierId, HouseCode, ProductId;

@@ -1,0 +1,20 @@
+using System;
+
+namespace Selnotec.Services.Logistics.Subcontract.DTO
+{
+    /// <summary>
+    /// 分包退货单查询条件: Status 为 -1 时不限, 时间为 MinValue 时不限
+    /// </summary>
+    public class SubcontractBackToFactoryQueryCriteria
+    {
+        public string SupplierId { get; set; }
+
+        public string HouseCode { get; set; }
+
+        public int Status { get; set; }
+
+        public DateTime BeginTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+    }
+}

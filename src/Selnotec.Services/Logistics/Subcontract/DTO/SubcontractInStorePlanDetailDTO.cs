@@ -1,0 +1,24 @@
+namespace Selnotec.Services.Logistics.Subcontract.DTO
+{
+    /// <summary>
+    /// 委外入库计划明细
+    /// </summary>
+    public class SubcontractInStorePlanDetailDTO
+    {
+        public long Id { get; set; }
+
+        public string InStorePlanId { get; set; }
+
+        public string OutFormId { get; set; }
+
+        public string OutProductId { get; set; }
+
+        public string ProductId { get; set; }
+
+        public string ProductCode { get; set; }
+
+        public string ProductBarId { get; set; }
+
+        public int Amount { get; set; }
+    }
+}
