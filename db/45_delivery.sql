@@ -122,3 +122,58 @@ from (
     from SubcontractInStoreDetail d join SubcontractOutForm o on o.Id = d.OutFormId
 ) s
 group by SupplierId, HouseCode, ProductId;
+
+-- 配送站(第三方配送公司): ParentID 为 0 是一级站点, 否则为其二级分站; 密码以 md5 保存
+create table ExpressCompany (
+    ExpressCompanyID serial primary key,
+    ParentID integer not null default 0,
+    CompanyName varchar(100) not null,
+    CompanyAllName varchar(200),
+    LinkName varchar(50),
+    PostCode varchar(20),
+    Tel varchar(50),
+    Email varchar(100),
+    Province varchar(50),
+    City varchar(50),
+    Address varchar(200),
+    UserID varchar(50),
+    PassWord varchar(50),
+    Earnest numeric(18, 2) not null default 0,
+    IsLikeWindGo boolean not null default false,
+    IsDeleted boolean not null default false,
+    CreateBy varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 站点子账号
+create table ExpressCompanySubUser (
+    SubUserID serial primary key,
+    ExpressCompanyID integer not null references ExpressCompany(ExpressCompanyID),
+    UserName varchar(50) not null unique,
+    PassWord varchar(50) not null,
+    RealName varchar(50)
+);
+
+create table DMSLoginLog (
+    ID serial primary key,
+    UserID varchar(50),
+    LoginIp varchar(50),
+    Operation varchar(100),
+    Success boolean not null,
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 地区与快递公司的配送时限(小时)
+create table AreaExpress (
+    AreaID varchar(30) not null,
+    ExpressCompanyID integer not null,
+    LimitTime integer not null,
+    primary key (AreaID, ExpressCompanyID)
+);
+
+insert into ExpressCompany(ExpressCompanyID, CompanyName, CompanyAllName, Province, City, UserID, PassWord, Earnest, IsLikeWindGo) values
+(1, '北京站', '北京第三方配送站', '北京', '北京', 'bjstation', md5('bj123'), 5000, false),
+(2, '上海站', '上海第三方配送站', '上海', '上海', 'shstation', md5('sh123'), 3000, true),
+(3, '风行快递', '风行快递有限公司', '广东', '广州', 'likewind', md5('lw123'), 0, true);
+select setval('expresscompany_expresscompanyid_seq', 100);
+insert into ExpressCompanySubUser(ExpressCompanyID, UserName, PassWord, RealName) values (1, 'bj_zhang', md5('zh123'), '张三');

@@ -171,5 +171,39 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("SO1", read.RelationFormId);
             Assert.Equal(9, read.RelationDetailId);
         }
+            [Fact]
+        public void StationLogsInAndChangesItsPassword()
+        {
+            BLL.DMS.login login = new BLL.DMS.login();
+            DataTable station = login.UserCheckOut("bjstation", "bj123", "10.0.0.1", "登录", 0);
+            Assert.Equal("北京站", station.Rows[0]["CompanyName"]);
+            Assert.Empty(login.UserCheckOut("bjstation", "wrong", "10.0.0.1", "登录", 0).Rows);
+            Assert.Empty(login.UserCheckOut("bjstation", "bj123", "10.0.0.1", "登录", 1).Rows);
+            Assert.Equal("张三", login.SubUserCheckOut("bj_zhang", "zh123", "10.0.0.2", "登录").Rows[0]["RealName"]);
+            Assert.Empty(login.SubUserCheckOut("bj_zhang", "bj123", "10.0.0.2", "登录").Rows);
+
+            Assert.False(login.UserChangePassword("shstation", 2, "wrong", "new1", "sh", "10.0.0.3", 0));
+            Assert.True(login.UserChangePassword("shstation", 2, "sh123", "new1", "sh", "10.0.0.3", 0));
+            Assert.Empty(login.UserCheckOut("shstation", "sh123", "10.0.0.3", "登录", 0).Rows);
+            Assert.Single(login.UserCheckOut("shstation", "new1", "10.0.0.3", "登录", 0).Rows);
+            Assert.True(login.UserChangePassword("shstation", 2, "new1", "sh123", "sh", "10.0.0.3", 0));
+        }
+
+        [Fact]
+        public void AreaExpressLimitTimeIsAddedAndViewed()
+        {
+            string area = Unique("A");
+            new BLL.ThirdExpress.AreaExpress { AreaID = area, ExpressCompanyID = 1, LimitTime = 48 }.Add();
+            BLL.ThirdExpress.AreaExpress read = new BLL.ThirdExpress.AreaExpress { AreaID = area, ExpressCompanyID = 1 };
+            read.View();
+            Assert.Equal(48, read.LimitTime);
+            read.ExpressCompanyID = 2;
+            read.View();
+            Assert.Equal(-1, read.LimitTime);
+
+            Assert.Equal("时限值设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { AreaID = area, ExpressCompanyID = 1 }.Add()).Message);
+            Assert.Equal("配送公司设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { AreaID = area, LimitTime = 1 }.Add()).Message);
+            Assert.Equal("地区设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { ExpressCompanyID = 1 }.View()).Message);
+        }
     }
 }
