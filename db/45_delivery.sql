@@ -177,3 +177,134 @@ insert into ExpressCompany(ExpressCompanyID, CompanyName, CompanyAllName, Provin
 (3, '风行快递', '风行快递有限公司', '广东', '广州', 'likewind', md5('lw123'), 0, true);
 select setval('expresscompany_expresscompanyid_seq', 100);
 insert into ExpressCompanySubUser(ExpressCompanyID, UserName, PassWord, RealName) values (1, 'bj_zhang', md5('zh123'), '张三');
+
+-- 交第三方配送的订单: Status 见 StatusCode 'OrderThirdParty'(0 未处理 1 已接收 2 已配送 3 已拒收);
+-- ReplaceType 0 普通 1 退货 2 换货; TransferStatus 见 'OrderThirdPartyTransfer'; CheckStatus 0 未筛选 1 筛选通过 2 筛选不通过
+create table OrderThirdParty (
+    ID serial primary key,
+    FormCode bigint not null,
+    OrigFormCode bigint not null default 0,
+    DispatchNo varchar(50),
+    ExpressCompanyID integer not null,
+    SubExpressCompanyID integer not null default 0,
+    DeliveryManID integer not null default 0,
+    Status integer not null default 0,
+    AcceptType varchar(20),
+    ReplaceType integer not null default 0,
+    HouseCode varchar(30),
+    Province varchar(50),
+    City varchar(50),
+    Area varchar(50),
+    Addressee varchar(50),
+    Address varchar(200),
+    Mobile varchar(50),
+    ReceiveMoney numeric(18, 2) not null default 0,
+    Freight numeric(18, 2) not null default 0,
+    RejectReason varchar(100),
+    ResortReason varchar(100),
+    RejectReasonDesc varchar(500),
+    ResortReasonDesc varchar(500),
+    IsPrint boolean not null default false,
+    PrintCount integer not null default 0,
+    IsReject boolean not null default false,
+    FinanceEnsure boolean not null default false,
+    FinanceTime timestamp,
+    InHouseStatus integer not null default 0,
+    InHouseTime timestamp,
+    CheckStatus integer not null default 0,
+    TransferStatus integer not null default 0,
+    TransferFromStation integer not null default 0,
+    TransferToStation integer not null default 0,
+    TransferReason varchar(200),
+    TransferTime timestamp,
+    SendTime timestamp,
+    AcceptTime timestamp,
+    AssignTime timestamp,
+    DeliverTime timestamp,
+    ReturnTime timestamp,
+    CreateTime timestamp not null default localtimestamp
+);
+create index ix_OrderThirdParty_FormCode on OrderThirdParty(FormCode);
+
+-- 第三方配送日志(操作日志与导入的物流动作)
+create table DMSOrderLog (
+    LogID serial primary key,
+    FormCode bigint not null,
+    ExpressCompanyID integer not null default 0,
+    Type integer not null default 0,
+    Status integer,
+    LogTxt varchar(500),
+    Operater varchar(50),
+    Ip varchar(50),
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 追加的配送单号
+create table DispatchOrderMatch (
+    ID serial primary key,
+    FormCode bigint not null,
+    DispatchNo varchar(50) not null,
+    CreateBy varchar(50),
+    Ip varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 配送员
+create table DeliveryMan (
+    DeliveryManID serial primary key,
+    ExpressCompanyID integer not null,
+    DeliveryManName varchar(50) not null,
+    Sex integer not null default 0,
+    Tel varchar(50),
+    Email varchar(100),
+    Type integer not null default 0,
+    IsDeleted boolean not null default false,
+    CreateBy varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+-- 订单出站日统计: 明细与按收款方式的汇总
+create table DMSPostedDailyDetail (
+    PostDate date not null,
+    ExpressCompanyID integer not null,
+    FormCode bigint not null,
+    AcceptType varchar(20),
+    ReceiveMoney numeric(18, 2) not null,
+    Freight numeric(18, 2) not null
+);
+
+create table DMSPostedDailySum (
+    ID serial primary key,
+    PostDate date not null,
+    ExpressCompanyID integer not null,
+    AcceptType varchar(20),
+    OrderCount integer not null,
+    ReceiveMoney numeric(18, 2) not null,
+    Freight numeric(18, 2) not null,
+    FinanceEnsure boolean not null default false
+);
+
+-- 站点订单查验
+create table OrderThirdPartyStationCheck (
+    ID serial primary key,
+    FormCode bigint not null,
+    StationID integer not null,
+    AcceptType varchar(20),
+    Status varchar(20),
+    Remark varchar(200),
+    CreateMan varchar(50),
+    CreateTime timestamp not null default localtimestamp
+);
+
+insert into StatusCode(CodeType, Code, CodeName) values
+('OrderThirdPartyTransfer', 8, '转站申请中'),
+('OrderThirdPartyTransfer', 9, '转站中'),
+('OrderThirdPartyTransfer', 10, '同意接收'),
+('DMSReplaceType', 0, '普通'),
+('DMSReplaceType', 1, '退货'),
+('DMSReplaceType', 2, '换货'),
+('DMSOrderStatus', 0, '未处理'),
+('DMSOrderStatus', 1, '未处理'),
+('DMSOrderStatus', 2, '已接收'),
+('DMSOrderStatus', 3, '已配送'),
+('DMSOrderStatus', 4, '已拒收');

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Selnotec.ERP.BLL.Subcontract;
+using Selnotec.ERP.Model.ThirdExpress;
 using Selnotec.Services.Logistics.Subcontract.DTO;
 using Xunit;
 
@@ -11,6 +12,27 @@ namespace Selnotec.ERP.Tests
     [Collection("db")]
     public class DeliverySubcontractTests
     {
+        private static long mNextFormCode = 9100000000L + DateTime.Now.Second * 1000000L;
+
+        private static long NewFormCode()
+        {
+            return System.Threading.Interlocked.Increment(ref mNextFormCode);
+        }
+
+        /// <summary>
+        /// 订单交第三方配送
+        /// </summary>
+        private static long SendOrder(int station, string province, int replaceType, decimal money)
+        {
+            long formCode = NewFormCode();
+            Assert.True(new BLL.ThirdExpress.OrderExpress().Insert(new OrderExpressInfo
+            {
+                FormCode = formCode, OrigFormCode = formCode - 1, DispatchNo = "D" + formCode, ExpressCompanyID = station, AcceptType = "货到付款", ReplaceType = replaceType,
+                HouseCode = "BJ", Province = province, City = province + "市", Area = province + "区", Addressee = "李四", ReceiveMoney = money, Freight = 10m, SendTime = DateTime.Now
+            }, "sender", "10.0.0.9"));
+            return formCode;
+        }
+
         private static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -204,6 +226,85 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("时限值设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { AreaID = area, ExpressCompanyID = 1 }.Add()).Message);
             Assert.Equal("配送公司设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { AreaID = area, LimitTime = 1 }.Add()).Message);
             Assert.Equal("地区设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { ExpressCompanyID = 1 }.View()).Message);
+        }
+            [Fact]
+        public void OrderExpressIsInsertedAndItsStatusAndDispatchNoChanged()
+        {
+            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
+            long formCode = SendOrder(1, "北京", 0, 100m);
+            DataTable order = express.OrderThirdPartyQueryByFormCode(formCode);
+            Assert.Equal("未处理", order.Rows[0]["StatusName"]);
+            Assert.Equal("北京站", order.Rows[0]["CompanyName"]);
+
+            Assert.True(express.OrderThirdPartyChangeStatus(formCode, "1", null, null, null, null, "", "station", "10.0.0.1"));
+            Assert.True(express.OrderThirdPartyChangeStatus(formCode, "3", "", "客户不在", "", "改期", "POS机", "station", "10.0.0.1"));
+            Assert.False(express.OrderThirdPartyChangeStatus(NewFormCode(), "1", null, null, null, null, "", "station", "10.0.0.1"));
+            Assert.True(express.OrderThirdPartyChangeAcceptType(formCode, "现金"));
+            express.AddDispatchOrderMatch(formCode, "N" + formCode, "station", "10.0.0.1");
+
+            order = express.OrderThirdPartyQueryByFormCode(formCode);
+            Assert.Equal(3, order.Rows[0]["Status"]);
+            Assert.Equal("客户不在", order.Rows[0]["RejectReason"]);
+            Assert.Equal("现金", order.Rows[0]["AcceptType"]);
+            Assert.NotEqual(DBNull.Value, order.Rows[0]["ReturnTime"]);
+            DataTable progress = express.OrderDispatchingSearch(0, 0);
+            Assert.Empty(progress.Rows);
+            progress = express.OrderDispatchingSearch(2, formCode);
+            Assert.Equal("已拒收", progress.Rows[0]["StatusName"]);
+            Assert.Equal(3, express.ShowLog(1, formCode).Rows.Count);
+            DataTable steps = express.GetOrderThirdPartyDispatchingStatusList(formCode);
+            Assert.Equal(new[] { "未处理", "已接收", "已拒收" }, steps.Rows.Cast<DataRow>().Select(r => (string)r["StatusName"]));
+            Assert.Equal(4, express.GetStatusCode("OrderThirdParty").Rows.Count);
+        }
+
+        [Fact]
+        public void OrderExpressCountsDeliveredRejectedStrandedAndEarnest()
+        {
+            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
+            DateTime begin = DateTime.Today.AddDays(-1), end = DateTime.Today.AddDays(2);
+            int delivered = int.Parse(express.GetDeliver(begin, end, 2));
+            string[] rejected = express.GetReject(begin, end, 2).Split(',');
+            int stranded = int.Parse(express.GetZhiLiu(begin, end, 2));
+            decimal earnest, nopaid;
+            express.GetExpressEarnest(2, out earnest, out nopaid);
+
+            long a = SendOrder(2, "上海", 0, 120m), b = SendOrder(2, "上海", 0, 80m), c = SendOrder(2, "上海", 0, 50m);
+            express.OrderThirdPartyChangeStatus(a, "2", "", "", "", "", "", "sh", "");
+            express.OrderThirdPartyChangeStatus(b, "3", "", "拒收", "", "", "", "sh", "");
+            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "sh", "");
+
+            Assert.Equal(delivered + 1, int.Parse(express.GetDeliver(begin, end, 2)));
+            Assert.Equal(int.Parse(rejected[0]) + 1, int.Parse(express.GetReject(begin, end, 2).Split(',')[0]));
+            Assert.Equal(stranded + 1, int.Parse(express.GetZhiLiu(begin, end, 2)));
+            Assert.Equal("0", express.GetReturnMoney(begin, end, 1000));
+            decimal earnestAfter, nopaidAfter;
+            express.GetExpressEarnest(2, out earnestAfter, out nopaidAfter);
+            Assert.Equal(3000m, earnestAfter);
+            Assert.Equal(nopaid + 120m, nopaidAfter);
+            Assert.Contains(express.GetBelongLikeWindGoExpressCompanyId().Rows.Cast<DataRow>(), r => (int)r["ExpressCompanyID"] == 3);
+        }
+
+        [Fact]
+        public void OrderExpressIsSearchedPagedAndExported()
+        {
+            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
+            string province = Unique("P");
+            long a = SendOrder(1, province, 0, 10m), b = SendOrder(1, province, 1, 20m), c = SendOrder(1, province, 0, 30m);
+            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "bj", "");
+
+            express.PageInfo.PageSize = 2;
+            DataSet page = express.PagingByCondition(2, 1, "0", "", DateTime.Today, DateTime.MinValue, "0", -1, province, "", "", 2, 1, out int records, out int pages);
+            Assert.Equal(2, records);
+            Assert.Equal(1, pages);
+            Assert.Equal(new[] { a, b }, page.Tables[0].Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]));
+            express.PagingByCondition(2, 1, "0,1", "", DateTime.MinValue, DateTime.MinValue, "", 0, province, province + "市", province + "区", 1, 2, out records, out pages);
+            Assert.Equal(2, express.PageInfo.Records);
+            Assert.Equal(2, express.PageInfo.Pages);
+
+            Assert.Equal(c, (long)express.OrderThirdPartyResultQuery(0, 1, "1", "D" + c, DateTime.Today, DateTime.Today.AddDays(1), "1").Rows[0]["FormCode"]);
+            Assert.Empty(express.OrderThirdPartyResultQuery(0, 2, "1", "D" + c, DateTime.MinValue, DateTime.MinValue, "1").Rows);
+            Assert.Equal(b, (long)express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "1").Rows[0]["FormCode"]);
+            Assert.Empty(express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "0").Rows);
         }
     }
 }
