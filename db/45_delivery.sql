@@ -226,16 +226,16 @@ create table OrderThirdParty (
 );
 create index ix_OrderThirdParty_FormCode on OrderThirdParty(FormCode);
 
--- 第三方配送日志(操作日志与导入的物流动作)
-create table DMSOrderLog (
+-- 第三方配送日志(操作日志与导入的物流动作), 列同 46_order_thirdparty_log.sql 所补的表
+create table OrderThirdPartyLog (
     LogID serial primary key,
     FormCode bigint not null,
     ExpressCompanyID integer not null default 0,
     Type integer not null default 0,
-    Status integer,
-    LogTxt varchar(500),
+    StatusID integer,
+    LogTxt varchar(2000),
     Operater varchar(50),
-    Ip varchar(50),
+    IP varchar(50),
     LogTime timestamp not null default localtimestamp
 );
 

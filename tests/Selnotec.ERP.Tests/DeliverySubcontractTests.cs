@@ -33,6 +33,30 @@ namespace Selnotec.ERP.Tests
             return formCode;
         }
 
+        /// <summary>
+        /// 北京站下新建一个二级分站, 用作互不干扰的站点
+        /// </summary>
+        private static int NewStation()
+        {
+            string user = Unique("u");
+            int id = new BLL.DMS.OrderThirdParty().AddSubStationInfo(1, "分站" + user, "北京分站" + user, "王五", "100000", "010-1", "a@b.c", "北京", "北京", "海淀", user, "pw", "tester");
+            Assert.True(id > 0);
+            return id;
+        }
+
+        private static BLL.DMS.OrderThirdParty Dms(int pageSize)
+        {
+            BLL.DMS.OrderThirdParty dms = new BLL.DMS.OrderThirdParty();
+            dms.PageInfo.PageSize = pageSize;
+            dms.PageInfo.PageNo = 1;
+            return dms;
+        }
+
+        private static long[] FormCodes(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]).ToArray();
+        }
+
         private static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -305,6 +329,149 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(express.OrderThirdPartyResultQuery(0, 2, "1", "D" + c, DateTime.MinValue, DateTime.MinValue, "1").Rows);
             Assert.Equal(b, (long)express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "1").Rows[0]["FormCode"]);
             Assert.Empty(express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "0").Rows);
+        }
+            [Fact]
+        public void OrderThirdPartyStatusIsEditedAndNamed()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation();
+            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            string noReceive;
+            Assert.True(dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "10.0.0.1", "", "", out noReceive));
+            Assert.Equal("", noReceive);
+            Assert.True(dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "10.0.0.1", "", "", out noReceive));
+            Assert.False(dms.OrderThirdPartyEdit(2, a.ToString(), station, "3", "1", "station", "10.0.0.1", "拒收", "", out noReceive));
+            Assert.Equal(a.ToString(), noReceive);
+            Assert.True(dms.OrderThirdPartyEdit(0, "D" + b + ",D0", station, "3", "1", "station", "10.0.0.1", "不要了", "", 0, -1, out noReceive));
+            Assert.Equal("D0", noReceive);
+
+            Assert.Equal("2", dms.GetOrderThirdPartyStatus(a.ToString()));
+            Assert.Equal("已拒收", dms.GetDMSStatus(b));
+            Assert.StartsWith("分站", dms.GetOrderThirdPartyStatusName(a));
+            Assert.EndsWith("：已配送", dms.GetOrderThirdPartyStatusName(a));
+            Assert.Equal("已接收", dms.GetDMSStatusByOrderStatus(2));
+            Assert.Equal("", dms.GetDMSStatusByOrderStatus(99));
+            Assert.Equal(3, dms.GetStatusCode("OrderThirdPartyTransfer").Rows.Count);
+            Assert.Equal("不要了", dms.OrderThirdPartyQueryByFormCode(b, station).Rows[0]["RejectReason"]);
+            Assert.Empty(dms.OrderThirdPartyQueryByFormCode(b, 1).Rows);
+        }
+
+        [Fact]
+        public void SubStationsAreAddedEditedListedAndDeleted()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(2);
+            string user = Unique("sub");
+            int sub = dms.AddSubStationInfo(2, "浦东分站", "上海浦东分站", "赵六", "200000", "021-1", "s@b.c", "上海", "上海", "浦东", user, "pw1", "tester");
+            Assert.Equal(-1, dms.AddSubStationInfo(2, "重名", "重名", "", "", "", "", "上海", "上海", "", user, "pw2", "tester"));
+            Assert.Single(new BLL.DMS.login().UserCheckOut(user, "pw1", "10.0.0.1", "登录", 1).Rows);
+            Assert.Empty(new BLL.DMS.login().UserCheckOut(user, "pw1", "10.0.0.1", "登录", 0).Rows);
+
+            Assert.Equal(1, dms.EditSubStationInfo(sub, "浦东新分站", "上海浦东分站", "赵六", "200000", "021-2", "s@b.c", "上海", "上海", "浦东", user, "", "tester"));
+            Assert.Equal(0, dms.EditSubStationInfo(sub, "浦东新分站", "", "", "", "", "", "上海", "上海", "", "bjstation", "", "tester"));
+            Assert.Equal("浦东新分站", dms.GetSubStationByID(sub).Rows[0]["CompanyName"]);
+            Assert.Null(dms.GetSubStationByID(2));
+            Assert.True(new BLL.DMS.login().UserChangePassword(user, sub, "pw1", "pw3", "tester", "10.0.0.1", 1));
+
+            DataTable list = dms.BindSubStationList(2, 0, sub);
+            Assert.Equal(sub, (int)list.Rows[0]["ExpressCompanyID"]);
+            Assert.Equal(1, dms.PageInfo.Records);
+
+            long order = SendOrder(2, "上海", 0, 10m);
+            string noReceive;
+            Assert.Equal(1, dms.OrderThirdPartyReassignStation(sub, order + ",1", 2, "0", "sh", "10.0.0.1", out noReceive));
+            Assert.Equal("1", noReceive);
+            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyEditAssignedQuery(2, "0", order.ToString(), DateTime.MinValue, DateTime.MinValue, "", "", "", "", sub.ToString())));
+            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyResultQueryNew(2, sub, "0", order.ToString(), DateTime.MinValue, DateTime.MinValue, "", "", "", "", "", "货到付款", 1, "")));
+            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "1", "0", "sub", "10.0.0.2", "", "", 0, -1, 1, out noReceive));
+            Assert.Equal(0, dms.DelSubStationInfo(sub));
+            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "2", "1", "sub", "10.0.0.2", "", "", 0, -1, 0, out noReceive));
+            Assert.Equal(1, dms.DelSubStationInfo(sub));
+            Assert.Equal(0, dms.BindSubStationList(2, 0, sub).Rows.Count);
+            Assert.Equal(1, dms.BindSubStationList(2, 1, sub).Rows.Count);
+        }
+
+        [Fact]
+        public void DeliveryMenAreAddedEditedListedAndDeleted()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation();
+            int man = dms.AddDeliveryManInfo(station, "小李", 1, "139", "l@b.c", 0, "tester");
+            Assert.Equal(-1, dms.AddDeliveryManInfo(station, "小李", 1, "138", "", 0, "tester"));
+            int other = dms.AddDeliveryManInfo(station, "小王", 0, "137", "", 1, "tester");
+            Assert.Equal(1, dms.EditDeliveryManInfo(man, "小李子", "136", "l@b.c", 1, "tester"));
+            Assert.Equal("136", dms.GetDeliveryManByID(man.ToString()).Rows[0]["Tel"]);
+            Assert.Null(dms.GetDeliveryManByID("0"));
+            Assert.Equal(2, dms.BindDeliveryManList(station, "", -1, "").Rows.Count);
+            Assert.Equal(other, (int)dms.BindDeliveryManList(station, "0", 1, "王").Rows[0]["DeliveryManID"]);
+            Assert.Empty(dms.BindDeliveryManList(station, "1", -1, "王").Rows);
+
+            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            string noReceive;
+            dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
+            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", DateTime.MinValue, DateTime.MinValue, -1, "", "", "", 1, man.ToString())));
+            Assert.Empty(dms.OrderThirdPartyQueryNew(2, station, "1", "", DateTime.MinValue, DateTime.MinValue, -1, "", "", "", 0, "").Rows);
+            Assert.Equal("小李子", dms.OrderThirdPartyQueryRessignDelivery(station, "1", a.ToString(), DateTime.MinValue, DateTime.MinValue, -1, "", "", man.ToString(), 1).Rows[0]["DeliveryManName"]);
+            Assert.Equal(0, dms.DelDeliveryManInfo(man));
+
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, a.ToString(), station, "station", "", 0, out noReceive));
+            dms.OrderThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "拒收", "", out noReceive);
+            Assert.Equal(0, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 0, out noReceive));
+            Assert.Equal(b.ToString(), noReceive);
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 1, out noReceive));
+            Assert.Equal("1", dms.GetOrderThirdPartyStatus(b.ToString()));
+            Assert.Equal(1, dms.DelDeliveryManInfo(man));
+            Assert.Equal(1, dms.BindDeliveryManList(station, "", -1, "").Rows.Count);
+        }
+
+        [Fact]
+        public void OrdersAreQueriedForAllocationAndAcceptance()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(1);
+            int station = NewStation();
+            long a = SendOrder(station, "河北", 0, 10m), b = SendOrder(station, "河北", 1, 20m), c = SendOrder(station, "天津", 0, 30m);
+            Assert.Equal(new[] { a, c }, FormCodes(dms.OrderThirdPartyQuery(2, station, "0", "", DateTime.Today, DateTime.Today.AddDays(1), 0)));
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "", "", DateTime.MinValue, DateTime.MinValue, -1, "河北", "河北市", "BJ")));
+            Assert.Equal(2, dms.PageInfo.Records);
+            Assert.Equal(2, dms.PageInfo.Pages);
+
+            string noReceive;
+            int man = dms.AddDeliveryManInfo(station, "配送员" + station, 0, "", "", 0, "tester");
+            dms.OrderThirdPartyEdit(2, b + "," + c, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
+            int records, pages;
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "0", "", -1, 10, 1, out records, out pages)));
+            Assert.Equal(3, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "", "", 0, 10, 1, out records, out pages)).Length);
+            Assert.Equal(new[] { c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "D" + c, 1, 10, 1, out records, out pages)));
+            Assert.Equal(2, dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "", 1, 10, 1, out records, out pages).Rows.Count);
+            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyAllQueryEntered(station, "1", "", -1)));
+            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, DateTime.Today, DateTime.Today.AddDays(1), man.ToString())));
+            Assert.Empty(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, DateTime.Today.AddDays(1), DateTime.MinValue, "").Rows);
+        }
+
+        [Fact]
+        public void OutStationOrdersAreListedBySentDeliveredAndReturnedTime()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation();
+            int man = dms.AddDeliveryManInfo(station, "出站员", 0, "", "", 0, "tester");
+            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 1, 20m), c = SendOrder(station, "北京", 0, 30m);
+            string noReceive;
+            dms.OrderThirdPartyEdit(2, a + "," + b + "," + c, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
+            dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "", "", "", out noReceive);
+            dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "", "拒收", "改天送", out noReceive);
+            dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "station", "", "拒收", "", out noReceive);
+            DateTime from = DateTime.Today, to = DateTime.Today.AddDays(1);
+            int records, pages;
+
+            Assert.Equal(new[] { a, b }, FormCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 1, out records, out pages)));
+            Assert.Equal(new[] { c }, FormCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 2, out records, out pages)));
+            Assert.Equal(3, records);
+            Assert.Empty(dms.DMSOrderAllOutStaion(2, station, "", "", to, to.AddDays(1), true, 0, "").Rows);
+            Assert.Equal(3, dms.DMSOrderAllOutStaion(2, station, "", "", to, to.AddDays(1), false, 0, "").Rows.Count);
+            Assert.Equal(new[] { a }, FormCodes(dms.DMSOrderPagingOutStaionByDeliveredTime(2, station, "2", "", from, to, true, 0, "", 10, 1, out records, out pages)));
+            Assert.Equal(new[] { a }, FormCodes(dms.DMSOrderAllOutStaionByDeliveredTime(2, station, "", "", from, to, true, 2, "")));
+            Assert.Equal(new[] { c }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", c.ToString(), from, to, true, 0, "", 10, 1, out records, out pages)));
+            Assert.Equal(2, FormCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)).Length);
+            Assert.Equal(new[] { b }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTimeResort(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)));
         }
     }
 }

@@ -162,7 +162,7 @@ namespace Selnotec.ERP.DAL.DMS
             all.Add(SqlHelper.Param("@Ip", ip));
             DataTable done = SqlHelper.ExecuteDataTable("with u as (update OrderThirdParty o set " + set + " where " + FormColumn(index) + "::text = any(@List)" + where +
                 " returning o.FormCode, " + FormColumn(index) + "::text as Code, o.ExpressCompanyID, o.Status), " +
-                "l as (insert into DMSOrderLog(FormCode, ExpressCompanyID, Status, LogTxt, Operater, Ip) select FormCode, ExpressCompanyID, Status, @LogTxt, @Oper, @Ip from u) select Code from u", all.ToArray());
+                "l as (insert into OrderThirdPartyLog(FormCode, ExpressCompanyID, StatusID, LogTxt, Operater, IP) select FormCode, ExpressCompanyID, Status, @LogTxt, @Oper, @Ip from u) select Code from u", all.ToArray());
             List<string> updated = new List<string>();
             foreach (DataRow row in done.Rows)
             {
@@ -181,11 +181,11 @@ namespace Selnotec.ERP.DAL.DMS
         }
 
         /// <summary>
-        /// 记一条日志
+        /// 记一条日志; 无此配送订单时不记, 返回 false
         /// </summary>
         public static bool Log(long formCode, string logTxt, string oper, string ip)
         {
-            return SqlHelper.ExecuteNonQuery("insert into DMSOrderLog(FormCode, ExpressCompanyID, Status, LogTxt, Operater, Ip) select @FormCode, coalesce(max(ExpressCompanyID), 0), max(Status), @LogTxt, @Oper, @Ip from OrderThirdParty where FormCode = @FormCode",
+            return SqlHelper.ExecuteNonQuery("insert into OrderThirdPartyLog(FormCode, ExpressCompanyID, StatusID, LogTxt, Operater, IP) select FormCode, ExpressCompanyID, Status, @LogTxt, @Oper, @Ip from OrderThirdParty where FormCode = @FormCode order by ID desc limit 1",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@LogTxt", logTxt), SqlHelper.Param("@Oper", oper), SqlHelper.Param("@Ip", ip)) > 0;
         }
     }

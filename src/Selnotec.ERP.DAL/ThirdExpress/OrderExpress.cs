@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.ThirdExpress
         {
             return Convert.ToInt32(SqlHelper.ExecuteScalar("with i as (insert into OrderThirdParty(FormCode, OrigFormCode, DispatchNo, ExpressCompanyID, AcceptType, ReplaceType, HouseCode, Province, City, Area, Addressee, Address, Mobile, ReceiveMoney, Freight, SendTime) " +
                 "values(@FormCode, @OrigFormCode, @DispatchNo, @ExpressCompanyID, @AcceptType, @ReplaceType, @HouseCode, @Province, @City, @Area, @Addressee, @Address, @Mobile, @ReceiveMoney, @Freight, @SendTime) returning FormCode, ExpressCompanyID, Status), " +
-                "l as (insert into DMSOrderLog(FormCode, ExpressCompanyID, Status, LogTxt, Operater, Ip) select FormCode, ExpressCompanyID, Status, '订单交配送', @Oper, @Ip from i) select count(*) from i",
+                "l as (insert into OrderThirdPartyLog(FormCode, ExpressCompanyID, StatusID, LogTxt, Operater, IP) select FormCode, ExpressCompanyID, Status, '订单交配送', @Oper, @Ip from i) select count(*) from i",
                 SqlHelper.Param("@FormCode", info.FormCode), SqlHelper.Param("@OrigFormCode", info.OrigFormCode), SqlHelper.Param("@DispatchNo", info.DispatchNo),
                 SqlHelper.Param("@ExpressCompanyID", info.ExpressCompanyID), SqlHelper.Param("@AcceptType", info.AcceptType), SqlHelper.Param("@ReplaceType", info.ReplaceType),
                 SqlHelper.Param("@HouseCode", info.HouseCode), SqlHelper.Param("@Province", info.Province), SqlHelper.Param("@City", info.City), SqlHelper.Param("@Area", info.Area),
@@ -99,7 +99,7 @@ namespace Selnotec.ERP.DAL.ThirdExpress
             {
                 return new OrderThirdPartyCondition().Form(2, formCode.ToString()).Query("order by o.ID");
             }
-            return SqlHelper.ExecuteDataSet("select LogID, FormCode, ExpressCompanyID, Status, LogTxt, Operater, Ip, LogTime from DMSOrderLog where FormCode = @FormCode order by LogID",
+            return SqlHelper.ExecuteDataSet("select LogID, FormCode, ExpressCompanyID, StatusID, LogTxt, Operater, IP, LogTime from OrderThirdPartyLog where FormCode = @FormCode order by LogID",
                 SqlHelper.Param("@FormCode", formCode));
         }
 
@@ -148,8 +148,8 @@ namespace Selnotec.ERP.DAL.ThirdExpress
 
         public DataSet GetOrderThirdPartyDispatchingStatusList(long formCode)
         {
-            return SqlHelper.ExecuteDataSet("select l.LogID, l.FormCode, l.Status, s.CodeName as StatusName, l.LogTxt, l.Operater, l.LogTime from DMSOrderLog l " +
-                "left join StatusCode s on s.CodeType = 'OrderThirdParty' and s.Code = l.Status where l.FormCode = @FormCode order by l.LogID", SqlHelper.Param("@FormCode", formCode));
+            return SqlHelper.ExecuteDataSet("select l.LogID, l.FormCode, l.StatusID, s.CodeName as StatusName, l.LogTxt, l.Operater, l.LogTime from OrderThirdPartyLog l " +
+                "left join StatusCode s on s.CodeType = 'OrderThirdParty' and s.Code = l.StatusID where l.FormCode = @FormCode order by l.LogID", SqlHelper.Param("@FormCode", formCode));
         }
 
         /// <summary>
