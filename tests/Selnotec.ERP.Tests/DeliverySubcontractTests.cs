@@ -473,5 +473,200 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(2, FormCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)).Length);
             Assert.Equal(new[] { b }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTimeResort(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)));
         }
+            [Fact]
+        public void DailyPostedDetailAndSumsAndFinanceConfirmation()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
+            int station = NewStation();
+            long a = SendOrder(station, "北京", 0, 100m), b = SendOrder(station, "北京", 0, 50m), c = SendOrder(station, "北京", 0, 30m);
+            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "POS机", "", "");
+            string noReceive;
+            dms.OrderThirdPartyEdit(2, a + "," + b + "," + c, station, "2", "0,1", "station", "", "", "", out noReceive);
+
+            Assert.True(dms.DMSPostedDailyDetailAndSum(DateTime.Now));
+            Assert.False(dms.DMSPostedDailyDetailAndSum(DateTime.Today.AddYears(-5)));
+            Assert.Equal(new[] { a, b, c }, FormCodes(dms.DMSPostedDailyDetail(station, DateTime.Today)));
+            DataTable sums = dms.DMSPostedDailySum(station, DateTime.Today);
+            Assert.Equal(new[] { "POS机", "货到付款" }, sums.Rows.Cast<DataRow>().Select(r => (string)r["AcceptType"]));
+            Assert.Equal(150m, sums.Rows[1]["ReceiveMoney"]);
+            Assert.Equal(2, sums.Rows[1]["OrderCount"]);
+
+            DataTable sumReport = dms.OrderThridPartyFinanceInMoneySumReport("o.ExpressCompanyID = " + station);
+            Assert.Equal(2, sumReport.Rows.Count);
+            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyFinanceInMoneySumReportDetail(DateTime.Today, station.ToString(), "货到付款")));
+            Assert.True(dms.EnsureFinance(c.ToString(), true));
+            Assert.False(dms.EnsureFinance(NewFormCode().ToString(), true));
+            Assert.True(dms.EnsureFinanceSum(station, DateTime.Today, DateTime.Today.AddDays(1), "货到付款"));
+            Assert.True((bool)dms.DMSPostedDailySum(station, DateTime.Today).Rows[1]["FinanceEnsure"]);
+            Assert.Equal("3", express.GetReturnMoney(DateTime.Today, DateTime.Today.AddDays(1), station));
+            Assert.True(dms.EnsureFinance(a.ToString(), false));
+            DataTable detail = dms.OrderThridPartyFinanceInMoneyReport("o.ExpressCompanyID = " + station + " and not o.FinanceEnsure");
+            Assert.Equal(new[] { a }, FormCodes(detail));
+        }
+
+        [Fact]
+        public void ReturnOrdersAreEditedFetchedIntoHouseAndPrinted()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation();
+            int man = dms.AddDeliveryManInfo(station, "取件员", 0, "", "", 0, "tester");
+            long normal = SendOrder(station, "北京", 0, 10m), back = SendOrder(station, "北京", 1, 0m), swap = SendOrder(station, "北京", 2, 0m);
+            string noReceive;
+            Assert.True(dms.ReturnThirdPartyEdit(2, normal + "," + back + "," + swap, station, "1", "0", "station", "", man.ToString(), "", "", "", "", "上门取件", out noReceive));
+            Assert.Equal(normal.ToString(), noReceive);
+            Assert.True(dms.ReturnThirdPartyEdit(2, swap.ToString(), station, "3", "1", "station", "", "", "换货拒收", "", "尺码不对", "", "", out noReceive));
+            Assert.False(dms.isReturn(normal));
+            Assert.True(dms.isReturn(back));
+            Assert.Equal("2", dms.GetDMSReplaceType(swap));
+            DataTable swapRow = dms.GetAcceptFormByFormCode(swap.ToString());
+            Assert.Equal("尺码不对", swapRow.Rows[0]["RejectReasonDesc"]);
+            Assert.Equal("上门取件", swapRow.Rows[0]["AcceptType"]);
+            Assert.Equal(man, (int)swapRow.Rows[0]["DeliveryManID"]);
+            Assert.Equal(new[] { back, swap }, FormCodes(dms.GetDMSReturnOrderByCondition("o.ExpressCompanyID = " + station)));
+
+            Assert.True(dms.submitFetchResultInHouse("keeper", "10.0.0.5", back, 6));
+            Assert.True(dms.SubmitFetchResultInHouse("keeper", "10.0.0.5", swap, 7));
+            Assert.False(dms.SubmitFetchResultInHouse("keeper", "10.0.0.5", NewFormCode(), 7));
+            Assert.True(dms.LogReturnPrint("printer", "10.0.0.6", back));
+            Assert.False(dms.LogReturnPrint("printer", "10.0.0.6", NewFormCode()));
+            DataTable inStore = new BLL.ThirdExpress.OrderExpress().OrderThirdPartyIsInStore(2, back);
+            Assert.Equal(6, inStore.Rows[0]["InHouseStatus"]);
+            Assert.Empty(new BLL.ThirdExpress.OrderExpress().OrderThirdPartyIsInStore(2, normal).Rows);
+            DataTable logs = new BLL.ThirdExpress.OrderExpress().ShowLog(1, back);
+            Assert.Equal(new[] { "订单交配送", "退换货修改配送状态", "退换货入库", "打印退换货单" }, logs.Rows.Cast<DataRow>().Select(r => (string)r["LogTxt"]));
+            Assert.Equal("拒收入库", new BLL.ThirdExpress.OrderExpress().ShowLog(1, swap).Rows.Cast<DataRow>().Last()["LogTxt"]);
+        }
+
+        [Fact]
+        public void OrdersArePrintedReceivedInBatchRejectedAndLookedUp()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation();
+            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 2, 20m), c = SendOrder(station, "北京", 0, 30m);
+            Assert.True(dms.OrderThirdPartyPrint(2, a.ToString(), station, "printer", ""));
+            Assert.False(dms.OrderThirdPartyPrint(2, a.ToString(), 1, "printer", ""));
+            Assert.True(dms.OrderThirdPartyBatchPrint(0, "D" + a + ",D" + b, station, "printer", ""));
+            DataTable printed = dms.GetOrderThirdPartyIsPrint(a.ToString());
+            Assert.True((bool)printed.Rows[0]["IsPrint"]);
+            Assert.Equal(2, printed.Rows[0]["PrintCount"]);
+            Assert.False((bool)dms.GetOrderThirdPartyIsPrint(c.ToString()).Rows[0]["IsPrint"]);
+
+            Assert.True(dms.OrderThirdPartyBatchReceive(2, a + "," + b, station, "station", "", 0));
+            Assert.False(dms.OrderThirdPartyBatchReceive(2, c.ToString(), station, "station", "", 1));
+            Assert.True(dms.OrderThirdPartyBatchReceive(2, a.ToString(), station, "station", "", 1));
+            Assert.Equal("2", dms.GetOrderThirdPartyStatus(a.ToString()));
+            Assert.Equal("1", dms.GetOrderThirdPartyStatus(b.ToString()));
+            dms.OrderThirdPartyReject(c.ToString());
+            Assert.True((bool)dms.GetOrderThirdPartyIsPrint(c.ToString()).Rows[0]["IsReject"]);
+
+            Assert.Equal(new[] { b }, FormCodes(dms.View("D" + b)));
+            Assert.Equal(new[] { b }, FormCodes(dms.View(b.ToString())));
+            Assert.Equal(new[] { a, c }, FormCodes(dms.DmsOrderBatchQuery(station, "D" + a + "\nD" + c + "\nD1", 0)));
+            Assert.Empty(dms.DmsOrderBatchQuery(1, a.ToString(), 2).Rows);
+            Assert.True(dms.OrderThirdPartyFormCodeExist(b, station, 2));
+            Assert.False(dms.OrderThirdPartyFormCodeExist(b, station, 0));
+        }
+
+        [Fact]
+        public void OrderIsTransferredBetweenStationsStepByStep()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int from = NewStation(), to = NewStation();
+            long order = SendOrder(from, "北京", 0, 10m);
+            Assert.False(dms.TransferStation(order, "9", to, "", "from", ""));
+            Assert.True(dms.TransferStation(order, ((int)BLL.DMS.OrderThirdPartyStatusEnum.TransferWaitApprove).ToString(), to, "地址在对方区域", "from", ""));
+            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferByStationAndStatus("8", to)));
+            Assert.False(dms.TransferStation(order, "10", to, "", "to", ""));
+            Assert.True(dms.TransferStation(order, "9", to, "", "manager", ""));
+            Assert.True(dms.TransferStation(order, "10", to, "", "to", ""));
+
+            DataTable transfer = dms.GetTransferOrderThirdPartyByFormCode(order);
+            Assert.Equal("同意接收", transfer.Rows[0]["TransferStatusName"]);
+            Assert.Equal(to, (int)transfer.Rows[0]["ExpressCompanyID"]);
+            Assert.Equal("地址在对方区域", transfer.Rows[0]["TransferReason"]);
+            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferApproveOutByStation(DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), from)));
+            Assert.Empty(dms.GetTransferApproveOutByStation(DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), to).Rows);
+            Assert.Empty(dms.GetTransferByStationAndStatus("8", to).Rows);
+        }
+
+        [Fact]
+        public void LogisticActionsAreImportedAndSearched()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            long order = NewFormCode();
+            Assert.True(dms.OrderThirdPartyLogBatchImport(new List<Model.DMS_WEB.OrderThirdPartyLog>
+            {
+                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 1, LogTxt = "到达分拨中心", Operater = "import", LogTime = DateTime.Today.AddHours(8) },
+                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 2, LogTxt = "已签收", Operater = "import", LogTime = DateTime.Today.AddHours(15) },
+                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 0, Status = 1, LogTxt = "其他动作", Operater = "import" }
+            }));
+            DataTable found = dms.OrderThirdPartyLogSearch(order, 3, 1).Tables[0];
+            Assert.Equal(new[] { "到达分拨中心", "已签收" }, found.Rows.Cast<DataRow>().Select(r => (string)r["LogTxt"]));
+            Assert.Empty(dms.OrderThirdPartyLogSearch(order, 2, 1).Tables[0].Rows);
+        }
+
+        [Fact]
+        public void DeliveryReportsCountOvertimeFreightAndReturns()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
+            int station = NewStation();
+            string city = Unique("C");
+            long a = SendOrder(station, city, 0, 10m), b = SendOrder(station, city, 0, 20m), c = SendOrder(station, city, 0, 30m);
+            new BLL.ThirdExpress.AreaExpress { AreaID = city + "区", ExpressCompanyID = station, LimitTime = 0 }.Add();
+            express.OrderThirdPartyChangeStatus(a, "1", "", "", "", "", "", "", "");
+            express.OrderThirdPartyChangeStatus(b, "1", "", "", "", "", "", "", "");
+            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "", "");
+            System.Threading.Thread.Sleep(20);
+            express.OrderThirdPartyChangeStatus(a, "2", "", "", "", "", "", "", "");
+            express.OrderThirdPartyChangeStatus(b, "2", "", "", "", "", "", "", "");
+            express.OrderThirdPartyChangeStatus(c, "3", "", "拒收", "", "", "", "", "");
+
+            DataRow percent = dms.OrderThridPartyDeliverOrdersAndExpressPercentReport("o.City = '" + city + "市'", "o.City = '" + city + "市'").Rows.Cast<DataRow>().Single(r => (int)r["ExpressCompanyID"] == station);
+            Assert.Equal(2L, percent["DeliverCount"]);
+            Assert.Equal(2L, percent["OverTimeCount"]);
+            Assert.Equal(3L, percent["ReceiveCount"]);
+            Assert.Equal(100m, percent["OverTimePercent"]);
+
+            DataRow price = dms.OrderThridPartyExpressPriceReport("o.ExpressCompanyID = " + station).Rows[0];
+            Assert.Equal(city + "市", price["City"]);
+            Assert.Equal(20m, price["Freight"]);
+            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyExpressPriceReportDetail(city + "市", "o.ExpressCompanyID = " + station)));
+
+            DataRow returns = dms.OrderThridPartyStationReturnReport(DateTime.Today, DateTime.Today.AddDays(1), station).Rows[0];
+            Assert.Equal(3L, returns["ReceiveCount"]);
+            Assert.Equal(1L, returns["RejectCount"]);
+            Assert.Equal(33.33m, returns["RejectPercent"]);
+        }
+
+        [Fact]
+        public void ExpressOrdersAreScreenedAssignedAndCheckedAtTheStation()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            int station = NewStation(), other = NewStation();
+            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            Assert.Equal("Formcode cannot be null", Assert.Throws<Exception>(() => dms.SetStation(0, station, "op", "", "selnotec", false)).Message);
+            Assert.Equal("Express Station ID cannot be null", Assert.Throws<Exception>(() => dms.SearchOrderNoPass(a, 0, "op", "", "selnotec", false)).Message);
+
+            dms.SetStation(a, station, "op", "", "selnotec", false);
+            dms.SearchOrderNoPass(b, other, "op", "", "belvenix", false);
+            Assert.Equal(new[] { a }, FormCodes(dms.SearchOrderByCondition("o.ExpressCompanyID = " + station)));
+            Assert.Equal(1, dms.PageInfo.Records);
+            Assert.EndsWith("已重新分配配送站为：" + dms.GetSubStationByID(other).Rows[0]["CompanyName"],
+                (string)new BLL.ThirdExpress.OrderExpress().ShowLog(1, b).Rows.Cast<DataRow>().Last()["LogTxt"]);
+            string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "1", "").Tables[0]));
+            Assert.Equal(new[] { b }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, other, "2", "").Tables[0]));
+
+            dms.OrderThirdPartyStationCheckInsert(a, station, "货到付款", "0", "已核对", "checker");
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "0", "").Tables[0]));
+            Assert.Empty(dms.OrderStockCheckQuery(today, tomorrow, station, "3", "").Tables[0].Rows);
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery2(today, "", station, "o.CheckStatus = 1").Tables[0]));
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyStationCheckQuery(station, today, tomorrow, "0", a.ToString()).Tables[0]));
+            Assert.Equal("已核对", dms.OrderThirdPartyStationCheckByFormCode(a.ToString()).Rows[0]["Remark"]);
+            dms.OrderThirdPartyStationCheckDelete(station);
+            Assert.Single(dms.OrderThirdPartyStationCheckQuery(station, "", "", "4", "").Tables[0].Rows);
+        }
     }
 }
