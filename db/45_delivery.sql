@@ -308,3 +308,22 @@ insert into StatusCode(CodeType, Code, CodeName) values
 ('DMSOrderStatus', 2, '已接收'),
 ('DMSOrderStatus', 3, '已配送'),
 ('DMSOrderStatus', 4, '已拒收');
+
+-- 未发货退回的订单: Status 见 StatusCode 'OrderNoSendBack'
+create table OrderNoSendBack (
+    FormCode bigint primary key,
+    Status integer not null default 0,
+    RemarkLog varchar(500),
+    RemarkHouse varchar(500),
+    BackLoger varchar(50),
+    InnHouser varchar(50),
+    ServiceMan varchar(50),
+    BackTime timestamp,
+    InHouseTime timestamp,
+    ServiceTime timestamp
+);
+
+insert into StatusCode(CodeType, Code, CodeName) values
+('OrderNoSendBack', 0, '待入库'),
+('OrderNoSendBack', 1, '已入库'),
+('OrderNoSendBack', 2, '已处理');

@@ -668,5 +668,27 @@ namespace Selnotec.ERP.Tests
             dms.OrderThirdPartyStationCheckDelete(station);
             Assert.Single(dms.OrderThirdPartyStationCheckQuery(station, "", "", "4", "").Tables[0].Rows);
         }
+            [Fact]
+        public void NoSendRejectIsRegisteredTakenInAndHandled()
+        {
+            BLL.ThirdExpress.NoSendReject reject = new BLL.ThirdExpress.NoSendReject();
+            long order = NewFormCode();
+            Assert.Equal(new[] { "待入库", "已入库", "已处理" }, reject.BindStatus().Rows.Cast<DataRow>().Select(r => (string)r["CodeName"]));
+            Assert.Throws<Exception>(() => reject.Edit(0, new OrderNoSendBack()));
+            Assert.False(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse }));
+
+            Assert.True(reject.Edit(0, new OrderNoSendBack { FormCode = order, RemarkLog = "客户取消", BackLoger = "logistics" }));
+            Assert.Empty(reject.Query(2, order, -1, "", "", DateTime.MinValue, DateTime.MinValue, 0).Rows);
+            Assert.True(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse, RemarkHouse = "货已上架", InnHouser = "keeper" }));
+            Assert.True(reject.Edit(2, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.Handled, ServiceMan = "cs" }));
+
+            DataTable found = reject.Query(2, order, 2, "取消", "上架", DateTime.Today, DateTime.Today.AddDays(1), 1);
+            Assert.Equal("已处理", found.Rows[0]["StatusName"]);
+            Assert.Equal("keeper", found.Rows[0]["InnHouser"]);
+            Assert.Empty(reject.Query(0, order, 1, "", "", DateTime.MinValue, DateTime.MinValue, 0).Rows);
+            Assert.Empty(reject.Query(0, 0, -1, "客户取消", "", DateTime.Today.AddDays(1), DateTime.MinValue, 2).Rows);
+            Assert.Equal("cs", reject.IfOrderNoSendBack(order).Rows[0]["ServiceMan"]);
+            Assert.Empty(reject.IfOrderNoSendBack(NewFormCode()).Rows);
+        }
     }
 }
