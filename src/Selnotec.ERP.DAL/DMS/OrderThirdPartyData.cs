@@ -390,7 +390,7 @@ namespace Selnotec.ERP.DAL.DMS
         public DataTable GetOrderThirdParty(string formCode)
         {
             return SqlHelper.ExecuteDataTable("select d.FormCode, d.ProductCode, d.ProductName, d.Size, d.OrderAmount, d.SellPrice from OrderDetail d " +
-                "where d.FormCode in (select FormCode from OrderThirdParty where FormCode::text = @FormCode) order by d.AutoID", SqlHelper.Param("@FormCode", formCode));
+                "where d.FormCode::text = @FormCode order by d.ProductCode", SqlHelper.Param("@FormCode", formCode));
         }
         #endregion
 
