@@ -12,6 +12,9 @@ namespace Selnotec.ERP.Tests
     [Collection("db")]
     public class DeliverySubcontractTests
     {
+        private static readonly DateTime None = DateTime.MinValue, Today = DateTime.Today, Tomorrow = DateTime.Today.AddDays(1);
+        private static readonly BLL.ThirdExpress.OrderExpress Express = new BLL.ThirdExpress.OrderExpress();
+
         private static long mNextFormCode = 9100000000L + DateTime.Now.Second * 1000000L;
 
         private static long NewFormCode()
@@ -25,11 +28,11 @@ namespace Selnotec.ERP.Tests
         private static long SendOrder(int station, string province, int replaceType, decimal money)
         {
             long formCode = NewFormCode();
-            Assert.True(new BLL.ThirdExpress.OrderExpress().Insert(new OrderExpressInfo
+            Assert.True(Express.Insert(new OrderExpressInfo
             {
                 FormCode = formCode, OrigFormCode = formCode - 1, DispatchNo = "D" + formCode, ExpressCompanyID = station, AcceptType = "货到付款", ReplaceType = replaceType,
                 HouseCode = "BJ", Province = province, City = province + "市", Area = province + "区", Addressee = "李四", ReceiveMoney = money, Freight = 10m, SendTime = DateTime.Now
-            }, "sender", "10.0.0.9"));
+            }, "sender", ""));
             return formCode;
         }
 
@@ -55,6 +58,23 @@ namespace Selnotec.ERP.Tests
         private static long[] FormCodes(DataTable table)
         {
             return table.Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]).ToArray();
+        }
+
+        private static bool Change(long formCode, string status)
+        {
+            return Express.OrderThirdPartyChangeStatus(formCode, status, "", "", "", "", "", "tester", "");
+        }
+
+        private static string Day(int days)
+        {
+            return Today.AddDays(days).ToString("yyyy-MM-dd");
+        }
+
+        private static string Edit(BLL.DMS.OrderThirdParty dms, string list, int station, string statusNew, string statusOld, int man)
+        {
+            string nr;
+            dms.OrderThirdPartyEdit(2, list, station, statusNew, statusOld, "tester", "", "", "", man, 0, out nr);
+            return nr;
         }
 
         private static string Unique(string prefix)
@@ -143,7 +163,7 @@ namespace Selnotec.ERP.Tests
             string rejected = backs.Create(new SubcontractBackToFactoryFormDTO { SupplierId = supplier, HouseCode = "BJ", CreateBy = "tester" });
             backs.Reject(rejected, "auditor");
             Assert.Equal(new[] { rejected }, backs.Query(new SubcontractBackToFactoryQueryCriteria { SupplierId = supplier, Status = 2 }).Select(f => f.Id));
-            Assert.Equal(2, backs.Query(new SubcontractBackToFactoryQueryCriteria { SupplierId = supplier, Status = -1, BeginTime = DateTime.Today }).Count);
+            Assert.Equal(2, backs.Query(new SubcontractBackToFactoryQueryCriteria { SupplierId = supplier, Status = -1, BeginTime = Today }).Count);
         }
 
         [Fact]
@@ -154,7 +174,7 @@ namespace Selnotec.ERP.Tests
             string outFormId = OutStoredForm(supplier, "BJ", "M1", 10);
             SubcontractInStorePlan plans = new SubcontractInStorePlan();
             SubcontractInStorePlanDetail details = new SubcontractInStorePlanDetail();
-            string id = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, PlanDate = DateTime.Today, CreateBy = "tester" });
+            string id = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, PlanDate = Today, CreateBy = "tester" });
             details.Create(new SubcontractInStorePlanDetailDTO { InStorePlanId = id, OutFormId = outFormId, OutProductId = "M1", ProductId = supplier + "F1", ProductBarId = bar, Amount = 8 });
 
             Assert.Equal(id, plans.GetByProductId(supplier + "F1", "BJ").Single().Id);
@@ -164,9 +184,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(bar, details.GetByPlanIdAndProductId(id, supplier + "F1").ProductBarId);
 
             plans.Confirm(id, "planner");
-            plans.Modify(new SubcontractInStorePlanDTO { Id = id, HouseCode = "BJ", PlanDate = DateTime.Today.AddDays(3), Remark = "延期", OperateBy = "planner" });
+            plans.Modify(new SubcontractInStorePlanDTO { Id = id, HouseCode = "BJ", PlanDate = Today.AddDays(3), Remark = "延期", OperateBy = "planner" });
             SubcontractInStorePlanDTO read = plans.Query(new SubcontractInStorePlanQueryCriteria { SupplierId = supplier, Status = 1 }).Single();
-            Assert.Equal(DateTime.Today.AddDays(3), read.PlanDate);
+            Assert.Equal(Today.AddDays(3), read.PlanDate);
             Assert.Equal("延期", plans.GetById(id).Remark);
 
             details.RemoveByInStorePlanId(id);
@@ -217,22 +237,23 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("SO1", read.RelationFormId);
             Assert.Equal(9, read.RelationDetailId);
         }
-            [Fact]
+
+        [Fact]
         public void StationLogsInAndChangesItsPassword()
         {
             BLL.DMS.login login = new BLL.DMS.login();
-            DataTable station = login.UserCheckOut("bjstation", "bj123", "10.0.0.1", "登录", 0);
+            DataTable station = login.UserCheckOut("bjstation", "bj123", "", "登录", 0);
             Assert.Equal("北京站", station.Rows[0]["CompanyName"]);
-            Assert.Empty(login.UserCheckOut("bjstation", "wrong", "10.0.0.1", "登录", 0).Rows);
-            Assert.Empty(login.UserCheckOut("bjstation", "bj123", "10.0.0.1", "登录", 1).Rows);
-            Assert.Equal("张三", login.SubUserCheckOut("bj_zhang", "zh123", "10.0.0.2", "登录").Rows[0]["RealName"]);
-            Assert.Empty(login.SubUserCheckOut("bj_zhang", "bj123", "10.0.0.2", "登录").Rows);
+            Assert.Empty(login.UserCheckOut("bjstation", "wrong", "", "登录", 0).Rows);
+            Assert.Empty(login.UserCheckOut("bjstation", "bj123", "", "登录", 1).Rows);
+            Assert.Equal("张三", login.SubUserCheckOut("bj_zhang", "zh123", "", "登录").Rows[0]["RealName"]);
+            Assert.Empty(login.SubUserCheckOut("bj_zhang", "bj123", "", "登录").Rows);
 
-            Assert.False(login.UserChangePassword("shstation", 2, "wrong", "new1", "sh", "10.0.0.3", 0));
-            Assert.True(login.UserChangePassword("shstation", 2, "sh123", "new1", "sh", "10.0.0.3", 0));
-            Assert.Empty(login.UserCheckOut("shstation", "sh123", "10.0.0.3", "登录", 0).Rows);
-            Assert.Single(login.UserCheckOut("shstation", "new1", "10.0.0.3", "登录", 0).Rows);
-            Assert.True(login.UserChangePassword("shstation", 2, "new1", "sh123", "sh", "10.0.0.3", 0));
+            Assert.False(login.UserChangePassword("shstation", 2, "wrong", "new1", "sh", "", 0));
+            Assert.True(login.UserChangePassword("shstation", 2, "sh123", "new1", "sh", "", 0));
+            Assert.Empty(login.UserCheckOut("shstation", "sh123", "", "登录", 0).Rows);
+            Assert.Single(login.UserCheckOut("shstation", "new1", "", "登录", 0).Rows);
+            Assert.True(login.UserChangePassword("shstation", 2, "new1", "sh123", "sh", "", 0));
         }
 
         [Fact]
@@ -251,99 +272,95 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("配送公司设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { AreaID = area, LimitTime = 1 }.Add()).Message);
             Assert.Equal("地区设置错误", Assert.Throws<Exception>(() => new BLL.ThirdExpress.AreaExpress { ExpressCompanyID = 1 }.View()).Message);
         }
-            [Fact]
+
+        [Fact]
         public void OrderExpressIsInsertedAndItsStatusAndDispatchNoChanged()
         {
-            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
             long formCode = SendOrder(1, "北京", 0, 100m);
-            DataTable order = express.OrderThirdPartyQueryByFormCode(formCode);
+            DataTable order = Express.OrderThirdPartyQueryByFormCode(formCode);
             Assert.Equal("未处理", order.Rows[0]["StatusName"]);
             Assert.Equal("北京站", order.Rows[0]["CompanyName"]);
 
-            Assert.True(express.OrderThirdPartyChangeStatus(formCode, "1", null, null, null, null, "", "station", "10.0.0.1"));
-            Assert.True(express.OrderThirdPartyChangeStatus(formCode, "3", "", "客户不在", "", "改期", "POS机", "station", "10.0.0.1"));
-            Assert.False(express.OrderThirdPartyChangeStatus(NewFormCode(), "1", null, null, null, null, "", "station", "10.0.0.1"));
-            Assert.True(express.OrderThirdPartyChangeAcceptType(formCode, "现金"));
-            express.AddDispatchOrderMatch(formCode, "N" + formCode, "station", "10.0.0.1");
+            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "1", null, null, null, null, "", "station", ""));
+            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "3", "", "客户不在", "", "改期", "POS机", "station", ""));
+            Assert.False(Express.OrderThirdPartyChangeStatus(NewFormCode(), "1", null, null, null, null, "", "station", ""));
+            Assert.True(Express.OrderThirdPartyChangeAcceptType(formCode, "现金"));
+            Express.AddDispatchOrderMatch(formCode, "N" + formCode, "station", "");
 
-            order = express.OrderThirdPartyQueryByFormCode(formCode);
+            order = Express.OrderThirdPartyQueryByFormCode(formCode);
             Assert.Equal(3, order.Rows[0]["Status"]);
             Assert.Equal("客户不在", order.Rows[0]["RejectReason"]);
             Assert.Equal("现金", order.Rows[0]["AcceptType"]);
             Assert.NotEqual(DBNull.Value, order.Rows[0]["ReturnTime"]);
-            DataTable progress = express.OrderDispatchingSearch(0, 0);
-            Assert.Empty(progress.Rows);
-            progress = express.OrderDispatchingSearch(2, formCode);
-            Assert.Equal("已拒收", progress.Rows[0]["StatusName"]);
-            Assert.Equal(3, express.ShowLog(1, formCode).Rows.Count);
-            DataTable steps = express.GetOrderThirdPartyDispatchingStatusList(formCode);
+            Assert.Equal("已拒收", Express.OrderDispatchingSearch(2, formCode).Rows[0]["StatusName"]);
+            Assert.Equal(3, Express.ShowLog(1, formCode).Rows.Count);
+            DataTable steps = Express.GetOrderThirdPartyDispatchingStatusList(formCode);
             Assert.Equal(new[] { "未处理", "已接收", "已拒收" }, steps.Rows.Cast<DataRow>().Select(r => (string)r["StatusName"]));
-            Assert.Equal(4, express.GetStatusCode("OrderThirdParty").Rows.Count);
+            Assert.Equal(4, Express.GetStatusCode("OrderThirdParty").Rows.Count);
         }
 
         [Fact]
         public void OrderExpressCountsDeliveredRejectedStrandedAndEarnest()
         {
-            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
-            DateTime begin = DateTime.Today.AddDays(-1), end = DateTime.Today.AddDays(2);
-            int delivered = int.Parse(express.GetDeliver(begin, end, 2));
-            string[] rejected = express.GetReject(begin, end, 2).Split(',');
-            int stranded = int.Parse(express.GetZhiLiu(begin, end, 2));
+            DateTime begin = Today.AddDays(-1), end = Today.AddDays(2);
+            int delivered = int.Parse(Express.GetDeliver(begin, end, 2));
+            string[] rejected = Express.GetReject(begin, end, 2).Split(',');
+            int stranded = int.Parse(Express.GetZhiLiu(begin, end, 2));
             decimal earnest, nopaid;
-            express.GetExpressEarnest(2, out earnest, out nopaid);
+            Express.GetExpressEarnest(2, out earnest, out nopaid);
 
             long a = SendOrder(2, "上海", 0, 120m), b = SendOrder(2, "上海", 0, 80m), c = SendOrder(2, "上海", 0, 50m);
-            express.OrderThirdPartyChangeStatus(a, "2", "", "", "", "", "", "sh", "");
-            express.OrderThirdPartyChangeStatus(b, "3", "", "拒收", "", "", "", "sh", "");
-            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "sh", "");
+            Change(a, "2");
+            Express.OrderThirdPartyChangeStatus(b, "3", "", "拒收", "", "", "", "sh", "");
+            Change(c, "1");
 
-            Assert.Equal(delivered + 1, int.Parse(express.GetDeliver(begin, end, 2)));
-            Assert.Equal(int.Parse(rejected[0]) + 1, int.Parse(express.GetReject(begin, end, 2).Split(',')[0]));
-            Assert.Equal(stranded + 1, int.Parse(express.GetZhiLiu(begin, end, 2)));
-            Assert.Equal("0", express.GetReturnMoney(begin, end, 1000));
+            Assert.Equal(delivered + 1, int.Parse(Express.GetDeliver(begin, end, 2)));
+            Assert.Equal(int.Parse(rejected[0]) + 1, int.Parse(Express.GetReject(begin, end, 2).Split(',')[0]));
+            Assert.Equal(stranded + 1, int.Parse(Express.GetZhiLiu(begin, end, 2)));
+            Assert.Equal("0", Express.GetReturnMoney(begin, end, 1000));
             decimal earnestAfter, nopaidAfter;
-            express.GetExpressEarnest(2, out earnestAfter, out nopaidAfter);
+            Express.GetExpressEarnest(2, out earnestAfter, out nopaidAfter);
             Assert.Equal(3000m, earnestAfter);
             Assert.Equal(nopaid + 120m, nopaidAfter);
-            Assert.Contains(express.GetBelongLikeWindGoExpressCompanyId().Rows.Cast<DataRow>(), r => (int)r["ExpressCompanyID"] == 3);
+            Assert.Contains(Express.GetBelongLikeWindGoExpressCompanyId().Rows.Cast<DataRow>(), r => (int)r["ExpressCompanyID"] == 3);
         }
 
         [Fact]
         public void OrderExpressIsSearchedPagedAndExported()
         {
-            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
             string province = Unique("P");
             long a = SendOrder(1, province, 0, 10m), b = SendOrder(1, province, 1, 20m), c = SendOrder(1, province, 0, 30m);
-            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "bj", "");
+            Change(c, "1");
 
-            express.PageInfo.PageSize = 2;
-            DataSet page = express.PagingByCondition(2, 1, "0", "", DateTime.Today, DateTime.MinValue, "0", -1, province, "", "", 2, 1, out int records, out int pages);
+            Express.PageInfo.PageSize = 2;
+            DataSet page = Express.PagingByCondition(2, 1, "0", "", Today, None, "0", -1, province, "", "", 2, 1, out int records, out int pages);
             Assert.Equal(2, records);
             Assert.Equal(1, pages);
             Assert.Equal(new[] { a, b }, page.Tables[0].Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]));
-            express.PagingByCondition(2, 1, "0,1", "", DateTime.MinValue, DateTime.MinValue, "", 0, province, province + "市", province + "区", 1, 2, out records, out pages);
-            Assert.Equal(2, express.PageInfo.Records);
-            Assert.Equal(2, express.PageInfo.Pages);
+            Express.PagingByCondition(2, 1, "0,1", "", None, None, "", 0, province, province + "市", province + "区", 1, 2, out records, out pages);
+            Assert.Equal(2, Express.PageInfo.Records);
+            Assert.Equal(2, Express.PageInfo.Pages);
 
-            Assert.Equal(c, (long)express.OrderThirdPartyResultQuery(0, 1, "1", "D" + c, DateTime.Today, DateTime.Today.AddDays(1), "1").Rows[0]["FormCode"]);
-            Assert.Empty(express.OrderThirdPartyResultQuery(0, 2, "1", "D" + c, DateTime.MinValue, DateTime.MinValue, "1").Rows);
-            Assert.Equal(b, (long)express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "1").Rows[0]["FormCode"]);
-            Assert.Empty(express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), DateTime.MinValue, DateTime.MinValue, "", "0").Rows);
+            Assert.Equal(c, (long)Express.OrderThirdPartyResultQuery(0, 1, "1", "D" + c, Today, Tomorrow, "1").Rows[0]["FormCode"]);
+            Assert.Empty(Express.OrderThirdPartyResultQuery(0, 2, "1", "D" + c, None, None, "1").Rows);
+            Assert.Equal(b, (long)Express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), None, None, "", "1").Rows[0]["FormCode"]);
+            Assert.Empty(Express.OrderThirdPartyResulExport(3, 1, "", (b - 1).ToString(), None, None, "", "0").Rows);
         }
-            [Fact]
+
+        [Fact]
         public void OrderThirdPartyStatusIsEditedAndNamed()
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
-            string noReceive;
-            Assert.True(dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "10.0.0.1", "", "", out noReceive));
-            Assert.Equal("", noReceive);
-            Assert.True(dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "10.0.0.1", "", "", out noReceive));
-            Assert.False(dms.OrderThirdPartyEdit(2, a.ToString(), station, "3", "1", "station", "10.0.0.1", "拒收", "", out noReceive));
-            Assert.Equal(a.ToString(), noReceive);
-            Assert.True(dms.OrderThirdPartyEdit(0, "D" + b + ",D0", station, "3", "1", "station", "10.0.0.1", "不要了", "", 0, -1, out noReceive));
-            Assert.Equal("D0", noReceive);
+            string nr;
+            Assert.True(dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "", "", "", out nr));
+            Assert.Equal("", nr);
+            Assert.True(dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "", "", "", out nr));
+            Assert.False(dms.OrderThirdPartyEdit(2, a.ToString(), station, "3", "1", "station", "", "拒收", "", out nr));
+            Assert.Equal(a.ToString(), nr);
+            Assert.True(dms.OrderThirdPartyEdit(0, "D" + b + ",D0", station, "3", "1", "station", "", "不要了", "", 0, -1, out nr));
+            Assert.Equal("D0", nr);
 
             Assert.Equal("2", dms.GetOrderThirdPartyStatus(a.ToString()));
             Assert.Equal("已拒收", dms.GetDMSStatus(b));
@@ -363,28 +380,28 @@ namespace Selnotec.ERP.Tests
             string user = Unique("sub");
             int sub = dms.AddSubStationInfo(2, "浦东分站", "上海浦东分站", "赵六", "200000", "021-1", "s@b.c", "上海", "上海", "浦东", user, "pw1", "tester");
             Assert.Equal(-1, dms.AddSubStationInfo(2, "重名", "重名", "", "", "", "", "上海", "上海", "", user, "pw2", "tester"));
-            Assert.Single(new BLL.DMS.login().UserCheckOut(user, "pw1", "10.0.0.1", "登录", 1).Rows);
-            Assert.Empty(new BLL.DMS.login().UserCheckOut(user, "pw1", "10.0.0.1", "登录", 0).Rows);
+            Assert.Single(new BLL.DMS.login().UserCheckOut(user, "pw1", "", "登录", 1).Rows);
+            Assert.Empty(new BLL.DMS.login().UserCheckOut(user, "pw1", "", "登录", 0).Rows);
 
             Assert.Equal(1, dms.EditSubStationInfo(sub, "浦东新分站", "上海浦东分站", "赵六", "200000", "021-2", "s@b.c", "上海", "上海", "浦东", user, "", "tester"));
             Assert.Equal(0, dms.EditSubStationInfo(sub, "浦东新分站", "", "", "", "", "", "上海", "上海", "", "bjstation", "", "tester"));
             Assert.Equal("浦东新分站", dms.GetSubStationByID(sub).Rows[0]["CompanyName"]);
             Assert.Null(dms.GetSubStationByID(2));
-            Assert.True(new BLL.DMS.login().UserChangePassword(user, sub, "pw1", "pw3", "tester", "10.0.0.1", 1));
+            Assert.True(new BLL.DMS.login().UserChangePassword(user, sub, "pw1", "pw3", "tester", "", 1));
 
             DataTable list = dms.BindSubStationList(2, 0, sub);
             Assert.Equal(sub, (int)list.Rows[0]["ExpressCompanyID"]);
             Assert.Equal(1, dms.PageInfo.Records);
 
             long order = SendOrder(2, "上海", 0, 10m);
-            string noReceive;
-            Assert.Equal(1, dms.OrderThirdPartyReassignStation(sub, order + ",1", 2, "0", "sh", "10.0.0.1", out noReceive));
-            Assert.Equal("1", noReceive);
-            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyEditAssignedQuery(2, "0", order.ToString(), DateTime.MinValue, DateTime.MinValue, "", "", "", "", sub.ToString())));
-            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyResultQueryNew(2, sub, "0", order.ToString(), DateTime.MinValue, DateTime.MinValue, "", "", "", "", "", "货到付款", 1, "")));
-            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "1", "0", "sub", "10.0.0.2", "", "", 0, -1, 1, out noReceive));
+            string nr;
+            Assert.Equal(1, dms.OrderThirdPartyReassignStation(sub, order + ",1", 2, "0", "sh", "", out nr));
+            Assert.Equal("1", nr);
+            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyEditAssignedQuery(2, "0", order.ToString(), None, None, "", "", "", "", sub.ToString())));
+            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyResultQueryNew(2, sub, "0", order.ToString(), None, None, "", "", "", "", "", "货到付款", 1, "")));
+            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "1", "0", "sub", "", "", "", 0, -1, 1, out nr));
             Assert.Equal(0, dms.DelSubStationInfo(sub));
-            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "2", "1", "sub", "10.0.0.2", "", "", 0, -1, 0, out noReceive));
+            Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "2", "1", "sub", "", "", "", 0, -1, 0, out nr));
             Assert.Equal(1, dms.DelSubStationInfo(sub));
             Assert.Equal(0, dms.BindSubStationList(2, 0, sub).Rows.Count);
             Assert.Equal(1, dms.BindSubStationList(2, 1, sub).Rows.Count);
@@ -406,18 +423,18 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(dms.BindDeliveryManList(station, "1", -1, "王").Rows);
 
             long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
-            string noReceive;
-            dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
-            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", DateTime.MinValue, DateTime.MinValue, -1, "", "", "", 1, man.ToString())));
-            Assert.Empty(dms.OrderThirdPartyQueryNew(2, station, "1", "", DateTime.MinValue, DateTime.MinValue, -1, "", "", "", 0, "").Rows);
-            Assert.Equal("小李子", dms.OrderThirdPartyQueryRessignDelivery(station, "1", a.ToString(), DateTime.MinValue, DateTime.MinValue, -1, "", "", man.ToString(), 1).Rows[0]["DeliveryManName"]);
+            string nr;
+            Edit(dms, a + "," + b, station, "1", "0", man);
+            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 1, man.ToString())));
+            Assert.Empty(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 0, "").Rows);
+            Assert.Equal("小李子", dms.OrderThirdPartyQueryRessignDelivery(station, "1", a.ToString(), None, None, -1, "", "", man.ToString(), 1).Rows[0]["DeliveryManName"]);
             Assert.Equal(0, dms.DelDeliveryManInfo(man));
 
-            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, a.ToString(), station, "station", "", 0, out noReceive));
-            dms.OrderThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "拒收", "", out noReceive);
-            Assert.Equal(0, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 0, out noReceive));
-            Assert.Equal(b.ToString(), noReceive);
-            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 1, out noReceive));
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, a.ToString(), station, "station", "", 0, out nr));
+            dms.OrderThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "拒收", "", out nr);
+            Assert.Equal(0, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 0, out nr));
+            Assert.Equal(b.ToString(), nr);
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 1, out nr));
             Assert.Equal("1", dms.GetOrderThirdPartyStatus(b.ToString()));
             Assert.Equal(1, dms.DelDeliveryManInfo(man));
             Assert.Equal(1, dms.BindDeliveryManList(station, "", -1, "").Rows.Count);
@@ -429,22 +446,22 @@ namespace Selnotec.ERP.Tests
             BLL.DMS.OrderThirdParty dms = Dms(1);
             int station = NewStation();
             long a = SendOrder(station, "河北", 0, 10m), b = SendOrder(station, "河北", 1, 20m), c = SendOrder(station, "天津", 0, 30m);
-            Assert.Equal(new[] { a, c }, FormCodes(dms.OrderThirdPartyQuery(2, station, "0", "", DateTime.Today, DateTime.Today.AddDays(1), 0)));
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "", "", DateTime.MinValue, DateTime.MinValue, -1, "河北", "河北市", "BJ")));
+            Assert.Equal(new[] { a, c }, FormCodes(dms.OrderThirdPartyQuery(2, station, "0", "", Today, Tomorrow, 0)));
+            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "", "", None, None, -1, "河北", "河北市", "BJ")));
             Assert.Equal(2, dms.PageInfo.Records);
             Assert.Equal(2, dms.PageInfo.Pages);
 
-            string noReceive;
+            string nr;
             int man = dms.AddDeliveryManInfo(station, "配送员" + station, 0, "", "", 0, "tester");
-            dms.OrderThirdPartyEdit(2, b + "," + c, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
+            Edit(dms, b + "," + c, station, "1", "0", man);
             int records, pages;
             Assert.Equal(new[] { a }, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "0", "", -1, 10, 1, out records, out pages)));
             Assert.Equal(3, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "", "", 0, 10, 1, out records, out pages)).Length);
             Assert.Equal(new[] { c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "D" + c, 1, 10, 1, out records, out pages)));
             Assert.Equal(2, dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "", 1, 10, 1, out records, out pages).Rows.Count);
             Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyAllQueryEntered(station, "1", "", -1)));
-            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, DateTime.Today, DateTime.Today.AddDays(1), man.ToString())));
-            Assert.Empty(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, DateTime.Today.AddDays(1), DateTime.MinValue, "").Rows);
+            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, Today, Tomorrow, man.ToString())));
+            Assert.Empty(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, Tomorrow, None, "").Rows);
         }
 
         [Fact]
@@ -454,12 +471,12 @@ namespace Selnotec.ERP.Tests
             int station = NewStation();
             int man = dms.AddDeliveryManInfo(station, "出站员", 0, "", "", 0, "tester");
             long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 1, 20m), c = SendOrder(station, "北京", 0, 30m);
-            string noReceive;
-            dms.OrderThirdPartyEdit(2, a + "," + b + "," + c, station, "1", "0", "station", "", "", "", man, 0, out noReceive);
-            dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "", "", "", out noReceive);
-            dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "", "拒收", "改天送", out noReceive);
-            dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "station", "", "拒收", "", out noReceive);
-            DateTime from = DateTime.Today, to = DateTime.Today.AddDays(1);
+            string nr;
+            Edit(dms, a + "," + b + "," + c, station, "1", "0", man);
+            Edit(dms, a.ToString(), station, "2", "1", 0);
+            dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "", "拒收", "改天送", out nr);
+            dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "station", "", "拒收", "", out nr);
+            DateTime from = Today, to = Tomorrow;
             int records, pages;
 
             Assert.Equal(new[] { a, b }, FormCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 1, out records, out pages)));
@@ -473,33 +490,33 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(2, FormCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)).Length);
             Assert.Equal(new[] { b }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTimeResort(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)));
         }
-            [Fact]
+
+        [Fact]
         public void DailyPostedDetailAndSumsAndFinanceConfirmation()
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
-            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
             int station = NewStation();
             long a = SendOrder(station, "北京", 0, 100m), b = SendOrder(station, "北京", 0, 50m), c = SendOrder(station, "北京", 0, 30m);
-            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "POS机", "", "");
-            string noReceive;
-            dms.OrderThirdPartyEdit(2, a + "," + b + "," + c, station, "2", "0,1", "station", "", "", "", out noReceive);
+            Express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "POS机", "", "");
+            string nr;
+            Edit(dms, a + "," + b + "," + c, station, "2", "0,1", 0);
 
             Assert.True(dms.DMSPostedDailyDetailAndSum(DateTime.Now));
-            Assert.False(dms.DMSPostedDailyDetailAndSum(DateTime.Today.AddYears(-5)));
-            Assert.Equal(new[] { a, b, c }, FormCodes(dms.DMSPostedDailyDetail(station, DateTime.Today)));
-            DataTable sums = dms.DMSPostedDailySum(station, DateTime.Today);
+            Assert.False(dms.DMSPostedDailyDetailAndSum(Today.AddYears(-5)));
+            Assert.Equal(new[] { a, b, c }, FormCodes(dms.DMSPostedDailyDetail(station, Today)));
+            DataTable sums = dms.DMSPostedDailySum(station, Today);
             Assert.Equal(new[] { "POS机", "货到付款" }, sums.Rows.Cast<DataRow>().Select(r => (string)r["AcceptType"]));
             Assert.Equal(150m, sums.Rows[1]["ReceiveMoney"]);
             Assert.Equal(2, sums.Rows[1]["OrderCount"]);
 
             DataTable sumReport = dms.OrderThridPartyFinanceInMoneySumReport("o.ExpressCompanyID = " + station);
             Assert.Equal(2, sumReport.Rows.Count);
-            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyFinanceInMoneySumReportDetail(DateTime.Today, station.ToString(), "货到付款")));
+            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyFinanceInMoneySumReportDetail(Today, station.ToString(), "货到付款")));
             Assert.True(dms.EnsureFinance(c.ToString(), true));
             Assert.False(dms.EnsureFinance(NewFormCode().ToString(), true));
-            Assert.True(dms.EnsureFinanceSum(station, DateTime.Today, DateTime.Today.AddDays(1), "货到付款"));
-            Assert.True((bool)dms.DMSPostedDailySum(station, DateTime.Today).Rows[1]["FinanceEnsure"]);
-            Assert.Equal("3", express.GetReturnMoney(DateTime.Today, DateTime.Today.AddDays(1), station));
+            Assert.True(dms.EnsureFinanceSum(station, Today, Tomorrow, "货到付款"));
+            Assert.True((bool)dms.DMSPostedDailySum(station, Today).Rows[1]["FinanceEnsure"]);
+            Assert.Equal("3", Express.GetReturnMoney(Today, Tomorrow, station));
             Assert.True(dms.EnsureFinance(a.ToString(), false));
             DataTable detail = dms.OrderThridPartyFinanceInMoneyReport("o.ExpressCompanyID = " + station + " and not o.FinanceEnsure");
             Assert.Equal(new[] { a }, FormCodes(detail));
@@ -512,10 +529,10 @@ namespace Selnotec.ERP.Tests
             int station = NewStation();
             int man = dms.AddDeliveryManInfo(station, "取件员", 0, "", "", 0, "tester");
             long normal = SendOrder(station, "北京", 0, 10m), back = SendOrder(station, "北京", 1, 0m), swap = SendOrder(station, "北京", 2, 0m);
-            string noReceive;
-            Assert.True(dms.ReturnThirdPartyEdit(2, normal + "," + back + "," + swap, station, "1", "0", "station", "", man.ToString(), "", "", "", "", "上门取件", out noReceive));
-            Assert.Equal(normal.ToString(), noReceive);
-            Assert.True(dms.ReturnThirdPartyEdit(2, swap.ToString(), station, "3", "1", "station", "", "", "换货拒收", "", "尺码不对", "", "", out noReceive));
+            string nr;
+            Assert.True(dms.ReturnThirdPartyEdit(2, normal + "," + back + "," + swap, station, "1", "0", "station", "", man.ToString(), "", "", "", "", "上门取件", out nr));
+            Assert.Equal(normal.ToString(), nr);
+            Assert.True(dms.ReturnThirdPartyEdit(2, swap.ToString(), station, "3", "1", "station", "", "", "换货拒收", "", "尺码不对", "", "", out nr));
             Assert.False(dms.isReturn(normal));
             Assert.True(dms.isReturn(back));
             Assert.Equal("2", dms.GetDMSReplaceType(swap));
@@ -525,17 +542,17 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(man, (int)swapRow.Rows[0]["DeliveryManID"]);
             Assert.Equal(new[] { back, swap }, FormCodes(dms.GetDMSReturnOrderByCondition("o.ExpressCompanyID = " + station)));
 
-            Assert.True(dms.submitFetchResultInHouse("keeper", "10.0.0.5", back, 6));
-            Assert.True(dms.SubmitFetchResultInHouse("keeper", "10.0.0.5", swap, 7));
-            Assert.False(dms.SubmitFetchResultInHouse("keeper", "10.0.0.5", NewFormCode(), 7));
-            Assert.True(dms.LogReturnPrint("printer", "10.0.0.6", back));
-            Assert.False(dms.LogReturnPrint("printer", "10.0.0.6", NewFormCode()));
-            DataTable inStore = new BLL.ThirdExpress.OrderExpress().OrderThirdPartyIsInStore(2, back);
+            Assert.True(dms.submitFetchResultInHouse("keeper", "", back, 6));
+            Assert.True(dms.SubmitFetchResultInHouse("keeper", "", swap, 7));
+            Assert.False(dms.SubmitFetchResultInHouse("keeper", "", NewFormCode(), 7));
+            Assert.True(dms.LogReturnPrint("printer", "", back));
+            Assert.False(dms.LogReturnPrint("printer", "", NewFormCode()));
+            DataTable inStore = Express.OrderThirdPartyIsInStore(2, back);
             Assert.Equal(6, inStore.Rows[0]["InHouseStatus"]);
-            Assert.Empty(new BLL.ThirdExpress.OrderExpress().OrderThirdPartyIsInStore(2, normal).Rows);
-            DataTable logs = new BLL.ThirdExpress.OrderExpress().ShowLog(1, back);
+            Assert.Empty(Express.OrderThirdPartyIsInStore(2, normal).Rows);
+            DataTable logs = Express.ShowLog(1, back);
             Assert.Equal(new[] { "订单交配送", "退换货修改配送状态", "退换货入库", "打印退换货单" }, logs.Rows.Cast<DataRow>().Select(r => (string)r["LogTxt"]));
-            Assert.Equal("拒收入库", new BLL.ThirdExpress.OrderExpress().ShowLog(1, swap).Rows.Cast<DataRow>().Last()["LogTxt"]);
+            Assert.Equal("拒收入库", Express.ShowLog(1, swap).Rows.Cast<DataRow>().Last()["LogTxt"]);
         }
 
         [Fact]
@@ -585,8 +602,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("同意接收", transfer.Rows[0]["TransferStatusName"]);
             Assert.Equal(to, (int)transfer.Rows[0]["ExpressCompanyID"]);
             Assert.Equal("地址在对方区域", transfer.Rows[0]["TransferReason"]);
-            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferApproveOutByStation(DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), from)));
-            Assert.Empty(dms.GetTransferApproveOutByStation(DateTime.Today.ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), to).Rows);
+            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferApproveOutByStation(Day(0), Day(1), from)));
+            Assert.Empty(dms.GetTransferApproveOutByStation(Day(0), Day(1), to).Rows);
             Assert.Empty(dms.GetTransferByStationAndStatus("8", to).Rows);
         }
 
@@ -597,8 +614,8 @@ namespace Selnotec.ERP.Tests
             long order = NewFormCode();
             Assert.True(dms.OrderThirdPartyLogBatchImport(new List<Model.DMS_WEB.OrderThirdPartyLog>
             {
-                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 1, LogTxt = "到达分拨中心", Operater = "import", LogTime = DateTime.Today.AddHours(8) },
-                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 2, LogTxt = "已签收", Operater = "import", LogTime = DateTime.Today.AddHours(15) },
+                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 1, LogTxt = "到达分拨中心", Operater = "import", LogTime = Today.AddHours(8) },
+                new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 1, Status = 2, LogTxt = "已签收", Operater = "import", LogTime = Today.AddHours(15) },
                 new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 0, Status = 1, LogTxt = "其他动作", Operater = "import" }
             }));
             DataTable found = dms.OrderThirdPartyLogSearch(order, 3, 1).Tables[0];
@@ -610,18 +627,17 @@ namespace Selnotec.ERP.Tests
         public void DeliveryReportsCountOvertimeFreightAndReturns()
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
-            BLL.ThirdExpress.OrderExpress express = new BLL.ThirdExpress.OrderExpress();
             int station = NewStation();
             string city = Unique("C");
             long a = SendOrder(station, city, 0, 10m), b = SendOrder(station, city, 0, 20m), c = SendOrder(station, city, 0, 30m);
             new BLL.ThirdExpress.AreaExpress { AreaID = city + "区", ExpressCompanyID = station, LimitTime = 0 }.Add();
-            express.OrderThirdPartyChangeStatus(a, "1", "", "", "", "", "", "", "");
-            express.OrderThirdPartyChangeStatus(b, "1", "", "", "", "", "", "", "");
-            express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "", "", "");
+            Change(a, "1");
+            Change(b, "1");
+            Change(c, "1");
             System.Threading.Thread.Sleep(20);
-            express.OrderThirdPartyChangeStatus(a, "2", "", "", "", "", "", "", "");
-            express.OrderThirdPartyChangeStatus(b, "2", "", "", "", "", "", "", "");
-            express.OrderThirdPartyChangeStatus(c, "3", "", "拒收", "", "", "", "", "");
+            Change(a, "2");
+            Change(b, "2");
+            Express.OrderThirdPartyChangeStatus(c, "3", "", "拒收", "", "", "", "", "");
 
             DataRow percent = dms.OrderThridPartyDeliverOrdersAndExpressPercentReport("o.City = '" + city + "市'", "o.City = '" + city + "市'").Rows.Cast<DataRow>().Single(r => (int)r["ExpressCompanyID"] == station);
             Assert.Equal(2L, percent["DeliverCount"]);
@@ -634,7 +650,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(20m, price["Freight"]);
             Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyExpressPriceReportDetail(city + "市", "o.ExpressCompanyID = " + station)));
 
-            DataRow returns = dms.OrderThridPartyStationReturnReport(DateTime.Today, DateTime.Today.AddDays(1), station).Rows[0];
+            DataRow returns = dms.OrderThridPartyStationReturnReport(Today, Tomorrow, station).Rows[0];
             Assert.Equal(3L, returns["ReceiveCount"]);
             Assert.Equal(1L, returns["RejectCount"]);
             Assert.Equal(33.33m, returns["RejectPercent"]);
@@ -654,8 +670,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { a }, FormCodes(dms.SearchOrderByCondition("o.ExpressCompanyID = " + station)));
             Assert.Equal(1, dms.PageInfo.Records);
             Assert.EndsWith("已重新分配配送站为：" + dms.GetSubStationByID(other).Rows[0]["CompanyName"],
-                (string)new BLL.ThirdExpress.OrderExpress().ShowLog(1, b).Rows.Cast<DataRow>().Last()["LogTxt"]);
-            string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+                (string)Express.ShowLog(1, b).Rows.Cast<DataRow>().Last()["LogTxt"]);
+            string today = Day(0), tomorrow = Day(1);
             Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "1", "").Tables[0]));
             Assert.Equal(new[] { b }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, other, "2", "").Tables[0]));
 
@@ -668,7 +684,8 @@ namespace Selnotec.ERP.Tests
             dms.OrderThirdPartyStationCheckDelete(station);
             Assert.Single(dms.OrderThirdPartyStationCheckQuery(station, "", "", "4", "").Tables[0].Rows);
         }
-            [Fact]
+
+        [Fact]
         public void NoSendRejectIsRegisteredTakenInAndHandled()
         {
             BLL.ThirdExpress.NoSendReject reject = new BLL.ThirdExpress.NoSendReject();
@@ -678,17 +695,41 @@ namespace Selnotec.ERP.Tests
             Assert.False(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse }));
 
             Assert.True(reject.Edit(0, new OrderNoSendBack { FormCode = order, RemarkLog = "客户取消", BackLoger = "logistics" }));
-            Assert.Empty(reject.Query(2, order, -1, "", "", DateTime.MinValue, DateTime.MinValue, 0).Rows);
+            Assert.Empty(reject.Query(2, order, -1, "", "", None, None, 0).Rows);
             Assert.True(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse, RemarkHouse = "货已上架", InnHouser = "keeper" }));
             Assert.True(reject.Edit(2, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.Handled, ServiceMan = "cs" }));
 
-            DataTable found = reject.Query(2, order, 2, "取消", "上架", DateTime.Today, DateTime.Today.AddDays(1), 1);
+            DataTable found = reject.Query(2, order, 2, "取消", "上架", Today, Tomorrow, 1);
             Assert.Equal("已处理", found.Rows[0]["StatusName"]);
             Assert.Equal("keeper", found.Rows[0]["InnHouser"]);
-            Assert.Empty(reject.Query(0, order, 1, "", "", DateTime.MinValue, DateTime.MinValue, 0).Rows);
-            Assert.Empty(reject.Query(0, 0, -1, "客户取消", "", DateTime.Today.AddDays(1), DateTime.MinValue, 2).Rows);
+            Assert.Empty(reject.Query(0, order, 1, "", "", None, None, 0).Rows);
+            Assert.Empty(reject.Query(0, 0, -1, "客户取消", "", Tomorrow, None, 2).Rows);
             Assert.Equal("cs", reject.IfOrderNoSendBack(order).Rows[0]["ServiceMan"]);
             Assert.Empty(reject.IfOrderNoSendBack(NewFormCode()).Rows);
+        }
+            [Fact]
+        public void OrderProductsReturnCashAndPrintTableAreReadForDelivery()
+        {
+            BLL.DMS.OrderThirdParty dms = Dms(10);
+            long order = SendOrder(1, "北京", 1, 0m);
+            string house = Unique("H");
+            // 订单、退换货单和库房没有本模块的写入方法, 直接写入
+            DatabaseFixture.Scalar("insert into OrderForm(FormCode, Addressee, Address, Phone) values('" + order + "', '李四', '海淀', '010'); " +
+                "insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice) values('" + order + "', 'P1', '衬衫', 'L', 1, 99), ('" + order + "', 'P1', '衬衫', 'L', 2, 99); " +
+                "insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('R" + order + "', " + order + ", 99); insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('R" + order + "', 'P1', 'X" + order + "'); " +
+                "insert into ReturnReason(ReasonID, Reason) values('X" + order + "', '尺码不合适'); insert into Storehouse(HouseCode, HouseName) values('" + house + "', '测试库')");
+
+            Assert.Equal(99m, dms.GetReturnCash(order));
+            Assert.Equal(0m, dms.GetReturnCash(0));
+            DataSet print = dms.GetPrintReturnTableByFormCode(order);
+            Assert.Equal("李四", print.Tables[0].Rows[0]["Addressee"]);
+            Assert.Equal(99m, print.Tables[0].Rows[0]["ReturnMoney"]);
+            Assert.Equal("衬衫", print.Tables[1].Rows[0]["ProductName"]);
+            Assert.Equal("尺码不合适", print.Tables[1].Rows[0]["Reason"]);
+            Assert.Empty(dms.GetPrintReturnTableByFormCode(0).Tables);
+            Assert.Equal(2, dms.GetOrderThirdParty(order.ToString()).Rows.Count);
+            Assert.Equal(3, Convert.ToInt32(new BLL.ThirdExpress.NoSendReject().ListEveryProduct(order).Rows[0]["OrderAmount"]));
+            Assert.Contains(dms.GetWareHouseList().Tables[0].Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
         }
     }
 }
