@@ -22,9 +22,6 @@ namespace Selnotec.ERP.Tests
             return System.Threading.Interlocked.Increment(ref mNextFormCode);
         }
 
-        /// <summary>
-        /// 订单交第三方配送
-        /// </summary>
         private static long SendOrder(int station, string province, int replaceType, decimal money)
         {
             long formCode = NewFormCode();
@@ -36,13 +33,15 @@ namespace Selnotec.ERP.Tests
             return formCode;
         }
 
-        /// <summary>
-        /// 北京站下新建一个二级分站, 用作互不干扰的站点
-        /// </summary>
+        private static long Send(int station)
+        {
+            return SendOrder(station, "北京", 0, 10m);
+        }
+
         private static int NewStation()
         {
             string user = Unique("u");
-            int id = new BLL.DMS.OrderThirdParty().AddSubStationInfo(1, "分站" + user, "北京分站" + user, "王五", "100000", "010-1", "a@b.c", "北京", "北京", "海淀", user, "pw", "tester");
+            int id = new BLL.DMS.OrderThirdParty().AddSubStationInfo(1, "分站" + user, "北京分站" + user, "王五", "100000", "010-1", "a@b.c", "北京", "北京", "海淀", user, "pw", "op");
             Assert.True(id > 0);
             return id;
         }
@@ -60,9 +59,14 @@ namespace Selnotec.ERP.Tests
             return table.Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]).ToArray();
         }
 
+        private static string[] Col(DataTable table, string column)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[column])).ToArray();
+        }
+
         private static bool Change(long formCode, string status)
         {
-            return Express.OrderThirdPartyChangeStatus(formCode, status, "", "", "", "", "", "tester", "");
+            return Express.OrderThirdPartyChangeStatus(formCode, status, "", "", "", "", "", "op", "");
         }
 
         private static string Day(int days)
@@ -73,7 +77,7 @@ namespace Selnotec.ERP.Tests
         private static string Edit(BLL.DMS.OrderThirdParty dms, string list, int station, string statusNew, string statusOld, int man)
         {
             string nr;
-            dms.OrderThirdPartyEdit(2, list, station, statusNew, statusOld, "tester", "", "", "", man, 0, out nr);
+            dms.OrderThirdPartyEdit(2, list, station, statusNew, statusOld, "op", "", "", "", man, 0, out nr);
             return nr;
         }
 
@@ -85,10 +89,10 @@ namespace Selnotec.ERP.Tests
         private static string OutStoredForm(string supplier, string house, string product, int amount)
         {
             SubcontractOutForm forms = new SubcontractOutForm();
-            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = house, CreateBy = "tester" });
-            new SubcontractOutDetail().Save(new SubcontractOutDetailDTO { OutFormId = id, ProductId = product, ProductCode = product + "-C", Amount = amount, CreateBy = "tester" });
-            forms.Auditing(id, "auditor");
-            forms.OutStore(id, "keeper");
+            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = house, CreateBy = "op" });
+            new SubcontractOutDetail().Save(new SubcontractOutDetailDTO { OutFormId = id, ProductId = product, ProductCode = product + "-C", Amount = amount, CreateBy = "op" });
+            forms.Auditing(id, "op");
+            forms.OutStore(id, "op");
             return id;
         }
 
@@ -98,18 +102,18 @@ namespace Selnotec.ERP.Tests
             string supplier = Unique("S");
             SubcontractOutForm forms = new SubcontractOutForm();
             SubcontractOutDetail details = new SubcontractOutDetail();
-            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = "BJ", Remark = "布料", CreateBy = "tester" });
+            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = "BJ", Remark = "布料", CreateBy = "op" });
             Assert.StartsWith("SO", id);
-            details.Save(new SubcontractOutDetailDTO { OutFormId = id, ProductId = "P1", ProductCode = "C1", Amount = 10, CreateBy = "tester" });
+            details.Save(new SubcontractOutDetailDTO { OutFormId = id, ProductId = "P1", ProductCode = "C1", Amount = 10, CreateBy = "op" });
             details.Save(new SubcontractOutDetailDTO { OutFormId = id, ProductId = "P2", ProductCode = "C2", Amount = 5, CreateBy = "other" });
             details.UpdateSingleLossPrice(id, "C1", 2.5m);
             Assert.Equal(2, details.GetByFormId(id).Count);
-            SubcontractOutDetailDTO mine = details.GetDetailsByFormId(id, "tester").Single();
+            SubcontractOutDetailDTO mine = details.GetDetailsByFormId(id, "op").Single();
             Assert.Equal(2.5m, mine.SingleLossPrice);
             Assert.Equal(10, forms.GetOutFromAmountByOutFormIdAndOutProductId(id, "P1"));
 
-            forms.Auditing(id, "auditor");
-            forms.OutStore(id, "keeper");
+            forms.Auditing(id, "op");
+            forms.OutStore(id, "op");
             Assert.Equal(3, forms.GetById(id).Status);
             forms.Close(id, "closer");
             SubcontractOutFormDTO read = forms.Query(new SubcontractOutFormQueryCriteria { SupplierId = supplier, Status = -1 }).Single();
@@ -123,21 +127,21 @@ namespace Selnotec.ERP.Tests
         {
             string supplier = Unique("S");
             SubcontractOutForm forms = new SubcontractOutForm();
-            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = "BJ", CreateBy = "tester" });
-            forms.OutStore(id, "keeper");
+            string id = forms.Save(new SubcontractOutFormDTO { SupplierId = supplier, HouseCode = "BJ", CreateBy = "op" });
+            forms.OutStore(id, "op");
             Assert.Equal(0, forms.GetById(id).Status);
 
-            forms.Reject(id, "auditor", "数量不对");
+            forms.Reject(id, "op", "数量不对");
             Assert.Equal("数量不对", forms.GetById(id).RejectReason);
-            Assert.Equal(id, forms.Save(new SubcontractOutFormDTO { Id = id, SupplierId = supplier, HouseCode = "SH", CreateBy = "tester" }));
+            Assert.Equal(id, forms.Save(new SubcontractOutFormDTO { Id = id, SupplierId = supplier, HouseCode = "SH", CreateBy = "op" }));
             Assert.Equal(0, forms.GetById(id).Status);
             Assert.Equal("SH", forms.GetById(id).HouseCode);
 
-            forms.Auditing(id, "auditor");
-            forms.Delete(id, "tester");
+            forms.Auditing(id, "op");
+            forms.Delete(id, "op");
             Assert.NotNull(forms.GetById(id));
-            forms.Reject(id, "auditor", "再改");
-            forms.Delete(id, "tester");
+            forms.Reject(id, "op", "再改");
+            forms.Delete(id, "op");
             Assert.Null(forms.GetById(id));
         }
 
@@ -147,21 +151,21 @@ namespace Selnotec.ERP.Tests
             string supplier = Unique("S");
             string outFormId = OutStoredForm(supplier, "BJ", "P1", 10);
             SubcontractBackToFactoryForm backs = new SubcontractBackToFactoryForm();
-            string id = backs.Create(new SubcontractBackToFactoryFormDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, CreateBy = "tester" });
+            string id = backs.Create(new SubcontractBackToFactoryFormDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, CreateBy = "op" });
             new SubcontractBackToFactoryDetail().Create(new SubcontractBackToFactoryDetailDTO { BackToFactoryFormId = id, ProductId = "P1", ProductCode = "P1-C", Amount = 4 });
             Assert.Equal(4, new SubcontractBackToFactoryDetail().GetBybackToFactoryFormId(id).Single().Amount);
 
-            backs.OutStore(id, "keeper");
+            backs.OutStore(id, "op");
             Assert.Equal(10, backs.GetStorageOfSupplier(supplier, "BJ").Single().Amount);
-            backs.Auditing(id, "auditor");
+            backs.Auditing(id, "op");
             Assert.Contains(backs.GetByStatus(1), f => f.Id == id);
-            backs.OutStore(id, "keeper");
+            backs.OutStore(id, "op");
             Assert.Equal(3, backs.GetById(id).Status);
             Assert.Equal(6, backs.GetStorageOfSupplier(supplier, "BJ").Single().Amount);
             Assert.Empty(backs.GetStorageOfSupplier(supplier, "SH"));
 
-            string rejected = backs.Create(new SubcontractBackToFactoryFormDTO { SupplierId = supplier, HouseCode = "BJ", CreateBy = "tester" });
-            backs.Reject(rejected, "auditor");
+            string rejected = backs.Create(new SubcontractBackToFactoryFormDTO { SupplierId = supplier, HouseCode = "BJ", CreateBy = "op" });
+            backs.Reject(rejected, "op");
             Assert.Equal(new[] { rejected }, backs.Query(new SubcontractBackToFactoryQueryCriteria { SupplierId = supplier, Status = 2 }).Select(f => f.Id));
             Assert.Equal(2, backs.Query(new SubcontractBackToFactoryQueryCriteria { SupplierId = supplier, Status = -1, BeginTime = Today }).Count);
         }
@@ -174,7 +178,7 @@ namespace Selnotec.ERP.Tests
             string outFormId = OutStoredForm(supplier, "BJ", "M1", 10);
             SubcontractInStorePlan plans = new SubcontractInStorePlan();
             SubcontractInStorePlanDetail details = new SubcontractInStorePlanDetail();
-            string id = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, PlanDate = Today, CreateBy = "tester" });
+            string id = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, PlanDate = Today, CreateBy = "op" });
             details.Create(new SubcontractInStorePlanDetailDTO { InStorePlanId = id, OutFormId = outFormId, OutProductId = "M1", ProductId = supplier + "F1", ProductBarId = bar, Amount = 8 });
 
             Assert.Equal(id, plans.GetByProductId(supplier + "F1", "BJ").Single().Id);
@@ -200,23 +204,23 @@ namespace Selnotec.ERP.Tests
             string product = Unique("F");
             string outFormId = OutStoredForm(supplier, "BJ", "M1", 10);
             SubcontractInStorePlan plans = new SubcontractInStorePlan();
-            string planId = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, CreateBy = "tester" });
+            string planId = plans.Create(new SubcontractInStorePlanDTO { SupplierId = supplier, HouseCode = "BJ", OutFormId = outFormId, CreateBy = "op" });
             SubcontractInStoreForm forms = new SubcontractInStoreForm();
             SubcontractInStoreDetail details = new SubcontractInStoreDetail();
 
-            string formId = forms.Create(new SubcontractInStoreFormDTO { InStorePlanId = planId, OutFormId = outFormId, HouseCode = "BJ", CreateBy = "tester" });
-            details.Create(new SubcontractInStoreDetailDTO { InStoreFormId = formId, InStorePlanId = planId, OutFormId = outFormId, OutProductId = "M1", ProductId = product, ProductCode = product + "-C", Amount = 3, CreateBy = "tester" });
+            string formId = forms.Create(new SubcontractInStoreFormDTO { InStorePlanId = planId, OutFormId = outFormId, HouseCode = "BJ", CreateBy = "op" });
+            details.Create(new SubcontractInStoreDetailDTO { InStoreFormId = formId, InStorePlanId = planId, OutFormId = outFormId, OutProductId = "M1", ProductId = product, ProductCode = product + "-C", Amount = 3, CreateBy = "op" });
             SubcontractInStoreDetailDTO more = new SubcontractInStoreDetailDTO { InStorePlanId = planId, OutFormId = outFormId, OutProductId = "M1", ProductId = product, ProductCode = product + "-C", Amount = 3 };
-            Assert.True(details.MultiInStroe(more, "BJ", "keeper", 8));
+            Assert.True(details.MultiInStroe(more, "BJ", "op", 8));
             Assert.Equal(0, plans.GetById(planId).Status);
-            Assert.True(details.MultiInStroe(new SubcontractInStoreDetailDTO { InStorePlanId = planId, OutFormId = outFormId, OutProductId = "M1", ProductId = product, Amount = 2 }, "BJ", "keeper", 8));
+            Assert.True(details.MultiInStroe(new SubcontractInStoreDetailDTO { InStorePlanId = planId, OutFormId = outFormId, OutProductId = "M1", ProductId = product, Amount = 2 }, "BJ", "op", 8));
             Assert.Equal(2, plans.GetById(planId).Status);
 
             Assert.Equal(3, forms.GetByInStorePlanId(planId).Count);
             Assert.Equal(3, forms.GetByInStorePlanIdAndOutFormId(planId, outFormId).Count);
             Assert.Equal(8, forms.GetInStoreAmountByOutFormIdAndOutProductId(outFormId, "M1"));
             Assert.Contains(forms.GetAllInStoreForm(), f => f.Id == more.InStoreFormId);
-            Assert.Equal("keeper", details.GetByInStoreFormId(more.InStoreFormId).Single().CreateBy);
+            Assert.Equal("op", details.GetByInStoreFormId(more.InStoreFormId).Single().CreateBy);
             Assert.Equal(3, details.GetByInStorePlanId(planId).Count);
             Assert.Equal(3, details.GetByOutFormIdAndOutProductId(outFormId, "M1").Count);
             Assert.Equal(3, details.GetByProductId(product).Count);
@@ -281,11 +285,11 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("未处理", order.Rows[0]["StatusName"]);
             Assert.Equal("北京站", order.Rows[0]["CompanyName"]);
 
-            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "1", null, null, null, null, "", "station", ""));
-            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "3", "", "客户不在", "", "改期", "POS机", "station", ""));
-            Assert.False(Express.OrderThirdPartyChangeStatus(NewFormCode(), "1", null, null, null, null, "", "station", ""));
+            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "1", null, null, null, null, "", "op", ""));
+            Assert.True(Express.OrderThirdPartyChangeStatus(formCode, "3", "", "客户不在", "", "改期", "POS机", "op", ""));
+            Assert.False(Express.OrderThirdPartyChangeStatus(NewFormCode(), "1", null, null, null, null, "", "op", ""));
             Assert.True(Express.OrderThirdPartyChangeAcceptType(formCode, "现金"));
-            Express.AddDispatchOrderMatch(formCode, "N" + formCode, "station", "");
+            Express.AddDispatchOrderMatch(formCode, "N" + formCode, "op", "");
 
             order = Express.OrderThirdPartyQueryByFormCode(formCode);
             Assert.Equal(3, order.Rows[0]["Status"]);
@@ -295,7 +299,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("已拒收", Express.OrderDispatchingSearch(2, formCode).Rows[0]["StatusName"]);
             Assert.Equal(3, Express.ShowLog(1, formCode).Rows.Count);
             DataTable steps = Express.GetOrderThirdPartyDispatchingStatusList(formCode);
-            Assert.Equal(new[] { "未处理", "已接收", "已拒收" }, steps.Rows.Cast<DataRow>().Select(r => (string)r["StatusName"]));
+            Assert.Equal(new[] { "未处理", "已接收", "已拒收" }, Col(steps, "StatusName"));
             Assert.Equal(4, Express.GetStatusCode("OrderThirdParty").Rows.Count);
         }
 
@@ -352,14 +356,14 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
-            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             string nr;
-            Assert.True(dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "station", "", "", "", out nr));
+            Assert.True(dms.OrderThirdPartyEdit(2, a + "," + b, station, "1", "0", "op", "", "", "", out nr));
             Assert.Equal("", nr);
-            Assert.True(dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "station", "", "", "", out nr));
-            Assert.False(dms.OrderThirdPartyEdit(2, a.ToString(), station, "3", "1", "station", "", "拒收", "", out nr));
+            Assert.True(dms.OrderThirdPartyEdit(2, a.ToString(), station, "2", "1", "op", "", "", "", out nr));
+            Assert.False(dms.OrderThirdPartyEdit(2, a.ToString(), station, "3", "1", "op", "", "拒收", "", out nr));
             Assert.Equal(a.ToString(), nr);
-            Assert.True(dms.OrderThirdPartyEdit(0, "D" + b + ",D0", station, "3", "1", "station", "", "不要了", "", 0, -1, out nr));
+            Assert.True(dms.OrderThirdPartyEdit(0, "D" + b + ",D0", station, "3", "1", "op", "", "不要了", "", 0, -1, out nr));
             Assert.Equal("D0", nr);
 
             Assert.Equal("2", dms.GetOrderThirdPartyStatus(a.ToString()));
@@ -378,16 +382,16 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(2);
             string user = Unique("sub");
-            int sub = dms.AddSubStationInfo(2, "浦东分站", "上海浦东分站", "赵六", "200000", "021-1", "s@b.c", "上海", "上海", "浦东", user, "pw1", "tester");
-            Assert.Equal(-1, dms.AddSubStationInfo(2, "重名", "重名", "", "", "", "", "上海", "上海", "", user, "pw2", "tester"));
+            int sub = dms.AddSubStationInfo(2, "浦东分站", "上海浦东分站", "赵六", "200000", "021-1", "s@b.c", "上海", "上海", "浦东", user, "pw1", "op");
+            Assert.Equal(-1, dms.AddSubStationInfo(2, "重名", "重名", "", "", "", "", "上海", "上海", "", user, "pw2", "op"));
             Assert.Single(new BLL.DMS.login().UserCheckOut(user, "pw1", "", "登录", 1).Rows);
             Assert.Empty(new BLL.DMS.login().UserCheckOut(user, "pw1", "", "登录", 0).Rows);
 
-            Assert.Equal(1, dms.EditSubStationInfo(sub, "浦东新分站", "上海浦东分站", "赵六", "200000", "021-2", "s@b.c", "上海", "上海", "浦东", user, "", "tester"));
-            Assert.Equal(0, dms.EditSubStationInfo(sub, "浦东新分站", "", "", "", "", "", "上海", "上海", "", "bjstation", "", "tester"));
+            Assert.Equal(1, dms.EditSubStationInfo(sub, "浦东新分站", "上海浦东分站", "赵六", "200000", "021-2", "s@b.c", "上海", "上海", "浦东", user, "", "op"));
+            Assert.Equal(0, dms.EditSubStationInfo(sub, "浦东新分站", "", "", "", "", "", "上海", "上海", "", "bjstation", "", "op"));
             Assert.Equal("浦东新分站", dms.GetSubStationByID(sub).Rows[0]["CompanyName"]);
             Assert.Null(dms.GetSubStationByID(2));
-            Assert.True(new BLL.DMS.login().UserChangePassword(user, sub, "pw1", "pw3", "tester", "", 1));
+            Assert.True(new BLL.DMS.login().UserChangePassword(user, sub, "pw1", "pw3", "op", "", 1));
 
             DataTable list = dms.BindSubStationList(2, 0, sub);
             Assert.Equal(sub, (int)list.Rows[0]["ExpressCompanyID"]);
@@ -412,17 +416,17 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
-            int man = dms.AddDeliveryManInfo(station, "小李", 1, "139", "l@b.c", 0, "tester");
-            Assert.Equal(-1, dms.AddDeliveryManInfo(station, "小李", 1, "138", "", 0, "tester"));
-            int other = dms.AddDeliveryManInfo(station, "小王", 0, "137", "", 1, "tester");
-            Assert.Equal(1, dms.EditDeliveryManInfo(man, "小李子", "136", "l@b.c", 1, "tester"));
+            int man = dms.AddDeliveryManInfo(station, "小李", 1, "139", "l@b.c", 0, "op");
+            Assert.Equal(-1, dms.AddDeliveryManInfo(station, "小李", 1, "138", "", 0, "op"));
+            int other = dms.AddDeliveryManInfo(station, "小王", 0, "137", "", 1, "op");
+            Assert.Equal(1, dms.EditDeliveryManInfo(man, "小李子", "136", "l@b.c", 1, "op"));
             Assert.Equal("136", dms.GetDeliveryManByID(man.ToString()).Rows[0]["Tel"]);
             Assert.Null(dms.GetDeliveryManByID("0"));
             Assert.Equal(2, dms.BindDeliveryManList(station, "", -1, "").Rows.Count);
             Assert.Equal(other, (int)dms.BindDeliveryManList(station, "0", 1, "王").Rows[0]["DeliveryManID"]);
             Assert.Empty(dms.BindDeliveryManList(station, "1", -1, "王").Rows);
 
-            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             string nr;
             Edit(dms, a + "," + b, station, "1", "0", man);
             Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 1, man.ToString())));
@@ -430,11 +434,11 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("小李子", dms.OrderThirdPartyQueryRessignDelivery(station, "1", a.ToString(), None, None, -1, "", "", man.ToString(), 1).Rows[0]["DeliveryManName"]);
             Assert.Equal(0, dms.DelDeliveryManInfo(man));
 
-            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, a.ToString(), station, "station", "", 0, out nr));
-            dms.OrderThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "拒收", "", out nr);
-            Assert.Equal(0, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 0, out nr));
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, a.ToString(), station, "op", "", 0, out nr));
+            dms.OrderThirdPartyEdit(2, b.ToString(), station, "3", "1", "op", "", "拒收", "", out nr);
+            Assert.Equal(0, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "op", "", 0, out nr));
             Assert.Equal(b.ToString(), nr);
-            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "station", "", 1, out nr));
+            Assert.Equal(1, dms.OrderThirdPartyReassignDeliveryMan(other, b.ToString(), station, "op", "", 1, out nr));
             Assert.Equal("1", dms.GetOrderThirdPartyStatus(b.ToString()));
             Assert.Equal(1, dms.DelDeliveryManInfo(man));
             Assert.Equal(1, dms.BindDeliveryManList(station, "", -1, "").Rows.Count);
@@ -452,7 +456,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(2, dms.PageInfo.Pages);
 
             string nr;
-            int man = dms.AddDeliveryManInfo(station, "配送员" + station, 0, "", "", 0, "tester");
+            int man = dms.AddDeliveryManInfo(station, "配送员" + station, 0, "", "", 0, "op");
             Edit(dms, b + "," + c, station, "1", "0", man);
             int records, pages;
             Assert.Equal(new[] { a }, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "0", "", -1, 10, 1, out records, out pages)));
@@ -469,13 +473,13 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
-            int man = dms.AddDeliveryManInfo(station, "出站员", 0, "", "", 0, "tester");
-            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 1, 20m), c = SendOrder(station, "北京", 0, 30m);
+            int man = dms.AddDeliveryManInfo(station, "出站员", 0, "", "", 0, "op");
+            long a = Send(station), b = SendOrder(station, "北京", 1, 20m), c = SendOrder(station, "北京", 0, 30m);
             string nr;
             Edit(dms, a + "," + b + "," + c, station, "1", "0", man);
             Edit(dms, a.ToString(), station, "2", "1", 0);
-            dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "station", "", "", "拒收", "改天送", out nr);
-            dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "station", "", "拒收", "", out nr);
+            dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "op", "", "", "拒收", "改天送", out nr);
+            dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "op", "", "拒收", "", out nr);
             DateTime from = Today, to = Tomorrow;
             int records, pages;
 
@@ -505,7 +509,7 @@ namespace Selnotec.ERP.Tests
             Assert.False(dms.DMSPostedDailyDetailAndSum(Today.AddYears(-5)));
             Assert.Equal(new[] { a, b, c }, FormCodes(dms.DMSPostedDailyDetail(station, Today)));
             DataTable sums = dms.DMSPostedDailySum(station, Today);
-            Assert.Equal(new[] { "POS机", "货到付款" }, sums.Rows.Cast<DataRow>().Select(r => (string)r["AcceptType"]));
+            Assert.Equal(new[] { "POS机", "货到付款" }, Col(sums, "AcceptType"));
             Assert.Equal(150m, sums.Rows[1]["ReceiveMoney"]);
             Assert.Equal(2, sums.Rows[1]["OrderCount"]);
 
@@ -527,12 +531,12 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
-            int man = dms.AddDeliveryManInfo(station, "取件员", 0, "", "", 0, "tester");
-            long normal = SendOrder(station, "北京", 0, 10m), back = SendOrder(station, "北京", 1, 0m), swap = SendOrder(station, "北京", 2, 0m);
+            int man = dms.AddDeliveryManInfo(station, "取件员", 0, "", "", 0, "op");
+            long normal = Send(station), back = SendOrder(station, "北京", 1, 0m), swap = SendOrder(station, "北京", 2, 0m);
             string nr;
-            Assert.True(dms.ReturnThirdPartyEdit(2, normal + "," + back + "," + swap, station, "1", "0", "station", "", man.ToString(), "", "", "", "", "上门取件", out nr));
+            Assert.True(dms.ReturnThirdPartyEdit(2, normal + "," + back + "," + swap, station, "1", "0", "op", "", man.ToString(), "", "", "", "", "上门取件", out nr));
             Assert.Equal(normal.ToString(), nr);
-            Assert.True(dms.ReturnThirdPartyEdit(2, swap.ToString(), station, "3", "1", "station", "", "", "换货拒收", "", "尺码不对", "", "", out nr));
+            Assert.True(dms.ReturnThirdPartyEdit(2, swap.ToString(), station, "3", "1", "op", "", "", "换货拒收", "", "尺码不对", "", "", out nr));
             Assert.False(dms.isReturn(normal));
             Assert.True(dms.isReturn(back));
             Assert.Equal("2", dms.GetDMSReplaceType(swap));
@@ -542,16 +546,16 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(man, (int)swapRow.Rows[0]["DeliveryManID"]);
             Assert.Equal(new[] { back, swap }, FormCodes(dms.GetDMSReturnOrderByCondition("o.ExpressCompanyID = " + station)));
 
-            Assert.True(dms.submitFetchResultInHouse("keeper", "", back, 6));
-            Assert.True(dms.SubmitFetchResultInHouse("keeper", "", swap, 7));
-            Assert.False(dms.SubmitFetchResultInHouse("keeper", "", NewFormCode(), 7));
-            Assert.True(dms.LogReturnPrint("printer", "", back));
-            Assert.False(dms.LogReturnPrint("printer", "", NewFormCode()));
+            Assert.True(dms.submitFetchResultInHouse("op", "", back, 6));
+            Assert.True(dms.SubmitFetchResultInHouse("op", "", swap, 7));
+            Assert.False(dms.SubmitFetchResultInHouse("op", "", NewFormCode(), 7));
+            Assert.True(dms.LogReturnPrint("op", "", back));
+            Assert.False(dms.LogReturnPrint("op", "", NewFormCode()));
             DataTable inStore = Express.OrderThirdPartyIsInStore(2, back);
             Assert.Equal(6, inStore.Rows[0]["InHouseStatus"]);
             Assert.Empty(Express.OrderThirdPartyIsInStore(2, normal).Rows);
             DataTable logs = Express.ShowLog(1, back);
-            Assert.Equal(new[] { "订单交配送", "退换货修改配送状态", "退换货入库", "打印退换货单" }, logs.Rows.Cast<DataRow>().Select(r => (string)r["LogTxt"]));
+            Assert.Equal(new[] { "订单交配送", "退换货修改配送状态", "退换货入库", "打印退换货单" }, Col(logs, "LogTxt"));
             Assert.Equal("拒收入库", Express.ShowLog(1, swap).Rows.Cast<DataRow>().Last()["LogTxt"]);
         }
 
@@ -560,18 +564,18 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
-            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 2, 20m), c = SendOrder(station, "北京", 0, 30m);
-            Assert.True(dms.OrderThirdPartyPrint(2, a.ToString(), station, "printer", ""));
-            Assert.False(dms.OrderThirdPartyPrint(2, a.ToString(), 1, "printer", ""));
-            Assert.True(dms.OrderThirdPartyBatchPrint(0, "D" + a + ",D" + b, station, "printer", ""));
+            long a = Send(station), b = SendOrder(station, "北京", 2, 20m), c = SendOrder(station, "北京", 0, 30m);
+            Assert.True(dms.OrderThirdPartyPrint(2, a.ToString(), station, "op", ""));
+            Assert.False(dms.OrderThirdPartyPrint(2, a.ToString(), 1, "op", ""));
+            Assert.True(dms.OrderThirdPartyBatchPrint(0, "D" + a + ",D" + b, station, "op", ""));
             DataTable printed = dms.GetOrderThirdPartyIsPrint(a.ToString());
             Assert.True((bool)printed.Rows[0]["IsPrint"]);
             Assert.Equal(2, printed.Rows[0]["PrintCount"]);
             Assert.False((bool)dms.GetOrderThirdPartyIsPrint(c.ToString()).Rows[0]["IsPrint"]);
 
-            Assert.True(dms.OrderThirdPartyBatchReceive(2, a + "," + b, station, "station", "", 0));
-            Assert.False(dms.OrderThirdPartyBatchReceive(2, c.ToString(), station, "station", "", 1));
-            Assert.True(dms.OrderThirdPartyBatchReceive(2, a.ToString(), station, "station", "", 1));
+            Assert.True(dms.OrderThirdPartyBatchReceive(2, a + "," + b, station, "op", "", 0));
+            Assert.False(dms.OrderThirdPartyBatchReceive(2, c.ToString(), station, "op", "", 1));
+            Assert.True(dms.OrderThirdPartyBatchReceive(2, a.ToString(), station, "op", "", 1));
             Assert.Equal("2", dms.GetOrderThirdPartyStatus(a.ToString()));
             Assert.Equal("1", dms.GetOrderThirdPartyStatus(b.ToString()));
             dms.OrderThirdPartyReject(c.ToString());
@@ -590,7 +594,7 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int from = NewStation(), to = NewStation();
-            long order = SendOrder(from, "北京", 0, 10m);
+            long order = Send(from);
             Assert.False(dms.TransferStation(order, "9", to, "", "from", ""));
             Assert.True(dms.TransferStation(order, ((int)BLL.DMS.OrderThirdPartyStatusEnum.TransferWaitApprove).ToString(), to, "地址在对方区域", "from", ""));
             Assert.Equal(new[] { order }, FormCodes(dms.GetTransferByStationAndStatus("8", to)));
@@ -619,7 +623,7 @@ namespace Selnotec.ERP.Tests
                 new Model.DMS_WEB.OrderThirdPartyLog { FormCode = order, ExpressCompanyId = 3, Type = 0, Status = 1, LogTxt = "其他动作", Operater = "import" }
             }));
             DataTable found = dms.OrderThirdPartyLogSearch(order, 3, 1).Tables[0];
-            Assert.Equal(new[] { "到达分拨中心", "已签收" }, found.Rows.Cast<DataRow>().Select(r => (string)r["LogTxt"]));
+            Assert.Equal(new[] { "到达分拨中心", "已签收" }, Col(found, "LogTxt"));
             Assert.Empty(dms.OrderThirdPartyLogSearch(order, 2, 1).Tables[0].Rows);
         }
 
@@ -661,7 +665,7 @@ namespace Selnotec.ERP.Tests
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation(), other = NewStation();
-            long a = SendOrder(station, "北京", 0, 10m), b = SendOrder(station, "北京", 0, 20m);
+            long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             Assert.Equal("Formcode cannot be null", Assert.Throws<Exception>(() => dms.SetStation(0, station, "op", "", "selnotec", false)).Message);
             Assert.Equal("Express Station ID cannot be null", Assert.Throws<Exception>(() => dms.SearchOrderNoPass(a, 0, "op", "", "selnotec", false)).Message);
 
@@ -690,18 +694,18 @@ namespace Selnotec.ERP.Tests
         {
             BLL.ThirdExpress.NoSendReject reject = new BLL.ThirdExpress.NoSendReject();
             long order = NewFormCode();
-            Assert.Equal(new[] { "待入库", "已入库", "已处理" }, reject.BindStatus().Rows.Cast<DataRow>().Select(r => (string)r["CodeName"]));
+            Assert.Equal(new[] { "待入库", "已入库", "已处理" }, Col(reject.BindStatus(), "CodeName"));
             Assert.Throws<Exception>(() => reject.Edit(0, new OrderNoSendBack()));
             Assert.False(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse }));
 
             Assert.True(reject.Edit(0, new OrderNoSendBack { FormCode = order, RemarkLog = "客户取消", BackLoger = "logistics" }));
             Assert.Empty(reject.Query(2, order, -1, "", "", None, None, 0).Rows);
-            Assert.True(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse, RemarkHouse = "货已上架", InnHouser = "keeper" }));
+            Assert.True(reject.Edit(1, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.InHouse, RemarkHouse = "货已上架", InnHouser = "op" }));
             Assert.True(reject.Edit(2, new OrderNoSendBack { FormCode = order, StatusValue = OrderNoSendBack.StatusType.Handled, ServiceMan = "cs" }));
 
             DataTable found = reject.Query(2, order, 2, "取消", "上架", Today, Tomorrow, 1);
             Assert.Equal("已处理", found.Rows[0]["StatusName"]);
-            Assert.Equal("keeper", found.Rows[0]["InnHouser"]);
+            Assert.Equal("op", found.Rows[0]["InnHouser"]);
             Assert.Empty(reject.Query(0, order, 1, "", "", None, None, 0).Rows);
             Assert.Empty(reject.Query(0, 0, -1, "客户取消", "", Tomorrow, None, 2).Rows);
             Assert.Equal("cs", reject.IfOrderNoSendBack(order).Rows[0]["ServiceMan"]);
