@@ -162,6 +162,16 @@ namespace Selnotec.ERP.DAL.ThirdExpress
         }
 
         /// <summary>
+        /// 订单的第三方配送日志
+        /// </summary>
+        public DataTable ListByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataTable("select l.LogID, l.FormCode, l.Operater, l.IP, l.LogTxt, l.LogTime, l.StatusID, s.CodeName as StatusName from OrderThirdPartyLog l "
+                + "left join StatusCode s on s.CodeType = 'OrderThirdParty' and s.Code = l.StatusID where l.FormCode = @FormCode order by l.LogTime, l.LogID",
+                SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
         /// 状态对应的时间: 1 接收 2 妥投 3 拒收
         /// </summary>
         internal const string StatusTime = "AcceptTime = case when @Status = 1 then localtimestamp else AcceptTime end, DeliverTime = case when @Status = 2 then localtimestamp else DeliverTime end, " +
