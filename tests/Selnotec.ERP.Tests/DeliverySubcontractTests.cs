@@ -303,26 +303,20 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrderExpressCountsDeliveredRejectedStrandedAndEarnest()
         {
-            DateTime begin = Today.AddDays(-1), end = Today.AddDays(2);
-            int delivered = int.Parse(Express.GetDeliver(begin, end, 2));
-            string[] rejected = Express.GetReject(begin, end, 2).Split(',');
-            int stranded = int.Parse(Express.GetZhiLiu(begin, end, 2));
-            decimal earnest, nopaid;
-            Express.GetExpressEarnest(2, out earnest, out nopaid);
-
-            long a = SendOrder(2, "上海", 0, 120m), b = SendOrder(2, "上海", 0, 80m), c = SendOrder(2, "上海", 0, 50m);
+            int station = NewStation();
+            long a = SendOrder(station, "北京", 0, 120m), b = Send(station), c = Send(station);
             Change(a, "2");
-            Express.OrderThirdPartyChangeStatus(b, "3", "", "拒收", "", "", "", "sh", "");
+            Change(b, "3");
             Change(c, "1");
-
-            Assert.Equal(delivered + 1, int.Parse(Express.GetDeliver(begin, end, 2)));
-            Assert.Equal(int.Parse(rejected[0]) + 1, int.Parse(Express.GetReject(begin, end, 2).Split(',')[0]));
-            Assert.Equal(stranded + 1, int.Parse(Express.GetZhiLiu(begin, end, 2)));
-            Assert.Equal("0", Express.GetReturnMoney(begin, end, 1000));
-            decimal earnestAfter, nopaidAfter;
-            Express.GetExpressEarnest(2, out earnestAfter, out nopaidAfter);
-            Assert.Equal(3000m, earnestAfter);
-            Assert.Equal(nopaid + 120m, nopaidAfter);
+            Assert.Equal("1", Express.GetDeliver(Today, Tomorrow, station));
+            Assert.Equal("1,0", Express.GetReject(Today, Tomorrow, station));
+            Assert.Equal("1", Express.GetZhiLiu(Today, Tomorrow, station));
+            Assert.Equal("0", Express.GetReturnMoney(Today, Tomorrow, station));
+            decimal earnest, nopaid;
+            Express.GetExpressEarnest(station, out earnest, out nopaid);
+            Assert.Equal(120m, nopaid);
+            Express.GetExpressEarnest(2, out earnest, out nopaid);
+            Assert.Equal(3000m, earnest);
             Assert.Contains(Express.GetBelongLikeWindGoExpressCompanyId().Rows.Cast<DataRow>(), r => (int)r["ExpressCompanyID"] == 3);
         }
 
