@@ -251,3 +251,5 @@ create table ReturnPretreatmentDetail (
     Amount integer not null default 0,
     ReasonID varchar(20)
 );
+
+insert into Config(ConfigID, ConfigValue) values ('PretreatmentDrawCount', '5');
