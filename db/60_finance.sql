@@ -73,8 +73,6 @@ create table PhoneBankIO (
     LogTime timestamp not null default localtimestamp
 );
 
--- T-SQL 的 isnull()
-create or replace function isnull(anyelement, anyelement) returns anyelement language sql immutable as $$ select coalesce($1, $2) $$;
 
 -- 财务查询日志
 create table FinanceQueryLog (

@@ -624,8 +624,8 @@ namespace Selnotec.ERP.Tests
             Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
             Sql("insert into Brand(Name) values('品牌" + house + "')");
             Assert.Contains(Rows(stat.GetAllBrand()), r => (string)r["Name"] == "品牌" + house);
-            Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
-            Assert.DoesNotContain(stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>(), r => (string)r["ReasonName"] == "停用原因");
+            Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => "停用原因".Equals(r["ReasonName"]));
+            Assert.DoesNotContain(stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>(), r => "停用原因".Equals(r["ReasonName"]));
             Hashtable categories = stat.GetCategoryCodeAndName();
             Assert.Equal("服装", categories["1"]);
         }
