@@ -59,7 +59,6 @@ create table Notice (
     RefundType integer not null default 1,
     GetType integer not null default 1,
     ExpressCompanyID integer not null default 0,
-    StationID integer not null default 0,
     PrintTime timestamp,
     DeliverMan varchar(50),
     DistributeStatus integer not null default 0,
@@ -140,13 +139,18 @@ create table ReturnReasonCategory (
     ProductType varchar(20) not null
 );
 
+-- 他处先补上的退换原因表 (编号为 serial) 在此改为本表的字符编号
 create sequence ReturnReasonSeq start 100;
-create table ReturnReason (
-    ReasonID varchar(20) primary key default nextval('ReturnReasonSeq')::text,
-    TypeID varchar(10) not null default '0',
-    Reason varchar(100) not null,
-    CategoryID integer references ReturnReasonCategory(CategoryID)
+create table if not exists ReturnReason (
+    ReasonID varchar(20) primary key
 );
+alter table ReturnReason alter column ReasonID drop default;
+alter table ReturnReason alter column ReasonID type varchar(20) using ReasonID::varchar;
+alter table ReturnReason alter column ReasonID set default nextval('ReturnReasonSeq')::text;
+alter table ReturnReason
+    add column if not exists TypeID varchar(10) not null default '0',
+    add column if not exists Reason varchar(100),
+    add column if not exists CategoryID integer references ReturnReasonCategory(CategoryID);
 
 insert into ReturnProductType(CodeNo, CodeName, Operator) values (1, '服装', 'system'), (2, '鞋', 'system');
 select setval('returnproducttype_codeno_seq', 2);

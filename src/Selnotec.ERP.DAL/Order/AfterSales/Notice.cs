@@ -7,7 +7,7 @@ using Selnotec.ERP.Common.Data;
 namespace Selnotec.ERP.DAL.Order.AfterSales
 {
     /// <summary>
-    /// 退换货通知单
+    /// 退换货通知单; 站点即配送站 (快递公司)
     /// </summary>
     public class Notice
     {
@@ -45,12 +45,12 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         }
 
         /// <summary>
-        /// 打印运费清单: 记下快递公司、站点、状态和打印时间
+        /// 打印运费清单: 记下配送站 (快递公司)、派件状态、通知单状态和打印时间
         /// </summary>
-        public void Print(string noticeCode, int expressCompanyID, int stationID, int status)
+        public void Print(string noticeCode, int expressCompanyID, int distributeStatus, int status)
         {
-            SqlHelper.ExecuteNonQuery("update Notice set ExpressCompanyID = @ExpressCompanyID, StationID = @StationID, Status = @Status, PrintTime = getdate(), UpdateTime = getdate() where NoticeCode = @NoticeCode",
-                SqlHelper.Param("@NoticeCode", noticeCode), SqlHelper.Param("@ExpressCompanyID", expressCompanyID), SqlHelper.Param("@StationID", stationID), SqlHelper.Param("@Status", status));
+            SqlHelper.ExecuteNonQuery("update Notice set ExpressCompanyID = @ExpressCompanyID, DistributeStatus = @DistributeStatus, Status = @Status, PrintTime = getdate(), UpdateTime = getdate() where NoticeCode = @NoticeCode",
+                SqlHelper.Param("@NoticeCode", noticeCode), SqlHelper.Param("@ExpressCompanyID", expressCompanyID), SqlHelper.Param("@DistributeStatus", distributeStatus), SqlHelper.Param("@Status", status));
         }
 
         public void Modify(string noticeCode, int noticeType, string phone, string mobilePhone, int getType, int refundType, string receiveTime, bool callBefore, string remark, decimal additionalPrice, string transferID)
@@ -73,7 +73,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
 
         public SqlDataReader GetByFormCode(long formCode, int noticeType)
         {
-            return SqlHelper.ExecuteReader("select NoticeCode from Notice where FormCode = @FormCode and NoticeType = @NoticeType order by CreateTime",
+            return SqlHelper.ExecuteReader("select NoticeCode from Notice where FormCode = @FormCode and NoticeType = @NoticeType order by CreateTime, NoticeCode",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@NoticeType", noticeType));
         }
 
@@ -100,7 +100,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         public DataTable PagingForDistribute(long orderNo, string houseCode, DateTime beginTime, DateTime endTime, bool timeEnable, int curStation, bool isDistributed, PagingInfo page)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
-            string where = "v.StationID = @StationID and v.DeliverMan is " + (isDistributed ? "not null" : "null");
+            string where = "v.ExpressCompanyID = @StationID and v.DistributeStatus " + (isDistributed ? "<> 0" : "= 0");
             parms.Add(SqlHelper.Param("@StationID", curStation));
             if (orderNo != 0)
             {
@@ -126,13 +126,13 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         /// </summary>
         public DataTable PagingForAllocate(DateTime beginTime, DateTime endTime, int stationID, PagingInfo page)
         {
-            return Page("v.StationID = @StationID and v.DeliverMan is null and v.CreateTime between @BeginTime and @EndTime", page,
+            return Page("v.ExpressCompanyID = @StationID and v.DeliverMan is null and v.CreateTime between @BeginTime and @EndTime", page,
                 SqlHelper.Param("@StationID", stationID), SqlHelper.Param("@BeginTime", beginTime), SqlHelper.Param("@EndTime", endTime)).Tables[0];
         }
 
         public DataTable PagingAllocated(DateTime beginTime, DateTime endTime, int stationID, string deliverMan, PagingInfo page)
         {
-            return Page("v.StationID = @StationID and v.DeliverMan = @DeliverMan and v.CreateTime between @BeginTime and @EndTime", page,
+            return Page("v.ExpressCompanyID = @StationID and v.DeliverMan = @DeliverMan and v.CreateTime between @BeginTime and @EndTime", page,
                 SqlHelper.Param("@StationID", stationID), SqlHelper.Param("@DeliverMan", deliverMan), SqlHelper.Param("@BeginTime", beginTime), SqlHelper.Param("@EndTime", endTime)).Tables[0];
         }
 
@@ -154,7 +154,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         public DataSet PagingForPrint(string houseNo, string noticeCode, long formCode, int stationID, DateTime beginTime, DateTime endTime, bool validTime, PagingInfo page)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
-            string where = "v.PrintTime is not null and v.StationID = @StationID and v." + (validTime ? "CreateTime" : "PrintTime") + " between @BeginTime and @EndTime";
+            string where = "v.PrintTime is not null and v.ExpressCompanyID = @StationID and v." + (validTime ? "CreateTime" : "PrintTime") + " between @BeginTime and @EndTime";
             parms.Add(SqlHelper.Param("@StationID", stationID));
             parms.Add(SqlHelper.Param("@BeginTime", beginTime));
             parms.Add(SqlHelper.Param("@EndTime", endTime));

@@ -849,7 +849,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// <returns></returns>
         public DataTable GetReturnsDetail()
         {
-            NoticeDetail noticeDetail = new NoticeDetail();
+            Selnotec.ERP.DAL.Order.AfterSales.NoticeDetail noticeDetail = new Selnotec.ERP.DAL.Order.AfterSales.NoticeDetail();
             return noticeDetail.GetReturns(this.mNoticeCode).Tables[0];
         }
         /// <summary>
