@@ -59,6 +59,11 @@ namespace Selnotec.ERP.Tests
             return table.Rows.Cast<DataRow>().Select(r => (long)r["FormCode"]).ToArray();
         }
 
+        private static void AssertCodes(DataTable table, params long[] formCodes)
+        {
+            Assert.Equal(formCodes, FormCodes(table));
+        }
+
         private static string[] Col(DataTable table, string column)
         {
             return table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[column])).ToArray();
@@ -327,9 +332,9 @@ namespace Selnotec.ERP.Tests
             long a = SendOrder(1, province, 0, 10m), b = SendOrder(1, province, 1, 20m), c = SendOrder(1, province, 0, 30m);
             Change(c, "1");
 
-            int records, pages;
-            DataSet page = Express.PagingByCondition(2, 1, "0,1", "", Today, None, "0", 0, province, province + "市", province + "区", 1, 2, out records, out pages);
-            Assert.Equal(new[] { c }, FormCodes(page.Tables[0]));
+            int n, p;
+            DataSet page = Express.PagingByCondition(2, 1, "0,1", "", Today, None, "0", 0, province, province + "市", province + "区", 1, 2, out n, out p);
+            AssertCodes(page.Tables[0], c);
             Assert.Equal(2, Express.PageInfo.Records);
             Assert.Equal(2, Express.PageInfo.Pages);
 
@@ -361,7 +366,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(3, dms.GetStatusCode("OrderThirdPartyTransfer").Rows.Count);
             Assert.Equal("不要了", dms.OrderThirdPartyQueryByFormCode(b, station).Rows[0]["RejectReason"]);
             Assert.Empty(dms.OrderThirdPartyQueryByFormCode(b, 1).Rows);
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyResultQuery(2, station, "2", "", Today, Tomorrow, "3", "0")));
+            AssertCodes(dms.OrderThirdPartyResultQuery(2, station, "2", "", Today, Tomorrow, "3", "0"), a);
         }
 
         [Fact]
@@ -388,8 +393,8 @@ namespace Selnotec.ERP.Tests
             string nr;
             Assert.Equal(1, dms.OrderThirdPartyReassignStation(sub, order + ",1", 2, "0", "sh", "", out nr));
             Assert.Equal("1", nr);
-            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyEditAssignedQuery(2, "0", order.ToString(), None, None, "", "", "", "", sub.ToString())));
-            Assert.Equal(new[] { order }, FormCodes(dms.OrderThirdPartyResultQueryNew(2, sub, "0", order.ToString(), None, None, "", "", "", "", "", "货到付款", 1, "")));
+            AssertCodes(dms.OrderThirdPartyEditAssignedQuery(2, "0", order.ToString(), None, None, "", "", "", "", sub.ToString()), order);
+            AssertCodes(dms.OrderThirdPartyResultQueryNew(2, sub, "0", order.ToString(), None, None, "", "", "", "", "", "货到付款", 1, ""), order);
             Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "1", "0", "sub", "", "", "", 0, -1, 1, out nr));
             Assert.Equal(0, dms.DelSubStationInfo(sub));
             Assert.True(dms.OrderThirdPartyEditSubStation(2, order.ToString(), sub, "2", "1", "sub", "", "", "", 0, -1, 0, out nr));
@@ -414,7 +419,7 @@ namespace Selnotec.ERP.Tests
             long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             string nr;
             Edit(dms, a + "," + b, station, "1", "0", man);
-            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 1, man.ToString())));
+            AssertCodes(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 1, man.ToString()), a, b);
             Assert.Empty(dms.OrderThirdPartyQueryNew(2, station, "1", "", None, None, -1, "", "", "", 0, "").Rows);
             Assert.Equal("小李子", dms.OrderThirdPartyQueryRessignDelivery(station, "1", a.ToString(), None, None, -1, "", "", man.ToString(), 1).Rows[0]["DeliveryManName"]);
             Assert.Equal(0, dms.DelDeliveryManInfo(man));
@@ -435,20 +440,20 @@ namespace Selnotec.ERP.Tests
             BLL.DMS.OrderThirdParty dms = Dms(1);
             int station = NewStation();
             long a = SendOrder(station, "河北", 0, 10m), b = SendOrder(station, "河北", 1, 20m), c = SendOrder(station, "天津", 0, 30m);
-            Assert.Equal(new[] { a, c }, FormCodes(dms.OrderThirdPartyQuery(2, station, "0", "", Today, Tomorrow, 0)));
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyQueryNew(2, station, "", "", None, None, -1, "河北", "河北市", "BJ")));
+            AssertCodes(dms.OrderThirdPartyQuery(2, station, "0", "", Today, Tomorrow, 0), a, c);
+            AssertCodes(dms.OrderThirdPartyQueryNew(2, station, "", "", None, None, -1, "河北", "河北市", "BJ"), a);
             Assert.Equal(2, dms.PageInfo.Records);
             Assert.Equal(2, dms.PageInfo.Pages);
 
             string nr;
             int man = dms.AddDeliveryManInfo(station, "配送员" + station, 0, "", "", 0, "op");
             Edit(dms, b + "," + c, station, "1", "0", man);
-            int records, pages;
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "0", "", -1, 10, 1, out records, out pages)));
-            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "", 1, 10, 1, out records, out pages)));
-            Assert.Equal(2, records);
-            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyAllQueryEntered(station, "1", "", -1)));
-            Assert.Equal(new[] { b, c }, FormCodes(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, Today, Tomorrow, man.ToString())));
+            int n, p;
+            AssertCodes(dms.OrderAcceptThirdPartyPageQuery(2, station, "0", "", -1, 10, 1, out n, out p), a);
+            AssertCodes(dms.OrderAcceptThirdPartyPageQueryByEnterStation(0, station, "", "", 1, 10, 1, out n, out p), b, c);
+            Assert.Equal(2, n);
+            AssertCodes(dms.OrderAcceptThirdPartyAllQueryEntered(station, "1", "", -1), b, c);
+            AssertCodes(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, Today, Tomorrow, man.ToString()), b, c);
             Assert.Empty(dms.OrderAcceptThirdPartyPageQueryAllocateByCondition(station, "1", "", -1, Tomorrow, None, "").Rows);
         }
 
@@ -465,17 +470,17 @@ namespace Selnotec.ERP.Tests
             dms.ReturnThirdPartyEdit(2, b.ToString(), station, "3", "1", "op", "", "", "拒收", "改天送", out nr);
             dms.OrderThirdPartyEdit(2, c.ToString(), station, "3", "1", "op", "", "拒收", "", out nr);
             DateTime from = Today, to = Tomorrow;
-            int records, pages;
+            int n, p;
 
-            Assert.Equal(new[] { a, b }, FormCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 1, out records, out pages)));
-            Assert.Equal(new[] { c }, FormCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 2, out records, out pages)));
-            Assert.Equal(3, records);
+            AssertCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 1, out n, out p), a, b);
+            AssertCodes(dms.DMSOrderPagingOutStaion(2, station, "", "", from, to, true, 0, man.ToString(), 2, 2, out n, out p), c);
+            Assert.Equal(3, n);
             Assert.Empty(dms.DMSOrderAllOutStaion(2, station, "", "", to, to.AddDays(1), true, 0, "").Rows);
             Assert.Equal(3, dms.DMSOrderAllOutStaion(2, station, "", "", to, to.AddDays(1), false, 0, "").Rows.Count);
-            Assert.Equal(new[] { a }, FormCodes(dms.DMSOrderPagingOutStaionByDeliveredTime(2, station, "2", "", from, to, true, 0, "", 10, 1, out records, out pages)));
-            Assert.Equal(new[] { a }, FormCodes(dms.DMSOrderAllOutStaionByDeliveredTime(2, station, "", "", from, to, true, 2, "")));
-            Assert.Equal(new[] { c }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", c.ToString(), from, to, true, 0, "", 10, 1, out records, out pages)));
-            Assert.Equal(new[] { b }, FormCodes(dms.DMSOrderPagingOutStaionByReturnTimeResort(2, station, "3", "", from, to, true, 0, "", 10, 1, out records, out pages)));
+            AssertCodes(dms.DMSOrderPagingOutStaionByDeliveredTime(2, station, "2", "", from, to, true, 0, "", 10, 1, out n, out p), a);
+            AssertCodes(dms.DMSOrderAllOutStaionByDeliveredTime(2, station, "", "", from, to, true, 2, ""), a);
+            AssertCodes(dms.DMSOrderPagingOutStaionByReturnTime(2, station, "3", c.ToString(), from, to, true, 0, "", 10, 1, out n, out p), c);
+            AssertCodes(dms.DMSOrderPagingOutStaionByReturnTimeResort(2, station, "3", "", from, to, true, 0, "", 10, 1, out n, out p), b);
         }
 
         [Fact]
@@ -490,7 +495,7 @@ namespace Selnotec.ERP.Tests
 
             Assert.True(dms.DMSPostedDailyDetailAndSum(DateTime.Now));
             Assert.False(dms.DMSPostedDailyDetailAndSum(Today.AddYears(-5)));
-            Assert.Equal(new[] { a, b, c }, FormCodes(dms.DMSPostedDailyDetail(station, Today)));
+            AssertCodes(dms.DMSPostedDailyDetail(station, Today), a, b, c);
             DataTable sums = dms.DMSPostedDailySum(station, Today);
             Assert.Equal(new[] { "POS机", "货到付款" }, Col(sums, "AcceptType"));
             Assert.Equal(150m, sums.Rows[1]["ReceiveMoney"]);
@@ -498,7 +503,7 @@ namespace Selnotec.ERP.Tests
 
             DataTable sumReport = dms.OrderThridPartyFinanceInMoneySumReport("o.ExpressCompanyID = " + station);
             Assert.Equal(2, sumReport.Rows.Count);
-            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyFinanceInMoneySumReportDetail(Today, station.ToString(), "货到付款")));
+            AssertCodes(dms.OrderThridPartyFinanceInMoneySumReportDetail(Today, station.ToString(), "货到付款"), a, b);
             Assert.True(dms.EnsureFinance(c.ToString(), true));
             Assert.False(dms.EnsureFinance(NewFormCode().ToString(), true));
             Assert.True(dms.EnsureFinanceSum(station, Today, Tomorrow, "货到付款"));
@@ -506,7 +511,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("3", Express.GetReturnMoney(Today, Tomorrow, station));
             Assert.True(dms.EnsureFinance(a.ToString(), false));
             DataTable detail = dms.OrderThridPartyFinanceInMoneyReport("o.ExpressCompanyID = " + station + " and not o.FinanceEnsure");
-            Assert.Equal(new[] { a }, FormCodes(detail));
+            AssertCodes(detail, a);
         }
 
         [Fact]
@@ -526,7 +531,7 @@ namespace Selnotec.ERP.Tests
             DataTable swapRow = dms.GetAcceptFormByFormCode(swap.ToString());
             Assert.Equal("尺码不对", swapRow.Rows[0]["RejectReasonDesc"]);
             Assert.Equal(man, (int)swapRow.Rows[0]["DeliveryManID"]);
-            Assert.Equal(new[] { back, swap }, FormCodes(dms.GetDMSReturnOrderByCondition("o.ExpressCompanyID = " + station)));
+            AssertCodes(dms.GetDMSReturnOrderByCondition("o.ExpressCompanyID = " + station), back, swap);
 
             Assert.True(dms.submitFetchResultInHouse("op", "", back, 6));
             Assert.True(dms.SubmitFetchResultInHouse("op", "", swap, 7));
@@ -560,8 +565,8 @@ namespace Selnotec.ERP.Tests
             dms.OrderThirdPartyReject(c.ToString());
             Assert.True((bool)dms.GetOrderThirdPartyIsPrint(c.ToString()).Rows[0]["IsReject"]);
 
-            Assert.Equal(new[] { b }, FormCodes(dms.View("D" + b)));
-            Assert.Equal(new[] { a, c }, FormCodes(dms.DmsOrderBatchQuery(station, "D" + a + "\nD" + c + "\nD1", 0)));
+            AssertCodes(dms.View("D" + b), b);
+            AssertCodes(dms.DmsOrderBatchQuery(station, "D" + a + "\nD" + c + "\nD1", 0), a, c);
             Assert.True(dms.OrderThirdPartyFormCodeExist(b, station, 2));
             Assert.False(dms.OrderThirdPartyFormCodeExist(b, station, 0));
         }
@@ -574,7 +579,7 @@ namespace Selnotec.ERP.Tests
             long order = Send(from);
             Assert.False(dms.TransferStation(order, "9", to, "", "from", ""));
             Assert.True(dms.TransferStation(order, ((int)BLL.DMS.OrderThirdPartyStatusEnum.TransferWaitApprove).ToString(), to, "地址在对方区域", "from", ""));
-            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferByStationAndStatus("8", to)));
+            AssertCodes(dms.GetTransferByStationAndStatus("8", to), order);
             Assert.False(dms.TransferStation(order, "10", to, "", "to", ""));
             Assert.True(dms.TransferStation(order, "9", to, "", "manager", ""));
             Assert.True(dms.TransferStation(order, "10", to, "", "to", ""));
@@ -582,7 +587,7 @@ namespace Selnotec.ERP.Tests
             DataTable transfer = dms.GetTransferOrderThirdPartyByFormCode(order);
             Assert.Equal("同意接收", transfer.Rows[0]["TransferStatusName"]);
             Assert.Equal(to, (int)transfer.Rows[0]["ExpressCompanyID"]);
-            Assert.Equal(new[] { order }, FormCodes(dms.GetTransferApproveOutByStation(Day(0), Day(1), from)));
+            AssertCodes(dms.GetTransferApproveOutByStation(Day(0), Day(1), from), order);
             Assert.Empty(dms.GetTransferByStationAndStatus("8", to).Rows);
         }
 
@@ -627,7 +632,7 @@ namespace Selnotec.ERP.Tests
             DataRow price = dms.OrderThridPartyExpressPriceReport("o.ExpressCompanyID = " + station).Rows[0];
             Assert.Equal(city + "市", price["City"]);
             Assert.Equal(20m, price["Freight"]);
-            Assert.Equal(new[] { a, b }, FormCodes(dms.OrderThridPartyExpressPriceReportDetail(city + "市", "o.ExpressCompanyID = " + station)));
+            AssertCodes(dms.OrderThridPartyExpressPriceReportDetail(city + "市", "o.ExpressCompanyID = " + station), a, b);
 
             DataRow returns = dms.OrderThridPartyStationReturnReport(Today, Tomorrow, station).Rows[0];
             Assert.Equal(3L, returns["ReceiveCount"]);
@@ -646,19 +651,19 @@ namespace Selnotec.ERP.Tests
 
             dms.SetStation(a, station, "op", "", "selnotec", false);
             dms.SearchOrderNoPass(b, other, "op", "", "belvenix", false);
-            Assert.Equal(new[] { a }, FormCodes(dms.SearchOrderByCondition("o.ExpressCompanyID = " + station)));
+            AssertCodes(dms.SearchOrderByCondition("o.ExpressCompanyID = " + station), a);
             Assert.Equal(1, dms.PageInfo.Records);
             Assert.EndsWith("已重新分配配送站为：" + dms.GetSubStationByID(other).Rows[0]["CompanyName"],
                 (string)Express.ShowLog(1, b).Rows.Cast<DataRow>().Last()["LogTxt"]);
             string today = Day(0), tomorrow = Day(1);
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "1", "").Tables[0]));
-            Assert.Equal(new[] { b }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, other, "2", "").Tables[0]));
+            AssertCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "1", "").Tables[0], a);
+            AssertCodes(dms.OrderStockCheckQuery(today, tomorrow, other, "2", "").Tables[0], b);
 
             dms.OrderThirdPartyStationCheckInsert(a, station, "货到付款", "0", "已核对", "checker");
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "0", "").Tables[0]));
+            AssertCodes(dms.OrderStockCheckQuery(today, tomorrow, station, "0", "").Tables[0], a);
             Assert.Empty(dms.OrderStockCheckQuery(today, tomorrow, station, "3", "").Tables[0].Rows);
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderStockCheckQuery2(today, "", station, "o.CheckStatus = 1").Tables[0]));
-            Assert.Equal(new[] { a }, FormCodes(dms.OrderThirdPartyStationCheckQuery(station, today, tomorrow, "0", a.ToString()).Tables[0]));
+            AssertCodes(dms.OrderStockCheckQuery2(today, "", station, "o.CheckStatus = 1").Tables[0], a);
+            AssertCodes(dms.OrderThirdPartyStationCheckQuery(station, today, tomorrow, "0", a.ToString()).Tables[0], a);
             Assert.Equal("已核对", dms.OrderThirdPartyStationCheckByFormCode(a.ToString()).Rows[0]["Remark"]);
             dms.OrderThirdPartyStationCheckDelete(station);
             Assert.Single(dms.OrderThirdPartyStationCheckQuery(station, "", "", "4", "").Tables[0].Rows);
