@@ -690,7 +690,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("cs", reject.IfOrderNoSendBack(order).Rows[0]["ServiceMan"]);
             Assert.Empty(reject.IfOrderNoSendBack(NewFormCode()).Rows);
         }
-            [Fact]
+
+        [Fact]
         public void OrderProductsReturnCashAndPrintTableAreReadForDelivery()
         {
             BLL.DMS.OrderThirdParty dms = Dms(10);
