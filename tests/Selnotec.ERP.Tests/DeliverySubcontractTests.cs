@@ -14,6 +14,7 @@ namespace Selnotec.ERP.Tests
     {
         private static readonly DateTime None = DateTime.MinValue, Today = DateTime.Today, Tomorrow = DateTime.Today.AddDays(1);
         private static readonly BLL.ThirdExpress.OrderExpress Express = new BLL.ThirdExpress.OrderExpress();
+        private readonly BLL.DMS.OrderThirdParty dms = Dms(10);
 
         private static long mNextFormCode = 9100000000L + DateTime.Now.Second * 1000000L;
 
@@ -345,7 +346,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrderThirdPartyStatusIsEditedAndNamed()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             string nr;
@@ -372,7 +372,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void SubStationsAreAddedEditedListedAndDeleted()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(2);
+            dms.PageInfo.PageSize = 2;
             string user = Unique("sub");
             int sub = dms.AddSubStationInfo(2, "浦东分站", "上海浦东分站", "赵六", "200000", "021-1", "s@b.c", "上海", "上海", "浦东", user, "pw1", "op");
             Assert.Equal(-1, dms.AddSubStationInfo(2, "重名", "重名", "", "", "", "", "上海", "上海", "", user, "pw2", "op"));
@@ -405,7 +405,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void DeliveryMenAreAddedEditedListedAndDeleted()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             int man = dms.AddDeliveryManInfo(station, "小李", 1, "139", "l@b.c", 0, "op");
             Assert.Equal(-1, dms.AddDeliveryManInfo(station, "小李", 1, "138", "", 0, "op"));
@@ -437,7 +436,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrdersAreQueriedForAllocationAndAcceptance()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(1);
+            dms.PageInfo.PageSize = 1;
             int station = NewStation();
             long a = SendOrder(station, "河北", 0, 10m), b = SendOrder(station, "河北", 1, 20m), c = SendOrder(station, "天津", 0, 30m);
             AssertCodes(dms.OrderThirdPartyQuery(2, station, "0", "", Today, Tomorrow, 0), a, c);
@@ -460,7 +459,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OutStationOrdersAreListedBySentDeliveredAndReturnedTime()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             int man = dms.AddDeliveryManInfo(station, "出站员", 0, "", "", 0, "op");
             long a = Send(station), b = SendOrder(station, "北京", 1, 20m), c = SendOrder(station, "北京", 0, 30m);
@@ -486,7 +484,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void DailyPostedDetailAndSumsAndFinanceConfirmation()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             long a = SendOrder(station, "北京", 0, 100m), b = SendOrder(station, "北京", 0, 50m), c = SendOrder(station, "北京", 0, 30m);
             Express.OrderThirdPartyChangeStatus(c, "1", "", "", "", "", "POS机", "", "");
@@ -517,7 +514,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ReturnOrdersAreEditedFetchedIntoHouseAndPrinted()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             int man = dms.AddDeliveryManInfo(station, "取件员", 0, "", "", 0, "op");
             long normal = Send(station), back = SendOrder(station, "北京", 1, 0m), swap = SendOrder(station, "北京", 2, 0m);
@@ -547,7 +543,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrdersArePrintedReceivedInBatchRejectedAndLookedUp()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             long a = Send(station), b = SendOrder(station, "北京", 2, 20m), c = SendOrder(station, "北京", 0, 30m);
             Assert.True(dms.OrderThirdPartyPrint(2, a.ToString(), station, "op", ""));
@@ -574,7 +569,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrderIsTransferredBetweenStationsStepByStep()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int from = NewStation(), to = NewStation();
             long order = Send(from);
             Assert.False(dms.TransferStation(order, "9", to, "", "from", ""));
@@ -594,7 +588,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void LogisticActionsAreImportedAndSearched()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             long order = NewFormCode();
             Assert.True(dms.OrderThirdPartyLogBatchImport(new List<Model.DMS_WEB.OrderThirdPartyLog>
             {
@@ -610,7 +603,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void DeliveryReportsCountOvertimeFreightAndReturns()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation();
             string city = Unique("C");
             long a = SendOrder(station, city, 0, 10m), b = SendOrder(station, city, 0, 20m), c = SendOrder(station, city, 0, 30m);
@@ -643,7 +635,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ExpressOrdersAreScreenedAssignedAndCheckedAtTheStation()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             int station = NewStation(), other = NewStation();
             long a = Send(station), b = SendOrder(station, "北京", 0, 20m);
             Assert.Equal("Formcode cannot be null", Assert.Throws<Exception>(() => dms.SetStation(0, station, "op", "", "selnotec", false)).Message);
@@ -694,7 +685,6 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void OrderProductsReturnCashAndPrintTableAreReadForDelivery()
         {
-            BLL.DMS.OrderThirdParty dms = Dms(10);
             long order = SendOrder(1, "北京", 1, 0m);
             string house = Unique("H");
             // 订单、退换货单和库房没有本模块的写入方法, 直接写入
