@@ -364,22 +364,22 @@ create table OtherFormDetail (
 
 -- 建单: -6 无明细 -5 未指定负责人 -4 数量不对 -3 商品不存在 -2 库存不足 -1 库房不存在 1 成功
 create or replace function OtherForm_Create(p_house varchar, p_type integer, p_for_order varchar, p_maker varchar, p_remark varchar,
-    p_products varchar[], p_names varchar[], p_sizes varchar[], p_amounts integer[], p_types integer[], out result integer, out code varchar) language plpgsql as $$
+    p_products text[], p_names text[], p_sizes text[], p_amounts integer[], p_types integer[], out result integer, out code varchar) language plpgsql as $$
 declare
     t OtherType%rowtype;
-    i integer;
+    k integer;
 begin
     code := '';
     if not exists (select 1 from Storehouse where HouseCode = p_house) then result := -1; return; end if;
     if coalesce(array_length(p_products, 1), 0) = 0 then result := -6; return; end if;
     select * into t from OtherType where TypeID = p_type;
     if t.NeedForOrder and coalesce(p_for_order, '') = '' then result := -5; return; end if;
-    for i in 1 .. array_length(p_products, 1) loop
-        if p_amounts[i] <= 0 then result := -4; return; end if;
+    for k in 1 .. array_length(p_products, 1) loop
+        if p_amounts[k] <= 0 then result := -4; return; end if;
         if t.IOFlag < 0 then
-            if not exists (select 1 from Storage where HouseCode = p_house and ProductCode = p_products[i]) then result := -3; return; end if;
-            if exists (select 1 from Storage where HouseCode = p_house and ProductCode = p_products[i]
-                       and (case when p_types[i] = 2 then Broken when p_types[i] in (3, 4) then Unrepaired else ForOrder end) < p_amounts[i]) then
+            if not exists (select 1 from Storage where HouseCode = p_house and ProductCode = p_products[k]) then result := -3; return; end if;
+            if exists (select 1 from Storage where HouseCode = p_house and ProductCode = p_products[k]
+                       and (case when p_types[k] = 2 then Broken when p_types[k] in (3, 4) then Unrepaired else ForOrder end) < p_amounts[k]) then
                 result := -2; return;
             end if;
         end if;

@@ -6,6 +6,7 @@ using System.Linq;
 using Selnotec.ERP.BLL;
 using Selnotec.ERP.BLL.Stock;
 using Selnotec.ERP.BLL.Stock.Voucher;
+using Selnotec.ERP.Model.Stock.Voucher;
 using Xunit;
 
 namespace Selnotec.ERP.Tests
@@ -204,6 +205,247 @@ namespace Selnotec.ERP.Tests
             page = location.LocationPagingByCondition(1, mine, 10, 1, out records, out pages);
             Assert.Equal(1, records);
             Assert.Equal(2, Convert.ToInt32(page.Tables[0].Rows[0]["Amount"]));
+        }
+
+        private static readonly DateTime Begin = DateTime.Today.AddDays(-1);
+        private static readonly DateTime End = DateTime.Today.AddDays(1);
+
+        /// <summary>
+        /// 以其它入库单把正品放进库房
+        /// </summary>
+        private static void StockIn(string houseCode, string productCode, int amount)
+        {
+            OtherVoucher ov = new OtherVoucher { HouseCode = houseCode, TypeID = 1, Maker = "tester" };
+            ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品" + productCode, Size = "L", Amount = amount, ProductType = 1 });
+            OtherForm form = new OtherForm();
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
+            form.Aduit(ov.OtherCode, "auditor");
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
+        }
+
+        private static int Quality(string houseCode, string productCode)
+        {
+            return Convert.ToInt32(DatabaseFixture.Scalar("select Quality from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+        }
+
+        private static int Broken(string houseCode, string productCode)
+        {
+            return Convert.ToInt32(DatabaseFixture.Scalar("select Broken from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+        }
+
+        [Fact]
+        public void OtherFormIsCreatedAuditedExecutedAndSearched()
+        {
+            string p1 = Unique("P"), p2 = Unique("P");
+            OtherForm form = new OtherForm();
+            OtherVoucher ov = new OtherVoucher { HouseCode = "0200", TypeID = 1, Maker = "maker", Remark = "盘点入库" };
+            ov.Details.Add(new OtherVoucherDetail { ProductCode = p1, ProductName = "T恤", Size = "M", Amount = 5, ProductType = 1 });
+            ov.Details.Add(new OtherVoucherDetail { ProductCode = p2, ProductName = "裤子", Size = "L", Amount = 2, ProductType = 2 });
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
+            Assert.StartsWith("QT0200", ov.OtherCode);
+            Assert.Equal(0, form.View(ov.OtherCode).Status);
+            form.Aduit(ov.OtherCode, "auditor");
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
+            OtherVoucher read = form.View(ov.OtherCode);
+            Assert.Equal(2, read.Status);
+            Assert.Equal("auditor", read.Auditer);
+            Assert.Equal("其它入库", read.TypeName);
+            Assert.Equal(2, read.Details.Count);
+            Assert.Equal(5, Quality("0200", p1));
+            Assert.Equal(2, Broken("0200", p2));
+
+            OtherVoucher outVoucher = new OtherVoucher { HouseCode = "0200", TypeID = 2, Maker = "maker" };
+            outVoucher.Details.Add(new OtherVoucherDetail { ProductCode = p1, Amount = 3, ProductType = 1 });
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(outVoucher));
+            form.Aduit(outVoucher.OtherCode, "auditor");
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(outVoucher.OtherCode, "keeper"));
+            Assert.Equal(2, Quality("0200", p1));
+
+            Assert.Equal(new[] { p1, p2 }.OrderBy(c => c).ToArray(), Column(form.GetDetail(ov.OtherCode), "ProductCode").ToArray());
+            Assert.Equal("上海整库", form.GetPrintDetail(ov.OtherCode).Rows[0]["HouseName"]);
+            form.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 1, PageNo = 1 };
+            DataTable page = form.Paging(" and f.OtherCode in ('" + ov.OtherCode + "', '" + outVoucher.OtherCode + "')");
+            Assert.Equal(2, form.PageInfo.Records);
+            Assert.Equal(2, form.PageInfo.Pages);
+            Assert.Equal(outVoucher.OtherCode, page.Rows[0]["OtherCode"]);
+            Assert.Equal(new[] { ov.OtherCode, outVoucher.OtherCode }, Column(form.Search("", "0200", 0, Begin, End, p1, false), "OtherCode").ToArray());
+            Assert.Empty(form.Search("", "0200", 0, Begin, End, p1, true).Rows);
+            Assert.Equal(2, form.SearchDetail("", "0200", 0, Begin, End, p1).Rows.Count);
+            DataRow sum = form.SumDetail("", "0200", 0, Begin, End, p1).Rows[0];
+            Assert.Equal(5L, sum["InAmount"]);
+            Assert.Equal(3L, sum["OutAmount"]);
+            Assert.DoesNotContain("4", Column(form.GetOtherTpyeByHouseCode("0200"), "TypeID"));
+            Assert.Contains("4", Column(form.GetOtherTpyeByHouseCode("0104"), "TypeID"));
+        }
+
+        [Fact]
+        public void OtherFormRefusesWrongVouchers()
+        {
+            string p = Unique("P");
+            StockIn("0300", p, 2);
+            OtherForm form = new OtherForm();
+            Func<string, int, string, int, OtherForm.ResultEnum> create = (house, type, forOrder, amount) =>
+            {
+                OtherVoucher v = new OtherVoucher { HouseCode = house, TypeID = type, ForOrder = forOrder, Maker = "m" };
+                if (amount != 0)
+                {
+                    v.Details.Add(new OtherVoucherDetail { ProductCode = amount == 99 ? "NOPE" : p, Amount = amount, ProductType = 1 });
+                }
+                return form.Create(v);
+            };
+            Assert.Equal(OtherForm.ResultEnum.HouseCodeError, create("9999", 2, "", 1));
+            Assert.Equal(OtherForm.ResultEnum.NoDetail, create("0300", 2, "", 0));
+            Assert.Equal(OtherForm.ResultEnum.NoForOrder, create("0300", 3, "", 1));
+            Assert.Equal(OtherForm.ResultEnum.AmoutError, create("0300", 2, "", -1));
+            Assert.Equal(OtherForm.ResultEnum.ProductCodeError, create("0300", 2, "", 99));
+            Assert.Equal(OtherForm.ResultEnum.NoQuality, create("0300", 2, "", 3));
+            Assert.Equal(OtherForm.ResultEnum.Succ, create("0300", 3, "负责人", 2));
+
+            OtherVoucher first = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
+            first.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 2, ProductType = 1 });
+            OtherVoucher second = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
+            second.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 1, ProductType = 1 });
+            form.Create(first);
+            form.Create(second);
+            Assert.Equal(OtherForm.ResultEnum.Fail, form.Execute(first.OtherCode, "keeper"));
+            form.Aduit(first.OtherCode, "auditor");
+            form.Aduit(second.OtherCode, "auditor");
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(first.OtherCode, "keeper"));
+            Assert.Equal(OtherForm.ResultEnum.NoQuality, form.Execute(second.OtherCode, "keeper"));
+            Assert.Equal(1, form.View(second.OtherCode).Status);
+            form.Cancel(second.OtherCode);
+            Assert.Equal(-1, form.View(second.OtherCode).Status);
+            Assert.Equal(0, Quality("0300", p));
+            Assert.Null(form.View(""));
+        }
+
+        [Fact]
+        public void StockErrorAdjustsStockAndCountsProfitAndLoss()
+        {
+            string p = Unique("P");
+            StockIn("0100", p, 5);
+            StockError error = new StockError { HouseCode = "0100", Maker = "checker", ByPeople = "leader", Remark = "月盘" };
+            error.Add();
+            Assert.StartsWith("TZ0100", error.StockErrorID);
+            Assert.True(error.CheckStockErrorIdExist(error.StockErrorID));
+            Assert.False(error.CheckStockErrorIdExist("NOPE"));
+            Assert.True(error.CheckProductExist("0100", p));
+            Assert.False(error.CheckProductExist("0200", p));
+
+            Assert.True(error.AddDetail(p, "T恤", "L", 2, "多出", 1, "盘盈", ""));
+            Assert.False(error.AddDetail(p, "T恤", "L", 10, "少了", 2, "盘亏", ""));
+            Assert.True(error.AddDetail(p, "T恤", "L", 3, "少了", 2, "盘亏", ""));
+            Assert.Equal(4, Quality("0100", p));
+            Assert.Equal(2, error.GetDetail().Rows.Count);
+            Assert.Equal(2, error.GetCheckProfitCount("'" + error.StockErrorID + "','NOPE'"));
+            Assert.Equal(3, error.GetCheckLossCount(error.StockErrorID));
+
+            Assert.Equal(new[] { error.StockErrorID }, Column(error.Search("", Begin, End, "0100", 2, p), "StockErrorID").ToArray());
+            Assert.Empty(error.Search("", Begin, End, "0200", 0, p).Rows);
+            Assert.Equal(new[] { "1", "2" }, Column(error.SearchDetail(error.StockErrorID, Begin, End, "", 0, ""), "TypeNo").ToArray());
+            DataRow sum = error.SumDetail("", Begin, End, "0100", 0, p).Rows[0];
+            Assert.Equal(2L, sum["ProfitAmount"]);
+            Assert.Equal(3L, sum["LossAmount"]);
+        }
+
+        [Fact]
+        public void LoanFormLendsGoodsAndTakesThemBack()
+        {
+            string p = Unique("P");
+            StockIn("0101", p, 10);
+            LoanForm loan = new LoanForm { FormType = (int)LoanForm.LoanType.borrow, HouseCode = "0101", Borrower = "李四", Maker = "maker", Addressee = "王五", Address = "北京" };
+            loan.AddOut();
+            Assert.StartsWith("LJ10101", loan.FormCode);
+            int forOrder, broken;
+            LoanDetail detail = new LoanDetail { FormCode = loan.FormCode, ProductCode = p, ProductName = "T恤", Unit = "件", Size = "L", Amount = 50, Price = 99m };
+            Assert.Equal(0, detail.AddOut(out forOrder, out broken));
+            Assert.Equal(10, forOrder);
+            detail.Amount = 3;
+            Assert.Equal(1, detail.AddOut(out forOrder, out broken));
+            Assert.Contains(loan.FormCode, Column(loan.GetToPass(), "FormCode"));
+
+            loan.Cashier = "cashier";
+            loan.CashierCheck();
+            Assert.Contains(loan.FormCode, Column(loan.GetPassed(), "FormCode"));
+            Assert.Contains(loan.FormCode, Column(loan.GetPassed("0101"), "FormCode"));
+            string errorSku;
+            loan.OutStock(loan.FormCode, "keeper", out errorSku);
+            Assert.Equal("", errorSku);
+            Assert.Equal(7, Quality("0101", p));
+            Assert.Contains(loan.FormCode, Column(loan.GetOutStock("0101", Begin, End, true, "李四"), "FormCode"));
+            Assert.Contains(loan.FormCode, Column(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
+            Assert.Equal(3, Convert.ToInt32(loan.GetUnbackDetailWithPos().Rows[0]["UnbackAmount"]));
+
+            LoanForm back = new LoanForm { HouseCode = "0101", Borrower = "李四", Maker = "maker", HouseAdmin = "keeper", RelFormCode = loan.FormCode };
+            back.AddIn();
+            new LoanDetail { FormCode = back.FormCode, ProductCode = p, ProductName = "T恤", Amount = 3, Broken = 1 }.AddIn();
+            new LoanDetail().UpdateLoanDetailReturnBroken(loan.FormCode, p);
+            Assert.Equal(9, Quality("0101", p));
+            Assert.Equal(1, Broken("0101", p));
+            DataRow line = new LoanDetail { FormCode = loan.FormCode }.ListByFormCode().Rows[0];
+            Assert.Equal(3, line["ReturnAmount"]);
+            Assert.Equal(1, line["ReturnBroken"]);
+            loan.View();
+            Assert.Equal(3, loan.Status);
+            Assert.Equal("cashier", loan.Cashier);
+            Assert.Equal("王五", loan.Addressee);
+            Assert.DoesNotContain(loan.FormCode, Column(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
+
+            DataTable vouchers = loan.GetVoucher(-1, "0101", Begin, End, "李四", p, true);
+            Assert.Equal(new[] { loan.FormCode, back.FormCode, "合计" }, Column(vouchers, "FormCode").ToArray());
+            Assert.Equal("6", Column(vouchers, "Amount").Last());
+            Assert.Equal(2, loan.GetVoucherWithDetail((int)LoanForm.LoanType.borrow, "0101", Begin, End, "", p, true).Rows.Count);
+            Assert.Equal("3", Column(loan.GetDetailByVoucher(loan.FormCode, true), "Amount").Last());
+            DataRow sum = loan.GetDetailSum((int)LoanForm.LoanType.borrow, "0101", Begin, End, "李四", p).Rows[0];
+            Assert.Equal(3L, sum["ReturnAmount"]);
+            Assert.Single(loan.GetDetailWithPos().Rows);
+            Assert.Equal(new[] { loan.FormCode, back.FormCode }, Column(loan.GetLoanInfo(loan.FormCode, "0101"), "FormCode").ToArray());
+
+            loan.Modify("赵六", "王五", "138", "上海", "200000", loan.FormCode, "改地址");
+            loan.View();
+            Assert.Equal("赵六", loan.Borrower);
+            Assert.Equal("上海", loan.Address);
+            Assert.Equal("借用", LoanForm.GetTypeName((int)LoanForm.LoanType.borrow));
+            Assert.StartsWith("LJ30101", loan.Generate("3", "0101", 4));
+        }
+
+        [Fact]
+        public void LoanFormChecksItsRules()
+        {
+            string p = Unique("P");
+            StockIn("0201", p, 2);
+            Assert.Equal("HouseCode can't be null", Assert.Throws<Exception>(() => new LoanForm { Borrower = "a" }.AddOut()).Message);
+            Assert.Equal("Borrower can't be null", Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201" }.AddOut2()).Message);
+            Assert.Equal("RelFormCode can't be null", Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201", Borrower = "a" }.AddIn()).Message);
+
+            LoanForm gift = new LoanForm { FormCode = Unique("GIFT"), FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "市场部", ProductTypeId = 1 };
+            gift.AddOut2();
+            int forOrder, broken;
+            LoanDetail line = new LoanDetail { FormCode = gift.FormCode, ProductCode = p, Amount = 2 };
+            Assert.Equal(1, line.AddOut(out forOrder, out broken));
+            line.DelOutDetail();
+            Assert.Empty(line.ListByFormCode().Rows);
+            Assert.Equal(1, line.AddOut(out forOrder, out broken));
+            gift.Cashier = "cashier";
+            gift.CashierCheck();
+            Assert.Contains(gift.FormCode, Column(gift.GetSampleLoan("0201"), "FormCode"));
+
+            LoanForm other = new LoanForm { FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "b" };
+            other.AddOut();
+            new LoanDetail { FormCode = other.FormCode, ProductCode = p, Amount = 1 }.AddOut(out forOrder, out broken);
+            other.Cashier = "cashier";
+            other.CashierCheck();
+            string errorSku;
+            gift.OutStock(gift.FormCode, "keeper", out errorSku);
+            Assert.Equal("", errorSku);
+            other.OutStock(other.FormCode, "keeper", out errorSku);
+            Assert.Equal(p, errorSku);
+            gift.Cancel("boss");
+            gift.View();
+            Assert.Equal(2, gift.Status);
+            other.Cancel("boss");
+            other.View();
+            Assert.Equal(-1, other.Status);
         }
     }
 }
