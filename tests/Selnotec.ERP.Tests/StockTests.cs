@@ -7,6 +7,9 @@ using Selnotec.ERP.BLL;
 using Selnotec.ERP.BLL.Stock;
 using Selnotec.ERP.BLL.Stock.Voucher;
 using Selnotec.ERP.Model.Stock.Voucher;
+using Selnotec.Common;
+using Selnotec.Domain.Repository;
+using RedeployData = Selnotec.ERP.DAL.Stock.Voucher.Redeploy;
 using Xunit;
 
 namespace Selnotec.ERP.Tests
@@ -446,6 +449,229 @@ namespace Selnotec.ERP.Tests
             other.Cancel("boss");
             other.View();
             Assert.Equal(-1, other.Status);
+        }
+
+        private static int OnWay(string houseCode, string productCode)
+        {
+            return Convert.ToInt32(DatabaseFixture.Scalar("select OnWay from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+        }
+
+        private static Redeploy NewRedeploy(string from, string to, string product, int quality)
+        {
+            Redeploy rdpl = new Redeploy { FromWhere = from, ToWhere = to, Maker = "maker", ByPeople = "staff", RedeployTime = DateTime.Now, Remark = "补货" };
+            rdpl.AddOut();
+            rdpl.AddItem(new RedeployDetail { ProductCode = product, ProductName = "T恤", Unit = "件", Size = "L", Quality = quality });
+            return rdpl;
+        }
+
+        [Fact]
+        public void RedeployMovesStockFromHouseToHouse()
+        {
+            string p = Unique("P");
+            StockIn("0100", p, 10);
+            Redeploy rdpl = NewRedeploy("0100", "0200", p, 4);
+            Assert.StartsWith("DB0100", rdpl.RedeployCode);
+            Redeploy read = new Redeploy { RedeployCode = rdpl.RedeployCode };
+            read.View();
+            Assert.Equal("未确定", read.StatusName);
+            Assert.Equal("主动调拨", read.TypeName);
+            Assert.Equal("补货", read.Remark);
+
+            rdpl.Manager = "boss";
+            rdpl.ManagerAgree();
+            Assert.Contains(rdpl.RedeployCode, Column(new Redeploy { Status = RedeployData.RedeployStatus.Pass }.ListByStatus(), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveOut("0100"), "RedeployCode"));
+            rdpl.HouseAdmin = "keeper";
+            Assert.True(rdpl.StorageAgree());
+            Assert.Equal(6, Quality("0100", p));
+            Assert.Equal(4, OnWay("0200", p));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveOut(Begin, End, "0100"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveIn(Begin, End, "0200"), "RedeployCode"));
+
+            Assert.True(rdpl.RedeploySendUpdateExpressNote(rdpl.RedeployCode, "SF123", "sender"));
+            Assert.False(rdpl.RedeploySendUpdateExpressNote(rdpl.RedeployCode, "SF123", "sender"));
+            Assert.True(rdpl.RedeployReceive(rdpl.RedeployCode, "receiver"));
+            rdpl.RedeployDownConfirm(rdpl.RedeployCode, "arranger");
+            rdpl.RedeployUpQuantityModify(rdpl.RedeployCode, p, 3, "B-01");
+            Assert.Equal(1, Convert.ToInt32(rdpl.RedeployDiffQuery(" and r.RedeployCode = '" + rdpl.RedeployCode + "'").Tables[0].Rows[0]["DiffQuantity"]));
+            rdpl.AddIn();
+            Assert.Equal(4, Quality("0200", p));
+            Assert.Equal(0, OnWay("0200", p));
+            read.View();
+            Assert.Equal(RedeployData.RedeployStatus.RedeployIn, read.Status);
+            Assert.Equal("SF123", read.ExpressNote);
+            Assert.Equal("sender", read.SendMan);
+            Assert.Equal("5", rdpl.GetStatus(rdpl.RedeployCode));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveIn("0200"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.ListByCondition("", "0100", "0200", 1, Begin, End, p, -1, 2).Tables[0], "RedeployCode"));
+
+            rdpl.GetDetailWithStockPos(false);
+            DataTable export = rdpl.ExportRedeploy(rdpl, "调拨单");
+            Assert.Equal(new[] { "1", "合计" }, Column(export, "序号").ToArray());
+            Assert.Equal(4, export.Rows[1]["正品数量"]);
+            rdpl.GetDetail();
+            Assert.Equal(p, rdpl.Detail.Rows[0]["ProductCode"]);
+            Assert.Equal(6, Convert.ToInt32(rdpl.GetDetailWithStorage().Rows[0]["StorageQuality"]));
+            Assert.Single(rdpl.ExportRedeployDetail(rdpl.RedeployCode + ",NOPE").Tables[0].Rows);
+            Assert.True(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RedeployData.Type.Active));
+            Assert.False(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RedeployData.Type.Batch));
+            Assert.Single(rdpl.QueryByCondition(0, " and r.PrintCount = 1 and r.RedeployCode = '" + rdpl.RedeployCode + "'").Tables[0].Rows);
+        }
+
+        [Fact]
+        public void RedeployChecksItsRules()
+        {
+            string p = Unique("P");
+            StockIn("0300", p, 3);
+            Assert.Throws<Exception>(() => new Redeploy { FromWhere = "0300" }.AddOut());
+            Assert.Throws<Exception>(() => new Redeploy().AddIn());
+            Assert.Throws<Exception>(() => new Redeploy().StorageAgree());
+            Assert.Throws<Exception>(() => new Redeploy().AddByPurchase("X", "", 1m, "m"));
+
+            Redeploy rdpl = NewRedeploy("0300", "0100", p, 3);
+            Assert.False(rdpl.StorageAgree());
+            rdpl.Manager = "boss";
+            rdpl.ManagerAgree();
+            OtherVoucher take = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
+            take.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 2, ProductType = 1 });
+            OtherForm form = new OtherForm();
+            form.Create(take);
+            form.Aduit(take.OtherCode, "a");
+            form.Execute(take.OtherCode, "k");
+            Assert.False(rdpl.StorageAgree());
+            Assert.Equal(1, Quality("0300", p));
+
+            rdpl.Delete();
+            Assert.Equal("取消", Redeploy.GetStatusName(rdpl.GetStatus(rdpl.RedeployCode)));
+            Assert.DoesNotContain(rdpl.RedeployCode, Column(rdpl.ListByCondition(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Column(rdpl.ListByConditionAll(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
+
+            Redeploy other = NewRedeploy("0300", "0200", p, 1);
+            Assert.True(other.RedeployDetailDelete(1, other.RedeployCode, "录错", "boss"));
+            other.GetDetail();
+            Assert.Empty(other.Detail.Rows);
+            Assert.True(other.RedeployDetailDelete(0, other.RedeployCode, "不调了", "boss"));
+            Assert.False(other.RedeployDetailDelete(0, other.RedeployCode, "不调了", "boss"));
+
+            Redeploy missing = new Redeploy { RedeployCode = "NOPE" };
+            missing.View();
+            Assert.Equal("", missing.RedeployCode);
+
+            DataTable lines = new DataTable();
+            lines.Columns.Add("Quality");
+            lines.Columns.Add("QualityBig");
+            lines.Columns.Add("ProductCode");
+            lines.Columns.Add("LocationNo");
+            lines.Rows.Add("1", "2", "A", "L1");
+            Assert.Null(rdpl.ValidateRedeployDetail(lines));
+            lines.Rows.Add("3", "2", "B", "L2");
+            Assert.Equal("B,L2", rdpl.ValidateRedeployDetail(lines));
+            Assert.Equal("0201", rdpl.JudgeHouseCode(4, 2));
+            Assert.Equal("", rdpl.JudgeHouseCode(1, 2));
+            Assert.Equal("零库向整库手动调拨", rdpl.GetReasonName(RedeployData.Type.IunitHand));
+            Assert.Equal("进货分发", Redeploy.GetTypeName("1"));
+        }
+
+        [Fact]
+        public void RedeployDetailAddsUpdatesAndListsLines()
+        {
+            string p = Unique("P");
+            StockIn("0200", p, 5);
+            Redeploy rdpl = new Redeploy { FromWhere = "0200", ToWhere = "0300", Maker = "maker" };
+            int curQuality, curBroken;
+            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            {
+                rdpl.AddOutByIunitWork();
+                Assert.Equal(1, new RedeployDetail { RedeployCode = rdpl.RedeployCode, ProductCode = p, Quality = 2 }.AddByIunitWork(out curQuality, out curBroken));
+                work.Complete();
+            }
+            RedeployDetail detail = new RedeployDetail { RedeployCode = rdpl.RedeployCode, ProductCode = p, ProductName = "T恤", Quality = 9 };
+            Assert.Equal(0, detail.Add(out curQuality, out curBroken));
+            Assert.Equal(5, curQuality);
+            Assert.Equal(0, curBroken);
+            int cur;
+            Assert.Equal(0, detail.UpdateQuality(rdpl.RedeployCode, p, 6, out cur));
+            Assert.Equal(5, cur);
+            Assert.Equal(1, detail.UpdateQuality(rdpl.RedeployCode, p, 3, out cur));
+            Assert.Equal(0, detail.UpdateBroken(rdpl.RedeployCode, p, 1, out cur));
+            DataTable lines = detail.ListByRedeployCodeWithStorage();
+            Assert.Equal(3, lines.Rows[0]["Quality"]);
+            Assert.Equal(5, lines.Rows[0]["StorageQuality"]);
+
+            StockRedeploy batch = new StockRedeploy { TargetHouse = "0300", Percentage = 0.5m };
+            batch.AddItem(detail);
+            Assert.Same(detail, batch.DetailList.Single());
+
+            detail.Delete();
+            Assert.Empty(detail.ListByRedeployCode().Tables[0].Rows);
+
+            Redeploy rolledBack = new Redeploy { FromWhere = "0200", ToWhere = "0300" };
+            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            {
+                rolledBack.AddOutByIunitWork();
+            }
+            Assert.Equal("", rolledBack.GetStatus(rolledBack.RedeployCode));
+        }
+
+        [Fact]
+        public void RedeployMovesBetweenWholeAndPieceHouses()
+        {
+            string p1 = Unique("P"), p2 = Unique("P");
+            StockIn("0100", p1, 6);
+            StockIn("0100", p2, 2);
+            Redeploy rdpl = new Redeploy();
+            rdpl.RedeployCode = rdpl.GetSerialNumber("ZL", "0100");
+            rdpl.DistrictCode = "01";
+            rdpl.FromWhere = "0100";
+            rdpl.Maker = "maker";
+            Assert.True(rdpl.Edit(RedeployData.RedeployEditMode.Add, (int)RedeployData.Type.PalletHand));
+            rdpl.View();
+            Assert.Equal("0101", rdpl.ToWhere);
+            int result;
+            Assert.True(rdpl.InsertOneBigToSmall(0, p1, 9, "staff", 1, out result) == false && result == -2);
+            Assert.True(rdpl.InsertOneBigToSmall(0, p1, 4, "staff", 1, out result));
+            Assert.True(rdpl.InsertOneSmallToBig(1, p2, 1, "staff", "A-01", 0, out result));
+            rdpl.Manager = "boss";
+            rdpl.ManagerAgree();
+
+            Assert.Single(rdpl.QueryRedeployHeadInfo(RedeployData.RedeployQueryMode.Head, rdpl.RedeployCode, p2, "01", RedeployData.Type.PalletHand, RedeployData.RedeployStatus.Pass).Rows);
+            Assert.Empty(rdpl.QueryRedeployHeadInfo(RedeployData.RedeployQueryMode.Head, rdpl.RedeployCode, "", "01", RedeployData.Type.Active, RedeployData.RedeployStatus.Pass).Rows);
+            Assert.True(rdpl.RedeployQualityModify(RedeployData.Type.PalletHand, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
+            Assert.False(rdpl.RedeployQualityModify(RedeployData.Type.Active, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
+            Assert.Equal(-3, result);
+            DataTable auto = rdpl.RedeployAutoExport(rdpl, true, true, "整到零", RedeployData.Type.PalletHand, "01");
+            Assert.Equal("零库", rdpl.ToWhere);
+            Assert.Equal(new[] { "A-01", "A-02", "" }, Column(auto, "调出货位").ToArray());
+            Assert.Equal(6, auto.Rows[2]["正品数量"]);
+            Assert.True(new Redeploy().QueryDepeloyByProductAndCity(p1, "0101"));
+            Assert.False(new Redeploy().QueryDepeloyByProductAndCity(p1, "0201"));
+
+            Assert.True(rdpl.RedeployStorage(rdpl.RedeployCode, "keeper"));
+            Assert.Equal(1, Quality("0100", p1));
+            Assert.Equal(5, OnWay("0101", p1));
+            rdpl.FromWhere = "0100";
+            Assert.False(rdpl.Edit(RedeployData.RedeployEditMode.Modify, (int)RedeployData.Type.PalletHand));
+            using (SqlConnection conn = rdpl.GetConnection())
+            {
+                conn.Open();
+                Assert.Equal(ConnectionState.Open, conn.State);
+            }
+        }
+
+        [Fact]
+        public void RedeployIsMadeFromAPurchase()
+        {
+            string purchase = Unique("PO"), p = Unique("P");
+            DatabaseFixture.Scalar("insert into Purchase(PurchaseCode, HouseCode) values ('" + purchase + "', '0100'); " +
+                "insert into PurchaseDetail(PurchaseCode, ProductCode, ProductName, Unit, Size, Quality) values ('" + purchase + "', '" + p + "', 'T恤', '件', 'L', 9), ('" + purchase + "', 'P-ONE', '袜子', '双', '', 1)");
+            Redeploy rdpl = new Redeploy();
+            rdpl.AddByPurchase(purchase, "0300", 0.5m, "maker");
+            rdpl.View();
+            Assert.Equal("进货分发", Redeploy.GetTypeName(rdpl.RedeployType.ToString()));
+            Assert.Equal("0100", rdpl.FromWhere);
+            rdpl.GetDetail();
+            Assert.Equal(new[] { p }, Column(rdpl.Detail, "ProductCode").ToArray());
+            Assert.Equal(4, rdpl.Detail.Rows[0]["Quality"]);
         }
     }
 }

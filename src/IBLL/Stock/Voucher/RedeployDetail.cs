@@ -1,4 +1,3 @@
-using Selnotec.ERP.Common.Page;
 using System.Data;
 
 namespace Selnotec.ERP.BLL.Stock.Voucher
