@@ -61,7 +61,9 @@ namespace Selnotec.ERP.Tests
         public void StorehouseListsHousesByTypeAndThoseAnEmployeeManages()
         {
             Storehouse houses = new Storehouse();
-            Assert.Equal(new[] { "0100", "0200", "0300" }, Column(houses.ListBig(), "HouseCode").Where(c => c.StartsWith("0")).ToArray());
+            List<string> big = Column(houses.ListBig(), "HouseCode");
+            Assert.Subset(new HashSet<string>(big), new HashSet<string> { "0100", "0200", "0300" });
+            Assert.DoesNotContain("0101", big);
             Assert.Contains("0101", Column(houses.ListSmall(), "HouseCode"));
             Assert.Contains("0201", Column(houses.ListSmallNew(), "HouseCode"));
             Assert.Contains("0102", Column(houses.ListLow(), "HouseCode"));
@@ -228,12 +230,14 @@ namespace Selnotec.ERP.Tests
 
         private static int Quality(string houseCode, string productCode)
         {
-            return Convert.ToInt32(DatabaseFixture.Scalar("select Quality from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+            return new Storage { HouseCode = houseCode, ProductCode = productCode }.GetQuality();
         }
 
         private static int Broken(string houseCode, string productCode)
         {
-            return Convert.ToInt32(DatabaseFixture.Scalar("select Broken from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+            Storage storage = new Storage { HouseCode = houseCode, ProductCode = productCode };
+            storage.GetQualityAndBroken();
+            return storage.Broken;
         }
 
         [Fact]
@@ -453,7 +457,9 @@ namespace Selnotec.ERP.Tests
 
         private static int OnWay(string houseCode, string productCode)
         {
-            return Convert.ToInt32(DatabaseFixture.Scalar("select OnWay from Storage where HouseCode = '" + houseCode + "' and ProductCode = '" + productCode + "'"));
+            Storage storage = new Storage { HouseCode = houseCode, ProductCode = productCode };
+            storage.View();
+            return storage.OnWay;
         }
 
         private static Redeploy NewRedeploy(string from, string to, string product, int quality)
@@ -672,6 +678,240 @@ namespace Selnotec.ERP.Tests
             rdpl.GetDetail();
             Assert.Equal(new[] { p }, Column(rdpl.Detail, "ProductCode").ToArray());
             Assert.Equal(4, rdpl.Detail.Rows[0]["Quality"]);
+        }
+
+        private static string NewHouse(string city, Storehouse.EnumHouseType type)
+        {
+            Storehouse house = new Storehouse { HouseCode = Unique(city), HouseType = (byte)type, HouseName = "库" + city };
+            Assert.True(house.Add());
+            return house.HouseCode;
+        }
+
+        private static void Stock(string houseCode, string productCode, int quality, int broken)
+        {
+            OtherVoucher ov = new OtherVoucher { HouseCode = houseCode, TypeID = 1, Maker = "tester" };
+            ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品", Amount = quality, ProductType = 1 });
+            if (broken > 0)
+            {
+                ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品", Amount = broken, ProductType = 2 });
+            }
+            OtherForm form = new OtherForm();
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
+            form.Aduit(ov.OtherCode, "auditor");
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
+        }
+
+        [Fact]
+        public void StorageShowsTheStockOfAHouse()
+        {
+            string house = NewHouse("01", Storehouse.EnumHouseType.big);
+            string p = Unique("P");
+            Stock(house, p + "-M", 5, 2);
+            Stock(house, p + "-L", 1, 0);
+            Storage storage = new Storage { HouseCode = house, ProductCode = p + "-M" };
+            Assert.True(storage.CheckAndView());
+            Assert.Equal(5, storage.Quality);
+            Assert.Equal(2, storage.Broken);
+            Assert.Equal(5, storage.ForOrder);
+            Assert.Equal("商品", storage.ProductName);
+            Assert.Equal(5, storage.GetForOrder());
+            storage.GetForOrderAndBroken();
+            Assert.Equal(2, storage.Broken);
+
+            Assert.Equal(house + ":5", Storage.ForOrderStr(p + "-M"));
+            storage.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 1, PageNo = 2 };
+            Assert.Equal(p + "-M", storage.PagingByHouseCode().Rows[0]["ProductCode"]);
+            Assert.Equal(2, storage.PageInfo.Pages);
+            Assert.Equal(new[] { p + "-M" }, Column(storage.ListBroken(), "ProductCode").ToArray());
+            Assert.Equal(2, storage.ListForParticular(p).Tables[0].Rows.Count);
+            Assert.Equal(6L, storage.GroupByHouseCode(p).Rows[0]["Quality"]);
+            Assert.Equal(7, Storage.GetStatus("Redeploy").Rows.Count);
+            Assert.True(storage.ValidateHouseCode(house));
+            Assert.False(storage.ValidateHouseCode("NOPE"));
+
+            Storage missing = new Storage { HouseCode = house, ProductCode = "NOPE" };
+            Assert.False(missing.CheckAndView());
+            missing.View();
+            Assert.Equal("", missing.HouseCode);
+            Assert.Equal(0, missing.Quality);
+            Assert.Throws<Exception>(() => new Storage().ListBroken());
+            Assert.Throws<Exception>(() => new Storage { HouseCode = house }.ListForFiliale());
+        }
+
+        [Fact]
+        public void StorageKeepsPositionsAndLimits()
+        {
+            string house = NewHouse("02", Storehouse.EnumHouseType.small);
+            string p1 = Unique("P"), p2 = Unique("P");
+            Storage storage = new Storage { HouseCode = house, ProductCode = p1, QualityPos = "A-01" };
+            Assert.Equal(1, storage.AddPos());
+            Assert.Equal(-1, new Storage { HouseCode = house, ProductCode = p2, QualityPos = "A-01" }.AddPos());
+            Assert.Equal("A-01", new Storage { HouseCode = house, ProductCode = p1 }.GetQualityPos());
+            storage.QualityPos = "A-02";
+            Assert.True(storage.UpdateQualityPos());
+            Assert.False(new Storage { HouseCode = house, ProductCode = "NOPE", QualityPos = "X" }.UpdateQualityPos());
+            storage.BrokenPos = "C-01";
+            storage.UpdateBrokenPos();
+            storage.BrokenPos = "";
+            storage.UpdateBrokenPos();
+            Assert.Equal("C-01", storage.GetBrokenPos());
+            Stock(house, p1, 3, 0);
+
+            storage.LowerLimit = 5;
+            storage.BoxCapability = 20;
+            Assert.True(storage.UpdateQualityLimit());
+            Storage query = new Storage { HouseCode = house, QualityPos = "A-", ProductCode = "" };
+            Assert.Equal(new[] { p1 }, Column(query.SelectQualityLimit(0, ""), "ProductCode").ToArray());
+            Assert.Single(query.SelectQualityLimit(1, "20").Rows);
+            Assert.Null(query.SelectQualityLimit(1, "10"));
+            Assert.Single(query.SelectQualityPos("1").Rows);
+            Assert.Null(query.SelectQualityPos("0"));
+            int records, pages;
+            Assert.Single(query.QualityLimitPagingByCondition(" and s.HouseCode = '" + house + "'", 10, 1, out records, out pages).Tables[0].Rows);
+            Assert.Equal(1, query.PageInfo.Records);
+
+            storage.QualityPos = "A-02";
+            storage.ClearPos();
+            Assert.Equal("", storage.GetQualityPos());
+        }
+
+        [Fact]
+        public void StorageTellsWhatIsOutOfStock()
+        {
+            string house = NewHouse("03", Storehouse.EnumHouseType.big);
+            string sibling = NewHouse("03", Storehouse.EnumHouseType.small);
+            string p1 = Unique("P"), p2 = Unique("P");
+            Stock(house, p1, 3, 0);
+            Stock(sibling, p1, 4, 0);
+            int forOrder, oosStatus;
+            Assert.False(Storage.IsLocalOOS(p1, house, 3, out forOrder));
+            Assert.True(Storage.IsLocalOOS(p1, house, 4, out forOrder));
+            Assert.Equal(3, forOrder);
+            Assert.True(Storage.APIIsOOS(0, p1, house, 5, out oosStatus, out forOrder));
+            Assert.Equal(1, oosStatus);
+            Assert.False(Storage.APIIsOOS(1, p1, house, 5, out oosStatus, out forOrder));
+            Assert.Equal(7, forOrder);
+
+            DataTable items = new DataTable();
+            items.Columns.Add("ProductCode");
+            items.Columns.Add("OrderAmount", typeof(int));
+            items.Rows.Add(p1, 2);
+            Assert.False(Storage.IsOOS(house, items));
+            items.Rows.Add(p2, 1);
+            Assert.True(Storage.IsOOS(house, items));
+            Assert.Equal(new[] { p2 }, Storage.GetOOSList(house, items));
+            Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, new Dictionary<string, int> { { p1, 4 }, { p2, 0 } }));
+
+            long lineId = mRandom.Next(1000000, 9999999);
+            DatabaseFixture.Scalar("insert into StorageOccupy(HouseCode, ProductCode, OrderID, LineID, Amount) values ('" + house + "', '" + p1 + "', 1, " + lineId + ", 2)");
+            Selnotec.ERP.Model.Order.OrderInfo order = new Selnotec.ERP.Model.Order.OrderInfo();
+            order.Details.Add(new Selnotec.ERP.Model.Order.OrderDetailInfo { LineId = (int)lineId, ProductCode = p1, OrderAmount = 5 });
+            order.Details.Add(new Selnotec.ERP.Model.Order.OrderDetailInfo { LineId = (int)lineId + 1, ProductCode = p1, OrderAmount = 5 });
+            Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, order));
+            Assert.Equal(2, new Storage().StorageForOrderOccupyQuery(house, p1).Rows[0]["Amount"]);
+            Assert.Null(new Storage().StorageForOrderOccupyQuery(house, p2));
+
+            string area = Unique("A");
+            DatabaseFixture.Scalar("insert into DirectSendHouse(AreaID, HouseCode, Sort) values ('" + area + "', '" + house + "', 1), ('" + area + "', '" + sibling + "', 2)");
+            string target;
+            Assert.True(Storage.DirectSendAPI(area, p1 + ";", out target));
+            Assert.Equal(house, target);
+            Assert.False(Storage.DirectSendAPI(area, p1 + ";" + p2, out target));
+        }
+
+        [Fact]
+        public void StorageIsPagedAndQueriedByCondition()
+        {
+            string house = NewHouse("01", Storehouse.EnumHouseType.small);
+            string shanghai = NewHouse("02", Storehouse.EnumHouseType.big);
+            string p = Unique("P");
+            Stock(house, p + "A1", 2, 1);
+            Stock(house, p + "B1", 3, 0);
+            Stock(shanghai, p + "A1", 4, 0);
+            Storage storage = new Storage { PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 } };
+            Assert.Equal(new[] { p + "A1" }, Column(storage.PagingByCondition(house, p, "", new List<string> { p + "A" }, 0).Tables[0], "ProductCode").ToArray());
+            Assert.Equal(1, storage.PageInfo.Records);
+            Assert.Single(storage.PagingByCondition("", p, "", new List<string>(), 2, 1).Tables[0].Rows);
+            Assert.Equal(3, storage.PagingByCondition("", p, "", 1).Tables[0].Rows.Count);
+            Assert.Single(storage.QueryByCondition(house, p, "", 2, new List<string> { p }).Tables[0].Rows);
+            Assert.Equal(2, storage.QueryByCondition(house, p, "", 0).Tables[0].Rows.Count);
+
+            List<string> codes = new List<string>();
+            using (SqlDataReader reader = storage.GetAllStorage(house, p, house + ",0100"))
+            {
+                while (reader.Read())
+                {
+                    codes.Add(reader["ProductCode"].ToString());
+                }
+            }
+            Assert.Equal(new[] { p + "A1", p + "B1" }, codes.ToArray());
+            Assert.Throws<ArgumentNullException>(() => storage.GetAllStorage("", p, ""));
+            using (SqlDataReader reader = storage.GetAllStorage(house, p, "0100"))
+            {
+                Assert.False(reader.Read());
+            }
+            Assert.Equal(2, Count(storage.GetAllStorageSmall("01"), p));
+            Assert.Equal(1, Count(storage.GetAllStorageBig("02"), p));
+            Assert.Equal(0, Count(storage.GetAllStorageBig("01"), p));
+
+            DataRow city = storage.Get3CityStock(p + "A1").Rows[0];
+            Assert.Equal(2L, city["Quality01"]);
+            Assert.Equal(4L, city["Quality02"]);
+            Assert.Equal(0L, city["Quality03"]);
+            Assert.Equal(2L, storage.Get3CityStock4WMS(p + "A1").Rows[0]["Quality01"]);
+            Assert.Single(new Storage { HouseCode = house, ProductCode = p + "A1" }.ListForFiliale().Tables[0].Rows);
+        }
+
+        private static int Count(SqlDataReader reader, string productPrefix)
+        {
+            int count = 0;
+            using (reader)
+            {
+                while (reader.Read())
+                {
+                    count += reader["ProductCode"].ToString().StartsWith(productPrefix) ? 1 : 0;
+                }
+            }
+            return count;
+        }
+
+        [Fact]
+        public void StorageShowsStockOnLocations()
+        {
+            string house = NewHouse("02", Storehouse.EnumHouseType.big);
+            string p = Unique("P");
+            DatabaseFixture.Scalar("insert into Location(LocationNo, HouseCode, DistrictCode, BelongTo) values ('" + house + "-1', '" + house + "', '02', '甲区'), ('" + house + "-2', '" + house + "', '02', '乙区'); " +
+                "insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + house + "-1', '" + p + "', 3), ('" + house + "-2', '" + p + "', 0), ('" + house + "-2', 'P-OTHER', 1)");
+            Storage storage = new Storage();
+            Assert.Equal(new[] { house + "-1" }, Column(storage.LocationStorageQuery(0, p, house), "LocationNo").ToArray());
+            Assert.Contains(house + "-1", Column(storage.LocationStorageQuery(1, p, "0200"), "LocationNo"));
+            Assert.Single(storage.LocationStorageQueryByLocation(0, house + "-2").Rows);
+            Assert.Equal(2, storage.LocationStorageQueryByLocation(1, house + "-2").Rows.Count);
+
+            int records, pages;
+            DataSet page = storage.PagingLocationStorageByCondition(house, "整库", "02", "上海", "乙区", 1, 1, out records, out pages);
+            Assert.Equal(2, records);
+            Assert.Equal(2, pages);
+            Assert.Equal("上海", page.Tables[0].Rows[0]["DistrictName"]);
+            storage.PagingLocationStorageByCondition(house, "零库", "", "", "", 10, 1, out records, out pages);
+            Assert.Equal(0, records);
+        }
+
+        [Fact]
+        public void StorageCountsTheBoxesOrdersWentOutIn()
+        {
+            string house = NewHouse("03", Storehouse.EnumHouseType.small);
+            DatabaseFixture.Scalar("insert into OrderBoxConsume(OrderID, HouseCode, BoxCode, Amount) values (1, '" + house + "', 'B1', 1), (2, '" + house + "', 'B1', 2), (2, '" + house + "', 'B2', 1)");
+            Storage storage = new Storage();
+            string begin = DateTime.Today.ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+            Assert.Equal("B2", storage.getBoxCode("二号箱"));
+            Assert.Equal(3, storage.GetOrderBoxCount(house, begin, end, "B1"));
+            Assert.Equal(4, storage.GetOrderBoxCount(house, begin, end, ""));
+            DataTable stat = storage.OrderBoxConsumeStat(house, begin, end, "", "B1,B2").Tables[0];
+            Assert.Equal(new[] { "B1", "B2" }, Column(stat, "BoxCode").ToArray());
+            Assert.Equal(2L, stat.Rows[0]["Orders"]);
+            Assert.Single(storage.OrderBoxConsumeStat(house, begin, end, "", "B2").Tables[0].Rows);
+            Assert.Equal(0, storage.GetOrderBoxCount(house, end, end, ""));
         }
     }
 }
