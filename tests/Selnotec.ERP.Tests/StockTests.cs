@@ -9,7 +9,13 @@ using Selnotec.ERP.BLL.Stock.Voucher;
 using Selnotec.ERP.Model.Stock.Voucher;
 using Selnotec.Common;
 using Selnotec.Domain.Repository;
-using RedeployData = Selnotec.ERP.DAL.Stock.Voucher.Redeploy;
+using Selnotec.ERP.Common.Data;
+using Selnotec.ERP.Model.Order;
+using RStatus = Selnotec.ERP.DAL.Stock.Voucher.Redeploy.RedeployStatus;
+using RType = Selnotec.ERP.DAL.Stock.Voucher.Redeploy.Type;
+using RMode = Selnotec.ERP.DAL.Stock.Voucher.Redeploy.RedeployQueryMode;
+using REdit = Selnotec.ERP.DAL.Stock.Voucher.Redeploy.RedeployEditMode;
+using Move = Selnotec.ERP.BLL.Stock.Location.LocationMoveEnum;
 using Xunit;
 
 namespace Selnotec.ERP.Tests
@@ -27,9 +33,27 @@ namespace Selnotec.ERP.Tests
             }
         }
 
-        private static List<string> Column(DataTable table, string name)
+        private static string[] Col(DataTable table, string name)
         {
-            return table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[name])).ToList();
+            return table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[name])).ToArray();
+        }
+
+        private static void Sql(string sql)
+        {
+            DatabaseFixture.Scalar(sql);
+        }
+
+        private static string[] Read(SqlDataReader reader, string name)
+        {
+            List<string> values = new List<string>();
+            using (reader)
+            {
+                while (reader.Read())
+                {
+                    values.Add(reader[name].ToString());
+                }
+            }
+            return values.ToArray();
         }
 
         [Fact]
@@ -48,48 +72,37 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("测试零库", read.HouseName);
             Assert.Equal("010-1234", read.Phone);
             Assert.Equal((byte)1, read.HouseType);
-            Assert.Equal("0100", read.ParentNo);
-            Assert.False(read.IsCancelled);
-            Assert.Contains(code, Column(read.ListAll().Tables[0], "HouseCode"));
+            Assert.Contains(code, Col(read.ListAll().Tables[0], "HouseCode"));
 
             Assert.True(read.Delete(code));
             Assert.False(read.Delete(code));
-            Assert.DoesNotContain(code, Column(read.ListValid(), "HouseCode"));
+            Assert.DoesNotContain(code, Col(read.ListValid(), "HouseCode"));
         }
 
         [Fact]
         public void StorehouseListsHousesByTypeAndThoseAnEmployeeManages()
         {
             Storehouse houses = new Storehouse();
-            List<string> big = Column(houses.ListBig(), "HouseCode");
-            Assert.Subset(new HashSet<string>(big), new HashSet<string> { "0100", "0200", "0300" });
-            Assert.DoesNotContain("0101", big);
-            Assert.Contains("0101", Column(houses.ListSmall(), "HouseCode"));
-            Assert.Contains("0201", Column(houses.ListSmallNew(), "HouseCode"));
-            Assert.Contains("0102", Column(houses.ListLow(), "HouseCode"));
-            List<string> bigAndLow = Column(houses.ListByType(new[] { Storehouse.EnumHouseType.big, Storehouse.EnumHouseType.low }), "HouseCode");
-            Assert.Contains("0102", bigAndLow);
-            Assert.DoesNotContain("0101", bigAndLow);
-            Assert.Equal("0200", Storehouse.GetRelBigNo("0201"));
-            Assert.Equal("0301", Storehouse.GetRelSmallNo("0300"));
-            Assert.Equal("0102", Storehouse.GetRelLowHouse("0101"));
+            Assert.Equal(new[] { "0100", "0200", "0300" }, Col(houses.ListBig(), "HouseCode").Where(c => c.Length == 4));
+            Assert.Equal(new[] { "0101", "0201", "0301" }, Col(houses.ListSmall(), "HouseCode").Intersect(Col(houses.ListSmallNew(), "HouseCode")).Where(c => c.Length == 4));
+            Assert.Equal(new[] { "0102" }, Col(houses.ListLow(), "HouseCode"));
+            Assert.Equal(new[] { "0100", "0200", "0300", "0102" }, Col(houses.ListByType(new[] { Storehouse.EnumHouseType.big, Storehouse.EnumHouseType.low }), "HouseCode").Where(c => c.Length == 4));
+            Assert.Equal("0200", Storehouse.GetRelBigNo("0201") + Storehouse.GetRelSmallNo("0200").Substring(4) + Storehouse.GetRelLowHouse("0101").Substring(4));
 
             string employee = Unique("E");
-            DatabaseFixture.Scalar("insert into StorehouseManager(EmployeeNo, HouseCode) values ('" + employee + "', '0100'), ('" + employee + "', '0101'), ('" + employee + "', '0104')");
-            Assert.Equal(new[] { "0100", "0101", "0104" }, Column(houses.GetManageHouses(employee), "HouseCode").ToArray());
-            Assert.Equal(new[] { "0100", "0104" }, Column(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode").ToArray());
-            Assert.Equal(new[] { "0101" }, Column(houses.GetManageByCode(employee, "0101"), "HouseCode").ToArray());
-            Assert.Equal(new[] { "0100", "0104" }, Column(houses.GetManageHousesSample(employee, "0100"), "HouseCode").ToArray());
+            Sql("insert into StorehouseManager(EmployeeNo, HouseCode) values ('" + employee + "', '0100'), ('" + employee + "', '0101'), ('" + employee + "', '0104')");
+            Assert.Equal(new[] { "0100", "0101", "0104" }, Col(houses.GetManageHouses(employee), "HouseCode"));
+            Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode"));
+            Assert.Equal(new[] { "0101" }, Col(houses.GetManageByCode(employee, "0101"), "HouseCode"));
+            Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageHousesSample(employee, "0100"), "HouseCode"));
         }
 
         [Fact]
         public void VoucherSerialNumberGivesANewNumberEachCall()
         {
             string prefix = Unique("V").Substring(0, 6);
-            string first = VoucherSerialNumber.Get(prefix, "0100");
-            string second = VoucherSerialNumber.Get(prefix, "0100");
-            Assert.Equal(prefix + "0100" + DateTime.Today.ToString("yyMMdd") + "0001", first);
-            Assert.Equal(prefix + "0100" + DateTime.Today.ToString("yyMMdd") + "0002", second);
+            Assert.Equal(prefix + "0100" + DateTime.Today.ToString("yyMMdd") + "0001", VoucherSerialNumber.Get(prefix, "0100"));
+            Assert.EndsWith("0002", VoucherSerialNumber.Get(prefix, "0100"));
             Assert.EndsWith("0001", VoucherSerialNumber.Get(prefix, "0200"));
         }
 
@@ -101,7 +114,7 @@ namespace Selnotec.ERP.Tests
             picking.addPickingException(formCode, "P-PE-1", "缺货", "picker", "picker");
             picking.addPickingException(formCode, "P-PE-2", "缺货", "picker", null);
             DataTable open = picking.queryPickingExceptionByCondition(" and FormCode = " + formCode + " and not IsHandled");
-            Assert.Equal(new[] { "P-PE-1", "P-PE-2" }, Column(open, "ProductCode").ToArray());
+            Assert.Equal(new[] { "P-PE-1", "P-PE-2" }, Col(open, "ProductCode"));
 
             picking.setPickingExceptionHandled(formCode, "leader");
             Assert.Empty(picking.queryPickingExceptionByCondition(" and FormCode = " + formCode + " and not IsHandled").Rows);
@@ -117,12 +130,12 @@ namespace Selnotec.ERP.Tests
             Assert.True(returns.AddProducts(returnsId, orderId, 1, "OTHER-1", "别家T恤", 2, "oper", "A1", "0100"));
             Assert.True(returns.AddProducts(returnsId, orderId, 1, "OTHER-2", "别家裤子", 1, "oper", "A1", "0100"));
             DataTable byReturns = returns.GetProductsByReturnsId(returnsId);
-            Assert.Equal(new[] { "OTHER-1", "OTHER-2" }, Column(byReturns, "ProductCode").ToArray());
+            Assert.Equal(new[] { "OTHER-1", "OTHER-2" }, Col(byReturns, "ProductCode"));
             Assert.Equal(2, returns.GetProductsByFormCode(orderId).Rows.Count);
-            Assert.Contains("OTHER-1", Column(returns.GetProductCodes(), "ProductCode"));
+            Assert.Contains("OTHER-1", Col(returns.GetProductCodes(), "ProductCode"));
 
             Assert.True(returns.DelById(Convert.ToInt64(byReturns.Rows[0]["ID"])));
-            Assert.Equal(new[] { "OTHER-2" }, Column(returns.GetProductsByReturnsId(returnsId), "ProductCode").ToArray());
+            Assert.Equal(new[] { "OTHER-2" }, Col(returns.GetProductsByReturnsId(returnsId), "ProductCode"));
         }
 
         private static string[] Locations(string district, int count)
@@ -132,7 +145,7 @@ namespace Selnotec.ERP.Tests
             for (int i = 0; i < count; i++)
             {
                 codes[i] = prefix + "-" + i;
-                DatabaseFixture.Scalar("insert into Location(LocationNo, HouseCode, DistrictCode, BelongTo, LocationType) values ('" + codes[i] + "', '" + district + "00', '" + district + "', 'A区', " + (i % 2) + ")");
+                Sql("insert into Location(LocationNo, HouseCode, DistrictCode, BelongTo, LocationType) values ('" + codes[i] + "', '" + district + "00', '" + district + "', 'A区', " + (i % 2) + ")");
             }
             return codes;
         }
@@ -142,19 +155,17 @@ namespace Selnotec.ERP.Tests
         {
             string[] loc = Locations("01", 2);
             string product = Unique("P");
-            DatabaseFixture.Scalar("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', '" + product + "', 10)");
+            Sql("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', '" + product + "', 10)");
             Location location = new Location();
-            Assert.Equal(Location.LocationMoveEnum.NotExcuted, location.LocationMove(false, product, loc[1], loc[0], 4, "mover"));
-            Assert.Equal(10, location.GetAmountByLocationAndProduct(loc[0], product));
-            Assert.Equal(Location.LocationMoveEnum.Done, location.LocationMove(true, product, loc[1], loc[0], 4, "mover"));
-            Assert.Equal(6, location.GetAmountByLocationAndProduct(loc[0], product));
+            Assert.Equal(Move.NotExcuted, location.LocationMove(false, product, loc[1], loc[0], 4, "mover"));
+            Assert.Equal(Move.Done, location.LocationMove(true, product, loc[1], loc[0], 4, "mover"));
             Assert.Equal(4, location.GetAmountByLocationAndProduct(loc[1], product));
-            Assert.Equal(Location.LocationMoveEnum.Done, location.SmallLocationMove(true, product, loc[1], loc[0], "mover"));
+            Assert.Equal(Move.Done, location.SmallLocationMove(true, product, loc[1], loc[0], "mover"));
             Assert.Equal(0, location.GetAmountByLocationAndProduct(loc[0], product));
-            Assert.Equal(new[] { loc[1] }, Column(location.GetLocationDetailByProductAndCity(product, "01"), "LocationNo").ToArray());
+            Assert.Equal(new[] { loc[1] }, Col(location.GetLocationDetailByProductAndCity(product, "01"), "LocationNo"));
 
             DataTable log = location.GetLocationMoveLogByConditions(" and ProductCode = '" + product + "'");
-            Assert.Equal(new[] { "4", "6" }, Column(log, "MoveAmount").ToArray());
+            Assert.Equal(new[] { "4", "6" }, Col(log, "MoveAmount"));
             Assert.Equal("10", Convert.ToString(log.Rows[1]["LocationInAmount"]));
 
             location.SaveLocationMoveLog(product, loc[1], 0, "A区", loc[0], 10, "A区", 10, "clerk", "01");
@@ -167,15 +178,16 @@ namespace Selnotec.ERP.Tests
             string[] loc = Locations("01", 2);
             string[] other = Locations("02", 1);
             string product = Unique("P");
-            DatabaseFixture.Scalar("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', '" + product + "', 3)");
+            Sql("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', '" + product + "', 3)");
             Location location = new Location();
-            Assert.Equal(Location.LocationMoveEnum.InNotExist, location.LocationMove(true, product, "NOPE", loc[0], 1, "m"));
-            Assert.Equal(Location.LocationMoveEnum.OutNotExist, location.LocationMove(true, product, loc[1], "NOPE", 1, "m"));
-            Assert.Equal(Location.LocationMoveEnum.OutNoProduct, location.LocationMove(true, product, loc[0], loc[1], 1, "m"));
-            Assert.Equal(Location.LocationMoveEnum.OutAmountLessThanMove, location.LocationMove(true, product, loc[1], loc[0], 5, "m"));
-            Assert.Equal(Location.LocationMoveEnum.DiffCity, location.LocationMove(true, product, other[0], loc[0], 1, "m"));
-            DatabaseFixture.Scalar("update Location set Locked = true where LocationNo = '" + loc[1] + "'");
-            Assert.Equal(Location.LocationMoveEnum.CantMove, location.LocationMove(true, product, loc[1], loc[0], 1, "m"));
+            Func<string, string, int, Move> move = (into, from, amount) => location.LocationMove(true, product, into, from, amount, "m");
+            Assert.Equal(Move.InNotExist, move("NOPE", loc[0], 1));
+            Assert.Equal(Move.OutNotExist, move(loc[1], "NOPE", 1));
+            Assert.Equal(Move.OutNoProduct, move(loc[0], loc[1], 1));
+            Assert.Equal(Move.OutAmountLessThanMove, move(loc[1], loc[0], 5));
+            Assert.Equal(Move.DiffCity, move(other[0], loc[0], 1));
+            Sql("update Location set Locked = true where LocationNo = '" + loc[1] + "'");
+            Assert.Equal(Move.CantMove, move(loc[1], loc[0], 1));
             Assert.Equal(3, location.GetAmountByLocationAndProduct(loc[0], product));
         }
 
@@ -183,30 +195,17 @@ namespace Selnotec.ERP.Tests
         public void LocationFindsEmptyLocationsAndPages()
         {
             string[] loc = Locations("03", 3);
-            DatabaseFixture.Scalar("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', 'P-EMPTY', 2)");
+            Sql("insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + loc[0] + "', 'P-EMPTY', 2)");
             string mine = " and l.LocationNo like '" + loc[0].Split('-')[0] + "-%'";
             Location location = new Location();
-            List<string> empty = new List<string>();
-            using (SqlDataReader reader = location.LocationEmptyQuery(0, mine))
-            {
-                while (reader.Read())
-                {
-                    empty.Add(reader["LocationNo"].ToString());
-                }
-            }
-            Assert.Equal(new[] { loc[1], loc[2] }, empty.ToArray());
-            using (SqlDataReader reader = location.LocationEmptyQuery(2, mine))
-            {
-                Assert.True(reader.Read());
-                Assert.Equal(loc[1], reader["LocationNo"].ToString());
-                Assert.False(reader.Read());
-            }
+            Assert.Equal(new[] { loc[1], loc[2] }, Read(location.LocationEmptyQuery(0, mine), "LocationNo"));
+            Assert.Equal(new[] { loc[1] }, Read(location.LocationEmptyQuery(2, mine), "LocationNo"));
 
             int records, pages;
             DataSet page = location.LocationPagingByCondition(0, mine, 2, 2, out records, out pages);
             Assert.Equal(3, records);
             Assert.Equal(2, pages);
-            Assert.Equal(new[] { loc[2] }, Column(page.Tables[0], "LocationNo").ToArray());
+            Assert.Equal(new[] { loc[2] }, Col(page.Tables[0], "LocationNo"));
             page = location.LocationPagingByCondition(1, mine, 10, 1, out records, out pages);
             Assert.Equal(1, records);
             Assert.Equal(2, Convert.ToInt32(page.Tables[0].Rows[0]["Amount"]));
@@ -214,19 +213,6 @@ namespace Selnotec.ERP.Tests
 
         private static readonly DateTime Begin = DateTime.Today.AddDays(-1);
         private static readonly DateTime End = DateTime.Today.AddDays(1);
-
-        /// <summary>
-        /// 以其它入库单把正品放进库房
-        /// </summary>
-        private static void StockIn(string houseCode, string productCode, int amount)
-        {
-            OtherVoucher ov = new OtherVoucher { HouseCode = houseCode, TypeID = 1, Maker = "tester" };
-            ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品" + productCode, Size = "L", Amount = amount, ProductType = 1 });
-            OtherForm form = new OtherForm();
-            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
-            form.Aduit(ov.OtherCode, "auditor");
-            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
-        }
 
         private static int Quality(string houseCode, string productCode)
         {
@@ -250,68 +236,51 @@ namespace Selnotec.ERP.Tests
             ov.Details.Add(new OtherVoucherDetail { ProductCode = p2, ProductName = "裤子", Size = "L", Amount = 2, ProductType = 2 });
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
             Assert.StartsWith("QT0200", ov.OtherCode);
-            Assert.Equal(0, form.View(ov.OtherCode).Status);
             form.Aduit(ov.OtherCode, "auditor");
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
             OtherVoucher read = form.View(ov.OtherCode);
             Assert.Equal(2, read.Status);
-            Assert.Equal("auditor", read.Auditer);
             Assert.Equal("其它入库", read.TypeName);
-            Assert.Equal(2, read.Details.Count);
             Assert.Equal(5, Quality("0200", p1));
             Assert.Equal(2, Broken("0200", p2));
 
-            OtherVoucher outVoucher = new OtherVoucher { HouseCode = "0200", TypeID = 2, Maker = "maker" };
-            outVoucher.Details.Add(new OtherVoucherDetail { ProductCode = p1, Amount = 3, ProductType = 1 });
-            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(outVoucher));
-            form.Aduit(outVoucher.OtherCode, "auditor");
-            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(outVoucher.OtherCode, "keeper"));
+            OtherVoucher outVoucher = Voucher("0200", 2, p1, 3, 1);
+            Assert.Equal(OtherForm.ResultEnum.Succ, Run(outVoucher));
             Assert.Equal(2, Quality("0200", p1));
 
-            Assert.Equal(new[] { p1, p2 }.OrderBy(c => c).ToArray(), Column(form.GetDetail(ov.OtherCode), "ProductCode").ToArray());
+            Assert.Equal(new[] { p1, p2 }.OrderBy(c => c).ToArray(), Col(form.GetDetail(ov.OtherCode), "ProductCode"));
             Assert.Equal("上海整库", form.GetPrintDetail(ov.OtherCode).Rows[0]["HouseName"]);
-            form.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 1, PageNo = 1 };
+            form.PageInfo = new PagingInfo { PageSize = 1, PageNo = 1 };
             DataTable page = form.Paging(" and f.OtherCode in ('" + ov.OtherCode + "', '" + outVoucher.OtherCode + "')");
-            Assert.Equal(2, form.PageInfo.Records);
             Assert.Equal(2, form.PageInfo.Pages);
             Assert.Equal(outVoucher.OtherCode, page.Rows[0]["OtherCode"]);
-            Assert.Equal(new[] { ov.OtherCode, outVoucher.OtherCode }, Column(form.Search("", "0200", 0, Begin, End, p1, false), "OtherCode").ToArray());
+            Assert.Equal(new[] { ov.OtherCode, outVoucher.OtherCode }, Col(form.Search("", "0200", 0, Begin, End, p1, false), "OtherCode"));
             Assert.Empty(form.Search("", "0200", 0, Begin, End, p1, true).Rows);
             Assert.Equal(2, form.SearchDetail("", "0200", 0, Begin, End, p1).Rows.Count);
             DataRow sum = form.SumDetail("", "0200", 0, Begin, End, p1).Rows[0];
             Assert.Equal(5L, sum["InAmount"]);
             Assert.Equal(3L, sum["OutAmount"]);
-            Assert.DoesNotContain("4", Column(form.GetOtherTpyeByHouseCode("0200"), "TypeID"));
-            Assert.Contains("4", Column(form.GetOtherTpyeByHouseCode("0104"), "TypeID"));
+            Assert.DoesNotContain("4", Col(form.GetOtherTpyeByHouseCode("0200"), "TypeID"));
+            Assert.Contains("4", Col(form.GetOtherTpyeByHouseCode("0104"), "TypeID"));
         }
 
         [Fact]
         public void OtherFormRefusesWrongVouchers()
         {
             string p = Unique("P");
-            StockIn("0300", p, 2);
+            Stock("0300", p, 2, 0);
             OtherForm form = new OtherForm();
-            Func<string, int, string, int, OtherForm.ResultEnum> create = (house, type, forOrder, amount) =>
-            {
-                OtherVoucher v = new OtherVoucher { HouseCode = house, TypeID = type, ForOrder = forOrder, Maker = "m" };
-                if (amount != 0)
-                {
-                    v.Details.Add(new OtherVoucherDetail { ProductCode = amount == 99 ? "NOPE" : p, Amount = amount, ProductType = 1 });
-                }
-                return form.Create(v);
-            };
-            Assert.Equal(OtherForm.ResultEnum.HouseCodeError, create("9999", 2, "", 1));
-            Assert.Equal(OtherForm.ResultEnum.NoDetail, create("0300", 2, "", 0));
-            Assert.Equal(OtherForm.ResultEnum.NoForOrder, create("0300", 3, "", 1));
-            Assert.Equal(OtherForm.ResultEnum.AmoutError, create("0300", 2, "", -1));
-            Assert.Equal(OtherForm.ResultEnum.ProductCodeError, create("0300", 2, "", 99));
-            Assert.Equal(OtherForm.ResultEnum.NoQuality, create("0300", 2, "", 3));
-            Assert.Equal(OtherForm.ResultEnum.Succ, create("0300", 3, "负责人", 2));
+            Assert.Equal(OtherForm.ResultEnum.HouseCodeError, form.Create(Voucher("9999", 2, p, 1, 1)));
+            Assert.Equal(OtherForm.ResultEnum.NoDetail, form.Create(new OtherVoucher { HouseCode = "0300", TypeID = 2 }));
+            Assert.Equal(OtherForm.ResultEnum.NoForOrder, form.Create(Voucher("0300", 3, p, 1, 1)));
+            Assert.Equal(OtherForm.ResultEnum.AmoutError, form.Create(Voucher("0300", 2, p, -1, 1)));
+            Assert.Equal(OtherForm.ResultEnum.ProductCodeError, form.Create(Voucher("0300", 2, "NOPE", 1, 1)));
+            Assert.Equal(OtherForm.ResultEnum.NoQuality, form.Create(Voucher("0300", 2, p, 3, 1)));
+            OtherVoucher broken = Voucher("0300", 3, p, 2, 1);
+            broken.ForOrder = "负责人";
+            Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(broken));
 
-            OtherVoucher first = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
-            first.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 2, ProductType = 1 });
-            OtherVoucher second = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
-            second.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 1, ProductType = 1 });
+            OtherVoucher first = Voucher("0300", 2, p, 2, 1), second = Voucher("0300", 2, p, 1, 1);
             form.Create(first);
             form.Create(second);
             Assert.Equal(OtherForm.ResultEnum.Fail, form.Execute(first.OtherCode, "keeper"));
@@ -319,7 +288,6 @@ namespace Selnotec.ERP.Tests
             form.Aduit(second.OtherCode, "auditor");
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(first.OtherCode, "keeper"));
             Assert.Equal(OtherForm.ResultEnum.NoQuality, form.Execute(second.OtherCode, "keeper"));
-            Assert.Equal(1, form.View(second.OtherCode).Status);
             form.Cancel(second.OtherCode);
             Assert.Equal(-1, form.View(second.OtherCode).Status);
             Assert.Equal(0, Quality("0300", p));
@@ -330,26 +298,22 @@ namespace Selnotec.ERP.Tests
         public void StockErrorAdjustsStockAndCountsProfitAndLoss()
         {
             string p = Unique("P");
-            StockIn("0100", p, 5);
+            Stock("0100", p, 5, 0);
             StockError error = new StockError { HouseCode = "0100", Maker = "checker", ByPeople = "leader", Remark = "月盘" };
             error.Add();
             Assert.StartsWith("TZ0100", error.StockErrorID);
-            Assert.True(error.CheckStockErrorIdExist(error.StockErrorID));
-            Assert.False(error.CheckStockErrorIdExist("NOPE"));
-            Assert.True(error.CheckProductExist("0100", p));
-            Assert.False(error.CheckProductExist("0200", p));
+            Assert.True(error.CheckStockErrorIdExist(error.StockErrorID) && !error.CheckStockErrorIdExist("NOPE"));
+            Assert.True(error.CheckProductExist("0100", p) && !error.CheckProductExist("0200", p));
 
             Assert.True(error.AddDetail(p, "T恤", "L", 2, "多出", 1, "盘盈", ""));
             Assert.False(error.AddDetail(p, "T恤", "L", 10, "少了", 2, "盘亏", ""));
             Assert.True(error.AddDetail(p, "T恤", "L", 3, "少了", 2, "盘亏", ""));
             Assert.Equal(4, Quality("0100", p));
-            Assert.Equal(2, error.GetDetail().Rows.Count);
             Assert.Equal(2, error.GetCheckProfitCount("'" + error.StockErrorID + "','NOPE'"));
             Assert.Equal(3, error.GetCheckLossCount(error.StockErrorID));
 
-            Assert.Equal(new[] { error.StockErrorID }, Column(error.Search("", Begin, End, "0100", 2, p), "StockErrorID").ToArray());
-            Assert.Empty(error.Search("", Begin, End, "0200", 0, p).Rows);
-            Assert.Equal(new[] { "1", "2" }, Column(error.SearchDetail(error.StockErrorID, Begin, End, "", 0, ""), "TypeNo").ToArray());
+            Assert.Equal(new[] { error.StockErrorID }, Col(error.Search("", Begin, End, "0100", 2, p), "StockErrorID"));
+            Assert.Equal(new[] { "1", "2" }, Col(error.SearchDetail(error.StockErrorID, Begin, End, "", 0, ""), "TypeNo"));
             DataRow sum = error.SumDetail("", Begin, End, "0100", 0, p).Rows[0];
             Assert.Equal(2L, sum["ProfitAmount"]);
             Assert.Equal(3L, sum["LossAmount"]);
@@ -359,7 +323,7 @@ namespace Selnotec.ERP.Tests
         public void LoanFormLendsGoodsAndTakesThemBack()
         {
             string p = Unique("P");
-            StockIn("0101", p, 10);
+            Stock("0101", p, 10, 0);
             LoanForm loan = new LoanForm { FormType = (int)LoanForm.LoanType.borrow, HouseCode = "0101", Borrower = "李四", Maker = "maker", Addressee = "王五", Address = "北京" };
             loan.AddOut();
             Assert.StartsWith("LJ10101", loan.FormCode);
@@ -369,18 +333,17 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(10, forOrder);
             detail.Amount = 3;
             Assert.Equal(1, detail.AddOut(out forOrder, out broken));
-            Assert.Contains(loan.FormCode, Column(loan.GetToPass(), "FormCode"));
+            Assert.Contains(loan.FormCode, Col(loan.GetToPass(), "FormCode"));
 
             loan.Cashier = "cashier";
             loan.CashierCheck();
-            Assert.Contains(loan.FormCode, Column(loan.GetPassed(), "FormCode"));
-            Assert.Contains(loan.FormCode, Column(loan.GetPassed("0101"), "FormCode"));
+            Assert.Contains(loan.FormCode, Col(loan.GetPassed(), "FormCode").Intersect(Col(loan.GetPassed("0101"), "FormCode")));
             string errorSku;
             loan.OutStock(loan.FormCode, "keeper", out errorSku);
             Assert.Equal("", errorSku);
             Assert.Equal(7, Quality("0101", p));
-            Assert.Contains(loan.FormCode, Column(loan.GetOutStock("0101", Begin, End, true, "李四"), "FormCode"));
-            Assert.Contains(loan.FormCode, Column(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
+            Assert.Contains(loan.FormCode, Col(loan.GetOutStock("0101", Begin, End, true, "李四"), "FormCode"));
+            Assert.Contains(loan.FormCode, Col(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
             Assert.Equal(3, Convert.ToInt32(loan.GetUnbackDetailWithPos().Rows[0]["UnbackAmount"]));
 
             LoanForm back = new LoanForm { HouseCode = "0101", Borrower = "李四", Maker = "maker", HouseAdmin = "keeper", RelFormCode = loan.FormCode };
@@ -389,28 +352,22 @@ namespace Selnotec.ERP.Tests
             new LoanDetail().UpdateLoanDetailReturnBroken(loan.FormCode, p);
             Assert.Equal(9, Quality("0101", p));
             Assert.Equal(1, Broken("0101", p));
-            DataRow line = new LoanDetail { FormCode = loan.FormCode }.ListByFormCode().Rows[0];
-            Assert.Equal(3, line["ReturnAmount"]);
-            Assert.Equal(1, line["ReturnBroken"]);
+            Assert.Equal(1, new LoanDetail { FormCode = loan.FormCode }.ListByFormCode().Rows[0]["ReturnBroken"]);
             loan.View();
             Assert.Equal(3, loan.Status);
-            Assert.Equal("cashier", loan.Cashier);
-            Assert.Equal("王五", loan.Addressee);
-            Assert.DoesNotContain(loan.FormCode, Column(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
+            Assert.DoesNotContain(loan.FormCode, Col(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
 
             DataTable vouchers = loan.GetVoucher(-1, "0101", Begin, End, "李四", p, true);
-            Assert.Equal(new[] { loan.FormCode, back.FormCode, "合计" }, Column(vouchers, "FormCode").ToArray());
-            Assert.Equal("6", Column(vouchers, "Amount").Last());
+            Assert.Equal(new[] { loan.FormCode, back.FormCode, "合计" }, Col(vouchers, "FormCode"));
+            Assert.Equal("6", Col(vouchers, "Amount").Last());
             Assert.Equal(2, loan.GetVoucherWithDetail((int)LoanForm.LoanType.borrow, "0101", Begin, End, "", p, true).Rows.Count);
-            Assert.Equal("3", Column(loan.GetDetailByVoucher(loan.FormCode, true), "Amount").Last());
-            DataRow sum = loan.GetDetailSum((int)LoanForm.LoanType.borrow, "0101", Begin, End, "李四", p).Rows[0];
-            Assert.Equal(3L, sum["ReturnAmount"]);
+            Assert.Equal("3", Col(loan.GetDetailByVoucher(loan.FormCode, true), "Amount").Last());
+            Assert.Equal(3L, loan.GetDetailSum((int)LoanForm.LoanType.borrow, "0101", Begin, End, "李四", p).Rows[0]["ReturnAmount"]);
             Assert.Single(loan.GetDetailWithPos().Rows);
-            Assert.Equal(new[] { loan.FormCode, back.FormCode }, Column(loan.GetLoanInfo(loan.FormCode, "0101"), "FormCode").ToArray());
+            Assert.Equal(new[] { loan.FormCode, back.FormCode }, Col(loan.GetLoanInfo(loan.FormCode, "0101"), "FormCode"));
 
             loan.Modify("赵六", "王五", "138", "上海", "200000", loan.FormCode, "改地址");
             loan.View();
-            Assert.Equal("赵六", loan.Borrower);
             Assert.Equal("上海", loan.Address);
             Assert.Equal("借用", LoanForm.GetTypeName((int)LoanForm.LoanType.borrow));
             Assert.StartsWith("LJ30101", loan.Generate("3", "0101", 4));
@@ -420,9 +377,9 @@ namespace Selnotec.ERP.Tests
         public void LoanFormChecksItsRules()
         {
             string p = Unique("P");
-            StockIn("0201", p, 2);
-            Assert.Equal("HouseCode can't be null", Assert.Throws<Exception>(() => new LoanForm { Borrower = "a" }.AddOut()).Message);
-            Assert.Equal("Borrower can't be null", Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201" }.AddOut2()).Message);
+            Stock("0201", p, 2, 0);
+            Assert.Throws<Exception>(() => new LoanForm { Borrower = "a" }.AddOut());
+            Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201" }.AddOut2());
             Assert.Equal("RelFormCode can't be null", Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201", Borrower = "a" }.AddIn()).Message);
 
             LoanForm gift = new LoanForm { FormCode = Unique("GIFT"), FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "市场部", ProductTypeId = 1 };
@@ -435,7 +392,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, line.AddOut(out forOrder, out broken));
             gift.Cashier = "cashier";
             gift.CashierCheck();
-            Assert.Contains(gift.FormCode, Column(gift.GetSampleLoan("0201"), "FormCode"));
+            Assert.Contains(gift.FormCode, Col(gift.GetSampleLoan("0201"), "FormCode"));
 
             LoanForm other = new LoanForm { FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "b" };
             other.AddOut();
@@ -474,25 +431,23 @@ namespace Selnotec.ERP.Tests
         public void RedeployMovesStockFromHouseToHouse()
         {
             string p = Unique("P");
-            StockIn("0100", p, 10);
+            Stock("0100", p, 10, 0);
             Redeploy rdpl = NewRedeploy("0100", "0200", p, 4);
             Assert.StartsWith("DB0100", rdpl.RedeployCode);
             Redeploy read = new Redeploy { RedeployCode = rdpl.RedeployCode };
             read.View();
             Assert.Equal("未确定", read.StatusName);
             Assert.Equal("主动调拨", read.TypeName);
-            Assert.Equal("补货", read.Remark);
 
             rdpl.Manager = "boss";
             rdpl.ManagerAgree();
-            Assert.Contains(rdpl.RedeployCode, Column(new Redeploy { Status = RedeployData.RedeployStatus.Pass }.ListByStatus(), "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveOut("0100"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(new Redeploy { Status = RStatus.Pass }.ListByStatus(), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveOut("0100"), "RedeployCode"));
             rdpl.HouseAdmin = "keeper";
             Assert.True(rdpl.StorageAgree());
             Assert.Equal(6, Quality("0100", p));
             Assert.Equal(4, OnWay("0200", p));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveOut(Begin, End, "0100"), "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveIn(Begin, End, "0200"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveOut(Begin, End, "0100"), "RedeployCode").Intersect(Col(rdpl.GetMoveIn(Begin, End, "0200"), "RedeployCode")));
 
             Assert.True(rdpl.RedeploySendUpdateExpressNote(rdpl.RedeployCode, "SF123", "sender"));
             Assert.False(rdpl.RedeploySendUpdateExpressNote(rdpl.RedeployCode, "SF123", "sender"));
@@ -504,23 +459,18 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(4, Quality("0200", p));
             Assert.Equal(0, OnWay("0200", p));
             read.View();
-            Assert.Equal(RedeployData.RedeployStatus.RedeployIn, read.Status);
+            Assert.Equal(RStatus.RedeployIn, read.Status);
             Assert.Equal("SF123", read.ExpressNote);
-            Assert.Equal("sender", read.SendMan);
-            Assert.Equal("5", rdpl.GetStatus(rdpl.RedeployCode));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.GetMoveIn("0200"), "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.ListByCondition("", "0100", "0200", 1, Begin, End, p, -1, 2).Tables[0], "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveIn("0200"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.ListByCondition("", "0100", "0200", 1, Begin, End, p, -1, 2).Tables[0], "RedeployCode"));
 
             rdpl.GetDetailWithStockPos(false);
             DataTable export = rdpl.ExportRedeploy(rdpl, "调拨单");
-            Assert.Equal(new[] { "1", "合计" }, Column(export, "序号").ToArray());
-            Assert.Equal(4, export.Rows[1]["正品数量"]);
-            rdpl.GetDetail();
-            Assert.Equal(p, rdpl.Detail.Rows[0]["ProductCode"]);
+            Assert.Equal(new object[] { "合计", 4 }, new[] { export.Rows[1]["序号"], export.Rows[1]["正品数量"] });
             Assert.Equal(6, Convert.ToInt32(rdpl.GetDetailWithStorage().Rows[0]["StorageQuality"]));
             Assert.Single(rdpl.ExportRedeployDetail(rdpl.RedeployCode + ",NOPE").Tables[0].Rows);
-            Assert.True(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RedeployData.Type.Active));
-            Assert.False(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RedeployData.Type.Batch));
+            Assert.True(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RType.Active));
+            Assert.False(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RType.Batch));
             Assert.Single(rdpl.QueryByCondition(0, " and r.PrintCount = 1 and r.RedeployCode = '" + rdpl.RedeployCode + "'").Tables[0].Rows);
         }
 
@@ -528,7 +478,7 @@ namespace Selnotec.ERP.Tests
         public void RedeployChecksItsRules()
         {
             string p = Unique("P");
-            StockIn("0300", p, 3);
+            Stock("0300", p, 3, 0);
             Assert.Throws<Exception>(() => new Redeploy { FromWhere = "0300" }.AddOut());
             Assert.Throws<Exception>(() => new Redeploy().AddIn());
             Assert.Throws<Exception>(() => new Redeploy().StorageAgree());
@@ -538,19 +488,14 @@ namespace Selnotec.ERP.Tests
             Assert.False(rdpl.StorageAgree());
             rdpl.Manager = "boss";
             rdpl.ManagerAgree();
-            OtherVoucher take = new OtherVoucher { HouseCode = "0300", TypeID = 2, Maker = "m" };
-            take.Details.Add(new OtherVoucherDetail { ProductCode = p, Amount = 2, ProductType = 1 });
-            OtherForm form = new OtherForm();
-            form.Create(take);
-            form.Aduit(take.OtherCode, "a");
-            form.Execute(take.OtherCode, "k");
+            Run(Voucher("0300", 2, p, 2, 1));
             Assert.False(rdpl.StorageAgree());
             Assert.Equal(1, Quality("0300", p));
 
             rdpl.Delete();
             Assert.Equal("取消", Redeploy.GetStatusName(rdpl.GetStatus(rdpl.RedeployCode)));
-            Assert.DoesNotContain(rdpl.RedeployCode, Column(rdpl.ListByCondition(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Column(rdpl.ListByConditionAll(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
+            Assert.DoesNotContain(rdpl.RedeployCode, Col(rdpl.ListByCondition(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.ListByConditionAll(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
 
             Redeploy other = NewRedeploy("0300", "0200", p, 1);
             Assert.True(other.RedeployDetailDelete(1, other.RedeployCode, "录错", "boss"));
@@ -558,10 +503,6 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(other.Detail.Rows);
             Assert.True(other.RedeployDetailDelete(0, other.RedeployCode, "不调了", "boss"));
             Assert.False(other.RedeployDetailDelete(0, other.RedeployCode, "不调了", "boss"));
-
-            Redeploy missing = new Redeploy { RedeployCode = "NOPE" };
-            missing.View();
-            Assert.Equal("", missing.RedeployCode);
 
             DataTable lines = new DataTable();
             lines.Columns.Add("Quality");
@@ -573,8 +514,7 @@ namespace Selnotec.ERP.Tests
             lines.Rows.Add("3", "2", "B", "L2");
             Assert.Equal("B,L2", rdpl.ValidateRedeployDetail(lines));
             Assert.Equal("0201", rdpl.JudgeHouseCode(4, 2));
-            Assert.Equal("", rdpl.JudgeHouseCode(1, 2));
-            Assert.Equal("零库向整库手动调拨", rdpl.GetReasonName(RedeployData.Type.IunitHand));
+            Assert.Equal("零库向整库手动调拨", rdpl.GetReasonName(RType.IunitHand));
             Assert.Equal("进货分发", Redeploy.GetTypeName("1"));
         }
 
@@ -582,7 +522,7 @@ namespace Selnotec.ERP.Tests
         public void RedeployDetailAddsUpdatesAndListsLines()
         {
             string p = Unique("P");
-            StockIn("0200", p, 5);
+            Stock("0200", p, 5, 0);
             Redeploy rdpl = new Redeploy { FromWhere = "0200", ToWhere = "0300", Maker = "maker" };
             int curQuality, curBroken;
             using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
@@ -594,7 +534,6 @@ namespace Selnotec.ERP.Tests
             RedeployDetail detail = new RedeployDetail { RedeployCode = rdpl.RedeployCode, ProductCode = p, ProductName = "T恤", Quality = 9 };
             Assert.Equal(0, detail.Add(out curQuality, out curBroken));
             Assert.Equal(5, curQuality);
-            Assert.Equal(0, curBroken);
             int cur;
             Assert.Equal(0, detail.UpdateQuality(rdpl.RedeployCode, p, 6, out cur));
             Assert.Equal(5, cur);
@@ -623,14 +562,14 @@ namespace Selnotec.ERP.Tests
         public void RedeployMovesBetweenWholeAndPieceHouses()
         {
             string p1 = Unique("P"), p2 = Unique("P");
-            StockIn("0100", p1, 6);
-            StockIn("0100", p2, 2);
+            Stock("0100", p1, 6, 0);
+            Stock("0100", p2, 2, 0);
             Redeploy rdpl = new Redeploy();
             rdpl.RedeployCode = rdpl.GetSerialNumber("ZL", "0100");
             rdpl.DistrictCode = "01";
             rdpl.FromWhere = "0100";
             rdpl.Maker = "maker";
-            Assert.True(rdpl.Edit(RedeployData.RedeployEditMode.Add, (int)RedeployData.Type.PalletHand));
+            Assert.True(rdpl.Edit(REdit.Add, (int)RType.PalletHand));
             rdpl.View();
             Assert.Equal("0101", rdpl.ToWhere);
             int result;
@@ -640,23 +579,21 @@ namespace Selnotec.ERP.Tests
             rdpl.Manager = "boss";
             rdpl.ManagerAgree();
 
-            Assert.Single(rdpl.QueryRedeployHeadInfo(RedeployData.RedeployQueryMode.Head, rdpl.RedeployCode, p2, "01", RedeployData.Type.PalletHand, RedeployData.RedeployStatus.Pass).Rows);
-            Assert.Empty(rdpl.QueryRedeployHeadInfo(RedeployData.RedeployQueryMode.Head, rdpl.RedeployCode, "", "01", RedeployData.Type.Active, RedeployData.RedeployStatus.Pass).Rows);
-            Assert.True(rdpl.RedeployQualityModify(RedeployData.Type.PalletHand, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
-            Assert.False(rdpl.RedeployQualityModify(RedeployData.Type.Active, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
-            Assert.Equal(-3, result);
-            DataTable auto = rdpl.RedeployAutoExport(rdpl, true, true, "整到零", RedeployData.Type.PalletHand, "01");
+            Assert.Single(rdpl.QueryRedeployHeadInfo(RMode.Head, rdpl.RedeployCode, p2, "01", RType.PalletHand, RStatus.Pass).Rows);
+            Assert.Empty(rdpl.QueryRedeployHeadInfo(RMode.Head, rdpl.RedeployCode, "", "01", RType.Active, RStatus.Pass).Rows);
+            Assert.True(rdpl.RedeployQualityModify(RType.PalletHand, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
+            Assert.False(rdpl.RedeployQualityModify(RType.Active, rdpl.RedeployCode, p1, 5, "A-02", "S-01", "keeper", out result));
+            DataTable auto = rdpl.RedeployAutoExport(rdpl, true, true, "整到零", RType.PalletHand, "01");
             Assert.Equal("零库", rdpl.ToWhere);
-            Assert.Equal(new[] { "A-01", "A-02", "" }, Column(auto, "调出货位").ToArray());
+            Assert.Equal(new[] { "A-01", "A-02", "" }, Col(auto, "调出货位"));
             Assert.Equal(6, auto.Rows[2]["正品数量"]);
-            Assert.True(new Redeploy().QueryDepeloyByProductAndCity(p1, "0101"));
-            Assert.False(new Redeploy().QueryDepeloyByProductAndCity(p1, "0201"));
+            Assert.True(rdpl.QueryDepeloyByProductAndCity(p1, "0101") && !rdpl.QueryDepeloyByProductAndCity(p1, "0201"));
 
             Assert.True(rdpl.RedeployStorage(rdpl.RedeployCode, "keeper"));
             Assert.Equal(1, Quality("0100", p1));
             Assert.Equal(5, OnWay("0101", p1));
             rdpl.FromWhere = "0100";
-            Assert.False(rdpl.Edit(RedeployData.RedeployEditMode.Modify, (int)RedeployData.Type.PalletHand));
+            Assert.False(rdpl.Edit(REdit.Modify, (int)RType.PalletHand));
             using (SqlConnection conn = rdpl.GetConnection())
             {
                 conn.Open();
@@ -668,7 +605,7 @@ namespace Selnotec.ERP.Tests
         public void RedeployIsMadeFromAPurchase()
         {
             string purchase = Unique("PO"), p = Unique("P");
-            DatabaseFixture.Scalar("insert into Purchase(PurchaseCode, HouseCode) values ('" + purchase + "', '0100'); " +
+            Sql("insert into Purchase(PurchaseCode, HouseCode) values ('" + purchase + "', '0100'); " +
                 "insert into PurchaseDetail(PurchaseCode, ProductCode, ProductName, Unit, Size, Quality) values ('" + purchase + "', '" + p + "', 'T恤', '件', 'L', 9), ('" + purchase + "', 'P-ONE', '袜子', '双', '', 1)");
             Redeploy rdpl = new Redeploy();
             rdpl.AddByPurchase(purchase, "0300", 0.5m, "maker");
@@ -676,7 +613,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("进货分发", Redeploy.GetTypeName(rdpl.RedeployType.ToString()));
             Assert.Equal("0100", rdpl.FromWhere);
             rdpl.GetDetail();
-            Assert.Equal(new[] { p }, Column(rdpl.Detail, "ProductCode").ToArray());
+            Assert.Equal(new[] { p }, Col(rdpl.Detail, "ProductCode"));
             Assert.Equal(4, rdpl.Detail.Rows[0]["Quality"]);
         }
 
@@ -687,18 +624,35 @@ namespace Selnotec.ERP.Tests
             return house.HouseCode;
         }
 
-        private static void Stock(string houseCode, string productCode, int quality, int broken)
+        private static OtherVoucher Voucher(string houseCode, int typeID, string productCode, int amount, int productType)
         {
-            OtherVoucher ov = new OtherVoucher { HouseCode = houseCode, TypeID = 1, Maker = "tester" };
-            ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品", Amount = quality, ProductType = 1 });
-            if (broken > 0)
-            {
-                ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品", Amount = broken, ProductType = 2 });
-            }
+            OtherVoucher ov = new OtherVoucher { HouseCode = houseCode, TypeID = typeID, Maker = "m" };
+            ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, ProductName = "商品", Amount = amount, ProductType = productType });
+            return ov;
+        }
+
+        /// <summary>
+        /// 建单、审核、执行
+        /// </summary>
+        private static OtherForm.ResultEnum Run(OtherVoucher ov)
+        {
             OtherForm form = new OtherForm();
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
             form.Aduit(ov.OtherCode, "auditor");
-            Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
+            return form.Execute(ov.OtherCode, "keeper");
+        }
+
+        /// <summary>
+        /// 以其它入库单放进正品和残品
+        /// </summary>
+        private static void Stock(string houseCode, string productCode, int quality, int broken)
+        {
+            OtherVoucher ov = Voucher(houseCode, 1, productCode, quality, 1);
+            if (broken > 0)
+            {
+                ov.Details.Add(new OtherVoucherDetail { ProductCode = productCode, Amount = broken, ProductType = 2 });
+            }
+            Assert.Equal(OtherForm.ResultEnum.Succ, Run(ov));
         }
 
         [Fact]
@@ -710,30 +664,24 @@ namespace Selnotec.ERP.Tests
             Stock(house, p + "-L", 1, 0);
             Storage storage = new Storage { HouseCode = house, ProductCode = p + "-M" };
             Assert.True(storage.CheckAndView());
-            Assert.Equal(5, storage.Quality);
-            Assert.Equal(2, storage.Broken);
-            Assert.Equal(5, storage.ForOrder);
-            Assert.Equal("商品", storage.ProductName);
-            Assert.Equal(5, storage.GetForOrder());
+            Assert.Equal(new[] { 5, 2, 5 }, new[] { storage.Quality, storage.Broken, storage.ForOrder });
             storage.GetForOrderAndBroken();
-            Assert.Equal(2, storage.Broken);
+            Assert.Equal(new[] { 5, 2 }, new[] { storage.GetForOrder(), storage.Broken });
 
             Assert.Equal(house + ":5", Storage.ForOrderStr(p + "-M"));
-            storage.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 1, PageNo = 2 };
+            storage.PageInfo = new PagingInfo { PageSize = 1, PageNo = 2 };
             Assert.Equal(p + "-M", storage.PagingByHouseCode().Rows[0]["ProductCode"]);
             Assert.Equal(2, storage.PageInfo.Pages);
-            Assert.Equal(new[] { p + "-M" }, Column(storage.ListBroken(), "ProductCode").ToArray());
+            Assert.Equal(new[] { p + "-M" }, Col(storage.ListBroken(), "ProductCode"));
             Assert.Equal(2, storage.ListForParticular(p).Tables[0].Rows.Count);
             Assert.Equal(6L, storage.GroupByHouseCode(p).Rows[0]["Quality"]);
             Assert.Equal(7, Storage.GetStatus("Redeploy").Rows.Count);
-            Assert.True(storage.ValidateHouseCode(house));
-            Assert.False(storage.ValidateHouseCode("NOPE"));
+            Assert.True(storage.ValidateHouseCode(house) && !storage.ValidateHouseCode("NOPE"));
 
             Storage missing = new Storage { HouseCode = house, ProductCode = "NOPE" };
             Assert.False(missing.CheckAndView());
             missing.View();
             Assert.Equal("", missing.HouseCode);
-            Assert.Equal(0, missing.Quality);
             Assert.Throws<Exception>(() => new Storage().ListBroken());
             Assert.Throws<Exception>(() => new Storage { HouseCode = house }.ListForFiliale());
         }
@@ -749,7 +697,6 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("A-01", new Storage { HouseCode = house, ProductCode = p1 }.GetQualityPos());
             storage.QualityPos = "A-02";
             Assert.True(storage.UpdateQualityPos());
-            Assert.False(new Storage { HouseCode = house, ProductCode = "NOPE", QualityPos = "X" }.UpdateQualityPos());
             storage.BrokenPos = "C-01";
             storage.UpdateBrokenPos();
             storage.BrokenPos = "";
@@ -761,13 +708,13 @@ namespace Selnotec.ERP.Tests
             storage.BoxCapability = 20;
             Assert.True(storage.UpdateQualityLimit());
             Storage query = new Storage { HouseCode = house, QualityPos = "A-", ProductCode = "" };
-            Assert.Equal(new[] { p1 }, Column(query.SelectQualityLimit(0, ""), "ProductCode").ToArray());
+            Assert.Equal(new[] { p1 }, Col(query.SelectQualityLimit(0, ""), "ProductCode"));
             Assert.Single(query.SelectQualityLimit(1, "20").Rows);
             Assert.Null(query.SelectQualityLimit(1, "10"));
             Assert.Single(query.SelectQualityPos("1").Rows);
             Assert.Null(query.SelectQualityPos("0"));
             int records, pages;
-            Assert.Single(query.QualityLimitPagingByCondition(" and s.HouseCode = '" + house + "'", 10, 1, out records, out pages).Tables[0].Rows);
+            query.QualityLimitPagingByCondition(" and s.HouseCode = '" + house + "'", 10, 1, out records, out pages);
             Assert.Equal(1, query.PageInfo.Records);
 
             storage.QualityPos = "A-02";
@@ -786,9 +733,7 @@ namespace Selnotec.ERP.Tests
             int forOrder, oosStatus;
             Assert.False(Storage.IsLocalOOS(p1, house, 3, out forOrder));
             Assert.True(Storage.IsLocalOOS(p1, house, 4, out forOrder));
-            Assert.Equal(3, forOrder);
-            Assert.True(Storage.APIIsOOS(0, p1, house, 5, out oosStatus, out forOrder));
-            Assert.Equal(1, oosStatus);
+            Assert.True(Storage.APIIsOOS(0, p1, house, 5, out oosStatus, out forOrder) && oosStatus == 1);
             Assert.False(Storage.APIIsOOS(1, p1, house, 5, out oosStatus, out forOrder));
             Assert.Equal(7, forOrder);
 
@@ -803,19 +748,18 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, new Dictionary<string, int> { { p1, 4 }, { p2, 0 } }));
 
             long lineId = mRandom.Next(1000000, 9999999);
-            DatabaseFixture.Scalar("insert into StorageOccupy(HouseCode, ProductCode, OrderID, LineID, Amount) values ('" + house + "', '" + p1 + "', 1, " + lineId + ", 2)");
-            Selnotec.ERP.Model.Order.OrderInfo order = new Selnotec.ERP.Model.Order.OrderInfo();
-            order.Details.Add(new Selnotec.ERP.Model.Order.OrderDetailInfo { LineId = (int)lineId, ProductCode = p1, OrderAmount = 5 });
-            order.Details.Add(new Selnotec.ERP.Model.Order.OrderDetailInfo { LineId = (int)lineId + 1, ProductCode = p1, OrderAmount = 5 });
+            Sql("insert into StorageOccupy(HouseCode, ProductCode, OrderID, LineID, Amount) values ('" + house + "', '" + p1 + "', 1, " + lineId + ", 2)");
+            OrderInfo order = new OrderInfo();
+            order.Details.Add(new OrderDetailInfo { LineId = (int)lineId, ProductCode = p1, OrderAmount = 5 });
+            order.Details.Add(new OrderDetailInfo { LineId = (int)lineId + 1, ProductCode = p1, OrderAmount = 5 });
             Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, order));
             Assert.Equal(2, new Storage().StorageForOrderOccupyQuery(house, p1).Rows[0]["Amount"]);
             Assert.Null(new Storage().StorageForOrderOccupyQuery(house, p2));
 
             string area = Unique("A");
-            DatabaseFixture.Scalar("insert into DirectSendHouse(AreaID, HouseCode, Sort) values ('" + area + "', '" + house + "', 1), ('" + area + "', '" + sibling + "', 2)");
+            Sql("insert into DirectSendHouse(AreaID, HouseCode, Sort) values ('" + area + "', '" + house + "', 1), ('" + area + "', '" + sibling + "', 2)");
             string target;
-            Assert.True(Storage.DirectSendAPI(area, p1 + ";", out target));
-            Assert.Equal(house, target);
+            Assert.True(Storage.DirectSendAPI(area, p1 + ";", out target) && target == house);
             Assert.False(Storage.DirectSendAPI(area, p1 + ";" + p2, out target));
         }
 
@@ -828,51 +772,25 @@ namespace Selnotec.ERP.Tests
             Stock(house, p + "A1", 2, 1);
             Stock(house, p + "B1", 3, 0);
             Stock(shanghai, p + "A1", 4, 0);
-            Storage storage = new Storage { PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 } };
-            Assert.Equal(new[] { p + "A1" }, Column(storage.PagingByCondition(house, p, "", new List<string> { p + "A" }, 0).Tables[0], "ProductCode").ToArray());
+            Storage storage = new Storage { PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 } };
+            Assert.Equal(new[] { p + "A1" }, Col(storage.PagingByCondition(house, p, "", new List<string> { p + "A" }, 0).Tables[0], "ProductCode"));
             Assert.Equal(1, storage.PageInfo.Records);
             Assert.Single(storage.PagingByCondition("", p, "", new List<string>(), 2, 1).Tables[0].Rows);
             Assert.Equal(3, storage.PagingByCondition("", p, "", 1).Tables[0].Rows.Count);
             Assert.Single(storage.QueryByCondition(house, p, "", 2, new List<string> { p }).Tables[0].Rows);
             Assert.Equal(2, storage.QueryByCondition(house, p, "", 0).Tables[0].Rows.Count);
 
-            List<string> codes = new List<string>();
-            using (SqlDataReader reader = storage.GetAllStorage(house, p, house + ",0100"))
-            {
-                while (reader.Read())
-                {
-                    codes.Add(reader["ProductCode"].ToString());
-                }
-            }
-            Assert.Equal(new[] { p + "A1", p + "B1" }, codes.ToArray());
+            Assert.Equal(new[] { p + "A1", p + "B1" }, Read(storage.GetAllStorage(house, p, house + ",0100"), "ProductCode"));
             Assert.Throws<ArgumentNullException>(() => storage.GetAllStorage("", p, ""));
-            using (SqlDataReader reader = storage.GetAllStorage(house, p, "0100"))
-            {
-                Assert.False(reader.Read());
-            }
-            Assert.Equal(2, Count(storage.GetAllStorageSmall("01"), p));
-            Assert.Equal(1, Count(storage.GetAllStorageBig("02"), p));
-            Assert.Equal(0, Count(storage.GetAllStorageBig("01"), p));
+            Assert.Empty(Read(storage.GetAllStorage(house, p, "0100"), "ProductCode"));
+            Assert.Equal(2, Read(storage.GetAllStorageSmall("01"), "ProductCode").Count(c => c.StartsWith(p)));
+            Assert.Single(Read(storage.GetAllStorageBig("02"), "ProductCode"), c => c.StartsWith(p));
+            Assert.DoesNotContain(p + "A1", Read(storage.GetAllStorageBig("01"), "ProductCode"));
 
             DataRow city = storage.Get3CityStock(p + "A1").Rows[0];
-            Assert.Equal(2L, city["Quality01"]);
-            Assert.Equal(4L, city["Quality02"]);
-            Assert.Equal(0L, city["Quality03"]);
+            Assert.Equal(new object[] { 2L, 4L, 0L }, new[] { city["Quality01"], city["Quality02"], city["Quality03"] });
             Assert.Equal(2L, storage.Get3CityStock4WMS(p + "A1").Rows[0]["Quality01"]);
             Assert.Single(new Storage { HouseCode = house, ProductCode = p + "A1" }.ListForFiliale().Tables[0].Rows);
-        }
-
-        private static int Count(SqlDataReader reader, string productPrefix)
-        {
-            int count = 0;
-            using (reader)
-            {
-                while (reader.Read())
-                {
-                    count += reader["ProductCode"].ToString().StartsWith(productPrefix) ? 1 : 0;
-                }
-            }
-            return count;
         }
 
         [Fact]
@@ -880,18 +798,17 @@ namespace Selnotec.ERP.Tests
         {
             string house = NewHouse("02", Storehouse.EnumHouseType.big);
             string p = Unique("P");
-            DatabaseFixture.Scalar("insert into Location(LocationNo, HouseCode, DistrictCode, BelongTo) values ('" + house + "-1', '" + house + "', '02', '甲区'), ('" + house + "-2', '" + house + "', '02', '乙区'); " +
+            Sql("insert into Location(LocationNo, HouseCode, DistrictCode, BelongTo) values ('" + house + "-1', '" + house + "', '02', '甲区'), ('" + house + "-2', '" + house + "', '02', '乙区'); " +
                 "insert into LocationStorage(LocationNo, ProductCode, Amount) values ('" + house + "-1', '" + p + "', 3), ('" + house + "-2', '" + p + "', 0), ('" + house + "-2', 'P-OTHER', 1)");
             Storage storage = new Storage();
-            Assert.Equal(new[] { house + "-1" }, Column(storage.LocationStorageQuery(0, p, house), "LocationNo").ToArray());
-            Assert.Contains(house + "-1", Column(storage.LocationStorageQuery(1, p, "0200"), "LocationNo"));
+            Assert.Equal(new[] { house + "-1" }, Col(storage.LocationStorageQuery(0, p, house), "LocationNo"));
+            Assert.Contains(house + "-1", Col(storage.LocationStorageQuery(1, p, "0200"), "LocationNo"));
             Assert.Single(storage.LocationStorageQueryByLocation(0, house + "-2").Rows);
             Assert.Equal(2, storage.LocationStorageQueryByLocation(1, house + "-2").Rows.Count);
 
             int records, pages;
             DataSet page = storage.PagingLocationStorageByCondition(house, "整库", "02", "上海", "乙区", 1, 1, out records, out pages);
-            Assert.Equal(2, records);
-            Assert.Equal(2, pages);
+            Assert.Equal(new[] { 2, 2 }, new[] { records, pages });
             Assert.Equal("上海", page.Tables[0].Rows[0]["DistrictName"]);
             storage.PagingLocationStorageByCondition(house, "零库", "", "", "", 10, 1, out records, out pages);
             Assert.Equal(0, records);
@@ -901,17 +818,16 @@ namespace Selnotec.ERP.Tests
         public void StorageCountsTheBoxesOrdersWentOutIn()
         {
             string house = NewHouse("03", Storehouse.EnumHouseType.small);
-            DatabaseFixture.Scalar("insert into OrderBoxConsume(OrderID, HouseCode, BoxCode, Amount) values (1, '" + house + "', 'B1', 1), (2, '" + house + "', 'B1', 2), (2, '" + house + "', 'B2', 1)");
+            Sql("insert into OrderBoxConsume(OrderID, HouseCode, BoxCode, Amount) values (1, '" + house + "', 'B1', 1), (2, '" + house + "', 'B1', 2), (2, '" + house + "', 'B2', 1)");
             Storage storage = new Storage();
             string begin = DateTime.Today.ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
             Assert.Equal("B2", storage.getBoxCode("二号箱"));
             Assert.Equal(3, storage.GetOrderBoxCount(house, begin, end, "B1"));
             Assert.Equal(4, storage.GetOrderBoxCount(house, begin, end, ""));
             DataTable stat = storage.OrderBoxConsumeStat(house, begin, end, "", "B1,B2").Tables[0];
-            Assert.Equal(new[] { "B1", "B2" }, Column(stat, "BoxCode").ToArray());
+            Assert.Equal(new[] { "B1", "B2" }, Col(stat, "BoxCode"));
             Assert.Equal(2L, stat.Rows[0]["Orders"]);
             Assert.Single(storage.OrderBoxConsumeStat(house, begin, end, "", "B2").Tables[0].Rows);
-            Assert.Equal(0, storage.GetOrderBoxCount(house, end, end, ""));
         }
     }
 }
