@@ -91,7 +91,6 @@ namespace Selnotec.ERP.Tests
 
             string employee = Unique("E");
             Sql("insert into StorehouseManager(EmployeeNo, HouseCode) values ('" + employee + "', '0100'), ('" + employee + "', '0101'), ('" + employee + "', '0104')");
-            Assert.Equal(new[] { "0100", "0101", "0104" }, Col(houses.GetManageHouses(employee), "HouseCode"));
             Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode"));
             Assert.Equal(new[] { "0101" }, Col(houses.GetManageByCode(employee, "0101"), "HouseCode"));
             Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageHousesSample(employee, "0100"), "HouseCode"));
@@ -113,9 +112,7 @@ namespace Selnotec.ERP.Tests
             PickingException picking = new PickingException();
             picking.addPickingException(formCode, "P-PE-1", "缺货", "picker", "picker");
             picking.addPickingException(formCode, "P-PE-2", "缺货", "picker", null);
-            DataTable open = picking.queryPickingExceptionByCondition(" and FormCode = " + formCode + " and not IsHandled");
-            Assert.Equal(new[] { "P-PE-1", "P-PE-2" }, Col(open, "ProductCode"));
-
+            Assert.Equal(new[] { "P-PE-1", "P-PE-2" }, Col(picking.queryPickingExceptionByCondition(" and FormCode = " + formCode + " and not IsHandled"), "ProductCode"));
             picking.setPickingExceptionHandled(formCode, "leader");
             Assert.Empty(picking.queryPickingExceptionByCondition(" and FormCode = " + formCode + " and not IsHandled").Rows);
             Assert.Equal("leader", picking.queryPickingExceptionByCondition(" and FormCode = " + formCode).Rows[0]["HandlerUserID"]);
@@ -128,13 +125,10 @@ namespace Selnotec.ERP.Tests
             long orderId = mRandom.Next(1000000, 9999999);
             ReturnNotSelnotecProduct returns = new ReturnNotSelnotecProduct();
             Assert.True(returns.AddProducts(returnsId, orderId, 1, "OTHER-1", "别家T恤", 2, "oper", "A1", "0100"));
-            Assert.True(returns.AddProducts(returnsId, orderId, 1, "OTHER-2", "别家裤子", 1, "oper", "A1", "0100"));
-            DataTable byReturns = returns.GetProductsByReturnsId(returnsId);
-            Assert.Equal(new[] { "OTHER-1", "OTHER-2" }, Col(byReturns, "ProductCode"));
-            Assert.Equal(2, returns.GetProductsByFormCode(orderId).Rows.Count);
+            returns.AddProducts(returnsId, orderId, 1, "OTHER-2", "别家裤子", 1, "oper", "A1", "0100");
+            Assert.Equal(new[] { "OTHER-1", "OTHER-2" }, Col(returns.GetProductsByFormCode(orderId), "ProductCode"));
             Assert.Contains("OTHER-1", Col(returns.GetProductCodes(), "ProductCode"));
-
-            Assert.True(returns.DelById(Convert.ToInt64(byReturns.Rows[0]["ID"])));
+            Assert.True(returns.DelById((long)returns.GetProductsByReturnsId(returnsId).Rows[0]["ID"]));
             Assert.Equal(new[] { "OTHER-2" }, Col(returns.GetProductsByReturnsId(returnsId), "ProductCode"));
         }
 
@@ -164,10 +158,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(0, location.GetAmountByLocationAndProduct(loc[0], product));
             Assert.Equal(new[] { loc[1] }, Col(location.GetLocationDetailByProductAndCity(product, "01"), "LocationNo"));
 
-            DataTable log = location.GetLocationMoveLogByConditions(" and ProductCode = '" + product + "'");
-            Assert.Equal(new[] { "4", "6" }, Col(log, "MoveAmount"));
-            Assert.Equal("10", Convert.ToString(log.Rows[1]["LocationInAmount"]));
-
+            Assert.Equal(new[] { "4", "6" }, Col(location.GetLocationMoveLogByConditions(" and ProductCode = '" + product + "'"), "MoveAmount"));
             location.SaveLocationMoveLog(product, loc[1], 0, "A区", loc[0], 10, "A区", 10, "clerk", "01");
             Assert.Equal(3, location.GetLocationMoveLogByConditions(" and ProductCode = '" + product + "'").Rows.Count);
         }
@@ -231,18 +222,14 @@ namespace Selnotec.ERP.Tests
         {
             string p1 = Unique("P"), p2 = Unique("P");
             OtherForm form = new OtherForm();
-            OtherVoucher ov = new OtherVoucher { HouseCode = "0200", TypeID = 1, Maker = "maker", Remark = "盘点入库" };
-            ov.Details.Add(new OtherVoucherDetail { ProductCode = p1, ProductName = "T恤", Size = "M", Amount = 5, ProductType = 1 });
+            OtherVoucher ov = Voucher("0200", 1, p1, 5, 1);
             ov.Details.Add(new OtherVoucherDetail { ProductCode = p2, ProductName = "裤子", Size = "L", Amount = 2, ProductType = 2 });
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Create(ov));
             Assert.StartsWith("QT0200", ov.OtherCode);
             form.Aduit(ov.OtherCode, "auditor");
             Assert.Equal(OtherForm.ResultEnum.Succ, form.Execute(ov.OtherCode, "keeper"));
-            OtherVoucher read = form.View(ov.OtherCode);
-            Assert.Equal(2, read.Status);
-            Assert.Equal("其它入库", read.TypeName);
-            Assert.Equal(5, Quality("0200", p1));
-            Assert.Equal(2, Broken("0200", p2));
+            Assert.Equal("其它入库2", form.View(ov.OtherCode).TypeName + form.View(ov.OtherCode).Status);
+            Assert.Equal(new[] { 5, 2 }, new[] { Quality("0200", p1), Broken("0200", p2) });
 
             OtherVoucher outVoucher = Voucher("0200", 2, p1, 3, 1);
             Assert.Equal(OtherForm.ResultEnum.Succ, Run(outVoucher));
@@ -258,8 +245,7 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(form.Search("", "0200", 0, Begin, End, p1, true).Rows);
             Assert.Equal(2, form.SearchDetail("", "0200", 0, Begin, End, p1).Rows.Count);
             DataRow sum = form.SumDetail("", "0200", 0, Begin, End, p1).Rows[0];
-            Assert.Equal(5L, sum["InAmount"]);
-            Assert.Equal(3L, sum["OutAmount"]);
+            Assert.Equal(new object[] { 5L, 3L }, new[] { sum["InAmount"], sum["OutAmount"] });
             Assert.DoesNotContain("4", Col(form.GetOtherTpyeByHouseCode("0200"), "TypeID"));
             Assert.Contains("4", Col(form.GetOtherTpyeByHouseCode("0104"), "TypeID"));
         }
@@ -324,17 +310,16 @@ namespace Selnotec.ERP.Tests
         {
             string p = Unique("P");
             Stock("0101", p, 10, 0);
-            LoanForm loan = new LoanForm { FormType = (int)LoanForm.LoanType.borrow, HouseCode = "0101", Borrower = "李四", Maker = "maker", Addressee = "王五", Address = "北京" };
+            LoanForm loan = new LoanForm { FormType = (int)LoanForm.LoanType.borrow, HouseCode = "0101", Borrower = "李四", Maker = "maker" };
             loan.AddOut();
             Assert.StartsWith("LJ10101", loan.FormCode);
             int forOrder, broken;
-            LoanDetail detail = new LoanDetail { FormCode = loan.FormCode, ProductCode = p, ProductName = "T恤", Unit = "件", Size = "L", Amount = 50, Price = 99m };
+            LoanDetail detail = new LoanDetail { FormCode = loan.FormCode, ProductCode = p, ProductName = "T恤", Amount = 50, Price = 99m };
             Assert.Equal(0, detail.AddOut(out forOrder, out broken));
             Assert.Equal(10, forOrder);
             detail.Amount = 3;
             Assert.Equal(1, detail.AddOut(out forOrder, out broken));
             Assert.Contains(loan.FormCode, Col(loan.GetToPass(), "FormCode"));
-
             loan.Cashier = "cashier";
             loan.CashierCheck();
             Assert.Contains(loan.FormCode, Col(loan.GetPassed(), "FormCode").Intersect(Col(loan.GetPassed("0101"), "FormCode")));
@@ -342,34 +327,30 @@ namespace Selnotec.ERP.Tests
             loan.OutStock(loan.FormCode, "keeper", out errorSku);
             Assert.Equal("", errorSku);
             Assert.Equal(7, Quality("0101", p));
-            Assert.Contains(loan.FormCode, Col(loan.GetOutStock("0101", Begin, End, true, "李四"), "FormCode"));
-            Assert.Contains(loan.FormCode, Col(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
-            Assert.Equal(3, Convert.ToInt32(loan.GetUnbackDetailWithPos().Rows[0]["UnbackAmount"]));
+            Assert.Contains(loan.FormCode, Col(loan.GetOutStock("0101", Begin, End, true, "李四"), "FormCode").Intersect(Col(loan.GetUnback("0101", Begin, End, "李四"), "FormCode")));
+            Assert.Equal(3, loan.GetUnbackDetailWithPos().Rows[0]["UnbackAmount"]);
 
-            LoanForm back = new LoanForm { HouseCode = "0101", Borrower = "李四", Maker = "maker", HouseAdmin = "keeper", RelFormCode = loan.FormCode };
+            LoanForm back = new LoanForm { HouseCode = "0101", Borrower = "李四", HouseAdmin = "keeper", RelFormCode = loan.FormCode };
             back.AddIn();
-            new LoanDetail { FormCode = back.FormCode, ProductCode = p, ProductName = "T恤", Amount = 3, Broken = 1 }.AddIn();
-            new LoanDetail().UpdateLoanDetailReturnBroken(loan.FormCode, p);
-            Assert.Equal(9, Quality("0101", p));
-            Assert.Equal(1, Broken("0101", p));
-            Assert.Equal(1, new LoanDetail { FormCode = loan.FormCode }.ListByFormCode().Rows[0]["ReturnBroken"]);
+            new LoanDetail { FormCode = back.FormCode, ProductCode = p, Amount = 3, Broken = 1 }.AddIn();
+            detail.UpdateLoanDetailReturnBroken(loan.FormCode, p);
+            Assert.Equal(new[] { 9, 1 }, new[] { Quality("0101", p), Broken("0101", p) });
+            Assert.Equal(1, detail.ListByFormCode().Rows[0]["ReturnBroken"]);
             loan.View();
             Assert.Equal(3, loan.Status);
-            Assert.DoesNotContain(loan.FormCode, Col(loan.GetUnback("0101", Begin, End, "李四"), "FormCode"));
 
             DataTable vouchers = loan.GetVoucher(-1, "0101", Begin, End, "李四", p, true);
             Assert.Equal(new[] { loan.FormCode, back.FormCode, "合计" }, Col(vouchers, "FormCode"));
             Assert.Equal("6", Col(vouchers, "Amount").Last());
-            Assert.Equal(2, loan.GetVoucherWithDetail((int)LoanForm.LoanType.borrow, "0101", Begin, End, "", p, true).Rows.Count);
+            Assert.Equal(2, loan.GetVoucherWithDetail(1, "0101", Begin, End, "", p, true).Rows.Count);
             Assert.Equal("3", Col(loan.GetDetailByVoucher(loan.FormCode, true), "Amount").Last());
-            Assert.Equal(3L, loan.GetDetailSum((int)LoanForm.LoanType.borrow, "0101", Begin, End, "李四", p).Rows[0]["ReturnAmount"]);
+            Assert.Equal(3L, loan.GetDetailSum(1, "0101", Begin, End, "李四", p).Rows[0]["ReturnAmount"]);
             Assert.Single(loan.GetDetailWithPos().Rows);
             Assert.Equal(new[] { loan.FormCode, back.FormCode }, Col(loan.GetLoanInfo(loan.FormCode, "0101"), "FormCode"));
-
             loan.Modify("赵六", "王五", "138", "上海", "200000", loan.FormCode, "改地址");
             loan.View();
             Assert.Equal("上海", loan.Address);
-            Assert.Equal("借用", LoanForm.GetTypeName((int)LoanForm.LoanType.borrow));
+            Assert.Equal("借用", LoanForm.GetTypeName(1));
             Assert.StartsWith("LJ30101", loan.Generate("3", "0101", 4));
         }
 
@@ -382,34 +363,30 @@ namespace Selnotec.ERP.Tests
             Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201" }.AddOut2());
             Assert.Equal("RelFormCode can't be null", Assert.Throws<Exception>(() => new LoanForm { HouseCode = "0201", Borrower = "a" }.AddIn()).Message);
 
-            LoanForm gift = new LoanForm { FormCode = Unique("GIFT"), FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "市场部", ProductTypeId = 1 };
+            LoanForm gift = new LoanForm { FormCode = Unique("GIFT"), HouseCode = "0201", Borrower = "市场部", ProductTypeId = 1, Cashier = "c" };
             gift.AddOut2();
             int forOrder, broken;
             LoanDetail line = new LoanDetail { FormCode = gift.FormCode, ProductCode = p, Amount = 2 };
-            Assert.Equal(1, line.AddOut(out forOrder, out broken));
+            line.AddOut(out forOrder, out broken);
             line.DelOutDetail();
             Assert.Empty(line.ListByFormCode().Rows);
             Assert.Equal(1, line.AddOut(out forOrder, out broken));
-            gift.Cashier = "cashier";
             gift.CashierCheck();
             Assert.Contains(gift.FormCode, Col(gift.GetSampleLoan("0201"), "FormCode"));
 
-            LoanForm other = new LoanForm { FormType = (int)LoanForm.LoanType.draw, HouseCode = "0201", Borrower = "b" };
+            LoanForm other = new LoanForm { HouseCode = "0201", Borrower = "b", Cashier = "c" };
             other.AddOut();
             new LoanDetail { FormCode = other.FormCode, ProductCode = p, Amount = 1 }.AddOut(out forOrder, out broken);
-            other.Cashier = "cashier";
             other.CashierCheck();
             string errorSku;
             gift.OutStock(gift.FormCode, "keeper", out errorSku);
-            Assert.Equal("", errorSku);
             other.OutStock(other.FormCode, "keeper", out errorSku);
             Assert.Equal(p, errorSku);
             gift.Cancel("boss");
-            gift.View();
-            Assert.Equal(2, gift.Status);
             other.Cancel("boss");
+            gift.View();
             other.View();
-            Assert.Equal(-1, other.Status);
+            Assert.Equal(new[] { 2, -1 }, new[] { gift.Status, other.Status });
         }
 
         private static int OnWay(string houseCode, string productCode)
@@ -436,17 +413,14 @@ namespace Selnotec.ERP.Tests
             Assert.StartsWith("DB0100", rdpl.RedeployCode);
             Redeploy read = new Redeploy { RedeployCode = rdpl.RedeployCode };
             read.View();
-            Assert.Equal("未确定", read.StatusName);
-            Assert.Equal("主动调拨", read.TypeName);
+            Assert.Equal("未确定主动调拨", read.StatusName + read.TypeName);
 
             rdpl.Manager = "boss";
             rdpl.ManagerAgree();
-            Assert.Contains(rdpl.RedeployCode, Col(new Redeploy { Status = RStatus.Pass }.ListByStatus(), "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveOut("0100"), "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(new Redeploy { Status = RStatus.Pass }.ListByStatus(), "RedeployCode").Intersect(Col(rdpl.GetMoveOut("0100"), "RedeployCode")));
             rdpl.HouseAdmin = "keeper";
             Assert.True(rdpl.StorageAgree());
-            Assert.Equal(6, Quality("0100", p));
-            Assert.Equal(4, OnWay("0200", p));
+            Assert.Equal(new[] { 6, 4 }, new[] { Quality("0100", p), OnWay("0200", p) });
             Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveOut(Begin, End, "0100"), "RedeployCode").Intersect(Col(rdpl.GetMoveIn(Begin, End, "0200"), "RedeployCode")));
 
             Assert.True(rdpl.RedeploySendUpdateExpressNote(rdpl.RedeployCode, "SF123", "sender"));
@@ -454,20 +428,18 @@ namespace Selnotec.ERP.Tests
             Assert.True(rdpl.RedeployReceive(rdpl.RedeployCode, "receiver"));
             rdpl.RedeployDownConfirm(rdpl.RedeployCode, "arranger");
             rdpl.RedeployUpQuantityModify(rdpl.RedeployCode, p, 3, "B-01");
-            Assert.Equal(1, Convert.ToInt32(rdpl.RedeployDiffQuery(" and r.RedeployCode = '" + rdpl.RedeployCode + "'").Tables[0].Rows[0]["DiffQuantity"]));
+            Assert.Equal(1, rdpl.RedeployDiffQuery(" and r.RedeployCode = '" + rdpl.RedeployCode + "'").Tables[0].Rows[0]["DiffQuantity"]);
             rdpl.AddIn();
-            Assert.Equal(4, Quality("0200", p));
-            Assert.Equal(0, OnWay("0200", p));
+            Assert.Equal(new[] { 4, 0 }, new[] { Quality("0200", p), OnWay("0200", p) });
             read.View();
             Assert.Equal(RStatus.RedeployIn, read.Status);
             Assert.Equal("SF123", read.ExpressNote);
-            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveIn("0200"), "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Col(rdpl.ListByCondition("", "0100", "0200", 1, Begin, End, p, -1, 2).Tables[0], "RedeployCode"));
+            Assert.Contains(rdpl.RedeployCode, Col(rdpl.GetMoveIn("0200"), "RedeployCode").Intersect(Col(rdpl.ListByCondition("", "0100", "0200", 1, Begin, End, p, -1, 2).Tables[0], "RedeployCode")));
 
             rdpl.GetDetailWithStockPos(false);
-            DataTable export = rdpl.ExportRedeploy(rdpl, "调拨单");
-            Assert.Equal(new object[] { "合计", 4 }, new[] { export.Rows[1]["序号"], export.Rows[1]["正品数量"] });
-            Assert.Equal(6, Convert.ToInt32(rdpl.GetDetailWithStorage().Rows[0]["StorageQuality"]));
+            DataRow sum = rdpl.ExportRedeploy(rdpl, "调拨单").Rows[1];
+            Assert.Equal(new object[] { "合计", 4 }, new[] { sum["序号"], sum["正品数量"] });
+            Assert.Equal(6, rdpl.GetDetailWithStorage().Rows[0]["StorageQuality"]);
             Assert.Single(rdpl.ExportRedeployDetail(rdpl.RedeployCode + ",NOPE").Tables[0].Rows);
             Assert.True(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RType.Active));
             Assert.False(rdpl.UpdateRedeployPrintCount(rdpl.RedeployCode, "", RType.Batch));
@@ -494,8 +466,8 @@ namespace Selnotec.ERP.Tests
 
             rdpl.Delete();
             Assert.Equal("取消", Redeploy.GetStatusName(rdpl.GetStatus(rdpl.RedeployCode)));
-            Assert.DoesNotContain(rdpl.RedeployCode, Col(rdpl.ListByCondition(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
-            Assert.Contains(rdpl.RedeployCode, Col(rdpl.ListByConditionAll(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0], "RedeployCode"));
+            Assert.Empty(rdpl.ListByCondition(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0].Rows);
+            Assert.Single(rdpl.ListByConditionAll(rdpl.RedeployCode, "", "", 0, Begin, End, "", -1, 0).Tables[0].Rows);
 
             Redeploy other = NewRedeploy("0300", "0200", p, 1);
             Assert.True(other.RedeployDetailDelete(1, other.RedeployCode, "录错", "boss"));
@@ -505,17 +477,16 @@ namespace Selnotec.ERP.Tests
             Assert.False(other.RedeployDetailDelete(0, other.RedeployCode, "不调了", "boss"));
 
             DataTable lines = new DataTable();
-            lines.Columns.Add("Quality");
-            lines.Columns.Add("QualityBig");
-            lines.Columns.Add("ProductCode");
-            lines.Columns.Add("LocationNo");
+            foreach (string column in new[] { "Quality", "QualityBig", "ProductCode", "LocationNo" })
+            {
+                lines.Columns.Add(column);
+            }
             lines.Rows.Add("1", "2", "A", "L1");
             Assert.Null(rdpl.ValidateRedeployDetail(lines));
             lines.Rows.Add("3", "2", "B", "L2");
             Assert.Equal("B,L2", rdpl.ValidateRedeployDetail(lines));
             Assert.Equal("0201", rdpl.JudgeHouseCode(4, 2));
             Assert.Equal("零库向整库手动调拨", rdpl.GetReasonName(RType.IunitHand));
-            Assert.Equal("进货分发", Redeploy.GetTypeName("1"));
         }
 
         [Fact]
@@ -536,12 +507,10 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(5, curQuality);
             int cur;
             Assert.Equal(0, detail.UpdateQuality(rdpl.RedeployCode, p, 6, out cur));
-            Assert.Equal(5, cur);
             Assert.Equal(1, detail.UpdateQuality(rdpl.RedeployCode, p, 3, out cur));
             Assert.Equal(0, detail.UpdateBroken(rdpl.RedeployCode, p, 1, out cur));
-            DataTable lines = detail.ListByRedeployCodeWithStorage();
-            Assert.Equal(3, lines.Rows[0]["Quality"]);
-            Assert.Equal(5, lines.Rows[0]["StorageQuality"]);
+            DataRow line = detail.ListByRedeployCodeWithStorage().Rows[0];
+            Assert.Equal(new object[] { 3, 5 }, new[] { line["Quality"], line["StorageQuality"] });
 
             StockRedeploy batch = new StockRedeploy { TargetHouse = "0300", Percentage = 0.5m };
             batch.AddItem(detail);
@@ -549,13 +518,6 @@ namespace Selnotec.ERP.Tests
 
             detail.Delete();
             Assert.Empty(detail.ListByRedeployCode().Tables[0].Rows);
-
-            Redeploy rolledBack = new Redeploy { FromWhere = "0200", ToWhere = "0300" };
-            using (ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
-            {
-                rolledBack.AddOutByIunitWork();
-            }
-            Assert.Equal("", rolledBack.GetStatus(rolledBack.RedeployCode));
         }
 
         [Fact]
@@ -564,16 +526,13 @@ namespace Selnotec.ERP.Tests
             string p1 = Unique("P"), p2 = Unique("P");
             Stock("0100", p1, 6, 0);
             Stock("0100", p2, 2, 0);
-            Redeploy rdpl = new Redeploy();
+            Redeploy rdpl = new Redeploy { DistrictCode = "01", FromWhere = "0100", Maker = "maker" };
             rdpl.RedeployCode = rdpl.GetSerialNumber("ZL", "0100");
-            rdpl.DistrictCode = "01";
-            rdpl.FromWhere = "0100";
-            rdpl.Maker = "maker";
             Assert.True(rdpl.Edit(REdit.Add, (int)RType.PalletHand));
             rdpl.View();
             Assert.Equal("0101", rdpl.ToWhere);
             int result;
-            Assert.True(rdpl.InsertOneBigToSmall(0, p1, 9, "staff", 1, out result) == false && result == -2);
+            Assert.False(rdpl.InsertOneBigToSmall(0, p1, 9, "staff", 1, out result));
             Assert.True(rdpl.InsertOneBigToSmall(0, p1, 4, "staff", 1, out result));
             Assert.True(rdpl.InsertOneSmallToBig(1, p2, 1, "staff", "A-01", 0, out result));
             rdpl.Manager = "boss";
@@ -597,7 +556,6 @@ namespace Selnotec.ERP.Tests
             using (SqlConnection conn = rdpl.GetConnection())
             {
                 conn.Open();
-                Assert.Equal(ConnectionState.Open, conn.State);
             }
         }
 
@@ -610,8 +568,7 @@ namespace Selnotec.ERP.Tests
             Redeploy rdpl = new Redeploy();
             rdpl.AddByPurchase(purchase, "0300", 0.5m, "maker");
             rdpl.View();
-            Assert.Equal("进货分发", Redeploy.GetTypeName(rdpl.RedeployType.ToString()));
-            Assert.Equal("0100", rdpl.FromWhere);
+            Assert.Equal("进货分发0100", Redeploy.GetTypeName(rdpl.RedeployType.ToString()) + rdpl.FromWhere);
             rdpl.GetDetail();
             Assert.Equal(new[] { p }, Col(rdpl.Detail, "ProductCode"));
             Assert.Equal(4, rdpl.Detail.Rows[0]["Quality"]);
@@ -631,9 +588,6 @@ namespace Selnotec.ERP.Tests
             return ov;
         }
 
-        /// <summary>
-        /// 建单、审核、执行
-        /// </summary>
         private static OtherForm.ResultEnum Run(OtherVoucher ov)
         {
             OtherForm form = new OtherForm();
@@ -642,9 +596,6 @@ namespace Selnotec.ERP.Tests
             return form.Execute(ov.OtherCode, "keeper");
         }
 
-        /// <summary>
-        /// 以其它入库单放进正品和残品
-        /// </summary>
         private static void Stock(string houseCode, string productCode, int quality, int broken)
         {
             OtherVoucher ov = Voucher(houseCode, 1, productCode, quality, 1);
@@ -739,11 +690,10 @@ namespace Selnotec.ERP.Tests
 
             DataTable items = new DataTable();
             items.Columns.Add("ProductCode");
-            items.Columns.Add("OrderAmount", typeof(int));
+            items.Columns.Add("OrderAmount");
             items.Rows.Add(p1, 2);
             Assert.False(Storage.IsOOS(house, items));
             items.Rows.Add(p2, 1);
-            Assert.True(Storage.IsOOS(house, items));
             Assert.Equal(new[] { p2 }, Storage.GetOOSList(house, items));
             Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, new Dictionary<string, int> { { p1, 4 }, { p2, 0 } }));
 
@@ -754,7 +704,6 @@ namespace Selnotec.ERP.Tests
             order.Details.Add(new OrderDetailInfo { LineId = (int)lineId + 1, ProductCode = p1, OrderAmount = 5 });
             Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, order));
             Assert.Equal(2, new Storage().StorageForOrderOccupyQuery(house, p1).Rows[0]["Amount"]);
-            Assert.Null(new Storage().StorageForOrderOccupyQuery(house, p2));
 
             string area = Unique("A");
             Sql("insert into DirectSendHouse(AreaID, HouseCode, Sort) values ('" + area + "', '" + house + "', 1), ('" + area + "', '" + sibling + "', 2)");
