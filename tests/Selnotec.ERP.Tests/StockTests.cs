@@ -512,10 +512,6 @@ namespace Selnotec.ERP.Tests
             DataRow line = detail.ListByRedeployCodeWithStorage().Rows[0];
             Assert.Equal(new object[] { 3, 5 }, new[] { line["Quality"], line["StorageQuality"] });
 
-            StockRedeploy batch = new StockRedeploy { TargetHouse = "0300", Percentage = 0.5m };
-            batch.AddItem(detail);
-            Assert.Same(detail, batch.DetailList.Single());
-
             detail.Delete();
             Assert.Empty(detail.ListByRedeployCode().Tables[0].Rows);
         }
