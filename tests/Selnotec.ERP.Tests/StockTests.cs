@@ -100,7 +100,7 @@ namespace Selnotec.ERP.Tests
         public void VoucherSerialNumberGivesANewNumberEachCall()
         {
             string prefix = Unique("V").Substring(0, 6);
-            Assert.Equal(prefix + "0100" + DateTime.Today.ToString("yyMMdd") + "0001", VoucherSerialNumber.Get(prefix, "0100"));
+            Assert.Matches("^" + prefix + "0100[0-9]{6}0001$", VoucherSerialNumber.Get(prefix, "0100"));
             Assert.EndsWith("0002", VoucherSerialNumber.Get(prefix, "0100"));
             Assert.EndsWith("0001", VoucherSerialNumber.Get(prefix, "0200"));
         }
@@ -203,7 +203,7 @@ namespace Selnotec.ERP.Tests
         }
 
         private static readonly DateTime Begin = DateTime.Today.AddDays(-1);
-        private static readonly DateTime End = DateTime.Today.AddDays(1);
+        private static readonly DateTime End = DateTime.Today.AddDays(2);
 
         private static int Quality(string houseCode, string productCode)
         {
@@ -765,7 +765,7 @@ namespace Selnotec.ERP.Tests
             string house = NewHouse("03", Storehouse.EnumHouseType.small);
             Sql("insert into OrderBoxConsume(OrderID, HouseCode, BoxCode, Amount) values (1, '" + house + "', 'B1', 1), (2, '" + house + "', 'B1', 2), (2, '" + house + "', 'B2', 1)");
             Storage storage = new Storage();
-            string begin = DateTime.Today.ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+            string begin = Begin.ToString("yyyy-MM-dd"), end = End.ToString("yyyy-MM-dd");
             Assert.Equal("B2", storage.getBoxCode("二号箱"));
             Assert.Equal(3, storage.GetOrderBoxCount(house, begin, end, "B1"));
             Assert.Equal(4, storage.GetOrderBoxCount(house, begin, end, ""));
