@@ -43,11 +43,10 @@ create or replace function VoucherSerialNumber_Get(p_prefix varchar, p_house var
     returning p_prefix || p_house || to_char(SerialDate, 'YYMMDD') || lpad(LastNumber::text, p_length, '0')
 $$;
 
--- 库存: ProductCode 为 SKU(货品全编码); ClothesCode 供应商区域读库存时所用的列
+-- 库存: ProductCode 为 SKU(货品全编码)
 create table Storage (
     HouseCode varchar(10) not null,
     ProductCode varchar(30) not null,
-    ClothesCode varchar(30),
     ProductName varchar(100) not null default '',
     Unit varchar(10) not null default '件',
     Size varchar(20) not null default '',

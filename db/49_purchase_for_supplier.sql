@@ -1,4 +1,4 @@
--- 进货单 (入库通知单) 与库存: 供应商、合同、冲红和报表读取的列; 属主的文件先加载时只补缺
+-- 进货单 (入库通知单): 供应商、合同、冲红和报表读取的列; 属主的文件先加载时只补缺
 create table if not exists Purchase (
     PurchaseCode varchar(30) primary key
 );
@@ -17,10 +17,3 @@ alter table PurchaseDetail add column if not exists ProductName varchar(100);
 alter table PurchaseDetail add column if not exists UnitPrice numeric(18, 2) not null default 0;
 alter table PurchaseDetail add column if not exists Amount integer not null default 0;
 alter table PurchaseDetail add column if not exists BrokenAmount integer not null default 0;
-
-create table if not exists Storage (
-    HouseCode varchar(20) not null,
-    ClothesCode varchar(30) not null
-);
-alter table Storage add column if not exists ProductCode varchar(30);
-alter table Storage add column if not exists Amount integer not null default 0;

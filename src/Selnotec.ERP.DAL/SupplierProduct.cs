@@ -46,7 +46,7 @@ namespace Selnotec.ERP.DAL
         /// </summary>
         public DataSet GetStorageBySupplier(string houseCode, int supplierId)
         {
-            return SqlHelper.ExecuteDataSet("select st.ProductCode, st.ClothesCode, st.Amount from Storage st join SupplierProduct sp on sp.ProductCode = st.ProductCode where st.HouseCode = @HouseCode and sp.SupplierID = @SupplierID order by st.ClothesCode",
+            return SqlHelper.ExecuteDataSet("select c.ProductCode, st.ProductCode as ClothesCode, st.Quality as Amount from Storage st join Clothes c on c.ClothesCode = st.ProductCode join SupplierProduct sp on sp.ProductCode = c.ProductCode where st.HouseCode = @HouseCode and sp.SupplierID = @SupplierID order by st.ProductCode",
                 SqlHelper.Param("@HouseCode", houseCode), SqlHelper.Param("@SupplierID", supplierId));
         }
 

@@ -272,12 +272,13 @@ namespace Selnotec.ERP.Tests
             string code = Unique("P");
             SeedPurchase(id, null, DateTime.Now, code, 3, 1m);
             SeedPurchase(id, null, DateTime.Now, code, 4, 1m);
-            new SupplierProduct { SupplierID = id, ProductCode = code, UnitPrice = 1m }.Add();
-            DatabaseFixture.Scalar(string.Format("insert into Storage(HouseCode, ClothesCode, ProductCode, Amount) values('BJ', '{0}-01', '{0}', 8), ('SH', '{0}-01', '{0}', 2)", code));
+            new SupplierProduct { SupplierID = id, ProductCode = "1A1111W", UnitPrice = 1m }.Add();
+            string house = Unique("H");
+            DatabaseFixture.Scalar(string.Format("insert into Storage(HouseCode, ProductCode, Quality) values('{0}', '1A1111WS', 8), ('{0}X', '1A1111WS', 2)", house));
 
             SupplierProduct product = new SupplierProduct { SupplierID = id };
             Assert.Equal(7L, One<long>(product.ListPurchaseProducts(), "Amount"));
-            Assert.Equal(8, One<int>(product.GetStorageOfSupplier("BJ"), "Amount"));
+            Assert.Equal(8, One<int>(product.GetStorageOfSupplier(house), "Amount"));
         }
 
         [Fact]
