@@ -1,25 +1,10 @@
--- 订单主体所读的配送公司、退换货通知明细 (表属配送与售后, 其文件未定义时在此补上) 与订单视图
+-- 订单主体所读的配送公司的列与邮局、站点 (表属配送 45_delivery.sql) 与订单视图
 
-create table if not exists ExpressCompany (
-    ExpressCompanyID integer primary key
-);
-alter table ExpressCompany add column if not exists CompanyName varchar(100);
-alter table ExpressCompany add column if not exists ParentID integer not null default 0;
 alter table ExpressCompany add column if not exists NodePath varchar(200);
 alter table ExpressCompany add column if not exists IsPostOffice boolean not null default false;
 insert into ExpressCompany(ExpressCompanyID, CompanyName, ParentID, NodePath, IsPostOffice) values
 (901, '中国邮政', 0, ',901,', true), (902, '宅急送', 0, ',902,', false), (903, '宅急送朝阳站', 902, ',902,903,', false)
 on conflict (ExpressCompanyID) do nothing;
-
-create table if not exists NoticeDetail (
-    NoticeCode varchar(50) not null
-);
-alter table NoticeDetail add column if not exists FormCode bigint;
-alter table NoticeDetail add column if not exists ProductCode varchar(30);
-alter table NoticeDetail add column if not exists ProductName varchar(100);
-alter table NoticeDetail add column if not exists Size varchar(20);
-alter table NoticeDetail add column if not exists Amount integer not null default 0;
-alter table NoticeDetail add column if not exists SellPrice numeric(18, 2) not null default 0;
 
 -- 订单视图: 订单表全部列 (订单类型按 tinyint 读) 与状态名、会员、媒体、配送公司和配送员
 do $$

@@ -228,7 +228,7 @@ namespace Selnotec.ERP.Tests
             OrderForm orig = PlaceOrder(userId, payment: OrderForm.AlipayCode);
             PayCash(orig, 210m);
             string notice = Unique("N");
-            Sql(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Size, Amount, SellPrice) values('{0}', {1}, 'P0001001', '衬衫', 'L', 1, 100)", notice, orig.FormCode));
+            Sql(string.Format("insert into Notice(NoticeCode, FormCode, Status) values('{0}', {1}, 0)", notice, orig.FormCode));
             string returns = Unique("R");
             Sql(string.Format("insert into ReturnsForm(ReturnsCode, FormCode, NoticeCode, ReturnMoney) values('{0}', {1}, '{2}', 100)", returns, orig.FormCode, notice));
 
@@ -681,7 +681,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, of.GetPrintReturnTableByFormCode().Tables[0].Rows.Count);
             Assert.True(of.IsHaveCorrespondingAccept(of.FormCode));
             Assert.Equal(returns, of.AcceptOrderQuery(of.FormCode).Tables[0].Rows[0]["ReturnsCode"]);
-            Sql(string.Format("insert into NoticeDetail(NoticeCode, FormCode, ProductCode, ProductName, Amount, SellPrice) values('{0}', {1}, 'P0001005', '西裤', 1, 80)", Unique("N"), of.FormCode));
+            Sql(string.Format("insert into Notice(NoticeCode, FormCode, Status) values('{0}', {1}, 0); insert into NoticeDetail(NoticeCode, ProductCode, ProductName, Amount, SellPrice) values('{0}', 'P0001005', '西裤', 1, 80)", Unique("N"), of.FormCode));
             Assert.Equal(80m, of.GetPrintBackTable().Tables[0].Rows[0]["TotalPrice"]);
             Assert.False(of.DelCard());
         }

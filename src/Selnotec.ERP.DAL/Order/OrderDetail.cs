@@ -208,20 +208,6 @@ namespace Selnotec.ERP.DAL.Order
         }
 
         /// <summary>
-        /// 退货打印: 订单的退换货单及退货商品
-        /// </summary>
-        public DataSet PrintReturnTableByFormCode(long formCode)
-        {
-            return SqlHelper.ExecuteDataSet("select r.ReturnsCode, r.ReturnMoney, d.ProductCode, d.ReasonID from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode where r.FormCode = @FormCode order by r.ReturnsCode, d.ProductCode",
-                SqlHelper.Param("@FormCode", formCode));
-        }
-
-        public decimal GetReturnCash(string formCode)
-        {
-            return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(ReturnMoney), 0) from ReturnsForm where FormCode = cast(@FormCode as bigint)", SqlHelper.Param("@FormCode", formCode)));
-        }
-
-        /// <summary>
         /// 库房打印: 按单品汇总的配货单
         /// </summary>
         public DataSet PrintHouseTableByFormCode(long formCode)
@@ -238,6 +224,26 @@ namespace Selnotec.ERP.DAL.Order
         {
             return SqlHelper.ExecuteDataSet("select d.ProductCode, d.ProductName, d.Size, d.OrderAmount, d.SellPrice, d.Discount, d.SuitCode, d.SuitRowNo, s.SuitName from OrderDetail d "
                 + "left join OrderSuit s on s.FormCode = d.FormCode and s.SuitCode = d.SuitCode and s.SuitRowNo = d.SuitRowNo where d.FormCode = @FormCode order by d.AutoID", SqlHelper.Param("@FormCode", formCode));
+        }
+
+        /// <summary>
+        /// 订单的退换货单应退给客户的现金
+        /// </summary>
+        public decimal GetReturnCash(string formCode)
+        {
+            return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(ReturnMoney), 0) from ReturnsForm where FormCode = @FormCode", SqlHelper.Param("@FormCode", long.Parse(formCode))));
+        }
+
+        /// <summary>
+        /// 退换货打印单: 表0 订单收货信息及应退现金, 表1 退回的商品
+        /// </summary>
+        public DataSet PrintReturnTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select o.FormCode, o.Addressee, o.Province, o.City, o.Address, o.Phone, o.MobilePhone, " +
+                "(select coalesce(sum(ReturnMoney), 0) from ReturnsForm r where r.FormCode = o.FormCode) as ReturnMoney from OrderForm o where o.FormCode = @FormCode; " +
+                "select r.ReturnsCode, d.ProductCode, (select max(ProductName) from OrderDetail od where od.FormCode = r.FormCode and od.ProductCode = d.ProductCode) as ProductName, rr.Reason " +
+                "from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode left join ReturnReason rr on cast(rr.ReasonID as varchar) = cast(d.ReasonID as varchar) " +
+                "where r.FormCode = @FormCode order by r.ReturnsCode, d.ProductCode", SqlHelper.Param("@FormCode", formCode));
         }
     }
 }

@@ -160,7 +160,7 @@ namespace Selnotec.ERP.DAL.Order
             return dt.Rows.Count == 0 ? 0 : Convert.ToInt64(dt.Rows[0]["FormCode"]);
         }
 
-        private const string ByNotice = "select FormCode from NoticeDetail where NoticeCode = @Code limit 1";
+        private const string ByNotice = "select FormCode from Notice where NoticeCode = @Code";
         private const string ByCode = "select @Code::bigint";
         private const string ByReturns = "select FormCode from ReturnsForm where ReturnsCode = @Code";
 
@@ -880,12 +880,12 @@ namespace Selnotec.ERP.DAL.Order
 
         public DataTable GetNoticeIdByFormId(long formCode)
         {
-            return SqlHelper.ExecuteDataTable("select distinct NoticeCode from NoticeDetail where FormCode = @FormCode order by NoticeCode", P("@FormCode", formCode));
+            return SqlHelper.ExecuteDataTable("select NoticeCode from Notice where FormCode = @FormCode order by NoticeCode", P("@FormCode", formCode));
         }
 
         public long GetFormIdByNoticeId(string noticeId)
         {
-            return Convert.ToInt64(SqlHelper.ExecuteScalar("select coalesce((select FormCode from NoticeDetail where NoticeCode = @Code limit 1), 0)", P("@Code", noticeId)));
+            return Convert.ToInt64(SqlHelper.ExecuteScalar("select coalesce((select FormCode from Notice where NoticeCode = @Code), 0)", P("@Code", noticeId)));
         }
 
         public bool IsHaveCorrespondingAccept(long orderId)
