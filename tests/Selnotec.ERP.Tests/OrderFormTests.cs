@@ -397,8 +397,15 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             OrderForm of = PlaceOrder(userId, price: 2000m, payment: OrderForm.AlipayCode);
             PayCash(of, 2010m);
-            List<OrderDetailInfo> details = new List<OrderDetailInfo> { new OrderDetailInfo(of.FormCode, "P0001001", "衬衫", "件", 20, 95m, 0, "L", "0", 1, 0, 0) };
-            of.UpdateGroupPurchase(of.FormCode, "BJ", "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
+            string house = Unique("G").Substring(0, 10), sku = Unique("K");
+            Sql(string.Format("insert into Storage(HouseCode, ProductCode, ForOrder) values('{0}', '{1}', 25)", house, sku));
+            List<OrderDetailInfo> details = new List<OrderDetailInfo> { new OrderDetailInfo(of.FormCode, sku, "衬衫", "件", 20, 95m, 0, "L", "0", 1, 0, 0) };
+            details[0].OrderAmount = 30;
+            Assert.Equal("可定量不足", Assert.Throws<Exception>(() => of.UpdateGroupPurchase(of.FormCode, house, "北京", "北京", "朝阳区", "110105", "团购地址", 2850m, 0m, 0m, 0m, details)).Message);
+            Assert.Equal(2000m, new OrderForm(of.FormCode).Price);
+            details[0].OrderAmount = 20;
+            of.UpdateGroupPurchase(of.FormCode, house, "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
+            Assert.Equal(5, Convert.ToInt32(Sql(string.Format("select ForOrder from Storage where HouseCode = '{0}' and ProductCode = '{1}'", house, sku))));
             OrderForm read = new OrderForm(of.FormCode);
             Assert.True(read.IsGroupPurchase);
             Assert.Equal(",团购订单(需刺绣)", read.GroupPurchaseDesc);

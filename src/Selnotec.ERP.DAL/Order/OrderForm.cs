@@ -684,11 +684,16 @@ namespace Selnotec.ERP.DAL.Order
         }
 
         /// <summary>
-        /// 按订购量占用可定量
+        /// 按订单库房的库存占用 (isRelease 为真时释放) 明细的可定量, 并记明细的配货量; 有明细可定量不足时返回 false
         /// </summary>
         public bool UpdateForOrderByOrderId(long orderId, bool isRelease)
         {
-            return SqlHelper.ExecuteNonQuery("update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode", P("@FormCode", orderId), P("@Release", isRelease)) > 0;
+            return Convert.ToBoolean(SqlHelper.ExecuteScalar("with n as (select o.HouseCode, d.ProductCode, sum(d.OrderAmount) as Amount from OrderDetail d join OrderForm o on o.FormCode = d.FormCode "
+                + "where d.FormCode = @FormCode group by o.HouseCode, d.ProductCode), "
+                + "u as (update Storage s set ForOrder = s.ForOrder + case when @Release then n.Amount else -n.Amount end from n where s.HouseCode = n.HouseCode and s.ProductCode = n.ProductCode "
+                + "and (@Release or s.ForOrder >= n.Amount) returning 1), "
+                + "d as (update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode and (select count(*) from u) = (select count(*) from n)) "
+                + "select (select count(*) from n) > 0 and (select count(*) from u) = (select count(*) from n)", P("@FormCode", orderId), P("@Release", isRelease)));
         }
 
         public int GetDistributeAmount(long orderId, string clothesCode, string suitCode, int suitRowNo)
