@@ -123,6 +123,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(100m, read.PaidPrice);
             Assert.Equal(100m, read.CalculatePaid());
             Assert.Equal(0m, Money(userId));
+            Assert.Equal(100m, read.GetAmt_Red());
             OrderInfo model = of.GetModel(order.Id);
             Assert.Equal(2, model.Details.Count);
             Assert.Equal(10m, Math.Round(model.Details.Sum(d => d.Discount * d.OrderAmount), 1));
@@ -148,6 +149,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(100m, needSum);
             Assert.Equal(OrderForm.CardCode, typeId);
             Assert.Equal(1, read.GetCardValidPay().Rows.Count);
+            Assert.Equal(1, read.GetCardAllPay().Rows.Count);
             Assert.Equal(1, read.ListCardExp().Tables[0].Rows.Count);
 
             // 密码错、已停用、未达购物金额、余额用尽的卡都不付款
@@ -283,7 +285,8 @@ namespace Selnotec.ERP.Tests
             OrderForm of = PlaceOrder(NewUser());
             Assert.True(Has(of.AutoValidList().Tables[0], of.FormCode));
             Assert.Equal(1, of.AutoValid());
-            Assert.True(of.SetStatusToPrint("库", ""));
+            Assert.True(of.SetStatusToPrintByUnitwork("库", ""));
+            Assert.False(of.SetStatusToPrint("库", ""));
             Assert.False(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
             Assert.True(of.SetStatusToDistribute("库", "", "配货员"));
             Assert.True(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
@@ -353,6 +356,9 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             OrderForm old = PlaceOrder(userId, payment: OrderForm.AlipayCode);
             PayCash(old, 210m);
+            Sql("update OrderForm set EnjoyVipArea = true, IsFreightFree = true, CSNo = 'cs1' where FormCode = " + old.FormCode);
+            Assert.True(old.GetOrderEnjoyVipAreaActivity(old.FormCode));
+            Assert.True(old.GetOrderExCsIsFreightFree(old.FormCode));
             old.View();
             OrderForm renewed = new OrderForm { UserID = userId, UserName = old.UserName, Addressee = "李四", Address = "建国路1号", Price = 100m, TransferPrice = 10m, TransferID = "1", TransferWay = "普通快递",
                 PaymentTypeID = OrderForm.AlipayCode, PaymentType = "支付宝", HouseCode = "BJ" };
@@ -367,6 +373,20 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(210m, read.ListValidPay().Rows[0]["PaymentSum"]);
             Assert.Equal(100m, Money(userId));
             Assert.False(old.ReleaseForOrder("客服", "", "again", 0));
+
+            // 以 OrderInfo 重新生成: 付款转入, 多余退到账户, 积分抵运费的积分退还
+            OrderForm old2 = PlaceOrder(userId, payment: OrderForm.AlipayCode);
+            PayCash(old2, 210m);
+            Sql("update OrderForm set EnjoyVipArea = true where FormCode = " + old2.FormCode);
+            old2.View();
+            long oldCode = old2.FormCode;
+            OrderInfo renewed2 = NewOrderInfo(userId, 150m, 0m);
+            Assert.True(old2.OrderDefeasanceAndReCreate("客服", "", renewed2, old2, 0, 0m, "改地址"));
+            Assert.Equal(StatusEnum.Recycle, new OrderForm(oldCode).Status);
+            Assert.Equal(renewed2.Id, old2.FormCode);
+            Assert.True(new OrderForm(renewed2.Id).IsModify);
+            Assert.Equal(150m, Money(userId));
+            Assert.Equal(200, old2.GetUserPointsFromBank(userId));
         }
 
         [Fact]
@@ -491,6 +511,8 @@ namespace Selnotec.ERP.Tests
             OrderForm byCode = new OrderForm();
             byCode.View(code);
             Assert.Equal(of.FormCode, byCode.FormCode);
+            Assert.Equal(1, of.GetBarCode(of.FormCode).Rows.Count);
+            Assert.Equal(210m, of.ListForGatheringByOrderNumber(code).Rows[0]["Gathering"]);
             of.DelBarCode(code);
             Assert.False(of.IsUsedBarCode(code));
 

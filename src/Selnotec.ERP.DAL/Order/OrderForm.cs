@@ -792,7 +792,7 @@ namespace Selnotec.ERP.DAL.Order
 
         public decimal GetAmt_Red(long formCode)
         {
-            return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(-MoneySum), 0) from BankIO where FormCode = @FormCode and not Direction", P("@FormCode", formCode)));
+            return Convert.ToDecimal(SqlHelper.ExecuteScalar("select coalesce(sum(MoneySum), 0) from BankIO where FormCode = @FormCode and not Direction", P("@FormCode", formCode)));
         }
 
         /// <summary>
