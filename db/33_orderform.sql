@@ -97,12 +97,13 @@ insert into OrderStatus(Status, StatusName, IsHouse) values
 (12, '已分配', true), (2, '已打印', true), (3, '正在配货', true), (4, '已打包', true), (5, '已出库未配送', true), (6, '配送在途', false),
 (20, '已入站', false), (21, '已分配配送员', false), (22, '已送出', false), (23, '送达失败', false), (24, '拒收', false), (25, '送达成功', false);
 
--- 支付方式 (OrderForm 的编码)
-alter table PaymentType add column if not exists ForCustomer boolean not null default true;
-insert into PaymentType(PaymentTypeID, PaymentType, CardType, CanReturn, ForCustomer) values
-('01', '货到付款', null, true, true), ('02', '网银在线', null, true, true), ('03', '支付宝', null, true, true), ('04', '邮局汇款', null, true, true),
-('05', '礼品卡', 'A', false, false), ('06', '账户余额', null, true, true), ('07', '赠送', null, false, false), ('08', '储值卡', 'B', false, false),
-('09', '快钱', null, true, true), ('10', '代金卡', 'C', false, false), ('14', '财付通', null, true, true), ('20', '招行电话支付', null, true, true)
+-- 支付方式 (OrderForm 的编码; IsUse 为订单可选的支付方式, ForCustomer 为客户可选)
+alter table PaymentType add column if not exists IsUse boolean not null default false;
+alter table PaymentType add column if not exists ForCustomer boolean not null default false;
+insert into PaymentType(PaymentTypeID, PaymentType, CardType, CanReturn, IsUse, ForCustomer) values
+('01', '货到付款', null, true, true, true), ('02', '网银在线', null, true, true, true), ('03', '支付宝', null, true, true, true), ('04', '邮局汇款', null, true, true, true),
+('05', '礼品卡', 'A', false, true, false), ('06', '账户余额', null, true, true, true), ('07', '赠送', null, false, true, false), ('08', '储值卡', 'B', false, true, false),
+('09', '快钱', null, true, true, true), ('10', '代金卡', 'C', false, true, false), ('14', '财付通', null, true, true, true), ('20', '招行电话支付', null, true, true, true)
 on conflict (PaymentTypeID) do nothing;
 
 -- 发票类型

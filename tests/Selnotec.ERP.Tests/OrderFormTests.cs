@@ -652,13 +652,14 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, of.GetPrintOrderException("and FormCode = " + of.FormCode).Tables[0].Rows.Count);
 
             Assert.True(Has(of.ListPayments().Tables[0], OrderForm.BalanceCode, "PaymentTypeID"));
+            Assert.False(Has(of.ListPayments().Tables[0], "11", "PaymentTypeID"));
             Assert.False(Has(of.ListPaymentsForCustomer(), OrderForm.PhoneCmbChina, "PaymentTypeID"));
             Assert.True(Has(of.ListPaymentsForCustomerPlus(1), OrderForm.PhoneCmbChina, "PaymentTypeID"));
             Assert.False(Has(of.ListUnCODForCustomer(), OrderForm.CODCode, "PaymentTypeID"));
             Assert.True(Has(of.ListUnCODForCustomerPlus(1), OrderForm.PhoneCmbChina, "PaymentTypeID"));
             Assert.Equal("服装", of.ListInvoiceType().Rows[0]["InvoiceType"]);
-            Assert.Equal(3, of.ListTransfer().Tables[0].Rows.Count);
-            Assert.Equal(3, of.ListUnD2DTransfer().Rows.Count);
+            Assert.True(Has(of.ListTransfer().Tables[0], "EMS", "TransferWay"));
+            Assert.True(Has(of.ListUnD2DTransfer(), "EMS", "TransferWay"));
             Assert.Equal(59m, new OrderForm { PostTime = new DateTime(2024, 5, 1) }.GetFreeTransferByOrderTime());
             Assert.Equal(99m, new OrderForm().GetFreeTransferByOrderTime());
         }

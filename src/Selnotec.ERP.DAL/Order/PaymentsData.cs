@@ -7,7 +7,7 @@ namespace Selnotec.ERP.DAL.Order
     /// </summary>
     public class PaymentsData
     {
-        private const string Select = "select PaymentTypeID, PaymentType from PaymentType where length(PaymentTypeID) = 2 ";
+        private const string Select = "select PaymentTypeID, PaymentType from PaymentType where IsUse ";
 
         public DataSet ListAll()
         {
