@@ -43,12 +43,12 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
 
         public DataTable GetDetailOrderByProductCode(string pBadID)
         {
-            return this.mBadDetailData.GetDetailOrderByProductCode(this.mBadID).Tables[0];
+            return this.mBadDetailData.GetDetailOrderByProductCode(pBadID).Tables[0];
         }
 
         public DataTable GetDetailOrderByQualityPos(string pBadID)
         {
-            return this.mBadDetailData.GetDetailOrderByQualityPos(this.mBadID).Tables[0];
+            return this.mBadDetailData.GetDetailOrderByQualityPos(pBadID).Tables[0];
         }
 
         public DataTable GetDetails()
