@@ -364,8 +364,8 @@ namespace Selnotec.ERP.DAL
         /// </summary>
         public DataSet GetPurchaseStoreInfosByCode(string purchaseCode)
         {
-            return SqlHelper.ExecuteDataSet("select d.ProductCode, d.ProductName, d.Amount, coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode), 0) as StoredAmount, " +
-                "d.Amount - coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode), 0) as CanStoreAmount from PurchaseDetail d where d.PurchaseCode = @Code order by d.ProductCode",
+            return SqlHelper.ExecuteDataSet("select d.ProductCode, d.ProductName, d.Amount, x.Amount as StoredAmount, d.Amount - x.Amount as CanStoreAmount from PurchaseDetail d " +
+                "cross join lateral (select coalesce(sum(Amount), 0)::int as Amount from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode) x where d.PurchaseCode = @Code order by d.ProductCode",
                 SqlHelper.Param("@Code", purchaseCode));
         }
 

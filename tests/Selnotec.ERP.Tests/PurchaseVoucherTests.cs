@@ -319,5 +319,223 @@ namespace Selnotec.ERP.Tests
             Assert.True(backtrack.IsRequireRatify(supplier, 1m));
             Assert.False(backtrack.IsRequireRatifyFanKu(supplier, 0m));
         }
+
+        private static Purchase NewPurchase(string house, int supplier, string contract, string product, int amount, decimal price)
+        {
+            Purchase purchase = new Purchase { HouseCode = house, SupplierID = supplier, SupplierName = "供应商", Maker = "采购", Remark = "首批", ArriveTime = DateTime.Today.AddDays(3), ContractCode = contract };
+            purchase.Add();
+            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = product, ProductName = "衬衫", Unit = "件", Size = "L", Amount = amount, UnitPrice = price, TaxRate = 17m }.Add();
+            return purchase;
+        }
+
+        /// <summary>
+        /// 审批, 到货, 记质检结果, 入库
+        /// </summary>
+        private static Purchase StoredPurchase(string house, int supplier, string contract, string product, int amount, int quality, decimal price)
+        {
+            Purchase purchase = NewPurchase(house, supplier, contract, product, amount, price);
+            purchase.Manager = "经理";
+            purchase.Pass();
+            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "箱子完好");
+            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = product, Quality = quality }.UpdateQuality();
+            purchase.HouseAdmin = "库管";
+            Assert.True(purchase.InStore());
+            return purchase;
+        }
+
+        private static Purchase Viewed(string code)
+        {
+            Purchase purchase = new Purchase { PurchaseCode = code };
+            purchase.View(true);
+            return purchase;
+        }
+
+        [Fact]
+        public void PurchaseIsAddedEditedPassedArrivedCancelledAndListedByStatus()
+        {
+            int supplier = NewSupplier();
+            string contract = NewContract(supplier, "J1000001", 20m, 10);
+            string house = NewHouse();
+            List<string> houses = new List<string> { house };
+            Purchase purchase = NewPurchase(house, supplier, contract, "J1000001", 10, 20m);
+            Assert.StartsWith("JH" + house, purchase.PurchaseCode);
+            Assert.Equal(1, new BLL.PO.Contract().GetModel(contract, false).ExecuteStatus);
+
+            purchase.Remark = "改期";
+            purchase.ArriveTime = DateTime.Today.AddDays(5);
+            purchase.ReceivingHouseCode = house;
+            purchase.Boxs = 3;
+            purchase.Edit();
+            Purchase viewed = Viewed(purchase.PurchaseCode);
+            Assert.Equal(new object[] { "改期", DateTime.Today.AddDays(5), 3, house, contract, Purchase.PurchaseStatus.orginal, 10 },
+                new object[] { viewed.Remark, viewed.ArriveTime, viewed.Boxs, viewed.ReceivingHouseCode, viewed.ContractCode, viewed.StatusEnum, viewed.DetailTable.Rows[0]["Amount"] });
+            Assert.Single(viewed.GetByStatus(0, "", houses).Rows);
+
+            viewed.Manager = "经理";
+            viewed.Pass();
+            Assert.Single(new Purchase { HouseCode = house }.GetPassedOfStorehouse().Rows);
+            Assert.Single(viewed.GetByStatusBySupplier(1, "", houses, supplier).Rows);
+            Assert.Single(viewed.GetByStatusAndHouse(1, "", house).Rows);
+            Assert.Single(viewed.SearchConfirmed(houses, supplier).Rows);
+            Assert.Single(viewed.SearchSampleToCheckIn(houses).Rows);
+            Assert.Equal("库房编号不能为空", Assert.Throws<Exception>(() => new Purchase().GetPassedOfStorehouse()).Message);
+
+            viewed.ConfirmArriving(viewed.PurchaseCode, "收货员", "箱子完好");
+            Assert.Single(viewed.SearchToCheckIn(houses).Rows);
+            viewed.Cancel("采购");
+            bool found = true;
+            viewed.View(ref found);
+            Assert.Equal("取消", Purchase.GetStatusDescription(viewed.Status));
+            Assert.Equal("经理", viewed.Manager);
+
+            Purchase missing = new Purchase { PurchaseCode = "JHNONE" };
+            missing.View(ref found);
+            Assert.False(found);
+            Assert.Equal("", missing.PurchaseCode);
+        }
+
+        [Fact]
+        public void PurchaseIsStoredInWithItsQualityAndShowsStockAndPositions()
+        {
+            int supplier = NewSupplier();
+            string house = NewHouse();
+            Purchase purchase = NewPurchase(house, supplier, null, "J2000001", 10, 20m);
+            purchase.Manager = "经理";
+            purchase.Pass();
+            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "");
+            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "J2000001", Quality = 7, Unrepaired = 1 }.UpdateQualityAndUnrepaired();
+            purchase.GetDetail();
+            purchase.DetailTable.Rows[0]["Broken"] = 2;
+            purchase.UpdateDetailTable(purchase.DetailTable);
+            purchase.HouseAdmin = "库管";
+            Assert.True(purchase.InStore());
+            Assert.False(purchase.InStore());
+
+            Purchase stored = Viewed(purchase.PurchaseCode);
+            Assert.Equal("已确认入库", stored.IsStatusInStockForHouse);
+            DataRow stock = stored.GetDetailWith3Stock().Rows[0];
+            Assert.Equal(new[] { 7, 2, 1 }, new[] { stock["StorageQuality"], stock["StorageBroken"], stock["StorageUnrepaired"] }.Cast<int>());
+            Assert.Single(stored.GetDetailWithPos(purchase.PurchaseCode).Rows);
+            Assert.Equal(house, stored.ListStorageByPurchaseCode(purchase.PurchaseCode).Rows[0]["HouseCode"]);
+            Assert.Single(stored.GetDetailListByPurchaseCodes(new List<string> { purchase.PurchaseCode }).Rows);
+            Assert.Equal(140m, stored.GetBalanceDetail().Rows[0]["Money"]);
+            int quality, broken;
+            stored.sumQualityAndBrokenByPurchases(new List<string> { purchase.PurchaseCode }, out quality, out broken);
+            Assert.Equal(new[] { 7, 2 }, new[] { quality, broken });
+            stored.sumQualityAndBrokenByPurchases(new List<string> { "JHNONE" }, out quality, out broken);
+            Assert.Equal(-1, quality);
+            Assert.True(stored.IsEverStored("J2000001", true));
+            Assert.True(stored.IsEverStored("J200000", false));
+            Assert.False(stored.IsEverStored("J2000002", true));
+
+            Selnotec.ERP.Model.StockRedeploy redeploy = stored.GetRedeployDetailByPurchaseDetail(new Selnotec.ERP.Model.StockRedeploy { Percentage = 0.5m });
+            Assert.Equal(3, redeploy.DetailList.Single().Quality);
+        }
+
+        [Fact]
+        public void PurchaseStoreInVariantsFinishTheContractMoveToTheReceivingHouseAndTakeSamples()
+        {
+            int supplier = NewSupplier();
+            string contract = NewContract(supplier, "J3000001", 20m, 10);
+            string house = NewHouse(), small = NewHouse();
+            Purchase last = NewPurchase(house, supplier, contract, "J3000001", 10, 20m);
+            last.IsLast = true;
+            last.ReceivingHouseCode = small;
+            last.Edit();
+            last.Pass();
+            new PurchaseDetail { PurchaseCode = last.PurchaseCode, ProductCode = "J3000001", Quality = 10 }.UpdateQuality();
+            Assert.True(last.MoveToSmallHouse("库管"));
+            Assert.Equal(10, Stock(small, "J3000001", "Quality"));
+            Assert.Equal(0, Stock(house, "J3000001", "Quality"));
+
+            Purchase sample = NewPurchase(house, supplier, contract, "J3000002", 2, 0m);
+            sample.Pass();
+            sample.IsLast = true;
+            sample.HouseAdmin = "库管";
+            Assert.True(sample.InStoreSample());
+            Assert.Equal(2, Stock(house, "J3000002", "Quality"));
+            Assert.False(sample.InStoreSample());
+            Assert.Equal(2, new BLL.PO.Contract().GetModel(contract, false).ExecuteStatus);
+            Assert.Equal(2, new PurchaseDetail().ListByCondition("J300000", false, DateTime.Now, DateTime.Now, house).Rows.Count);
+        }
+
+        [Fact]
+        public void PurchaseRedReversalTakesTheStockBackOnce()
+        {
+            string house = NewHouse();
+            Purchase purchase = StoredPurchase(house, NewSupplier(), null, "J4000001", 5, 5, 10m);
+            Assert.Equal(0, new Purchase { PurchaseCode = NewPurchase(house, purchase.SupplierID, null, "J4000001", 1, 1m).PurchaseCode, HouseCode = house }.HongChongInStore("未入库"));
+            DatabaseFixture.Scalar("update Storage set Quality = 4 where HouseCode = '" + house + "'");
+            purchase.Maker = "财务";
+            Assert.Equal(-1, purchase.HongChongInStore("数量不符"));
+            DatabaseFixture.Scalar("update Storage set Quality = 5 where HouseCode = '" + house + "'");
+            Assert.Equal(1, purchase.HongChongInStore("数量不符"));
+            Assert.Equal(0, purchase.HongChongInStore("数量不符"));
+            Assert.Equal(0, Stock(house, "J4000001", "Quality"));
+            DataTable red = purchase.SearchPurchase(" and p.OriginalPurchaseCode = '" + purchase.PurchaseCode + "'");
+            Assert.Equal(-2, red.Rows.Cast<DataRow>().Single()["Status"]);
+            Assert.Equal(-5, Viewed((string)red.Rows[0]["PurchaseCode"]).DetailTable.Rows[0]["Quality"]);
+        }
+
+        [Fact]
+        public void PurchaseLinesAreAdjustedOnlyWhenStoredAndUnpaidAndContractChangesAreChecked()
+        {
+            int supplier = NewSupplier();
+            string house = NewHouse();
+            Purchase open = NewPurchase(house, supplier, null, "J5000001", 5, 10m);
+            Assert.Equal("该单还没有确认入库！", Assert.Throws<Exception>(() => open.IsBillCanBeAdjust(open.PurchaseCode)).Message);
+            Purchase purchase = StoredPurchase(house, supplier, null, "J5000001", 5, 4, 10m);
+            purchase.IsBillCanBeAdjust(purchase.PurchaseCode);
+            Assert.False(purchase.JudgeDetail(purchase.PurchaseCode, "J5000001", 2));
+            Assert.True(purchase.AdjustDetail(1, purchase.PurchaseCode, 2, 4m, 5m, "J5000001", "财务"));
+            Assert.False(purchase.AdjustDetail(0, purchase.PurchaseCode, 2, 4m, 6m, "J5000001", "财务"));
+            Assert.True(purchase.AdjustDetail(0, purchase.PurchaseCode, 3, 10m, 12m, "J5000001", "财务"));
+            Assert.True(purchase.JudgeDetail(purchase.PurchaseCode, "J5000001", 2));
+            Assert.Equal(5, Stock(house, "J5000001", "Quality"));
+            Assert.Equal(12m, Viewed(purchase.PurchaseCode).DetailTable.Rows[0]["UnitPrice"]);
+
+            string contract = NewContract(supplier, "J5000001", 10m, 5);
+            purchase.UpdateContractCode(purchase.PurchaseCode, contract);
+            Assert.Equal(contract, Viewed(purchase.PurchaseCode).ContractCode);
+            Assert.Equal("合同号不正确，或者不属于该供应商", Assert.Throws<Exception>(() => purchase.UpdateContractCode(purchase.PurchaseCode, "HTNONE")).Message);
+
+            purchase.RequestPay(new List<string> { purchase.PurchaseCode });
+            purchase.Pay(new List<string> { purchase.PurchaseCode }, "财务01");
+            Purchase paid = Viewed(purchase.PurchaseCode);
+            Assert.Equal((int)Purchase.PayFlag.approved, paid.PayState);
+            Assert.Equal("该单已经结算过了！", Assert.Throws<Exception>(() => purchase.IsBillCanBeAdjust(purchase.PurchaseCode)).Message);
+            Assert.Equal("进货单已结算，不能再修改合同号", Assert.Throws<Exception>(() => purchase.UpdateContractCode(purchase.PurchaseCode, contract)).Message);
+        }
+
+        [Fact]
+        public void PurchaseIsShelvedProductByProductAndFinishedFromTheShelving()
+        {
+            string house = NewHouse();
+            Purchase purchase = NewPurchase(house, NewSupplier(), null, "J6000001", 6, 10m);
+            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", ProductName = "长裤", Amount = 2, UnitPrice = 30m }.Add();
+            purchase.Pass();
+            Assert.Equal(4, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "A-01", 4, true, "上架员"));
+            Assert.Equal(0, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "A-02", 3, true, "上架员"));
+            Assert.Equal(1, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "C-01", 1, false, "上架员"));
+            Assert.False(purchase.MultiInStroe(new List<Selnotec.ERP.Model.PO.PurchaseDetailInfo> {
+                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", Amount = 2 },
+                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000001", Amount = 2 } }, house, "上架员"));
+            Assert.True(purchase.MultiInStroe(new List<Selnotec.ERP.Model.PO.PurchaseDetailInfo> {
+                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", Amount = 2 } }, house, "上架员"));
+
+            Assert.Equal(new[] { 1, 0 }, Col<int>(purchase.GetPurchaseStoreInfosByCode(purchase.PurchaseCode).Tables[0], "CanStoreAmount"));
+            Assert.Equal(2, purchase.GetPurchasePlus(purchase.PurchaseCode, "J6000001").Rows.Count);
+            Assert.Equal(3, purchase.GetPurchasePlus(purchase.PurchaseCode).Rows.Count);
+            Assert.Equal(3, purchase.SearchPurchasePlus(purchase.PurchaseCode).Rows.Count);
+            Assert.Equal(2, purchase.SearchPurchasePlus(house, "J6000001", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true).Rows.Count);
+            Assert.Equal(3, purchase.SearchPurchasePlus(new List<string> { purchase.PurchaseCode }).Rows.Count);
+            Assert.Equal("A-01", purchase.ListByPurchaseCodeForMulti(purchase.PurchaseCode).Rows[0]["Locations"].ToString().Split(':', ',')[1]);
+            Assert.Equal(2, purchase.ListByPurchaseCodeForMulti("", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)).Select("PurchaseCode = '" + purchase.PurchaseCode + "'").Length);
+
+            purchase.HouseAdmin = "库管";
+            purchase.MultiInStroeSure();
+            Assert.Equal(Purchase.PurchaseStatus.checkin, Viewed(purchase.PurchaseCode).StatusEnum);
+            Assert.Equal(new[] { 4, 1, 2 }, new[] { Stock(house, "J6000001", "Quality"), Stock(house, "J6000001", "Broken"), Stock(house, "J6000002", "Quality") });
+        }
     }
 }
