@@ -465,7 +465,7 @@ namespace Selnotec.ERP.DAL
         /// </summary>
         public DataSet SumByProduct(string contractCode, bool containOnRoad)
         {
-            return SqlHelper.ExecuteDataSet("select c.ClothesCode as ProductCode, c.Amount as ContractAmount, coalesce(r.Amount, 0) as ReceivedAmount, greatest(coalesce(r.Amount, 0) - c.Amount, 0) as ExceedAmount " +
+            return SqlHelper.ExecuteDataSet("select c.ClothesCode as ProductCode, c.Amount::int as ContractAmount, coalesce(r.Amount, 0)::int as ReceivedAmount, greatest(coalesce(r.Amount, 0) - c.Amount, 0)::int as ExceedAmount " +
                 "from (select coalesce(ClothesCode, ProductCode) as ClothesCode, sum(Amount) as Amount from ContractPurchaseProject where ContractCode = @Contract group by 1) c " +
                 "left join (select d.ProductCode, sum(case when p.Status = 2 then d.Quality + d.BrokenAmount else d.Amount end) as Amount" + Lines +
                 "where p.ContractCode = @Contract and (p.Status = 2 or @OnRoad and p.Status in (0, 1, 11, 12, 13, 14)) group by d.ProductCode) r on r.ProductCode = c.ClothesCode order by 1",

@@ -537,5 +537,163 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(Purchase.PurchaseStatus.checkin, Viewed(purchase.PurchaseCode).StatusEnum);
             Assert.Equal(new[] { 4, 1, 2 }, new[] { Stock(house, "J6000001", "Quality"), Stock(house, "J6000001", "Broken"), Stock(house, "J6000002", "Quality") });
         }
+
+        [Fact]
+        public void PurchaseSumsAndQualityRatesOfAContract()
+        {
+            int supplier = NewSupplier();
+            string contract = NewContract(supplier, "J7000001", 10m, 10);
+            string house = NewHouse();
+            Purchase first = StoredPurchase(house, supplier, contract, "J7000001", 8, 6, 10m);
+            Purchase onRoad = NewPurchase(house, supplier, contract, "J7000001", 4, 10m);
+            Assert.Equal(2, first.ListByContract(contract).Rows.Count);
+            decimal total;
+            bool lastIn;
+            Assert.Single(first.SumByContract(contract, out total, out lastIn).Rows);
+            Assert.Equal(60m, total);
+            Assert.False(lastIn);
+            Assert.False(first.LastInputed(contract));
+            Assert.Equal(0.6m, first.GetQualitySumRate(contract));
+
+            Assert.Equal(6, first.SumByProduct(contract).Rows[0]["ReceivedAmount"]);
+            DataRow withRoad = first.SumByProduct(contract, true).Tables[0].Rows[0];
+            Assert.Equal(new object[] { 10, 0 }, new[] { withRoad["ReceivedAmount"], withRoad["ExceedAmount"] });
+            Assert.Null(new Purchase { ContractCode = contract, PurchaseCode = first.PurchaseCode }.PurchaseExceedReason(1, "J7000001"));
+            Assert.Equal(12L, new Purchase { ContractCode = contract, PurchaseCode = onRoad.PurchaseCode }.PurchaseExceedReason(0, "J7000001").Rows[0]["PurchaseAmount"]);
+
+            Assert.Equal(4, first.GetPurchaseDetailAmount(onRoad.PurchaseCode, "J7000001"));
+            Assert.Equal(4, first.GetPurchaseDetailAmount(onRoad.PurchaseCode));
+            int amount;
+            string arrive;
+            Assert.True(first.CheckProduct("J7000001", out amount, out arrive));
+            Assert.Equal(4, amount);
+            Assert.Equal(DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), arrive);
+            Assert.False(first.CheckProduct("J7000009", out amount, out arrive));
+
+            DataTable stat = first.StatFinishClothes(" and p.SupplierID = " + supplier);
+            Assert.Equal(1m, stat.Rows[0]["QualityRate"]);
+            first.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 };
+            Assert.Single(first.PagingFinishClothes(" and p.SupplierID = " + supplier).Rows);
+            Assert.Equal(1, first.PageInfo.Records);
+            Assert.Single(first.ListFinishClothes(" and p.SupplierID = " + supplier).Rows);
+            Assert.Equal(2, first.SearchToCheckIn(house, "J7000001", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true).Rows.Count);
+        }
+
+        [Fact]
+        public void PurchaseReportsExportByConditionMonthAndNonDelivery()
+        {
+            int supplier = NewSupplier();
+            string house = NewHouse();
+            Purchase stored = StoredPurchase(house, supplier, null, "J8000001", 5, 5, 10m);
+            Purchase waiting = NewPurchase(house, supplier, null, "J8000002", 3, 10m);
+            waiting.Pass();
+            string bySupplier = " and p.SupplierID = " + supplier;
+
+            Assert.Equal(2, stored.ExportDetail(bySupplier).Rows.Count);
+            Assert.Equal(50m, stored.ExportSum(bySupplier + " and p.Status = 2").Rows[0]["金额"]);
+            DataTable month = stored.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today, DateTime.Today.AddDays(1));
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM"), month.Rows.Cast<DataRow>().Single()["月份"]);
+            Assert.Null(stored.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-8)));
+            Assert.Contains(waiting.PurchaseCode, Col<string>(stored.ExportNonDeliveryDetail(1), "进货单号"));
+            Assert.Equal(3, stored.ExportNonDeliverySampleDetail(1, house).Rows.Cast<DataRow>().Single()["未到数量"]);
+
+            int goods;
+            decimal sum;
+            Assert.Equal(2, stored.Search(bySupplier, out goods, out sum).Rows.Count);
+            Assert.Equal(8, goods);
+            Assert.Equal(80m, sum);
+        }
+
+        [Fact]
+        public void PurchasesAndBacktracksOfAContractAreListedAndGrouped()
+        {
+            int supplier = NewSupplier();
+            string contract = NewContract(supplier, "J9000001", 10m, 10);
+            string house = NewHouse();
+            DatabaseFixture.Scalar("insert into Product(ProductCode, RootCode, DirCode, ProductName) values('J900000', 'J', 'J9', '衬衫'); insert into Clothes(ClothesCode, ProductCode, Color) values('J9000001', 'J900000', '白')");
+            Purchase purchase = StoredPurchase(house, supplier, contract, "J9000001", 6, 6, 10m);
+            Backtrack backtrack = NewBacktrack(house, supplier, "J9000001", 2, 0, 0);
+            backtrack.UpdateContractCode(backtrack.BacktrackCode, contract);
+            backtrack.Confirm();
+            backtrack.Auditing();
+            List<string> purchases = new List<string> { purchase.PurchaseCode }, backtracks = new List<string> { backtrack.BacktrackCode };
+
+            DataRow line = purchase.GetDetailPurchaseAndBackTrack(purchases, backtracks).Rows[0];
+            Assert.Equal(new long[] { 6, 2 }, new[] { line["PurchaseAmount"], line["BacktrackAmount"] }.Select(Convert.ToInt64));
+            Assert.Equal(new[] { 60m, -20m }, Col<decimal>(purchase.SearchPurchaseAndBackTrack(supplier, new List<string> { contract }), "Money"));
+            Assert.Equal(4L, purchase.GroupPurchaseDetailAndBackTrackDetailBySerial(purchases, backtracks).Rows[0]["Amount"]);
+            Assert.Equal("白", purchase.GroupPurchaseDetailAndBackTrackDetailByColor(purchases, backtracks).Rows[0]["Color"]);
+            Assert.Equal(1, purchase.SearchPurchase(" and p.PurchaseCode = '" + purchase.PurchaseCode + "'").Rows[0]["BacktrackCount"]);
+
+            Assert.Equal("J9000001", backtrack.GetProductCodeByFanKuContractCode(contract).Tables[0].Rows[0]["ProductCode"]);
+            Assert.Equal(10m, backtrack.GetUnitPriceByFankuContractCodeSkuId(contract, "J9000001").Tables[0].Rows[0]["UnitPrice"]);
+            Assert.Equal(0.17m, backtrack.GetInTaxRateByFanKuContractCode(contract));
+            Assert.False(backtrack.IsRequireRatify(supplier, 60m));
+            Assert.True(backtrack.IsRequireRatify(supplier, 61m));
+
+            // 统退: 库房中该供应商的商品全部退回
+            Backtrack all = new Backtrack { HouseCode = house, SupplierID = supplier, Maker = "采购" };
+            all.Add();
+            all.AddBacktrackSyn();
+            all.GetDetail();
+            Assert.Equal(4, all.DetailTable.Rows.Cast<DataRow>().Single()["Quality"]);
+        }
+
+        [Fact]
+        public void PurchaseLogAndWholeBatchReturnAfterArrival()
+        {
+            Purchase purchase = NewPurchase(NewHouse(), NewSupplier(), null, "J1100001", 5, 10m);
+            Selnotec.Services.Manufacture.Purchase.DTO.PurchaseBatchDTO batch = new Selnotec.Services.Manufacture.Purchase.DTO.PurchaseBatchDTO { Operator = "质检员", Reason = "整批色差" };
+            Assert.False(purchase.CancelPurchaseBatch(batch));
+            purchase.Pass();
+            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "");
+            Assert.True(purchase.CancelPurchaseBatch(batch));
+            Assert.Equal(Purchase.PurchaseStatus.BatchBacktrack, Viewed(purchase.PurchaseCode).StatusEnum);
+            Assert.True(purchase.IsOperatedBy(purchase.PurchaseCode, "整批返厂", "质检员"));
+
+            purchase.WriteLog(new Selnotec.Services.Manufacture.Purchase.PurchaseLog { PurchaseCode = purchase.PurchaseCode, OperationType = "打印", EmployeeName = "库管", Remark = "入库单" });
+            Assert.True(purchase.IsOperatedBy(purchase.PurchaseCode, "打印", "库管"));
+            Assert.False(purchase.IsOperatedBy(purchase.PurchaseCode, "打印", "质检员"));
+        }
+
+        [Fact]
+        public void PurchaseDetailLinesAreEditedFoundAndSent()
+        {
+            string house = NewHouse();
+            DatabaseFixture.Scalar("update Storehouse set ParentNo = 'BJ' where HouseCode = '" + house + "'");
+            Purchase purchase = NewPurchase(house, NewSupplier(), null, "11200001", 5, 10m);
+            PurchaseDetail line = new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "11200001", Amount = 6, UnitPrice = 11m, TaxRate = 0.13m };
+            line.Edit();
+            Assert.Equal("Quality number can't be zero", Assert.Throws<Exception>(() => line.UpdateQuality()).Message);
+            DataRow row = line.ListByCondition("11200001", 0, "衬", true, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), house).Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { 6, 11m, 0.13m }, new[] { row["Amount"], row["UnitPrice"], row["TaxRate"] });
+            Assert.Null(line.ListByCondition("11200001", 99, "", false, DateTime.Now, DateTime.Now, house));
+            Assert.Single(line.GetPurchasesByProductCode("11200001", "BJ").Rows);
+            Assert.Null(line.GetPurchasesByProductCode("11200001", "SH"));
+            string barcode = (string)DatabaseFixture.Scalar("select ClothesBarCode('11200001')");
+            Assert.Single(line.GetPurchasesByProductBarCode(barcode, "").Rows);
+
+            // 按编辑后的表格: 改一行, 加一行, 再删去它
+            purchase.GetDetail();
+            DataTable grid = purchase.DetailTable;
+            grid.Rows[0]["Amount"] = 7;
+            DataRow added = grid.NewRow();
+            added["ProductCode"] = "11200002";
+            added["Amount"] = 2;
+            added["UnitPrice"] = added["TaxRate"] = 0m;
+            grid.Rows.Add(added);
+            purchase.UpdatePurchaseDetail(grid);
+            Assert.Equal(9, purchase.GetPurchaseDetailAmount(purchase.PurchaseCode));
+            purchase.GetDetail();
+            purchase.DetailTable.AcceptChanges();
+            purchase.DetailTable.Rows[1].Delete();
+            purchase.UpdatePurchaseDetail(purchase.DetailTable);
+            Assert.Equal(7, purchase.GetPurchaseDetailAmount(purchase.PurchaseCode));
+
+            StoredPurchase(house, purchase.SupplierID, null, "11200003", 1, 1, 10m);
+            DataSet sent = line.SendPurchaseDetail(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
+            Assert.Contains("11200003", Col<string>(sent.Tables[0], "ProductCode"));
+            Assert.Null(line.SendPurchaseDetail(DateTime.Now.AddDays(-9), DateTime.Now.AddDays(-8)));
+        }
     }
 }
