@@ -346,3 +346,117 @@ begin
     insert into PurchaseAdjust(PurchaseCode, ProductCode, AdjustType, OldVal, NewVal, IfFirst, Oper) values (p_code, p_product, p_type, p_old, p_new, p_first, p_oper);
     return true;
 end $$;
+
+-- 快递公司 (表属 45_delivery.sql; 其未定义时在此补上)
+create table if not exists ExpressCompany (
+    ExpressCompanyID integer primary key
+);
+alter table ExpressCompany add column if not exists CompanyName varchar(100);
+
+-- 退换货单 (ReturnsType: 0 退货 1 换货 2 拒收 3 退换货 4 退换批次; Status: -1 取消 0 待入库 1 已入库; AnalyzeStatus: 0 未分析 1 异常 2 已受理 3 已处理)
+-- 报表的补表文件可能先建了它, 故逐列补上
+create table if not exists ReturnsForm (
+    ReturnsCode varchar(30) primary key
+);
+alter table ReturnsForm
+    add column if not exists ReturnsType smallint not null default 0,
+    add column if not exists NoticeCode varchar(50),
+    add column if not exists FormCode bigint,
+    add column if not exists NewFormCode bigint,
+    add column if not exists HouseCode varchar(20),
+    add column if not exists CreateTime timestamp default localtimestamp,
+    add column if not exists InTime timestamp,
+    add column if not exists Remark varchar(500),
+    add column if not exists Maker varchar(50),
+    add column if not exists MakerName varchar(50),
+    add column if not exists Operator varchar(50),
+    add column if not exists TransferPrice numeric(18, 2),
+    add column if not exists ProductSum numeric(18, 2) not null default 0,
+    add column if not exists TotalSum numeric(18, 2) not null default 0,
+    add column if not exists ReturnMoney numeric(18, 2) default 0,
+    add column if not exists CanReturnMoney numeric(18, 2) default 0,
+    add column if not exists CiXiu numeric(18, 2) not null default 0,
+    add column if not exists ZhiBan numeric(18, 2) not null default 0,
+    add column if not exists PackageSum numeric(18, 2) not null default 0,
+    add column if not exists Status integer not null default 0,
+    add column if not exists ExpressCompanyID integer not null default 0,
+    add column if not exists ReasonID varchar(20),
+    add column if not exists BatchNo varchar(30),
+    add column if not exists ParcelNo varchar(50),
+    add column if not exists IsUnClear boolean not null default false,
+    add column if not exists Ip varchar(50),
+    add column if not exists CancelReason varchar(500),
+    add column if not exists CancelOper varchar(50),
+    add column if not exists CancelTime timestamp,
+    add column if not exists AnalyzeStatus integer not null default 0,
+    add column if not exists AcceptID varchar(30);
+alter table ReturnsForm alter column ReturnsType type smallint;
+
+create table if not exists ReturnsDetail (
+    ID serial primary key
+);
+alter table ReturnsDetail
+    add column if not exists ReturnsCode varchar(30),
+    add column if not exists ProductCode varchar(30),
+    add column if not exists SuitCode varchar(30),
+    add column if not exists SuitRowNo integer not null default 0,
+    add column if not exists ProductName varchar(100),
+    add column if not exists Amount integer default 0,
+    add column if not exists SellPrice numeric(18, 2) not null default 0,
+    add column if not exists Discount numeric(18, 4) not null default 1,
+    add column if not exists Size varchar(20),
+    add column if not exists ReasonID varchar(20),
+    add column if not exists Remark varchar(500);
+
+-- 退换批次 (收货批次): 抬头、包裹明细、库内处理日志
+create table ReturnBatch (
+    BatchNo varchar(30) primary key,
+    BatchType integer not null,
+    HouseCode varchar(20),
+    ParcelCount integer not null default 0,
+    Status integer not null default 0,
+    Remark varchar(500),
+    Operator varchar(50),
+    CreateTime timestamp not null default localtimestamp,
+    InTime timestamp
+);
+
+create table ReturnBatchDetail (
+    BatchNo varchar(30) not null references ReturnBatch(BatchNo),
+    ParcelNo varchar(50) not null,
+    FormCode bigint,
+    ExpressCompanyID integer not null default 0,
+    ReturnsCode varchar(30),
+    ProductAmount integer not null default 0,
+    Remark varchar(500),
+    primary key (BatchNo, ParcelNo)
+);
+
+create table ReturnBatchInHouseLog (
+    ID serial primary key,
+    BatchNo varchar(30) not null,
+    ProductCode varchar(30) not null,
+    Amount integer not null,
+    HandleType varchar(50),
+    Remark varchar(500),
+    Oper varchar(50),
+    LogTime timestamp not null default localtimestamp
+);
+
+-- 退换总单入库: 批次中待入库的退换货单明细计入批次库房的正品库存
+create or replace function ReturnBatch_BookIn(p_batch varchar, p_status integer, p_oper varchar) returns boolean language plpgsql as $$
+declare
+    v_house varchar;
+begin
+    select HouseCode into v_house from ReturnBatch where BatchNo = p_batch and Status = 0 for update;
+    if v_house is null then
+        return false;
+    end if;
+    insert into Storage(HouseCode, ProductCode, ProductName, Size, Quality)
+    select v_house, d.ProductCode, coalesce(max(d.ProductName), ''), coalesce(max(d.Size), ''), sum(d.Amount) from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode
+    where r.BatchNo = p_batch and r.Status = 0 group by d.ProductCode
+    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality;
+    update ReturnsForm set Status = 1, InTime = localtimestamp, Operator = p_oper where BatchNo = p_batch and Status = 0;
+    update ReturnBatch set Status = p_status, InTime = localtimestamp, Operator = p_oper where BatchNo = p_batch;
+    return true;
+end $$;

@@ -12,11 +12,11 @@ namespace Selnotec.ERP.Model.Stock.Voucher
         /// </summary>
         public enum ReturnInVoucherType
         {
-            RETURN_IN = 1,
-            CHANGE_IN = 2,
-            REJECT_IN = 3,
-            RETURN_CHANGE_IN = 4,
-            RChange = 5
+            RETURN_IN = 0,
+            CHANGE_IN = 1,
+            REJECT_IN = 2,
+            RETURN_CHANGE_IN = 3,
+            RChange = 4
         }
 
         public static string GetVoucherTypeName(ReturnInVoucherType type)
