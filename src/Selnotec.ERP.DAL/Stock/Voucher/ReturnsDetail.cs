@@ -18,7 +18,8 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
 
         public DataSet ListByReturnsCode(string returnsCode)
         {
-            return SqlHelper.ExecuteDataSet("select d.*, round(d.SellPrice * d.Discount * d.Amount, 2) as Money from ReturnsDetail d where d.ReturnsCode = @Code order by d.ID", SqlHelper.Param("@Code", returnsCode));
+            return SqlHelper.ExecuteDataSet("select d.*, r.Reason, round(d.SellPrice * d.Discount * d.Amount, 2) as Money from ReturnsDetail d left join ReturnReason r on r.ReasonID = d.ReasonID " +
+                "where d.ReturnsCode = @ReturnsCode order by d.SuitCode, d.SuitRowNo, d.ProductCode", SqlHelper.Param("@ReturnsCode", returnsCode));
         }
 
         /// <summary>
