@@ -6,6 +6,7 @@ using Selnotec.Common;
 using Selnotec.Domain.Repository;
 using Selnotec.ERP.BLL.Defective;
 using Selnotec.ERP.BLL.Stock.Voucher;
+using Selnotec.ERP.Model.Stock.Voucher;
 using Xunit;
 
 namespace Selnotec.ERP.Tests
@@ -694,6 +695,72 @@ namespace Selnotec.ERP.Tests
             DataSet sent = line.SendPurchaseDetail(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
             Assert.Contains("11200003", Col<string>(sent.Tables[0], "ProductCode"));
             Assert.Null(line.SendPurchaseDetail(DateTime.Now.AddDays(-9), DateTime.Now.AddDays(-8)));
+        }
+
+        /// <summary>
+        /// 订单 (属订单一块, 在此直接写入), 可带一笔礼品卡支付
+        /// </summary>
+        private static long NewOrder(decimal price, decimal giftCardPaid = 0m, int userId = 0)
+        {
+            long formCode = Convert.ToInt64(DatabaseFixture.Scalar(string.Format("insert into OrderForm(FormCode, UserID, Price) select coalesce(max(FormCode), 900000000) + 1, {0}, {1} from OrderForm returning FormCode",
+                userId, price.ToString(System.Globalization.CultureInfo.InvariantCulture))));
+            if (giftCardPaid > 0)
+            {
+                DatabaseFixture.Scalar(string.Format("insert into OrderPayment(FormCode, PaymentTypeID, PaymentSum) values({0}, '21', {1})", formCode, giftCardPaid.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            }
+            return formCode;
+        }
+
+        private static ReturnInVoucher NewVoucher(ReturnInVoucher.ReturnInVoucherType type, long order, string house, decimal productSum, decimal returnMoney)
+        {
+            return new ReturnInVoucher { VoucherType = type, OrderCode = order, HouseCode = house, NoticeCode = Unique("TZ"), ProductSum = productSum, TotalSum = productSum + 10m, Freight = 10m,
+                ReturnMoney = returnMoney, Inputer = "客服01", InputerName = "张三", ReasonID = "101", Remark = "尺码不合" };
+        }
+
+        private static ReturnBatchHead NewBatch(ReturnBatch batches, string house, long order, params string[] parcels)
+        {
+            ReturnBatchHead head = new ReturnBatchHead { BatchNo = batches.GetSerialNumber(ReturnInVoucher.ReturnInVoucherType.RChange, house), HouseCode = house, ParcelCount = parcels.Length };
+            Assert.True(batches.EditHead(1, head));
+            foreach (string parcel in parcels)
+            {
+                Assert.True(batches.EditDetail(1, new ReturnBatchDetail { BatchNo = head.BatchNo, ParcelNo = parcel, FormCode = order, ExpressCompanyID = 7, ProductAmount = 1 }));
+            }
+            return head;
+        }
+
+        [Fact]
+        public void ReturnBatchHoldsParcelsAndIsQueriedExportedAndLogged()
+        {
+            string house = NewHouse();
+            long order = NewOrder(100m);
+            DatabaseFixture.Scalar(string.Format("insert into OrderDetail(FormCode, ProductCode, ProductName, OrderAmount, SellPrice) values({0}, 'R2000001', '衬衫', 2, 20)", order));
+            ReturnBatch batches = new ReturnBatch();
+            ReturnBatchHead head = NewBatch(batches, house, order, "P001", "P002");
+            Assert.StartsWith("PT" + house, head.BatchNo);
+            Assert.False(batches.EditDetail(2, new ReturnBatchDetail { BatchNo = head.BatchNo, ParcelNo = "P003", FormCode = order }));
+            head.Remark = "两件";
+            Assert.True(batches.EditHead(1, head));
+            Assert.False(batches.EditHead(2, head));
+
+            Assert.Equal(new[] { "P001", "P002" }, Col<string>(batches.QueryBatchInfoByBatchNo(1, head.BatchNo), "ParcelNo"));
+            Assert.Empty(batches.QueryBatchInfoByBatchNo(2, head.BatchNo).Rows);
+            using (Unit())
+            {
+                Assert.Equal(2, batches.QueryBatchInfoByBatchNoWithUnitWork(1, head.BatchNo).Rows.Count);
+            }
+            using (System.Data.SqlClient.SqlDataReader reader = batches.GetReaderByBatchNo(1, head.BatchNo))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("两件", reader["Remark"]);
+            }
+            using (System.Data.SqlClient.SqlDataReader reader = batches.ExportByBatchNo(1, head.BatchNo))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("P001", reader["包裹号"]);
+            }
+            Assert.Equal(2L, batches.ListEveryProduct(order).Rows.Cast<DataRow>().Single()["OrderAmount"]);
+            batches.AddLog(new ReturnBatchInHouseLog { BatchNo = head.BatchNo, ProductCode = "R2000001", Amount = 1, HandleType = "上架" }, "库管");
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from ReturnBatchInHouseLog where BatchNo = '" + head.BatchNo + "' and Oper = '库管'"));
         }
     }
 }
