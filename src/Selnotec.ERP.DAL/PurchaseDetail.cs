@@ -36,15 +36,16 @@ namespace Selnotec.ERP.DAL
 
         public void UpdateQuality(string purchaseCode, string productCode, int quality)
         {
-            UpdateQualityAndUnrepaired(purchaseCode, productCode, quality, null);
+            SqlHelper.ExecuteNonQuery("update PurchaseDetail set Quality = @Quality where PurchaseCode = @Code and ProductCode = @ProductCode",
+                SqlHelper.Param("@Code", purchaseCode), SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@Quality", quality));
         }
 
         /// <summary>
-        /// 已入数量与暂存未修数 (unrepaired 为空时不改)
+        /// 已入数量与暂存未修数
         /// </summary>
-        public void UpdateQualityAndUnrepaired(string purchaseCode, string productCode, int quality, object unrepaired)
+        public void UpdateQualityAndUnrepaired(string purchaseCode, string productCode, int quality, int unrepaired)
         {
-            SqlHelper.ExecuteNonQuery("update PurchaseDetail set Quality = @Quality, Unrepaired = coalesce(@Unrepaired::integer, Unrepaired) where PurchaseCode = @Code and ProductCode = @ProductCode",
+            SqlHelper.ExecuteNonQuery("update PurchaseDetail set Quality = @Quality, Unrepaired = @Unrepaired where PurchaseCode = @Code and ProductCode = @ProductCode",
                 SqlHelper.Param("@Code", purchaseCode), SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@Quality", quality), SqlHelper.Param("@Unrepaired", unrepaired));
         }
 
