@@ -347,12 +347,6 @@ begin
     return true;
 end $$;
 
--- 快递公司 (表属 45_delivery.sql; 其未定义时在此补上)
-create table if not exists ExpressCompany (
-    ExpressCompanyID integer primary key
-);
-alter table ExpressCompany add column if not exists CompanyName varchar(100);
-
 -- 退换货单 (ReturnsType: 0 退货 1 换货 2 拒收 3 退换货 4 退换批次; Status: -1 取消 0 待入库 1 已入库; AnalyzeStatus: 0 未分析 1 异常 2 已受理 3 已处理)
 -- 报表的补表文件可能先建了它, 故逐列补上
 create table if not exists ReturnsForm (
