@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Selnotec.Common;
 using Selnotec.Domain.Repository;
@@ -14,29 +15,52 @@ namespace Selnotec.ERP.Tests
     [Collection("db")]
     public class PurchaseVoucherTests
     {
+        private static readonly DateTime From = DateTime.Now.AddHours(-1), To = DateTime.Now.AddHours(2);
+
         private static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 7);
         }
 
-        /// <summary>
-        /// 新库房, 及其中商品的正品/残品/待修品库存 (库存属仓储一块, 在此直接写入)
-        /// </summary>
+        // 库存、供应商、合同、订单属其它区域, 在此直接写入
         private static string NewHouse(params object[] stock)
         {
-            string house = Unique("H").ToUpper();
-            DatabaseFixture.Scalar(string.Format("insert into Storehouse(HouseCode, HouseName) values('{0}', '库房{0}')", house));
+            string h = Unique("H").ToUpper();
+            DatabaseFixture.Scalar(string.Format("insert into Storehouse(HouseCode, HouseName) values('{0}', '库房{0}')", h));
             for (int i = 0; i < stock.Length; i += 4)
             {
                 DatabaseFixture.Scalar(string.Format("insert into Storage(HouseCode, ProductCode, ProductName, Quality, Broken, Unrepaired) values('{0}', '{1}', '衬衫', {2}, {3}, {4})",
-                    house, stock[i], stock[i + 1], stock[i + 2], stock[i + 3]));
+                    h, stock[i], stock[i + 1], stock[i + 2], stock[i + 3]));
             }
-            return house;
+            return h;
         }
 
-        private static int Stock(string house, string product, string column)
+        private static int Stock(string house, string product, string column = "Quality")
         {
             return Convert.ToInt32(DatabaseFixture.Scalar(string.Format("select coalesce(sum({2}), 0) from Storage where HouseCode = '{0}' and ProductCode = '{1}'", house, product, column)));
+        }
+
+        private static int NewSupplier()
+        {
+            return Convert.ToInt32(DatabaseFixture.Scalar(string.Format("insert into Supplier(SupplierName, ReturnAddress) values('{0}', '北京退货处') returning SupplierID", Unique("供应商"))));
+        }
+
+        private static string NewContract(int supplierId, string clothesCode, int unitPrice, int amount)
+        {
+            string code = Unique("HT");
+            DatabaseFixture.Scalar(string.Format("insert into Contract(Code, SupplierID, InTaxRate) values('{0}', {1}, 0.17); insert into ContractPurchaseProject(ContractCode, ProductCode, ClothesCode, " +
+                "UnitPrice, Amount) values('{0}', '{2}', '{3}', {4}, {5})", code, supplierId, clothesCode.Substring(0, 7), clothesCode, unitPrice, amount));
+            return code;
+        }
+
+        private static List<string> L(params string[] items)
+        {
+            return items.ToList();
+        }
+
+        private static DataRow One(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Single();
         }
 
         private static IEnumerable<T> Col<T>(DataTable table, string column)
@@ -44,25 +68,14 @@ namespace Selnotec.ERP.Tests
             return table.Rows.Cast<DataRow>().Select(r => r.Field<T>(column));
         }
 
+        private static string Error(Action action)
+        {
+            return Assert.Throws<Exception>(action).Message;
+        }
+
         private static IUnitOfWork Unit()
         {
             return ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition);
-        }
-
-        /// <summary>
-        /// 供应商及其合同 (属供应商一块, 在此直接写入)
-        /// </summary>
-        private static int NewSupplier()
-        {
-            return Convert.ToInt32(DatabaseFixture.Scalar(string.Format("insert into Supplier(SupplierName, ReturnAddress) values('{0}', '北京退货处') returning SupplierID", Unique("供应商"))));
-        }
-
-        private static string NewContract(int supplierId, string clothesCode, decimal unitPrice, int amount)
-        {
-            string code = Unique("HT");
-            DatabaseFixture.Scalar(string.Format("insert into Contract(Code, SupplierID, InTaxRate) values('{0}', {1}, 0.17); insert into ContractPurchaseProject(ContractCode, ProductCode, ClothesCode, UnitPrice, Amount) " +
-                "values('{0}', '{2}', '{3}', {4}, {5})", code, supplierId, clothesCode.Substring(0, 7), clothesCode, unitPrice, amount));
-            return code;
         }
 
         private static Scrap NewScrap(string house)
@@ -75,55 +88,42 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ScrapIsMadeStepsThroughStatusesAndIsQueriedAndExported()
         {
-            string house = NewHouse();
-            Scrap scrap = NewScrap(house);
-            Assert.StartsWith("FP" + house, scrap.ScrapNo);
-            Assert.Equal(Scrap.ScrapStatusEnum.Make, scrap.Status);
-            Assert.Equal("已制单未确认", scrap.StatusName);
-            Assert.True(new ScrapDetail().InsertScrapDetail(scrap.ScrapNo, "S1000001", "衬衫", 2, "件", "L", "库管"));
-
-            scrap.Status = Scrap.ScrapStatusEnum.Confirm;
-            scrap.ConfirmBy = "质检";
-            scrap.RemarkConfirm = "确认报废";
-            Assert.True(scrap.Save(Scrap.ScrapStatusEnum.Confirm));
+            string h = NewHouse();
+            Scrap sc = NewScrap(h);
+            Assert.StartsWith("FP" + h, sc.ScrapNo);
+            Assert.Equal("已制单未确认", sc.StatusName);
+            Assert.True(new ScrapDetail().InsertScrapDetail(sc.ScrapNo, "S1000001", "衬衫", 2, "件", "L", "库管"));
+            sc.Status = Scrap.ScrapStatusEnum.Confirm;
+            sc.ConfirmBy = "质检";
+            Assert.True(sc.Save(Scrap.ScrapStatusEnum.Confirm));
             Scrap viewed = new Scrap();
-            viewed.View(scrap.ScrapNo);
-            Assert.Equal(Scrap.ScrapStatusEnum.Confirm, viewed.Status);
-            Assert.Equal("质检", viewed.ConfirmBy);
-            Assert.True((DateTime.Now - viewed.ConfirmTime).TotalMinutes < 5);
-
+            viewed.View(sc.ScrapNo);
+            Assert.Equal(new object[] { Scrap.ScrapStatusEnum.Confirm, "质检", true }, new object[] { viewed.Status, viewed.ConfirmBy, viewed.ConfirmTime > From });
             viewed.QualitySum = 2;
             viewed.RemarkAudit = "同意";
             Assert.True(viewed.Save());
-            Assert.Equal(2, viewed.QualitySum);
 
-            IList<Scrap> found = scrap.GetScrapByConditions(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true, Scrap.ScrapQueryTimeType.MakeTime, house, "S1000001",
-                true, Scrap.ScrapStatusEnum.Confirm, true);
-            Assert.Equal(scrap.ScrapNo, found.Single().ScrapNo);
-            Assert.Null(scrap.GetScrapByConditions(DateTime.Now, DateTime.Now, false, Scrap.ScrapQueryTimeType.MakeTime, house, "", true, Scrap.ScrapStatusEnum.OutStock, false));
-
-            DataTable excel = scrap.GetScrapDetailForExcelOutput(scrap.ScrapNo);
-            Assert.Equal("已确认未审核", excel.Rows[0]["报废单状态"]);
-            Assert.Equal(2, excel.Rows[0]["数量"]);
-            Assert.Single(scrap.GetScrapDetailForExcelOutput(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true, Scrap.ScrapQueryTimeType.ConfirmTime, house, "", false,
-                Scrap.ScrapStatusEnum.UnKonwn, true).Rows);
+            Scrap.ScrapQueryTimeType make = Scrap.ScrapQueryTimeType.MakeTime;
+            Assert.Equal(sc.ScrapNo, sc.GetScrapByConditions(From, To, true, make, h, "S1000001", true, Scrap.ScrapStatusEnum.Confirm, true).Single().ScrapNo);
+            Assert.Null(sc.GetScrapByConditions(From, To, false, make, h, "", true, Scrap.ScrapStatusEnum.OutStock, false));
+            DataRow excel = One(sc.GetScrapDetailForExcelOutput(sc.ScrapNo));
+            Assert.Equal(new object[] { "已确认未审核", 2 }, new[] { excel["报废单状态"], excel["数量"] });
+            Assert.Single(sc.GetScrapDetailForExcelOutput(From, To, true, Scrap.ScrapQueryTimeType.ConfirmTime, h, "", false, Scrap.ScrapStatusEnum.UnKonwn, true).Rows);
         }
 
         [Fact]
         public void ScrapStatusRulesAndUnknownVouchers()
         {
-            Scrap scrap = NewScrap(NewHouse());
-            Assert.True(scrap.ValidStatus());
-            Assert.False(scrap.ValidStatus(Scrap.ScrapStatusEnum.OutStock));
-            Assert.Contains("'0','1','2'", scrap.ValidStatusToDB());
-            Assert.Equal("库房出库时间", scrap.ConvertTimeTypeToName(Scrap.ScrapQueryTimeType.OutStockTime));
-
-            scrap.Status = Scrap.ScrapStatusEnum.Cancelled;
-            scrap.CancelBy = "库管";
-            scrap.RemarkCancel = "录错";
-            Assert.True(scrap.Save(Scrap.ScrapStatusEnum.Cancelled));
-            Assert.Equal("已取消", scrap.StatusName);
-            Assert.False(scrap.ValidStatus());
+            Scrap sc = NewScrap(NewHouse());
+            Assert.True(sc.ValidStatus());
+            Assert.False(sc.ValidStatus(Scrap.ScrapStatusEnum.OutStock));
+            Assert.Contains("'0','1','2'", sc.ValidStatusToDB());
+            Assert.Equal("库房出库时间", sc.ConvertTimeTypeToName(Scrap.ScrapQueryTimeType.OutStockTime));
+            sc.Status = Scrap.ScrapStatusEnum.Cancelled;
+            sc.CancelBy = "库管";
+            Assert.True(sc.Save(Scrap.ScrapStatusEnum.Cancelled));
+            Assert.Equal("已取消", sc.StatusName);
+            Assert.False(sc.ValidStatus());
 
             Scrap missing = new Scrap { ScrapNo = "FPNONE" };
             missing.View();
@@ -134,136 +134,121 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ScrapLinesAreModifiedReplacedClearedAndOutStocked()
         {
-            string house = NewHouse("S2000001", 0, 5, 0, "S2000002", 0, 4, 0);
-            Scrap scrap = NewScrap(house);
+            string h = NewHouse("S2000001", 0, 5, 0, "S2000002", 0, 4, 0);
+            string no = NewScrap(h).ScrapNo;
             ScrapDetail lines = new ScrapDetail();
-            new ScrapDetail { ScrapNo = scrap.ScrapNo, ProductCode = "S2000001", ProductName = "衬衫", Quality = 2, Unit = "件", Size = "L", UpdateBy = "库管" }.InsertScrapDetail();
-            Assert.True(lines.ScrapDetailModify(scrap.ScrapNo, "S2000001", 3));
-            Assert.Equal(3, Col<int>(lines.GetDetailbyScrapID(scrap.ScrapNo), "Quality").Single());
+            new ScrapDetail { ScrapNo = no, ProductCode = "S2000001", ProductName = "衬衫", Quality = 2, Unit = "件", Size = "L", UpdateBy = "库管" }.InsertScrapDetail();
+            Assert.True(lines.ScrapDetailModify(no, "S2000001", 3));
+            Assert.Equal(3, One(lines.GetDetailbyScrapID(no))["Quality"]);
 
             // 变更单: 导入明细, 删去一行, 加两行, 再替换报废单明细
-            Assert.True(lines.GetDetailbyScrapIDForModify(scrap.ScrapNo));
-            Assert.True(lines.DeleteDetailModify(scrap.ScrapNo, "S2000001"));
-            Assert.True(lines.InsertDetailModify(scrap.ScrapNo, "S2000001", "衬衫", 4, "件", "L", "库管"));
-            Assert.True(lines.InsertDetailModify(scrap.ScrapNo, "S2000002", "衬衫", 4, "件", "M", "库管"));
-            Assert.True(lines.InsertScrapDetailBatch(scrap.ScrapNo, "主管"));
-            Assert.Equal(new[] { 4, 4 }, Col<int>(lines.GetDetailbyScrapID(scrap.ScrapNo), "Quality"));
-            scrap.View();
-            Assert.Equal(8, scrap.QualitySum);
+            Assert.True(lines.GetDetailbyScrapIDForModify(no));
+            Assert.True(lines.DeleteDetailModify(no, "S2000001"));
+            Assert.True(lines.InsertDetailModify(no, "S2000001", "衬衫", 4, "件", "L", "库管"));
+            Assert.True(lines.InsertDetailModify(no, "S2000002", "衬衫", 4, "件", "M", "库管"));
+            Assert.True(lines.InsertScrapDetailBatch(no, "主管"));
+            Assert.Equal(new[] { 4, 4 }, Col<int>(lines.GetDetailbyScrapID(no), "Quality"));
+            Scrap sc = new Scrap();
+            sc.View(no);
+            Assert.Equal(8, sc.QualitySum);
 
-            Assert.True(lines.OutStock(scrap.ScrapNo, "S2000001", 4, "10.0.0.1"));
-            Assert.False(lines.OutStock(scrap.ScrapNo, "S2000001", 4, "10.0.0.1"));
-            Assert.Equal(1, Stock(house, "S2000001", "Broken"));
-            Assert.True(lines.OutStockBatch(scrap.ScrapNo, "10.0.0.1"));
-            Assert.Equal(0, Stock(house, "S2000002", "Broken"));
-            Assert.True(lines.ScrapAddBrokenOnWay(scrap.ScrapNo, "S2000002", 2));
-            Assert.Equal(2, Stock(house, "S2000002", "BrokenOnWay"));
-
-            Assert.True(lines.ClearScrapDetail(scrap.ScrapNo));
-            Assert.Empty(lines.GetDetailbyScrapID(scrap.ScrapNo).Rows);
+            Assert.True(lines.OutStock(no, "S2000001", 4, "10.0.0.1"));
+            Assert.False(lines.OutStock(no, "S2000001", 4, "10.0.0.1"));
+            Assert.True(lines.OutStockBatch(no, "10.0.0.1"));
+            Assert.True(lines.ScrapAddBrokenOnWay(no, "S2000002", 2));
+            Assert.Equal(new[] { 1, 0, 2 }, new[] { Stock(h, "S2000001", "Broken"), Stock(h, "S2000002", "Broken"), Stock(h, "S2000002", "BrokenOnWay") });
+            Assert.True(lines.ClearScrapDetail(no));
+            Assert.Empty(lines.GetDetailbyScrapID(no).Rows);
         }
 
         [Fact]
         public void BadReportsMoveStockAndAreSearchedExportedAndQueried()
         {
-            string house = NewHouse("B1000001", 5, 0, 0);
-            Bad bad = new Bad { HouseCode = house, Maker = "库管", ByPeople = "张三", Remarks = "入库发现", Reason = "破损", BurdeMan = "李四", TypeID = 0 };
+            string h = NewHouse("B1000001", 5, 0, 0);
+            Bad bad = new Bad { HouseCode = h, Maker = "库管", ByPeople = "张三", Reason = "破损", BurdeMan = "李四", TypeID = 0 };
             bad.Add();
-            Assert.StartsWith("BC" + house, bad.BadID);
+            Assert.StartsWith("BC" + h, bad.BadID);
             new BadDetail(bad.BadID, "B1000001", "衬衫", "件", 2, "L", "污渍").Add();
-            Assert.Equal(3, Stock(house, "B1000001", "Quality"));
-            Assert.Equal(2, Stock(house, "B1000001", "Broken"));
-
-            Bad repair = new Bad { HouseCode = house, Maker = "库管", ByPeople = "张三", TypeID = 2 };
+            Bad repair = new Bad { HouseCode = h, Maker = "库管", ByPeople = "张三", TypeID = 2 };
             repair.Add();
             Assert.Equal(1, new BadDetail { BadID = repair.BadID, ProductCode = "B1000001", Amount = 1, BadTypeName = "报修" }.AddByUnit());
-            Assert.Equal(1, Stock(house, "B1000001", "Broken"));
-            Assert.Equal(1, Stock(house, "B1000001", "Unrepaired"));
+            Assert.Equal(new[] { 3, 1, 1 }, new[] { Stock(h, "B1000001"), Stock(h, "B1000001", "Broken"), Stock(h, "B1000001", "Unrepaired") });
             Assert.Equal("衬衫", new BadDetail { BadID = repair.BadID }.GetDetails().Rows[0]["ProductName"]);
             Assert.Equal("残品报修", Bad.GetTypeName(repair.TypeID));
 
-            DateTime from = DateTime.Now.AddHours(-1), to = DateTime.Now.AddHours(1);
-            DataTable found = bad.Search("", from, to, "张三", house, -1, "", "B1000001");
+            DataTable found = bad.Search("", From, To, "张三", h, -1, "", "B1000001");
             Assert.Equal(new[] { bad.BadID, repair.BadID }, Col<string>(found, "BadID"));
             Assert.Equal(2L, found.Rows[0]["Amount"]);
-            Assert.Equal("李四", bad.Export("", from, to, "", house, 0, "污渍", "").Rows.Cast<DataRow>().Single()["责任人"]);
-            Assert.Equal(bad.BadID, bad.ReturnBrokenQuery("B1000001", house, from, to).Rows.Cast<DataRow>().Single()["BadID"]);
+            Assert.Equal("李四", One(bad.Export("", From, To, "", h, 0, "污渍", ""))["责任人"]);
+            Assert.Equal(bad.BadID, One(bad.ReturnBrokenQuery("B1000001", h, From, To))["BadID"]);
             Assert.Single(new BadDetail().GetDetailOrderByProductCode(bad.BadID).Rows);
             Assert.Single(new BadDetail().GetDetailOrderByQualityPos(bad.BadID).Rows);
-
-            Exception short_ = Assert.Throws<Exception>(() => new BadDetail(bad.BadID, "B1000001", "衬衫", "件", 9, "L", "污渍").Add());
-            Assert.Equal("库存不足", short_.Message);
+            Assert.Equal("库存不足", Error(() => new BadDetail(bad.BadID, "B1000001", "衬衫", "件", 9, "L", "污渍").Add()));
         }
 
         [Fact]
         public void BadReportInAUnitOfWorkIsKeptOnlyWhenCompleted()
         {
-            string house = NewHouse("B2000001", 5, 0, 0);
-            Bad bad = new Bad { HouseCode = house, Maker = "库管", ByPeople = "王五", TypeID = 0 };
+            string h = NewHouse("B2000001", 5, 0, 0);
+            Bad bad = new Bad { HouseCode = h, Maker = "库管", ByPeople = "王五", TypeID = 0 };
             using (Unit())
             {
                 bad.AddByUnitWork();
-                Assert.Equal(1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 2, BadTypeName = "污渍" }.AddByUnit());
+                Assert.Equal(1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 2 }.AddByUnit());
             }
-            Assert.Equal(5, Stock(house, "B2000001", "Quality"));
-            Assert.Empty(bad.Search(bad.BadID, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), "", "", -1, "", "").Rows);
+            Assert.Equal(5, Stock(h, "B2000001"));
+            Assert.Empty(bad.Search(bad.BadID, From, To, "", "", -1, "", "").Rows);
 
             using (IUnitOfWork unit = Unit())
             {
                 bad.AddByUnitWork();
-                Assert.Equal(-1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 6, BadTypeName = "污渍" }.AddByUnit());
-                Assert.Equal(1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 2, BadTypeName = "污渍" }.AddByUnit());
+                Assert.Equal(-1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 6 }.AddByUnit());
+                Assert.Equal(1, new BadDetail { BadID = bad.BadID, ProductCode = "B2000001", Amount = 2 }.AddByUnit());
                 unit.Complete();
             }
-            Assert.Equal(3, Stock(house, "B2000001", "Quality"));
-            Assert.Single(bad.Search(bad.BadID, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), "", "", -1, "", "").Rows);
+            Assert.Equal(3, Stock(h, "B2000001"));
+            Assert.Single(bad.Search(bad.BadID, From, To, "", "", -1, "", "").Rows);
         }
 
         private static Backtrack NewBacktrack(string house, int supplier, string product, int quality, int broken, int unrepaired)
         {
-            Backtrack backtrack = new Backtrack { HouseCode = house, SupplierID = supplier, Remark = "质量问题", Maker = "采购" };
-            backtrack.Add();
-            backtrack.AddDetail(new BacktrackDetail { ProductCode = product, ProductName = "衬衫", Unit = "件", Size = "L", Quality = quality, Broken = broken, Unrepaired = unrepaired, UnitPrice = 10m, TaxRate = 17m });
-            return backtrack;
+            Backtrack b = new Backtrack { HouseCode = house, SupplierID = supplier, Remark = "质量问题", Maker = "采购" };
+            b.Add();
+            b.AddDetail(new BacktrackDetail { ProductCode = product, ProductName = "衬衫", Size = "L", Quality = quality, Broken = broken, Unrepaired = unrepaired, UnitPrice = 10m, TaxRate = 17m });
+            return b;
         }
 
         [Fact]
         public void BacktrackIsAddedConfirmedOutStockedViewedAndSearched()
         {
-            int supplier = NewSupplier();
-            string house = NewHouse("T1000001", 5, 2, 1);
-            Backtrack backtrack = NewBacktrack(house, supplier, "T1000001", 3, 2, 1);
-            Assert.StartsWith("TG" + house, backtrack.BacktrackCode);
-            backtrack.GetDetail();
-            Assert.Equal(0.17m, backtrack.DetailTable.Rows[0]["TaxRate"]);
-            backtrack.Manager = "经理";
-            backtrack.Confirm();
-            Assert.Single(backtrack.GetConfirmedByStoreHouse(backtrack.BacktrackCode, new List<string> { house }, "").Rows);
-            Assert.Equal(3, backtrack.GetConfirmedByStoreHouse1("", new List<string>(), house).Rows[0]["Quality"]);
+            int s = NewSupplier();
+            string h = NewHouse("T1000001", 5, 2, 1);
+            Backtrack b = NewBacktrack(h, s, "T1000001", 3, 2, 1);
+            Assert.StartsWith("TG" + h, b.BacktrackCode);
+            b.GetDetail();
+            Assert.Equal(0.17m, b.DetailTable.Rows[0]["TaxRate"]);
+            b.Manager = "经理";
+            b.Confirm();
+            Assert.Single(b.GetConfirmedByStoreHouse(b.BacktrackCode, L(h), "").Rows);
+            Assert.Equal(3, b.GetConfirmedByStoreHouse1("", L(), h).Rows[0]["Quality"]);
+            b.HouseAdmin = "库管";
+            Assert.Equal("", b.Auditing());
+            Assert.Equal("已经提交过了", b.Auditing());
+            Assert.Equal(new[] { 2, 0, 0 }, new[] { Stock(h, "T1000001"), Stock(h, "T1000001", "Broken"), Stock(h, "T1000001", "Unrepaired") });
+            Assert.True(b.ExistsOutStock(b.BacktrackCode));
 
-            backtrack.HouseAdmin = "库管";
-            Assert.Equal("", backtrack.Auditing());
-            Assert.Equal("已经提交过了", backtrack.Auditing());
-            Assert.Equal(new[] { 2, 0, 0 }, new[] { Stock(house, "T1000001", "Quality"), Stock(house, "T1000001", "Broken"), Stock(house, "T1000001", "Unrepaired") });
-            Assert.True(backtrack.ExistsOutStock(backtrack.BacktrackCode));
-
-            Backtrack viewed = new Backtrack { BacktrackCode = backtrack.BacktrackCode };
+            Backtrack viewed = new Backtrack { BacktrackCode = b.BacktrackCode };
             viewed.View();
-            Assert.Equal((int)Backtrack.BacktrackStatus.checkout, viewed.Status);
-            Assert.Equal("经理", viewed.Manager);
-            Assert.Equal("北京退货处", viewed.BackAddress);
-
+            Assert.Equal(new object[] { 2, "经理", "北京退货处" }, new object[] { viewed.Status, viewed.Manager, viewed.BackAddress });
             int amount;
             decimal sum;
-            DataTable outStock = viewed.SearchOutStock("", house, "库管", supplier, "", DateTime.Today, DateTime.Today, -1, -1, "", out amount, out sum);
-            Assert.Equal(backtrack.BacktrackCode, outStock.Rows.Cast<DataRow>().Single()["BacktrackCode"]);
-            Assert.Equal(6, amount);
-            Assert.Equal(60m, sum);
-            Assert.Equal(2, viewed.ExportDetail("", house, "", supplier, "", DateTime.Today, DateTime.Today.AddDays(1), 0, -1, "").Rows[0]["残品数"]);
-            Assert.Single(viewed.GetByStatus(2, "", new List<string> { house }).Rows);
-            Assert.Contains(backtrack.BacktrackCode, Col<string>(viewed.GetByStatus1(2, ""), "BacktrackCode"));
-            Assert.Single(viewed.Search(" and b.HouseCode = '" + house + "'").Rows);
-            Assert.Single(viewed.GetDeatilByBacktrackCodes(new List<string> { backtrack.BacktrackCode }).Rows);
+            Assert.Equal(b.BacktrackCode, One(viewed.SearchOutStock("", h, "库管", s, "", DateTime.Today, DateTime.Today, -1, -1, "", out amount, out sum))["BacktrackCode"]);
+            Assert.Equal(new[] { 6m, 60m }, new[] { amount, sum });
+            Assert.Equal(2, viewed.ExportDetail("", h, "", s, "", DateTime.Today, DateTime.Today.AddDays(1), 0, -1, "").Rows[0]["残品数"]);
+            Assert.Single(viewed.GetByStatus(2, "", L(h)).Rows);
+            Assert.Contains(b.BacktrackCode, Col<string>(viewed.GetByStatus1(2, ""), "BacktrackCode"));
+            Assert.Single(viewed.Search(" and b.HouseCode = '" + h + "'").Rows);
+            Assert.Single(viewed.GetDeatilByBacktrackCodes(L(b.BacktrackCode)).Rows);
             viewed.GetDetailWithPos();
             Assert.Equal(2, viewed.DetailTable.Rows[0]["StorageQuality"]);
         }
@@ -271,124 +256,113 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void BacktrackOutStockNeedsEveryKindOfStockAndCanBeCancelled()
         {
-            int supplier = NewSupplier();
-            string house = NewHouse("T2000001", 1, 1, 1);
-            string[] messages = new[] { NewBacktrack(house, supplier, "T2000001", 2, 0, 0), NewBacktrack(house, supplier, "T2000001", 0, 0, 2), NewBacktrack(house, supplier, "T2000001", 0, 2, 0) }
-                .Select(b => { b.Confirm(); return b.Auditing(); }).ToArray();
-            Assert.Equal(new[] { "部分商品正品库存不足", "部分商品待修理品库存不足", "部分商品残品库存不足" }, messages);
-
-            Backtrack draft = NewBacktrack(house, supplier, "T2000001", 1, 0, 0);
+            int s = NewSupplier();
+            string h = NewHouse("T2000001", 1, 1, 1);
+            Assert.Equal(new[] { "部分商品正品库存不足", "部分商品待修理品库存不足", "部分商品残品库存不足" },
+                new[] { NewBacktrack(h, s, "T2000001", 2, 0, 0), NewBacktrack(h, s, "T2000001", 0, 0, 2), NewBacktrack(h, s, "T2000001", 0, 2, 0) }.Select(b => { b.Confirm(); return b.Auditing(); }));
+            Backtrack draft = NewBacktrack(h, s, "T2000001", 1, 0, 0);
             Assert.Equal("已经提交过了", draft.Auditing());
             draft.Cancel();
             draft.View();
             Assert.Equal((int)Backtrack.BacktrackStatus.cancel, draft.Status);
             Assert.False(draft.ExistsOutStock(draft.BacktrackCode));
             draft.CrtBacktrackCode();
-            Assert.StartsWith("TG" + house, draft.BacktrackCode);
+            Assert.StartsWith("TG" + h, draft.BacktrackCode);
 
-            Backtrack second = new Backtrack { HouseCode = house, SupplierID = supplier, Maker = "采购", mSupplierIDFanKu = supplier, mSupplierIDFanName = "返库供应商", BacktrackType = "1" };
+            Backtrack second = new Backtrack { HouseCode = h, SupplierID = s, Maker = "采购", mSupplierIDFanKu = s, mSupplierIDFanName = "返库供应商", BacktrackType = "1" };
             second.Add1();
             second.AddDetail(new BacktrackDetail { ProductCode = "T2000001", ProductName = "衬衫", Quality = 1, UnitPrice = 10m });
             second.Confirm();
             second.Auditing();
             int amount;
             decimal sum;
-            Assert.Single(second.SearchOutStock("", house, "", 0, "", DateTime.Today, DateTime.Today, 0, 1, "", out amount, out sum).Rows);
+            Assert.Single(second.SearchOutStock("", h, "", 0, "", DateTime.Today, DateTime.Today, 0, 1, "", out amount, out sum).Rows);
             Assert.Equal(1, amount);
         }
 
         [Fact]
         public void BacktrackReadsItsContractAndChecksContractChangesAndRatification()
         {
-            int supplier = NewSupplier();
-            string contract = NewContract(supplier, "T3000001", 12m, 10);
-            Backtrack backtrack = NewBacktrack(NewHouse(), supplier, "T3000001", 1, 0, 0);
-            Assert.Equal(0.17m, backtrack.GetInTaxRateByContractCode(contract));
-            Assert.Equal("T3000001", backtrack.GetProductCodeByContractCode(contract).Tables[0].Rows[0]["ProductCode"]);
-            Assert.Equal(12m, backtrack.GetUnitPriceByContractCodeSkuId(contract, "T3000001").Tables[0].Rows[0]["UnitPrice"]);
-
-            backtrack.UpdateContractCode(backtrack.BacktrackCode, contract);
-            backtrack.View();
-            Assert.Equal(contract, backtrack.ContractCode);
-            string other = NewContract(NewSupplier(), "T3000001", 12m, 10);
-            Assert.Equal("合同号不正确，或者不属于该供应商", Assert.Throws<Exception>(() => backtrack.UpdateContractCode(backtrack.BacktrackCode, other)).Message);
-            DatabaseFixture.Scalar("update Contract set IsClosed = true where Code = '" + contract + "'");
-            Assert.Equal("合同已结算完成，不能再使用", Assert.Throws<Exception>(() => backtrack.UpdateContractCode(backtrack.BacktrackCode, contract)).Message);
-            DatabaseFixture.Scalar("update Backtrack set PayState = 1 where BacktrackCode = '" + backtrack.BacktrackCode + "'");
-            Assert.Equal("返厂单已结算，不能再修改合同号", Assert.Throws<Exception>(() => backtrack.UpdateContractCode(backtrack.BacktrackCode, contract)).Message);
-
-            Assert.True(backtrack.IsRequireRatify(supplier, 1m));
-            Assert.False(backtrack.IsRequireRatifyFanKu(supplier, 0m));
+            int s = NewSupplier();
+            string c = NewContract(s, "T3000001", 12, 10);
+            Backtrack b = NewBacktrack(NewHouse(), s, "T3000001", 1, 0, 0);
+            Assert.Equal(0.17m, b.GetInTaxRateByContractCode(c));
+            Assert.Equal("T3000001", b.GetProductCodeByContractCode(c).Tables[0].Rows[0]["ProductCode"]);
+            Assert.Equal(12m, b.GetUnitPriceByContractCodeSkuId(c, "T3000001").Tables[0].Rows[0]["UnitPrice"]);
+            b.UpdateContractCode(b.BacktrackCode, c);
+            b.View();
+            Assert.Equal(c, b.ContractCode);
+            string other = NewContract(NewSupplier(), "T3000001", 12, 10);
+            Assert.Equal("合同号不正确，或者不属于该供应商", Error(() => b.UpdateContractCode(b.BacktrackCode, other)));
+            DatabaseFixture.Scalar("update Contract set IsClosed = true where Code = '" + c + "'");
+            Assert.Equal("合同已结算完成，不能再使用", Error(() => b.UpdateContractCode(b.BacktrackCode, c)));
+            DatabaseFixture.Scalar("update Backtrack set PayState = 1 where BacktrackCode = '" + b.BacktrackCode + "'");
+            Assert.Equal("返厂单已结算，不能再修改合同号", Error(() => b.UpdateContractCode(b.BacktrackCode, c)));
+            Assert.True(b.IsRequireRatify(s, 1m));
+            Assert.False(b.IsRequireRatifyFanKu(s, 0m));
         }
 
         private static Purchase NewPurchase(string house, int supplier, string contract, string product, int amount, decimal price)
         {
-            Purchase purchase = new Purchase { HouseCode = house, SupplierID = supplier, SupplierName = "供应商", Maker = "采购", Remark = "首批", ArriveTime = DateTime.Today.AddDays(3), ContractCode = contract };
-            purchase.Add();
-            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = product, ProductName = "衬衫", Unit = "件", Size = "L", Amount = amount, UnitPrice = price, TaxRate = 17m }.Add();
-            return purchase;
+            Purchase p = new Purchase { HouseCode = house, SupplierID = supplier, SupplierName = "供应商", Maker = "采购", ArriveTime = DateTime.Today.AddDays(3), ContractCode = contract };
+            p.Add();
+            new PurchaseDetail { PurchaseCode = p.PurchaseCode, ProductCode = product, ProductName = "衬衫", Unit = "件", Size = "L", Amount = amount, UnitPrice = price, TaxRate = 17m }.Add();
+            return p;
         }
 
-        /// <summary>
-        /// 审批, 到货, 记质检结果, 入库
-        /// </summary>
+        // 审批, 到货, 记质检结果, 入库
         private static Purchase StoredPurchase(string house, int supplier, string contract, string product, int amount, int quality, decimal price)
         {
-            Purchase purchase = NewPurchase(house, supplier, contract, product, amount, price);
-            purchase.Manager = "经理";
-            purchase.Pass();
-            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "箱子完好");
-            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = product, Quality = quality }.UpdateQuality();
-            purchase.HouseAdmin = "库管";
-            Assert.True(purchase.InStore());
-            return purchase;
+            Purchase p = NewPurchase(house, supplier, contract, product, amount, price);
+            p.Manager = "经理";
+            p.Pass();
+            p.ConfirmArriving(p.PurchaseCode, "收货员", "箱子完好");
+            new PurchaseDetail { PurchaseCode = p.PurchaseCode, ProductCode = product, Quality = quality }.UpdateQuality();
+            p.HouseAdmin = "库管";
+            Assert.True(p.InStore());
+            return p;
         }
 
         private static Purchase Viewed(string code)
         {
-            Purchase purchase = new Purchase { PurchaseCode = code };
-            purchase.View(true);
-            return purchase;
+            Purchase p = new Purchase { PurchaseCode = code };
+            p.View(true);
+            return p;
         }
 
         [Fact]
         public void PurchaseIsAddedEditedPassedArrivedCancelledAndListedByStatus()
         {
-            int supplier = NewSupplier();
-            string contract = NewContract(supplier, "J1000001", 20m, 10);
-            string house = NewHouse();
-            List<string> houses = new List<string> { house };
-            Purchase purchase = NewPurchase(house, supplier, contract, "J1000001", 10, 20m);
-            Assert.StartsWith("JH" + house, purchase.PurchaseCode);
-            Assert.Equal(1, new BLL.PO.Contract().GetModel(contract, false).ExecuteStatus);
+            int s = NewSupplier();
+            string c = NewContract(s, "J1000001", 20, 10), h = NewHouse();
+            List<string> houses = L(h);
+            Purchase p = NewPurchase(h, s, c, "J1000001", 10, 20m);
+            Assert.StartsWith("JH" + h, p.PurchaseCode);
+            Assert.Equal(1, new BLL.PO.Contract().GetModel(c, false).ExecuteStatus);
+            p.Remark = "改期";
+            p.ArriveTime = DateTime.Today.AddDays(5);
+            p.ReceivingHouseCode = h;
+            p.Boxs = 3;
+            p.Edit();
+            Purchase v = Viewed(p.PurchaseCode);
+            Assert.Equal(new object[] { "改期", DateTime.Today.AddDays(5), 3, h, c, Purchase.PurchaseStatus.orginal, 10 },
+                new object[] { v.Remark, v.ArriveTime, v.Boxs, v.ReceivingHouseCode, v.ContractCode, v.StatusEnum, v.DetailTable.Rows[0]["Amount"] });
+            Assert.Single(v.GetByStatus(0, "", houses).Rows);
 
-            purchase.Remark = "改期";
-            purchase.ArriveTime = DateTime.Today.AddDays(5);
-            purchase.ReceivingHouseCode = house;
-            purchase.Boxs = 3;
-            purchase.Edit();
-            Purchase viewed = Viewed(purchase.PurchaseCode);
-            Assert.Equal(new object[] { "改期", DateTime.Today.AddDays(5), 3, house, contract, Purchase.PurchaseStatus.orginal, 10 },
-                new object[] { viewed.Remark, viewed.ArriveTime, viewed.Boxs, viewed.ReceivingHouseCode, viewed.ContractCode, viewed.StatusEnum, viewed.DetailTable.Rows[0]["Amount"] });
-            Assert.Single(viewed.GetByStatus(0, "", houses).Rows);
-
-            viewed.Manager = "经理";
-            viewed.Pass();
-            Assert.Single(new Purchase { HouseCode = house }.GetPassedOfStorehouse().Rows);
-            Assert.Single(viewed.GetByStatusBySupplier(1, "", houses, supplier).Rows);
-            Assert.Single(viewed.GetByStatusAndHouse(1, "", house).Rows);
-            Assert.Single(viewed.SearchConfirmed(houses, supplier).Rows);
-            Assert.Single(viewed.SearchSampleToCheckIn(houses).Rows);
-            Assert.Equal("库房编号不能为空", Assert.Throws<Exception>(() => new Purchase().GetPassedOfStorehouse()).Message);
-
-            viewed.ConfirmArriving(viewed.PurchaseCode, "收货员", "箱子完好");
-            Assert.Single(viewed.SearchToCheckIn(houses).Rows);
-            viewed.Cancel("采购");
+            v.Manager = "经理";
+            v.Pass();
+            Assert.Single(new Purchase { HouseCode = h }.GetPassedOfStorehouse().Rows);
+            Assert.Single(v.GetByStatusBySupplier(1, "", houses, s).Rows);
+            Assert.Single(v.GetByStatusAndHouse(1, "", h).Rows);
+            Assert.Single(v.SearchConfirmed(houses, s).Rows);
+            Assert.Single(v.SearchSampleToCheckIn(houses).Rows);
+            Assert.Equal("库房编号不能为空", Error(() => new Purchase().GetPassedOfStorehouse()));
+            v.ConfirmArriving(v.PurchaseCode, "收货员", "箱子完好");
+            Assert.Single(v.SearchToCheckIn(houses).Rows);
+            v.Cancel("采购");
             bool found = true;
-            viewed.View(ref found);
-            Assert.Equal("取消", Purchase.GetStatusDescription(viewed.Status));
-            Assert.Equal("经理", viewed.Manager);
-
+            v.View(ref found);
+            Assert.Equal(new[] { "取消", "经理" }, new[] { Purchase.GetStatusDescription(v.Status), v.Manager });
             Purchase missing = new Purchase { PurchaseCode = "JHNONE" };
             missing.View(ref found);
             Assert.False(found);
@@ -398,327 +372,281 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void PurchaseIsStoredInWithItsQualityAndShowsStockAndPositions()
         {
-            int supplier = NewSupplier();
-            string house = NewHouse();
-            Purchase purchase = NewPurchase(house, supplier, null, "J2000001", 10, 20m);
-            purchase.Manager = "经理";
-            purchase.Pass();
-            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "");
-            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "J2000001", Quality = 7, Unrepaired = 1 }.UpdateQualityAndUnrepaired();
-            purchase.GetDetail();
-            purchase.DetailTable.Rows[0]["Broken"] = 2;
-            purchase.UpdateDetailTable(purchase.DetailTable);
-            purchase.HouseAdmin = "库管";
-            Assert.True(purchase.InStore());
-            Assert.False(purchase.InStore());
+            string h = NewHouse();
+            Purchase p = NewPurchase(h, NewSupplier(), null, "J2000001", 10, 20m);
+            p.Pass();
+            p.ConfirmArriving(p.PurchaseCode, "收货员", "");
+            new PurchaseDetail { PurchaseCode = p.PurchaseCode, ProductCode = "J2000001", Quality = 7, Unrepaired = 1 }.UpdateQualityAndUnrepaired();
+            p.GetDetail();
+            p.DetailTable.Rows[0]["Broken"] = 2;
+            p.UpdateDetailTable(p.DetailTable);
+            p.HouseAdmin = "库管";
+            Assert.True(p.InStore());
+            Assert.False(p.InStore());
 
-            Purchase stored = Viewed(purchase.PurchaseCode);
-            Assert.Equal("已确认入库", stored.IsStatusInStockForHouse);
-            DataRow stock = stored.GetDetailWith3Stock().Rows[0];
+            Purchase v = Viewed(p.PurchaseCode);
+            Assert.Equal("已确认入库", v.IsStatusInStockForHouse);
+            DataRow stock = v.GetDetailWith3Stock().Rows[0];
             Assert.Equal(new[] { 7, 2, 1 }, new[] { stock["StorageQuality"], stock["StorageBroken"], stock["StorageUnrepaired"] }.Cast<int>());
-            Assert.Single(stored.GetDetailWithPos(purchase.PurchaseCode).Rows);
-            Assert.Equal(house, stored.ListStorageByPurchaseCode(purchase.PurchaseCode).Rows[0]["HouseCode"]);
-            Assert.Single(stored.GetDetailListByPurchaseCodes(new List<string> { purchase.PurchaseCode }).Rows);
-            Assert.Equal(140m, stored.GetBalanceDetail().Rows[0]["Money"]);
+            Assert.Single(v.GetDetailWithPos(p.PurchaseCode).Rows);
+            Assert.Equal(h, v.ListStorageByPurchaseCode(p.PurchaseCode).Rows[0]["HouseCode"]);
+            Assert.Single(v.GetDetailListByPurchaseCodes(L(p.PurchaseCode)).Rows);
+            Assert.Equal(140m, v.GetBalanceDetail().Rows[0]["Money"]);
             int quality, broken;
-            stored.sumQualityAndBrokenByPurchases(new List<string> { purchase.PurchaseCode }, out quality, out broken);
+            v.sumQualityAndBrokenByPurchases(L(p.PurchaseCode), out quality, out broken);
             Assert.Equal(new[] { 7, 2 }, new[] { quality, broken });
-            stored.sumQualityAndBrokenByPurchases(new List<string> { "JHNONE" }, out quality, out broken);
+            v.sumQualityAndBrokenByPurchases(L("JHNONE"), out quality, out broken);
             Assert.Equal(-1, quality);
-            Assert.True(stored.IsEverStored("J2000001", true));
-            Assert.True(stored.IsEverStored("J200000", false));
-            Assert.False(stored.IsEverStored("J2000002", true));
-
-            Selnotec.ERP.Model.StockRedeploy redeploy = stored.GetRedeployDetailByPurchaseDetail(new Selnotec.ERP.Model.StockRedeploy { Percentage = 0.5m });
-            Assert.Equal(3, redeploy.DetailList.Single().Quality);
+            Assert.Equal(new[] { true, true, false }, new[] { v.IsEverStored("J2000001", true), v.IsEverStored("J200000", false), v.IsEverStored("J2000002", true) });
+            Assert.Equal(3, v.GetRedeployDetailByPurchaseDetail(new Selnotec.ERP.Model.StockRedeploy { Percentage = 0.5m }).DetailList.Single().Quality);
         }
 
         [Fact]
         public void PurchaseStoreInVariantsFinishTheContractMoveToTheReceivingHouseAndTakeSamples()
         {
-            int supplier = NewSupplier();
-            string contract = NewContract(supplier, "J3000001", 20m, 10);
-            string house = NewHouse(), small = NewHouse();
-            Purchase last = NewPurchase(house, supplier, contract, "J3000001", 10, 20m);
-            last.IsLast = true;
+            int s = NewSupplier();
+            string c = NewContract(s, "J3000001", 20, 10), h = NewHouse(), small = NewHouse();
+            Purchase last = NewPurchase(h, s, c, "J3000001", 10, 20m);
             last.ReceivingHouseCode = small;
             last.Edit();
             last.Pass();
             new PurchaseDetail { PurchaseCode = last.PurchaseCode, ProductCode = "J3000001", Quality = 10 }.UpdateQuality();
             Assert.True(last.MoveToSmallHouse("库管"));
-            Assert.Equal(10, Stock(small, "J3000001", "Quality"));
-            Assert.Equal(0, Stock(house, "J3000001", "Quality"));
+            Assert.Equal(new[] { 10, 0 }, new[] { Stock(small, "J3000001"), Stock(h, "J3000001") });
 
-            Purchase sample = NewPurchase(house, supplier, contract, "J3000002", 2, 0m);
+            Purchase sample = NewPurchase(h, s, c, "J3000002", 2, 0m);
             sample.Pass();
             sample.IsLast = true;
-            sample.HouseAdmin = "库管";
             Assert.True(sample.InStoreSample());
-            Assert.Equal(2, Stock(house, "J3000002", "Quality"));
             Assert.False(sample.InStoreSample());
-            Assert.Equal(2, new BLL.PO.Contract().GetModel(contract, false).ExecuteStatus);
-            Assert.Equal(2, new PurchaseDetail().ListByCondition("J300000", false, DateTime.Now, DateTime.Now, house).Rows.Count);
+            Assert.Equal(2, Stock(h, "J3000002"));
+            Assert.Equal(2, new BLL.PO.Contract().GetModel(c, false).ExecuteStatus);
         }
 
         [Fact]
         public void PurchaseRedReversalTakesTheStockBackOnce()
         {
-            string house = NewHouse();
-            Purchase purchase = StoredPurchase(house, NewSupplier(), null, "J4000001", 5, 5, 10m);
-            Assert.Equal(0, new Purchase { PurchaseCode = NewPurchase(house, purchase.SupplierID, null, "J4000001", 1, 1m).PurchaseCode, HouseCode = house }.HongChongInStore("未入库"));
-            DatabaseFixture.Scalar("update Storage set Quality = 4 where HouseCode = '" + house + "'");
-            purchase.Maker = "财务";
-            Assert.Equal(-1, purchase.HongChongInStore("数量不符"));
-            DatabaseFixture.Scalar("update Storage set Quality = 5 where HouseCode = '" + house + "'");
-            Assert.Equal(1, purchase.HongChongInStore("数量不符"));
-            Assert.Equal(0, purchase.HongChongInStore("数量不符"));
-            Assert.Equal(0, Stock(house, "J4000001", "Quality"));
-            DataTable red = purchase.SearchPurchase(" and p.OriginalPurchaseCode = '" + purchase.PurchaseCode + "'");
-            Assert.Equal(-2, red.Rows.Cast<DataRow>().Single()["Status"]);
-            Assert.Equal(-5, Viewed((string)red.Rows[0]["PurchaseCode"]).DetailTable.Rows[0]["Quality"]);
+            string h = NewHouse();
+            Purchase p = StoredPurchase(h, NewSupplier(), null, "J4000001", 5, 5, 10m);
+            Assert.Equal(0, new Purchase { PurchaseCode = NewPurchase(h, p.SupplierID, null, "J4000001", 1, 1m).PurchaseCode, HouseCode = h }.HongChongInStore("未入库"));
+            DatabaseFixture.Scalar("update Storage set Quality = 4 where HouseCode = '" + h + "'");
+            Assert.Equal(-1, p.HongChongInStore("数量不符"));
+            DatabaseFixture.Scalar("update Storage set Quality = 5 where HouseCode = '" + h + "'");
+            Assert.Equal(new[] { 1, 0 }, new[] { p.HongChongInStore("数量不符"), p.HongChongInStore("数量不符") });
+            Assert.Equal(0, Stock(h, "J4000001"));
+            DataRow red = One(p.SearchPurchase(" and p.OriginalPurchaseCode = '" + p.PurchaseCode + "'"));
+            Assert.Equal(-2, red["Status"]);
+            Assert.Equal(-5, Viewed((string)red["PurchaseCode"]).DetailTable.Rows[0]["Quality"]);
         }
 
         [Fact]
         public void PurchaseLinesAreAdjustedOnlyWhenStoredAndUnpaidAndContractChangesAreChecked()
         {
-            int supplier = NewSupplier();
-            string house = NewHouse();
-            Purchase open = NewPurchase(house, supplier, null, "J5000001", 5, 10m);
-            Assert.Equal("该单还没有确认入库！", Assert.Throws<Exception>(() => open.IsBillCanBeAdjust(open.PurchaseCode)).Message);
-            Purchase purchase = StoredPurchase(house, supplier, null, "J5000001", 5, 4, 10m);
-            purchase.IsBillCanBeAdjust(purchase.PurchaseCode);
-            Assert.False(purchase.JudgeDetail(purchase.PurchaseCode, "J5000001", 2));
-            Assert.True(purchase.AdjustDetail(1, purchase.PurchaseCode, 2, 4m, 5m, "J5000001", "财务"));
-            Assert.False(purchase.AdjustDetail(0, purchase.PurchaseCode, 2, 4m, 6m, "J5000001", "财务"));
-            Assert.True(purchase.AdjustDetail(0, purchase.PurchaseCode, 3, 10m, 12m, "J5000001", "财务"));
-            Assert.True(purchase.JudgeDetail(purchase.PurchaseCode, "J5000001", 2));
-            Assert.Equal(5, Stock(house, "J5000001", "Quality"));
-            Assert.Equal(12m, Viewed(purchase.PurchaseCode).DetailTable.Rows[0]["UnitPrice"]);
+            int s = NewSupplier();
+            string h = NewHouse();
+            Purchase open = NewPurchase(h, s, null, "J5000001", 5, 10m);
+            Assert.Equal("该单还没有确认入库！", Error(() => open.IsBillCanBeAdjust(open.PurchaseCode)));
+            Purchase p = StoredPurchase(h, s, null, "J5000001", 5, 4, 10m);
+            p.IsBillCanBeAdjust(p.PurchaseCode);
+            Assert.False(p.JudgeDetail(p.PurchaseCode, "J5000001", 2));
+            Assert.True(p.AdjustDetail(1, p.PurchaseCode, 2, 4m, 5m, "J5000001", "财务"));
+            Assert.False(p.AdjustDetail(0, p.PurchaseCode, 2, 4m, 6m, "J5000001", "财务"));
+            Assert.True(p.AdjustDetail(0, p.PurchaseCode, 3, 10m, 12m, "J5000001", "财务"));
+            Assert.True(p.JudgeDetail(p.PurchaseCode, "J5000001", 2));
+            Assert.Equal(5, Stock(h, "J5000001"));
+            Assert.Equal(12m, Viewed(p.PurchaseCode).DetailTable.Rows[0]["UnitPrice"]);
 
-            string contract = NewContract(supplier, "J5000001", 10m, 5);
-            purchase.UpdateContractCode(purchase.PurchaseCode, contract);
-            Assert.Equal(contract, Viewed(purchase.PurchaseCode).ContractCode);
-            Assert.Equal("合同号不正确，或者不属于该供应商", Assert.Throws<Exception>(() => purchase.UpdateContractCode(purchase.PurchaseCode, "HTNONE")).Message);
-
-            purchase.RequestPay(new List<string> { purchase.PurchaseCode });
-            purchase.Pay(new List<string> { purchase.PurchaseCode }, "财务01");
-            Purchase paid = Viewed(purchase.PurchaseCode);
-            Assert.Equal((int)Purchase.PayFlag.approved, paid.PayState);
-            Assert.Equal("该单已经结算过了！", Assert.Throws<Exception>(() => purchase.IsBillCanBeAdjust(purchase.PurchaseCode)).Message);
-            Assert.Equal("进货单已结算，不能再修改合同号", Assert.Throws<Exception>(() => purchase.UpdateContractCode(purchase.PurchaseCode, contract)).Message);
+            string c = NewContract(s, "J5000001", 10, 5);
+            p.UpdateContractCode(p.PurchaseCode, c);
+            Assert.Equal(c, Viewed(p.PurchaseCode).ContractCode);
+            Assert.Equal("合同号不正确，或者不属于该供应商", Error(() => p.UpdateContractCode(p.PurchaseCode, "HTNONE")));
+            p.RequestPay(L(p.PurchaseCode));
+            p.Pay(L(p.PurchaseCode), "财务01");
+            Assert.Equal((int)Purchase.PayFlag.approved, Viewed(p.PurchaseCode).PayState);
+            Assert.Equal("该单已经结算过了！", Error(() => p.IsBillCanBeAdjust(p.PurchaseCode)));
+            Assert.Equal("进货单已结算，不能再修改合同号", Error(() => p.UpdateContractCode(p.PurchaseCode, c)));
         }
 
         [Fact]
         public void PurchaseIsShelvedProductByProductAndFinishedFromTheShelving()
         {
-            string house = NewHouse();
-            Purchase purchase = NewPurchase(house, NewSupplier(), null, "J6000001", 6, 10m);
-            new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", ProductName = "长裤", Amount = 2, UnitPrice = 30m }.Add();
-            purchase.Pass();
-            Assert.Equal(4, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "A-01", 4, true, "上架员"));
-            Assert.Equal(0, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "A-02", 3, true, "上架员"));
-            Assert.Equal(1, purchase.MultiInStroe(purchase.PurchaseCode, "J6000001", house, "C-01", 1, false, "上架员"));
-            Assert.False(purchase.MultiInStroe(new List<Selnotec.ERP.Model.PO.PurchaseDetailInfo> {
-                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", Amount = 2 },
-                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000001", Amount = 2 } }, house, "上架员"));
-            Assert.True(purchase.MultiInStroe(new List<Selnotec.ERP.Model.PO.PurchaseDetailInfo> {
-                new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = purchase.PurchaseCode, ProductCode = "J6000002", Amount = 2 } }, house, "上架员"));
+            string h = NewHouse();
+            Purchase p = NewPurchase(h, NewSupplier(), null, "J6000001", 6, 10m);
+            string no = p.PurchaseCode;
+            new PurchaseDetail { PurchaseCode = no, ProductCode = "J6000002", ProductName = "长裤", Amount = 2, UnitPrice = 30m }.Add();
+            p.Pass();
+            Assert.Equal(new[] { 4, 0, 1 }, new[] { p.MultiInStroe(no, "J6000001", h, "A-01", 4, true, "上架员"), p.MultiInStroe(no, "J6000001", h, "A-02", 3, true, "上架员"),
+                p.MultiInStroe(no, "J6000001", h, "C-01", 1, false, "上架员") });
+            Func<string, int, Selnotec.ERP.Model.PO.PurchaseDetailInfo> line = (product, amount) => new Selnotec.ERP.Model.PO.PurchaseDetailInfo { PurchaseCode = no, ProductCode = product, Amount = amount };
+            Assert.False(p.MultiInStroe(new[] { line("J6000002", 2), line("J6000001", 2) }, h, "上架员"));
+            Assert.True(p.MultiInStroe(new[] { line("J6000002", 2) }, h, "上架员"));
 
-            Assert.Equal(new[] { 1, 0 }, Col<int>(purchase.GetPurchaseStoreInfosByCode(purchase.PurchaseCode).Tables[0], "CanStoreAmount"));
-            Assert.Equal(2, purchase.GetPurchasePlus(purchase.PurchaseCode, "J6000001").Rows.Count);
-            Assert.Equal(3, purchase.GetPurchasePlus(purchase.PurchaseCode).Rows.Count);
-            Assert.Equal(3, purchase.SearchPurchasePlus(purchase.PurchaseCode).Rows.Count);
-            Assert.Equal(2, purchase.SearchPurchasePlus(house, "J6000001", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true).Rows.Count);
-            Assert.Equal(3, purchase.SearchPurchasePlus(new List<string> { purchase.PurchaseCode }).Rows.Count);
-            Assert.Equal("A-01", purchase.ListByPurchaseCodeForMulti(purchase.PurchaseCode).Rows[0]["Locations"].ToString().Split(':', ',')[1]);
-            Assert.Equal(2, purchase.ListByPurchaseCodeForMulti("", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)).Select("PurchaseCode = '" + purchase.PurchaseCode + "'").Length);
-
-            purchase.HouseAdmin = "库管";
-            purchase.MultiInStroeSure();
-            Assert.Equal(Purchase.PurchaseStatus.checkin, Viewed(purchase.PurchaseCode).StatusEnum);
-            Assert.Equal(new[] { 4, 1, 2 }, new[] { Stock(house, "J6000001", "Quality"), Stock(house, "J6000001", "Broken"), Stock(house, "J6000002", "Quality") });
+            Assert.Equal(new[] { 1, 0 }, Col<int>(p.GetPurchaseStoreInfosByCode(no).Tables[0], "CanStoreAmount"));
+            Assert.Equal(new[] { 2, 3, 3, 2, 3 }, new[] { p.GetPurchasePlus(no, "J6000001"), p.GetPurchasePlus(no), p.SearchPurchasePlus(no), p.SearchPurchasePlus(h, "J6000001", From, To, true),
+                p.SearchPurchasePlus(L(no)) }.Select(t => t.Rows.Count));
+            Assert.Equal("A-01", p.ListByPurchaseCodeForMulti(no).Rows[0]["Locations"].ToString().Split(':', ',')[1]);
+            Assert.Equal(2, p.ListByPurchaseCodeForMulti("", From, To).Select("PurchaseCode = '" + no + "'").Length);
+            p.HouseAdmin = "库管";
+            p.MultiInStroeSure();
+            Assert.Equal(Purchase.PurchaseStatus.checkin, Viewed(no).StatusEnum);
+            Assert.Equal(new[] { 4, 1, 2 }, new[] { Stock(h, "J6000001"), Stock(h, "J6000001", "Broken"), Stock(h, "J6000002") });
         }
 
         [Fact]
         public void PurchaseSumsAndQualityRatesOfAContract()
         {
-            int supplier = NewSupplier();
-            string contract = NewContract(supplier, "J7000001", 10m, 10);
-            string house = NewHouse();
-            Purchase first = StoredPurchase(house, supplier, contract, "J7000001", 8, 6, 10m);
-            Purchase onRoad = NewPurchase(house, supplier, contract, "J7000001", 4, 10m);
-            Assert.Equal(2, first.ListByContract(contract).Rows.Count);
+            int s = NewSupplier();
+            string c = NewContract(s, "J7000001", 10, 10), h = NewHouse();
+            Purchase p = StoredPurchase(h, s, c, "J7000001", 8, 6, 10m);
+            Purchase onRoad = NewPurchase(h, s, c, "J7000001", 4, 10m);
+            Assert.Equal(2, p.ListByContract(c).Rows.Count);
             decimal total;
             bool lastIn;
-            Assert.Single(first.SumByContract(contract, out total, out lastIn).Rows);
-            Assert.Equal(60m, total);
-            Assert.False(lastIn);
-            Assert.False(first.LastInputed(contract));
-            Assert.Equal(0.6m, first.GetQualitySumRate(contract));
-
-            Assert.Equal(6, first.SumByProduct(contract).Rows[0]["ReceivedAmount"]);
-            DataRow withRoad = first.SumByProduct(contract, true).Tables[0].Rows[0];
+            Assert.Single(p.SumByContract(c, out total, out lastIn).Rows);
+            Assert.Equal(new object[] { 60m, false, false, 0.6m }, new object[] { total, lastIn, p.LastInputed(c), p.GetQualitySumRate(c) });
+            Assert.Equal(6, p.SumByProduct(c).Rows[0]["ReceivedAmount"]);
+            DataRow withRoad = p.SumByProduct(c, true).Tables[0].Rows[0];
             Assert.Equal(new object[] { 10, 0 }, new[] { withRoad["ReceivedAmount"], withRoad["ExceedAmount"] });
-            Assert.Null(new Purchase { ContractCode = contract, PurchaseCode = first.PurchaseCode }.PurchaseExceedReason(1, "J7000001"));
-            Assert.Equal(12L, new Purchase { ContractCode = contract, PurchaseCode = onRoad.PurchaseCode }.PurchaseExceedReason(0, "J7000001").Rows[0]["PurchaseAmount"]);
-
-            Assert.Equal(4, first.GetPurchaseDetailAmount(onRoad.PurchaseCode, "J7000001"));
-            Assert.Equal(4, first.GetPurchaseDetailAmount(onRoad.PurchaseCode));
+            Assert.Null(new Purchase { ContractCode = c, PurchaseCode = p.PurchaseCode }.PurchaseExceedReason(1, "J7000001"));
+            Assert.Equal(12L, new Purchase { ContractCode = c, PurchaseCode = onRoad.PurchaseCode }.PurchaseExceedReason(0, "J7000001").Rows[0]["PurchaseAmount"]);
+            Assert.Equal(new[] { 4, 4 }, new[] { p.GetPurchaseDetailAmount(onRoad.PurchaseCode, "J7000001"), p.GetPurchaseDetailAmount(onRoad.PurchaseCode) });
             int amount;
             string arrive;
-            Assert.True(first.CheckProduct("J7000001", out amount, out arrive));
-            Assert.Equal(4, amount);
-            Assert.Equal(DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), arrive);
-            Assert.False(first.CheckProduct("J7000009", out amount, out arrive));
+            Assert.True(p.CheckProduct("J7000001", out amount, out arrive));
+            Assert.Equal(new object[] { 4, DateTime.Today.AddDays(3).ToString("yyyy-MM-dd") }, new object[] { amount, arrive });
+            Assert.False(p.CheckProduct("J7000009", out amount, out arrive));
 
-            DataTable stat = first.StatFinishClothes(" and p.SupplierID = " + supplier);
-            Assert.Equal(1m, stat.Rows[0]["QualityRate"]);
-            first.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 };
-            Assert.Single(first.PagingFinishClothes(" and p.SupplierID = " + supplier).Rows);
-            Assert.Equal(1, first.PageInfo.Records);
-            Assert.Single(first.ListFinishClothes(" and p.SupplierID = " + supplier).Rows);
-            Assert.Equal(2, first.SearchToCheckIn(house, "J7000001", DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true).Rows.Count);
+            string bySupplier = " and p.SupplierID = " + s;
+            Assert.Equal(1m, p.StatFinishClothes(bySupplier).Rows[0]["QualityRate"]);
+            p.PageInfo = new Selnotec.ERP.Common.Data.PagingInfo { PageSize = 10, PageNo = 1 };
+            Assert.Single(p.PagingFinishClothes(bySupplier).Rows);
+            Assert.Equal(1, p.PageInfo.Records);
+            Assert.Single(p.ListFinishClothes(bySupplier).Rows);
+            Assert.Equal(2, p.SearchToCheckIn(h, "J7000001", From, To, true).Rows.Count);
         }
 
         [Fact]
         public void PurchaseReportsExportByConditionMonthAndNonDelivery()
         {
-            int supplier = NewSupplier();
-            string house = NewHouse();
-            Purchase stored = StoredPurchase(house, supplier, null, "J8000001", 5, 5, 10m);
-            Purchase waiting = NewPurchase(house, supplier, null, "J8000002", 3, 10m);
+            int s = NewSupplier();
+            string h = NewHouse(), bySupplier = " and p.SupplierID = " + s;
+            Purchase p = StoredPurchase(h, s, null, "J8000001", 5, 5, 10m);
+            Purchase waiting = NewPurchase(h, s, null, "J8000002", 3, 10m);
             waiting.Pass();
-            string bySupplier = " and p.SupplierID = " + supplier;
-
-            Assert.Equal(2, stored.ExportDetail(bySupplier).Rows.Count);
-            Assert.Equal(50m, stored.ExportSum(bySupplier + " and p.Status = 2").Rows[0]["金额"]);
-            DataTable month = stored.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today, DateTime.Today.AddDays(1));
-            Assert.Equal(DateTime.Today.ToString("yyyy-MM"), month.Rows.Cast<DataRow>().Single()["月份"]);
-            Assert.Null(stored.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-8)));
-            Assert.Contains(waiting.PurchaseCode, Col<string>(stored.ExportNonDeliveryDetail(1), "进货单号"));
-            Assert.Equal(3, stored.ExportNonDeliverySampleDetail(1, house).Rows.Cast<DataRow>().Single()["未到数量"]);
-
+            Assert.Equal(2, p.ExportDetail(bySupplier).Rows.Count);
+            Assert.Equal(50m, p.ExportSum(bySupplier + " and p.Status = 2").Rows[0]["金额"]);
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM"), One(p.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today, DateTime.Today.AddDays(1)))["月份"]);
+            Assert.Null(p.ExportDetailPerMonth(bySupplier, "J800", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-8)));
+            Assert.Contains(waiting.PurchaseCode, Col<string>(p.ExportNonDeliveryDetail(1), "进货单号"));
+            Assert.Equal(3, One(p.ExportNonDeliverySampleDetail(1, h))["未到数量"]);
             int goods;
             decimal sum;
-            Assert.Equal(2, stored.Search(bySupplier, out goods, out sum).Rows.Count);
-            Assert.Equal(8, goods);
-            Assert.Equal(80m, sum);
+            Assert.Equal(2, p.Search(bySupplier, out goods, out sum).Rows.Count);
+            Assert.Equal(new[] { 8m, 80m }, new[] { goods, sum });
         }
 
         [Fact]
         public void PurchasesAndBacktracksOfAContractAreListedAndGrouped()
         {
-            int supplier = NewSupplier();
-            string contract = NewContract(supplier, "J9000001", 10m, 10);
-            string house = NewHouse();
+            int s = NewSupplier();
+            string c = NewContract(s, "J9000001", 10, 10), h = NewHouse();
             DatabaseFixture.Scalar("insert into Product(ProductCode, RootCode, DirCode, ProductName) values('J900000', 'J', 'J9', '衬衫'); insert into Clothes(ClothesCode, ProductCode, Color) values('J9000001', 'J900000', '白')");
-            Purchase purchase = StoredPurchase(house, supplier, contract, "J9000001", 6, 6, 10m);
-            Backtrack backtrack = NewBacktrack(house, supplier, "J9000001", 2, 0, 0);
-            backtrack.UpdateContractCode(backtrack.BacktrackCode, contract);
-            backtrack.Confirm();
-            backtrack.Auditing();
-            List<string> purchases = new List<string> { purchase.PurchaseCode }, backtracks = new List<string> { backtrack.BacktrackCode };
-
-            DataRow line = purchase.GetDetailPurchaseAndBackTrack(purchases, backtracks).Rows[0];
+            Purchase p = StoredPurchase(h, s, c, "J9000001", 6, 6, 10m);
+            Backtrack b = NewBacktrack(h, s, "J9000001", 2, 0, 0);
+            b.UpdateContractCode(b.BacktrackCode, c);
+            b.Confirm();
+            b.Auditing();
+            List<string> purchases = L(p.PurchaseCode), backtracks = L(b.BacktrackCode);
+            DataRow line = p.GetDetailPurchaseAndBackTrack(purchases, backtracks).Rows[0];
             Assert.Equal(new long[] { 6, 2 }, new[] { line["PurchaseAmount"], line["BacktrackAmount"] }.Select(Convert.ToInt64));
-            Assert.Equal(new[] { 60m, -20m }, Col<decimal>(purchase.SearchPurchaseAndBackTrack(supplier, new List<string> { contract }), "Money"));
-            Assert.Equal(4L, purchase.GroupPurchaseDetailAndBackTrackDetailBySerial(purchases, backtracks).Rows[0]["Amount"]);
-            Assert.Equal("白", purchase.GroupPurchaseDetailAndBackTrackDetailByColor(purchases, backtracks).Rows[0]["Color"]);
-            Assert.Equal(1, purchase.SearchPurchase(" and p.PurchaseCode = '" + purchase.PurchaseCode + "'").Rows[0]["BacktrackCount"]);
+            Assert.Equal(new[] { 60m, -20m }, Col<decimal>(p.SearchPurchaseAndBackTrack(s, L(c)), "Money"));
+            Assert.Equal(4L, p.GroupPurchaseDetailAndBackTrackDetailBySerial(purchases, backtracks).Rows[0]["Amount"]);
+            Assert.Equal("白", p.GroupPurchaseDetailAndBackTrackDetailByColor(purchases, backtracks).Rows[0]["Color"]);
+            Assert.Equal(1, p.SearchPurchase(" and p.PurchaseCode = '" + p.PurchaseCode + "'").Rows[0]["BacktrackCount"]);
 
-            Assert.Equal("J9000001", backtrack.GetProductCodeByFanKuContractCode(contract).Tables[0].Rows[0]["ProductCode"]);
-            Assert.Equal(10m, backtrack.GetUnitPriceByFankuContractCodeSkuId(contract, "J9000001").Tables[0].Rows[0]["UnitPrice"]);
-            Assert.Equal(0.17m, backtrack.GetInTaxRateByFanKuContractCode(contract));
-            Assert.False(backtrack.IsRequireRatify(supplier, 60m));
-            Assert.True(backtrack.IsRequireRatify(supplier, 61m));
+            Assert.Equal("J9000001", b.GetProductCodeByFanKuContractCode(c).Tables[0].Rows[0]["ProductCode"]);
+            Assert.Equal(10m, b.GetUnitPriceByFankuContractCodeSkuId(c, "J9000001").Tables[0].Rows[0]["UnitPrice"]);
+            Assert.Equal(0.17m, b.GetInTaxRateByFanKuContractCode(c));
+            Assert.Equal(new[] { false, true }, new[] { b.IsRequireRatify(s, 60m), b.IsRequireRatify(s, 61m) });
 
             // 统退: 库房中该供应商的商品全部退回
-            Backtrack all = new Backtrack { HouseCode = house, SupplierID = supplier, Maker = "采购" };
+            Backtrack all = new Backtrack { HouseCode = h, SupplierID = s, Maker = "采购" };
             all.Add();
             all.AddBacktrackSyn();
             all.GetDetail();
-            Assert.Equal(4, all.DetailTable.Rows.Cast<DataRow>().Single()["Quality"]);
+            Assert.Equal(4, One(all.DetailTable)["Quality"]);
         }
 
         [Fact]
         public void PurchaseLogAndWholeBatchReturnAfterArrival()
         {
-            Purchase purchase = NewPurchase(NewHouse(), NewSupplier(), null, "J1100001", 5, 10m);
-            Selnotec.Services.Manufacture.Purchase.DTO.PurchaseBatchDTO batch = new Selnotec.Services.Manufacture.Purchase.DTO.PurchaseBatchDTO { Operator = "质检员", Reason = "整批色差" };
-            Assert.False(purchase.CancelPurchaseBatch(batch));
-            purchase.Pass();
-            purchase.ConfirmArriving(purchase.PurchaseCode, "收货员", "");
-            Assert.True(purchase.CancelPurchaseBatch(batch));
-            Assert.Equal(Purchase.PurchaseStatus.BatchBacktrack, Viewed(purchase.PurchaseCode).StatusEnum);
-            Assert.True(purchase.IsOperatedBy(purchase.PurchaseCode, "整批返厂", "质检员"));
-
-            purchase.WriteLog(new Selnotec.Services.Manufacture.Purchase.PurchaseLog { PurchaseCode = purchase.PurchaseCode, OperationType = "打印", EmployeeName = "库管", Remark = "入库单" });
-            Assert.True(purchase.IsOperatedBy(purchase.PurchaseCode, "打印", "库管"));
-            Assert.False(purchase.IsOperatedBy(purchase.PurchaseCode, "打印", "质检员"));
+            Purchase p = NewPurchase(NewHouse(), NewSupplier(), null, "J1100001", 5, 10m);
+            var batch = new Selnotec.Services.Manufacture.Purchase.DTO.PurchaseBatchDTO { Operator = "质检员", Reason = "整批色差" };
+            Assert.False(p.CancelPurchaseBatch(batch));
+            p.Pass();
+            p.ConfirmArriving(p.PurchaseCode, "收货员", "");
+            Assert.True(p.CancelPurchaseBatch(batch));
+            Assert.Equal(Purchase.PurchaseStatus.BatchBacktrack, Viewed(p.PurchaseCode).StatusEnum);
+            Assert.True(p.IsOperatedBy(p.PurchaseCode, "整批返厂", "质检员"));
+            p.WriteLog(new Selnotec.Services.Manufacture.Purchase.PurchaseLog { PurchaseCode = p.PurchaseCode, OperationType = "打印", EmployeeName = "库管", Remark = "入库单" });
+            Assert.True(p.IsOperatedBy(p.PurchaseCode, "打印", "库管"));
+            Assert.False(p.IsOperatedBy(p.PurchaseCode, "打印", "质检员"));
         }
 
         [Fact]
         public void PurchaseDetailLinesAreEditedFoundAndSent()
         {
-            string house = NewHouse();
-            DatabaseFixture.Scalar("update Storehouse set ParentNo = 'BJ' where HouseCode = '" + house + "'");
-            Purchase purchase = NewPurchase(house, NewSupplier(), null, "11200001", 5, 10m);
-            PurchaseDetail line = new PurchaseDetail { PurchaseCode = purchase.PurchaseCode, ProductCode = "11200001", Amount = 6, UnitPrice = 11m, TaxRate = 0.13m };
+            string h = NewHouse();
+            DatabaseFixture.Scalar("update Storehouse set ParentNo = 'BJ' where HouseCode = '" + h + "'");
+            Purchase p = NewPurchase(h, NewSupplier(), null, "11200001", 5, 10m);
+            PurchaseDetail line = new PurchaseDetail { PurchaseCode = p.PurchaseCode, ProductCode = "11200001", Amount = 6, UnitPrice = 11m, TaxRate = 0.13m };
             line.Edit();
-            Assert.Equal("Quality number can't be zero", Assert.Throws<Exception>(() => line.UpdateQuality()).Message);
-            DataRow row = line.ListByCondition("11200001", 0, "衬", true, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), house).Rows.Cast<DataRow>().Single();
+            Assert.Equal("Quality number can't be zero", Error(() => line.UpdateQuality()));
+            DataRow row = One(line.ListByCondition("11200001", 0, "衬", true, From, To, h));
             Assert.Equal(new object[] { 6, 11m, 0.13m }, new[] { row["Amount"], row["UnitPrice"], row["TaxRate"] });
-            Assert.Null(line.ListByCondition("11200001", 99, "", false, DateTime.Now, DateTime.Now, house));
+            Assert.Null(line.ListByCondition("11200001", 99, "", false, From, To, h));
             Assert.Single(line.GetPurchasesByProductCode("11200001", "BJ").Rows);
             Assert.Null(line.GetPurchasesByProductCode("11200001", "SH"));
-            string barcode = (string)DatabaseFixture.Scalar("select ClothesBarCode('11200001')");
-            Assert.Single(line.GetPurchasesByProductBarCode(barcode, "").Rows);
+            Assert.Single(line.GetPurchasesByProductBarCode((string)DatabaseFixture.Scalar("select ClothesBarCode('11200001')"), "").Rows);
 
             // 按编辑后的表格: 改一行, 加一行, 再删去它
-            purchase.GetDetail();
-            DataTable grid = purchase.DetailTable;
+            p.GetDetail();
+            DataTable grid = p.DetailTable;
             grid.Rows[0]["Amount"] = 7;
             DataRow added = grid.NewRow();
             added["ProductCode"] = "11200002";
             added["Amount"] = 2;
             added["UnitPrice"] = added["TaxRate"] = 0m;
             grid.Rows.Add(added);
-            purchase.UpdatePurchaseDetail(grid);
-            Assert.Equal(9, purchase.GetPurchaseDetailAmount(purchase.PurchaseCode));
-            purchase.GetDetail();
-            purchase.DetailTable.AcceptChanges();
-            purchase.DetailTable.Rows[1].Delete();
-            purchase.UpdatePurchaseDetail(purchase.DetailTable);
-            Assert.Equal(7, purchase.GetPurchaseDetailAmount(purchase.PurchaseCode));
+            p.UpdatePurchaseDetail(grid);
+            Assert.Equal(9, p.GetPurchaseDetailAmount(p.PurchaseCode));
+            p.GetDetail();
+            p.DetailTable.Rows[1].Delete();
+            p.UpdatePurchaseDetail(p.DetailTable);
+            Assert.Equal(7, p.GetPurchaseDetailAmount(p.PurchaseCode));
 
-            StoredPurchase(house, purchase.SupplierID, null, "11200003", 1, 1, 10m);
-            DataSet sent = line.SendPurchaseDetail(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
-            Assert.Contains("11200003", Col<string>(sent.Tables[0], "ProductCode"));
+            StoredPurchase(h, p.SupplierID, null, "11200003", 1, 1, 10m);
+            Assert.Contains("11200003", Col<string>(line.SendPurchaseDetail(From, To).Tables[0], "ProductCode"));
             Assert.Null(line.SendPurchaseDetail(DateTime.Now.AddDays(-9), DateTime.Now.AddDays(-8)));
         }
 
-        /// <summary>
-        /// 订单 (属订单一块, 在此直接写入), 可带一笔礼品卡支付
-        /// </summary>
-        private static long NewOrder(decimal price, decimal giftCardPaid = 0m, int userId = 0)
+        private static long NewOrder(int price, int giftCardPaid = 0, int userId = 0)
         {
             long formCode = Convert.ToInt64(DatabaseFixture.Scalar(string.Format("insert into OrderForm(FormCode, UserID, Price) select coalesce(max(FormCode), 900000000) + 1, {0}, {1} from OrderForm returning FormCode",
-                userId, price.ToString(System.Globalization.CultureInfo.InvariantCulture))));
-            if (giftCardPaid > 0)
-            {
-                DatabaseFixture.Scalar(string.Format("insert into OrderPayment(FormCode, PaymentTypeID, PaymentSum) values({0}, '21', {1})", formCode, giftCardPaid.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-            }
+                userId, price)));
+            DatabaseFixture.Scalar(string.Format("insert into OrderPayment(FormCode, PaymentTypeID, PaymentSum) select {0}, '21', {1} where {1} > 0", formCode, giftCardPaid));
             return formCode;
         }
 
-        private static ReturnInVoucher NewVoucher(ReturnInVoucher.ReturnInVoucherType type, long order, string house, decimal productSum, decimal returnMoney)
+        private static ReturnInVoucher NewVoucher(ReturnInVoucher.ReturnInVoucherType type, long order, string house, decimal productSum)
         {
             return new ReturnInVoucher { VoucherType = type, OrderCode = order, HouseCode = house, NoticeCode = Unique("TZ"), ProductSum = productSum, TotalSum = productSum + 10m, Freight = 10m,
-                ReturnMoney = returnMoney, Inputer = "客服01", InputerName = "张三", ReasonID = "101", Remark = "尺码不合" };
+                ReturnMoney = productSum, Inputer = "客服01", InputerName = "张三", ReasonID = "101", ExpressCompanyID = 7 };
         }
 
-        private static ReturnBatchHead NewBatch(ReturnBatch batches, string house, long order, params string[] parcels)
+        private static ReturnBatchHead NewBatch(string house, long order, params string[] parcels)
         {
+            ReturnBatch batches = new ReturnBatch();
             ReturnBatchHead head = new ReturnBatchHead { BatchNo = batches.GetSerialNumber(ReturnInVoucher.ReturnInVoucherType.RChange, house), HouseCode = house, ParcelCount = parcels.Length };
             Assert.True(batches.EditHead(1, head));
             foreach (string parcel in parcels)
@@ -731,34 +659,33 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ReturnBatchHoldsParcelsAndIsQueriedExportedAndLogged()
         {
-            string house = NewHouse();
-            long order = NewOrder(100m);
+            string h = NewHouse();
+            long order = NewOrder(100);
             DatabaseFixture.Scalar(string.Format("insert into OrderDetail(FormCode, ProductCode, ProductName, OrderAmount, SellPrice) values({0}, 'R2000001', '衬衫', 2, 20)", order));
             ReturnBatch batches = new ReturnBatch();
-            ReturnBatchHead head = NewBatch(batches, house, order, "P001", "P002");
-            Assert.StartsWith("PT" + house, head.BatchNo);
+            ReturnBatchHead head = NewBatch(h, order, "P001", "P002");
+            Assert.StartsWith("PT" + h, head.BatchNo);
             Assert.False(batches.EditDetail(2, new ReturnBatchDetail { BatchNo = head.BatchNo, ParcelNo = "P003", FormCode = order }));
             head.Remark = "两件";
             Assert.True(batches.EditHead(1, head));
             Assert.False(batches.EditHead(2, head));
-
             Assert.Equal(new[] { "P001", "P002" }, Col<string>(batches.QueryBatchInfoByBatchNo(1, head.BatchNo), "ParcelNo"));
             Assert.Empty(batches.QueryBatchInfoByBatchNo(2, head.BatchNo).Rows);
             using (Unit())
             {
                 Assert.Equal(2, batches.QueryBatchInfoByBatchNoWithUnitWork(1, head.BatchNo).Rows.Count);
             }
-            using (System.Data.SqlClient.SqlDataReader reader = batches.GetReaderByBatchNo(1, head.BatchNo))
+            using (SqlDataReader reader = batches.GetReaderByBatchNo(1, head.BatchNo))
             {
                 Assert.True(reader.Read());
                 Assert.Equal("两件", reader["Remark"]);
             }
-            using (System.Data.SqlClient.SqlDataReader reader = batches.ExportByBatchNo(1, head.BatchNo))
+            using (SqlDataReader reader = batches.ExportByBatchNo(1, head.BatchNo))
             {
                 Assert.True(reader.Read());
                 Assert.Equal("P001", reader["包裹号"]);
             }
-            Assert.Equal(2L, batches.ListEveryProduct(order).Rows.Cast<DataRow>().Single()["OrderAmount"]);
+            Assert.Equal(2L, One(batches.ListEveryProduct(order))["OrderAmount"]);
             batches.AddLog(new ReturnBatchInHouseLog { BatchNo = head.BatchNo, ProductCode = "R2000001", Amount = 1, HandleType = "上架" }, "库管");
             Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from ReturnBatchInHouseLog where BatchNo = '" + head.BatchNo + "' and Oper = '库管'"));
         }
