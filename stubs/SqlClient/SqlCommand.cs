@@ -17,7 +17,7 @@ namespace System.Data.SqlClient
 
         public SqlCommand(string commandText, SqlConnection connection, SqlTransaction transaction)
         {
-            Inner = new NpgsqlCommand(commandText, connection.Inner, transaction == null ? null : transaction.Inner);
+            Inner = new NpgsqlCommand(TSql.Translate(commandText), connection.Inner, transaction == null ? null : transaction.Inner);
             mParameters = new SqlParameterCollection(Inner.Parameters);
         }
 

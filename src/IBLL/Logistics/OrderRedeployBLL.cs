@@ -1,4 +1,3 @@
-using Selnotec.ERP.Common.Page;
 using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.DAL.Logistics;
 namespace Selnotec.ERP.BLL.Logistics
