@@ -301,3 +301,37 @@ create table OrderRedeploy (
     CreateTime timestamp not null default localtimestamp,
     FinishTime timestamp
 );
+
+-- 订单批次: 头 Status 0 活动, 1 待仓库确认, 2 作废, 3 已发货; 行 Status 0 待处理, 1 已领用, 2 已发货. 一张订单只在一个批次中
+create sequence OrderBatchSeq;
+
+create table OrderBatchHead (
+    BatchNo varchar(30) primary key,
+    HouseCode varchar(20) not null,
+    IsRedeploy boolean not null default false,
+    Status integer not null default 0,
+    Creator varchar(50),
+    CreateTime timestamp not null default localtimestamp,
+    UpdateBy varchar(50),
+    UpdateTime timestamp,
+    SendTime timestamp,
+    SendMailCount integer not null default 0,
+    Remark varchar(500)
+);
+
+create table OrderBatchDetail (
+    FormCode bigint primary key,
+    BatchNo varchar(30) not null references OrderBatchHead(BatchNo),
+    Status integer not null default 0,
+    SendTime timestamp,
+    Oper varchar(50),
+    UpdateTime timestamp
+);
+
+-- 程序异常通知邮箱
+insert into Config(ConfigID, ConfigValue) values
+('BugMailServer', 'localhost'),
+('BugMailAccount', 'bug'),
+('BugMailPassword', ''),
+('BugMailTo', 'erp-bugs@selnotec.com'),
+('BugMailFrom', 'erp@selnotec.com');

@@ -24,6 +24,7 @@ alter table OrderForm add column if not exists CallBefore boolean not null defau
 alter table OrderForm add column if not exists ReceiveTime varchar(200);
 alter table OrderForm add column if not exists NeedInvoice boolean not null default false;
 alter table OrderForm add column if not exists PaymentTypeID varchar(10);
+alter table OrderForm add column if not exists BatchNo varchar(50);
 
 create table if not exists OrderDetail (
     FormCode bigint not null
