@@ -1,5 +1,5 @@
 // Stand-in for SQL Server's client over PostgreSQL: TSql rewrites the T-SQL that the project's own query
-// strings send and PostgreSQL can't read (datediff's unquoted day part) before the text goes to Npgsql.
+// strings send and PostgreSQL can't read (datediff's unquoted day or second part) before the text goes to Npgsql.
 using System;
 using System.Text.RegularExpressions;
 
