@@ -303,7 +303,6 @@ create table OrderRedeploy (
 );
 
 -- 订单批次: 头 Status 0 活动, 1 待仓库确认, 2 作废, 3 已发货; 行 Status 0 待处理, 1 已领用, 2 已发货. 一张订单只在一个批次中
-create sequence OrderBatchSeq;
 
 create table OrderBatchHead (
     BatchNo varchar(30) primary key,

@@ -84,7 +84,7 @@ namespace Selnotec.ERP.Tests
         private static string NewNotice(long formCode, string house, string city, string area)
         {
             string notice = Unique("TZ");
-            Sql("insert into Notice(NoticeCode, FormCode, UserID, HouseCode, City, Area) values('" + notice + "', " + formCode + ", 501, '" + house + "', '" + city + "', '" + area + "')");
+            Sql("insert into Notice(NoticeCode, FormCode, UserID, HouseCode, City, Area, Status) values('" + notice + "', " + formCode + ", 501, '" + house + "', '" + city + "', '" + area + "', 0)");
             return notice;
         }
 

@@ -12,9 +12,9 @@ namespace Selnotec.ERP.DAL.Logistics
         /// </summary>
         public bool AuotoRedeploy()
         {
-            return SqlHelper.ExecuteNonQuery("with need as (select o.FormCode::bigint as FormCode, o.HouseCode, d.ProductCode, sum(d.OrderAmount)::integer as Amount"
-                + " from OrderForm o inner join OrderDetail d on d.FormCode::text = o.FormCode::text where o.Status in (1, -4)"
-                + " and not exists (select 1 from OrderRedeploy r where r.FormCode::text = o.FormCode::text and r.Status = 0) group by o.FormCode, o.HouseCode, d.ProductCode"
+            return SqlHelper.ExecuteNonQuery("with need as (select o.FormCode as FormCode, o.HouseCode, d.ProductCode, sum(d.OrderAmount)::integer as Amount"
+                + " from OrderForm o inner join OrderDetail d on d.FormCode = o.FormCode where o.Status in (1, -4)"
+                + " and not exists (select 1 from OrderRedeploy r where r.FormCode = o.FormCode and r.Status = 0) group by o.FormCode, o.HouseCode, d.ProductCode"
                 + " having sum(d.OrderAmount) > coalesce((select sum(s.Quality - s.ForOrder) from Storage s where s.HouseCode = o.HouseCode and s.ProductCode = d.ProductCode), 0)),"
                 + " src as (select n.*, (select s.HouseCode from Storage s where s.ProductCode = n.ProductCode and s.HouseCode <> n.HouseCode and s.Quality - s.ForOrder >= n.Amount"
                 + " order by s.Quality - s.ForOrder desc, s.HouseCode limit 1) as FromHouse from need n),"
@@ -39,7 +39,7 @@ namespace Selnotec.ERP.DAL.Logistics
         public void RedeployCancelForOrder()
         {
             SqlHelper.ExecuteNonQuery("update OrderRedeploy r set Status = -1, FinishTime = localtimestamp where r.Status = 0"
-                + " and exists (select 1 from OrderForm o where o.FormCode::text = r.FormCode::text and o.Status = -1)");
+                + " and exists (select 1 from OrderForm o where o.FormCode = r.FormCode and o.Status = -1)");
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Selnotec.ERP.DAL.Order
     public class OrderBatch
     {
         private const string Orders = "select h.BatchNo, h.HouseCode, h.Status as BatchStatus, h.IsRedeploy, d.FormCode, d.Status, d.SendTime, o.Addressee, o.Price, o.Status as OrderStatus, o.HouseCode as OrderHouseCode"
-            + " from OrderBatchHead h inner join OrderBatchDetail d on d.BatchNo = h.BatchNo left join OrderForm o on o.FormCode::text = d.FormCode::text";
+            + " from OrderBatchHead h inner join OrderBatchDetail d on d.BatchNo = h.BatchNo left join OrderForm o on o.FormCode = d.FormCode";
 
         /// <summary>
         /// iIndex 1: 活动批次提交仓库确认; 2: 未发货的批次作废
@@ -29,7 +29,7 @@ namespace Selnotec.ERP.DAL.Order
         public bool EditDetail(int iIndex, OrderBatchDetail detail)
         {
             return Convert.ToInt32(SqlHelper.ExecuteScalar("with d as (" + UpdateDetail(iIndex) + " returning FormCode),"
-                + " o as (update OrderForm set Status = @OrderStatus where FormCode::text in (select FormCode::text from d)) select count(*) from d",
+                + " o as (update OrderForm set Status = @OrderStatus where FormCode in (select FormCode from d)) select count(*) from d",
                 DetailParams(detail, SqlHelper.Param("@OrderStatus", iIndex == 1 ? 1 : 6)))) > 0;
         }
 
@@ -67,11 +67,11 @@ namespace Selnotec.ERP.DAL.Order
         public string FindOrCreateActiveBatch(OrderBatchHead head)
         {
             return Convert.ToString(SqlHelper.ExecuteScalar("with f as (select BatchNo from OrderBatchHead where HouseCode = @HouseCode and IsRedeploy = @IsRedeploy and Status = 0 order by CreateTime limit 1),"
-                + " n as (insert into OrderBatchHead(BatchNo, HouseCode, IsRedeploy, Creator, Remark) select 'PC' || @HouseCode || to_char(localtimestamp, 'YYMMDD') || lpad(nextval('OrderBatchSeq')::text, 4, '0'),"
+                + " n as (insert into OrderBatchHead(BatchNo, HouseCode, IsRedeploy, Creator, Remark) select VoucherSerialNumber_Get('PC', @HouseCode, 4),"
                 + " @HouseCode, @IsRedeploy, @Oper, @Remark where not exists (select 1 from f) returning BatchNo),"
                 + " b as (select BatchNo from f union all select BatchNo from n),"
                 + " d as (insert into OrderBatchDetail(BatchNo, FormCode, Oper) select b.BatchNo, @FormCode, @Oper from b where @FormCode > 0 on conflict (FormCode) do nothing returning FormCode, BatchNo),"
-                + " o as (update OrderForm set BatchNo = d.BatchNo from d where OrderForm.FormCode::text = d.FormCode::text) select BatchNo from b",
+                + " o as (update OrderForm set BatchNo = d.BatchNo from d where OrderForm.FormCode = d.FormCode) select BatchNo from b",
                 SqlHelper.Param("@HouseCode", head.HouseCode), SqlHelper.Param("@IsRedeploy", head.IsRedeploy), SqlHelper.Param("@FormCode", head.FormCode),
                 SqlHelper.Param("@Oper", head.Oper), SqlHelper.Param("@Remark", head.Remark)));
         }
@@ -105,7 +105,7 @@ namespace Selnotec.ERP.DAL.Order
                 + " r as (select case when not exists (select 1 from c) then -1 when (select BatchNo from c) = @To then -2 when not exists (select 1 from t) then -3"
                 + " when (select Status from c) <> (select Status from t) then -4 when (select IsRedeploy from c) <> (select IsRedeploy from t) then -5 else 1 end as Result),"
                 + " m as (update OrderBatchDetail set BatchNo = @To, Oper = @Oper, UpdateTime = localtimestamp where FormCode = @FormCode and @Real and (select Result from r) = 1 returning FormCode),"
-                + " o as (update OrderForm set BatchNo = @To where FormCode::text in (select FormCode::text from m)),"
+                + " o as (update OrderForm set BatchNo = @To where FormCode in (select FormCode from m)),"
                 + " l as (insert into OrderLog(FormCode, Operater, IP, LogTxt) select FormCode, @Oper, @IP, '订单转入批次' || @To from m) select Result from r",
                 SqlHelper.Param("@To", toBatchNo), SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Oper", oper), SqlHelper.Param("@IP", ip), SqlHelper.Param("@Real", realMove)));
         }
@@ -153,7 +153,7 @@ namespace Selnotec.ERP.DAL.Order
             {
                 return false;
             }
-            string mine = "BatchNo = @BatchNo and FormCode::text in (select FormCode::text from OrderForm where HouseCode = @HouseCode)";
+            string mine = "BatchNo = @BatchNo and FormCode in (select FormCode from OrderForm where HouseCode = @HouseCode)";
             DataTable done = SqlHelper.ExecuteDataTable(type == 1
                 ? "update OrderBatchDetail set Status = 1, Oper = @Oper, UpdateTime = localtimestamp where " + mine + " and Status = 0 returning FormCode"
                 : "with d as (update OrderBatchDetail set Status = 2, SendTime = localtimestamp, Oper = @Oper, UpdateTime = localtimestamp where " + mine + " and SendTime is null returning FormCode),"
@@ -187,12 +187,12 @@ namespace Selnotec.ERP.DAL.Order
             SqlHelper.ExecuteNonQuery("update OrderBatchHead set SendMailCount = SendMailCount + 1 where BatchNo = any(string_to_array(replace(@List, ' ', ''), ','))", SqlHelper.Param("@List", batchNoList));
         }
 
-        private const string SendOrders = " o as (update OrderForm set Status = 6 where FormCode::text in (select FormCode::text from d)),"
+        private const string SendOrders = " o as (update OrderForm set Status = 6 where FormCode in (select FormCode from d)),"
             + " l as (insert into OrderLog(FormCode, Operater, IP, LogTxt) select FormCode, @Oper, @IP, @Log from d)";
 
         private static string Price(string batchNo)
         {
-            return "coalesce((select sum(o.Price) from OrderBatchDetail d inner join OrderForm o on o.FormCode::text = d.FormCode::text where d.BatchNo = " + batchNo + "), 0)";
+            return "coalesce((select sum(o.Price) from OrderBatchDetail d inner join OrderForm o on o.FormCode = d.FormCode where d.BatchNo = " + batchNo + "), 0)";
         }
 
         /// <summary>

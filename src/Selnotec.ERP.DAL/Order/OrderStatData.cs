@@ -29,7 +29,7 @@ namespace Selnotec.ERP.DAL.Order
         /// </summary>
         public DataTable GetWebOrderConfirmStat(DateTime end, int byDayOrByWeek, int personOrGroup, string employeeNo, int slHour)
         {
-            return Stat("select l.Operater as Person, o.PostTime as StartTime, l.LogTime as DoneTime from OrderLog l inner join OrderForm o on o.FormCode::text = l.FormCode::text where l.LogType = 1",
+            return Stat("select l.Operater as Person, o.PostTime as StartTime, l.LogTime as DoneTime from OrderLog l inner join OrderForm o on o.FormCode = l.FormCode where l.LogType = 1",
                 end, byDayOrByWeek, personOrGroup, employeeNo, slHour);
         }
 

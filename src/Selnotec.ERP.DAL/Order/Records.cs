@@ -19,7 +19,7 @@ namespace Selnotec.ERP.DAL.Order
         /// </summary>
         public void Edit(int recordID, long formCode)
         {
-            SqlHelper.ExecuteNonQuery("update Records set FormCode = @FormCode, UserID = coalesce((select UserID from OrderForm where FormCode::text = @FormCode::text), UserID) where RecordID = @RecordID",
+            SqlHelper.ExecuteNonQuery("update Records set FormCode = @FormCode, UserID = coalesce((select UserID from OrderForm where FormCode = @FormCode), UserID) where RecordID = @RecordID",
                 SqlHelper.Param("@RecordID", recordID), SqlHelper.Param("@FormCode", formCode));
         }
 

@@ -76,7 +76,7 @@ namespace Selnotec.ERP.DAL.Order
         public SqlDataReader Promotion0621(long formCode, decimal price)
         {
             return SqlHelper.ExecuteReader("select r.RuleID, r.RuleName, r.DecPrice from PromotionRule r where r.PromotionCode = '0621' and r.MinPrice <= @Price"
-                + " and coalesce((select PostTime from OrderForm where FormCode::text = @FormCode::text), localtimestamp) between r.BeginTime and r.EndTime order by r.MinPrice desc limit 1",
+                + " and coalesce((select PostTime from OrderForm where FormCode = @FormCode), localtimestamp) between r.BeginTime and r.EndTime order by r.MinPrice desc limit 1",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Price", price));
         }
 

@@ -31,13 +31,13 @@ namespace Selnotec.ERP.DAL.Order
         {
             object code = SqlHelper.ExecuteScalar("with f as (insert into SendForm(SendCode, FormCode, FormType, MoneyType, Price, PayedPrice, Extra, Addressee, Province, City, Area, Address, Postalcode, Phone, MobilePhone,"
                 + " CallBefore, ReceiveTime, NeedInvoice, TransferID, PaymentTypeID, OutStockCode, Status, HouseCode, UserID, UserName, BatchPickCode, BatchPickPosition)"
-                + " select " + NewCode + ", o.FormCode::bigint, 1, coalesce(o.MoneyType, 'CNY'), o.Price, o.PaidPrice, o.TransferPrice, o.Addressee, o.Province, o.City, o.Area, o.Address, o.Postalcode, o.Phone, o.MobilePhone,"
+                + " select " + NewCode + ", o.FormCode, 1, coalesce(o.MoneyType, 'CNY'), o.Price, o.PaidPrice, o.TransferPrice, o.Addressee, o.Province, o.City, o.Area, o.Address, o.Postalcode, o.Phone, o.MobilePhone,"
                 + " coalesce(o.CallBefore, false), o.ReceiveTime, coalesce(o.NeedInvoice, false), o.TransferID, o.PaymentTypeID, @OutStockCode, 0, o.HouseCode, o.UserID, o.UserName, @BatchPickCode, @BatchPickPosition"
-                + " from OrderForm o where o.FormCode::text = @FormCode::text returning SendCode),"
+                + " from OrderForm o where o.FormCode = @FormCode returning SendCode),"
                 + " d as (insert into SendDetail(SendCode, ProductCode, ProductName, Unit, Size, Amount, SellPrice, PremiumID, SuitCode, SuitRowNo)"
-                + " select f.SendCode, d.ProductCode, d.ProductName, d.Unit, d.Size, d.OrderAmount, d.SellPrice, 0, d.SuitCode, d.SuitRowNo from f, OrderDetail d where d.FormCode::text = @FormCode::text),"
+                + " select f.SendCode, d.ProductCode, d.ProductName, d.Unit, d.Size, d.OrderAmount, d.SellPrice, 0, d.SuitCode, d.SuitRowNo from f, OrderDetail d where d.FormCode = @FormCode),"
                 + " s as (insert into SendSuit(SendCode, SuitRowNo, SuitCode, SuitName, VPrice, Price)"
-                + " select f.SendCode, s.SuitRowNo, s.SuitCode, s.SuitName, s.VPrice, s.Price from f, OrderSuit s where s.FormCode::text = @FormCode::text)"
+                + " select f.SendCode, s.SuitRowNo, s.SuitCode, s.SuitName, s.VPrice, s.Price from f, OrderSuit s where s.FormCode = @FormCode)"
                 + " select SendCode from f",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@OutStockCode", outStockCode), SqlHelper.Param("@BatchPickCode", batchPickCode), SqlHelper.Param("@BatchPickPosition", batchPickPosition));
             return code == null ? null : code.ToString();
@@ -68,8 +68,8 @@ namespace Selnotec.ERP.DAL.Order
         {
             return Convert.ToString(SqlHelper.ExecuteScalar("insert into SendForm(SendCode, FormCode, FormType, MoneyType, Extra, Addressee, Province, City, Area, Address, Postalcode, Phone, MobilePhone,"
                 + " CallBefore, ReceiveTime, TransferID, PaymentTypeID, Status, HouseCode, UserID, UserName, Remark)"
-                + " select " + NewCode + ", o.FormCode::bigint, 3, coalesce(o.MoneyType, 'CNY'), @Extra, @Addressee, o.Province, o.City, o.Area, @Address, @Postalcode, @Phone, @Mobile,"
-                + " @CallBefore, @ReceiveTime, @TransferID, o.PaymentTypeID, 1, o.HouseCode, o.UserID, o.UserName, @Remark from OrderForm o where o.FormCode::text = @FormCode::text returning SendCode",
+                + " select " + NewCode + ", o.FormCode, 3, coalesce(o.MoneyType, 'CNY'), @Extra, @Addressee, o.Province, o.City, o.Area, @Address, @Postalcode, @Phone, @Mobile,"
+                + " @CallBefore, @ReceiveTime, @TransferID, o.PaymentTypeID, 1, o.HouseCode, o.UserID, o.UserName, @Remark from OrderForm o where o.FormCode = @FormCode returning SendCode",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@Extra", extra), SqlHelper.Param("@TransferID", transferID), SqlHelper.Param("@Phone", phone),
                 SqlHelper.Param("@Mobile", mobile), SqlHelper.Param("@ReceiveTime", receiveTime), SqlHelper.Param("@CallBefore", callBefore), SqlHelper.Param("@Remark", remark),
                 SqlHelper.Param("@Addressee", addressee), SqlHelper.Param("@Address", address), SqlHelper.Param("@Postalcode", postalCode)));
