@@ -1,5 +1,5 @@
 // Stand-in for SQL Server's client over PostgreSQL: TSql rewrites the T-SQL that the project's own query
-// strings send and PostgreSQL can't read (datediff's unquoted day part) before the text goes to Npgsql.
+// strings send and PostgreSQL can't read (datediff's unquoted day or second part, the (nolock) table hint) before the text goes to Npgsql.
 using System;
 using System.Text.RegularExpressions;
 
@@ -7,10 +7,14 @@ namespace System.Data.SqlClient
 {
     internal static class TSql
     {
-        private static readonly Regex DateDiff = new Regex(@"\bdatediff\s*\(\s*(d)\s*,", RegexOptions.IgnoreCase);
+        private static readonly Regex DateDiff = new Regex(@"\bdatediff\s*\(\s*(d|s)\s*,", RegexOptions.IgnoreCase);
+
+        private static readonly Regex NoLock = new Regex(@"\(\s*nolock\s*\)", RegexOptions.IgnoreCase);
 
         public static string Translate(string commandText)
         {
+            if (commandText != null && commandText.IndexOf("nolock", StringComparison.OrdinalIgnoreCase) >= 0)
+                commandText = NoLock.Replace(commandText, " ");
             return commandText == null || commandText.IndexOf("datediff", StringComparison.OrdinalIgnoreCase) < 0
                 ? commandText
                 : DateDiff.Replace(commandText, "datediff('$1',");
