@@ -33,10 +33,10 @@ namespace Selnotec.ERP.Tests
         {
             OrderForm of = new OrderForm { UserID = userId, UserName = "u" + userId, UserTrueName = "张三", Addressee = "李四", Province = "北京", City = "北京", Area = "朝阳区",
                 AreaID = "110105", Address = "建国路1号", Postalcode = "100020", Phone = "010-1", MobilePhone = "13800000000", TransferID = "1", TransferWay = "普通快递",
-                TransferPrice = 10m, Status = status, PaymentTypeID = payment, PaymentType = "货到付款", HouseCode = "BJ", CSNo = "cs1", CSName = "客服甲", Price = price, Email = "a@b.c" };
+                TransferPrice = 10m, Status = status, PaymentTypeID = payment, PaymentType = "货到付款", HouseCode = "BJ", CSNo = "cs1", CSName = "客服", Price = price, Email = "a@b.c" };
             of.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 2, price / 2, "L", "0", 1, price, false, 0, 0, 0, "0", price / 2, "", "", 0m);
             of.PromotionList.Add(new OrderPromotionInfo { PromotionId = "PM1", PromotionName = "满减", Discount = 5m });
-            of.Log.Operater = "客服甲";
+            of.Log.Operater = "客服";
             of.Create();
             return of;
         }
@@ -91,11 +91,7 @@ namespace Selnotec.ERP.Tests
 
         private static void PayCash(OrderForm of, decimal sum)
         {
-            of.Payment.PaymentSum = sum;
-            of.Payment.PaymentTypeID = OrderForm.AlipayCode;
-            of.Payment.PaymentTime = DateTime.Now;
-            of.Payment.ByPeople = "客服甲";
-            of.Payment.InputMan = "客服甲";
+            of.Payment = new BLL.Order.OrderPayment { PaymentSum = sum, PaymentTypeID = OrderForm.AlipayCode, PaymentTime = DateTime.Now, ByPeople = "客服", InputMan = "客服" };
             Assert.True(of.Pay(out decimal diff));
         }
 
@@ -112,7 +108,7 @@ namespace Selnotec.ERP.Tests
         {
             int userId = NewUser(money: 100m);
             OrderInfo order = NewOrderInfo(userId);
-            order.Payments.Add(new OrderPaymentInfo { TypeId = OrderForm.BalanceCode, ByPeople = "客服甲", Order = order });
+            order.Payments.Add(new OrderPaymentInfo { TypeId = OrderForm.BalanceCode, ByPeople = "客服", Order = order });
             OrderForm of = new OrderForm();
             of.Create(order, 0);
 
@@ -133,7 +129,7 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             string card = NewCard(50m, needSum: 100m);
             OrderInfo order = NewOrderInfo(userId);
-            order.Payments.Add(new OrderPaymentInfo { ByPeople = "客服甲", Order = order, Card = new GiftCard { CardID = card, CardPass = "pw" } });
+            order.Payments.Add(new OrderPaymentInfo { ByPeople = "客服", Order = order, Card = new GiftCard { CardID = card, CardPass = "pw" } });
             OrderForm of = new OrderForm();
             of.Create(order, 0);
             OrderForm read = new OrderForm(order.Id);
@@ -152,7 +148,7 @@ namespace Selnotec.ERP.Tests
                 new GiftCard { CardID = NewCard(50m, needSum: 1000m), CardPass = "pw" }, new GiftCard { CardID = card, CardPass = "pw" } })
             {
                 OrderInfo other = NewOrderInfo(userId);
-                other.Payments.Add(new OrderPaymentInfo { ByPeople = "客服甲", Order = other, Card = refused });
+                other.Payments.Add(new OrderPaymentInfo { ByPeople = "客服", Order = other, Card = refused });
                 of.Create(other, 0);
                 Assert.Equal(0m, new OrderForm(other.Id).PaidPrice);
                 Assert.False(of.IsUsedGiftCard(other.Id));
@@ -178,9 +174,7 @@ namespace Selnotec.ERP.Tests
             PayCash(orig, 210m);
             OrderForm of = new OrderForm();
             SwapOrder swap = new SwapOrder { UserID = userId, OriginalOrder = of.GetModel(orig.FormCode), Status = (int)StatusEnum.Unsure };
-            swap.OperatorInfo.CsNo = "cs1";
-            swap.OperatorInfo.CsName = "客服甲";
-            swap.ShipInfo = new OrderShipInfo { Addressee = "李四", Address = "建国路1号", TransferId = "1", TransferWay = "普通快递" };
+            swap.OperatorInfo.CsName = "客服";
             swap.SumInfo.GoodsSum = 100m;
             swap.SumInfo.Freight = 10m;
             swap.Details.Add(new OrderDetailInfo(0, "P0001002", "衬衫", "件", 1, 100m, 0, "M", "0", 1, 0, 0));
@@ -205,13 +199,8 @@ namespace Selnotec.ERP.Tests
         {
             of.Price = price;
             of.TransferPrice = 10m;
-            of.TransferID = "1";
-            of.TransferWay = "普通快递";
             of.Addressee = "李四";
-            of.Address = "建国路2号";
-            of.CSNo = "cs2";
             of.CSName = "客服乙";
-            of.HouseCode = "BJ";
             of.DetailList.Add(new OrderDetailInfo(0, "P0001003", "衬衫", "件", 1, price, 0, "XL", "S1", 1, 0, 0));
         }
 
@@ -303,7 +292,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("宅急送朝阳站", of.ExpressCompanyName);
 
             // 已送出的订单不能取消, 每一步都有日志
-            Assert.False(of.ChangeStatus(out msg, "cs1", "客服甲", StatusEnum.Cancel));
+            Assert.False(of.ChangeStatus(out msg, "cs1", "客服", StatusEnum.Cancel));
             Assert.Equal("订单已送出,不能取消订单", msg);
             of.GetLogTable();
             Assert.True(of.LogTable.Rows.Count >= 12);
@@ -313,7 +302,7 @@ namespace Selnotec.ERP.Tests
         public void StatusChangesCancelRecycleAndRefuseOrders()
         {
             OrderForm of = PlaceOrder(NewUser());
-            Assert.True(of.ChangeStatus(out string msg, "cs1", "客服甲", StatusEnum.Cancel));
+            Assert.True(of.ChangeStatus(out string msg, "cs1", "客服", StatusEnum.Cancel));
             Assert.Equal(StatusEnum.Cancel, new OrderForm(of.FormCode).Status);
             Assert.False(of.ChangeStatus(StatusEnum.Cancel));
             Assert.False(new OrderForm().ChangeStatus(out msg, "", "", StatusEnum.Sure));
@@ -561,14 +550,14 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, of.PagingByCondition(cond).Rows.Count);
             Assert.Equal(2, Convert.ToInt32(of.PagingByConditionEx(cond).Rows[0]["Amount"]));
             Assert.Equal("李四", of.PagingByCondition(cond, "FormCode, Addressee").Rows[0]["Addressee"]);
-            DataTable paged = of.PagingByCondition(cond, out decimal allPrice, out decimal goodsPrice, false);
+            Assert.Equal(1, of.PagingByCondition(cond, out decimal allPrice, out decimal goodsPrice, false).Rows.Count);
             Assert.Equal(new[] { 210m, 200m }, new[] { allPrice, goodsPrice });
             of.CibShopOrdersByCondition(cond, out int records, out allPrice, out decimal paidSum, out decimal premiumSum, out decimal paymentSum, true);
             Assert.Equal(1, records);
             Assert.Equal(1, of.Search(cond, 5).Rows.Count);
             Assert.Equal(1, of.ExportByCondition(cond).Rows.Count);
             Assert.Equal(1, of.ListForMan(cond, "FormCode, CSName").Rows.Count);
-            Assert.Equal(1, Convert.ToInt32(of.StatDealOrder(cond, "and CSName = '客服甲'").Tables[0].Rows[0]["Orders"]));
+            Assert.Equal(1, Convert.ToInt32(of.StatDealOrder(cond, "and CSName = '客服'").Tables[0].Rows[0]["Orders"]));
             Assert.Equal(1, of.GetOrdersByCodeStringAndStatus(of.FormCode.ToString(), StatusEnum.Unsure).Rows.Count);
             Assert.Equal(210m, of.ListForGatheringByCodeString(of.FormCode.ToString()).Rows[0]["Gathering"]);
             Assert.True(of.CheckDetail());
@@ -613,10 +602,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(1, of.GetShipmentDeliveryDaily("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows.Count);
             Assert.Equal(1L, Convert.ToInt64(of.GetShipmentDeliveryDailyWuZhou("and BatchNo = '" + batch + "'", "Sign", begin, end, 3).Rows[0]["InDays"]));
             Assert.True(of.GetDeliverReport(begin, end, 902).Rows.Count > 0);
-            DataTable comments = new DataTable();
-            comments.Columns.Add("FormCode", typeof(long));
-            comments.Columns.Add("DeliverComment", typeof(string));
-            comments.Rows.Add(of.FormCode, "门卫代收");
+            DataTable comments = of.ListForMan("FormCode = " + of.FormCode, "FormCode, DeliverComment");
+            comments.Rows[0]["DeliverComment"] = "门卫代收";
             of.UpdateDataTableDeliverComment(comments);
             Assert.Equal("门卫代收", Sql("select DeliverComment from OrderForm where FormCode = " + of.FormCode));
             of.UpdateDeliverComment(of.FormCode, "本人签收");
@@ -629,8 +616,6 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             OrderForm of = PlaceOrder(userId, status: StatusEnum.Sure, payment: OrderForm.AlipayCode);
             of.NeedInvoice = true;
-            of.InvoiceTitle = "某公司";
-            of.InvoiceType = "01";
             of.ModifyForOPS(0);
             DateTime begin = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
             Assert.True(Has(of.GetNeedInvoice(begin, end, 1, "北京", "", ""), of.FormCode));
@@ -645,7 +630,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(60m, Money(userId));
             Assert.False(of.Refundment(1000m, "财务", "", "超额"));
 
-            of.AddDisuseOrder(of.FormCode, -5, 1, "客服甲");
+            of.AddDisuseOrder(of.FormCode, -5, 1, "客服");
             Sql("update OrderForm set PrintTime = localtimestamp where FormCode = " + of.FormCode);
             Assert.True(Has(of.GetDisuseOrder(begin, end, -5, 1, "").Tables[0], of.FormCode));
             Assert.True(Has(of.GetDisusedOrder(begin, end).Tables[0], of.FormCode));
