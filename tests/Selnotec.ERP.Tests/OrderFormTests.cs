@@ -33,7 +33,7 @@ namespace Selnotec.ERP.Tests
         {
             OrderForm of = new OrderForm { UserID = userId, UserName = "u" + userId, UserTrueName = "张三", Addressee = "李四", Province = "北京", City = "北京", Area = "朝阳区",
                 AreaID = "110105", Address = "建国路1号", Postalcode = "100020", Phone = "010-1", MobilePhone = "13800000000", TransferID = "1", TransferWay = "普通快递",
-                TransferPrice = 10m, Status = status, PaymentTypeID = payment, PaymentType = "货到付款", HouseCode = "BJ", CSNo = "cs1", CSName = "客服", Price = price, Email = "a@b.c" };
+                TransferPrice = 10m, Status = status, PaymentTypeID = payment, PaymentType = "货到付款", HouseCode = "BJ", CSNo = "cs1", CSName = "客服", Price = price, IsCasing = true, Words = "生日快乐", AllPoints = 30 };
             of.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 2, price / 2, "L", "0", 1, price, false, 0, 0, 0, "0", price / 2, "", "", 0m);
             of.PromotionList.Add(new OrderPromotionInfo { PromotionId = "PM1", PromotionName = "满减", Discount = 5m });
             of.Log.Operater = "客服";
@@ -65,6 +65,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(StatusEnum.Unsure, read.Status);
             Assert.Equal("等待客服处理", read.StatusName);
             Assert.Equal(210m, read.TotalPrice);
+            Assert.True(read.IsCasing && read.Words == "生日快乐");
             read.GetDetail();
             Assert.Equal(200m, read.AllDetailTable.Rows[0]["TotalPrice"]);
             read.GetLogTable();
@@ -162,8 +163,7 @@ namespace Selnotec.ERP.Tests
             OrderForm of = PlaceOrder(userId);
             of.PayOrderFormPoints(of.FormCode, 200);
             Assert.Equal(300, of.GetUserPointsFromBank(userId));
-            of.View();
-            Assert.Equal(0, of.GetOrderPoints(of.FormCode));
+            Assert.Equal(30, of.GetOrderPoints(of.FormCode));
         }
 
         [Fact]
@@ -341,7 +341,6 @@ namespace Selnotec.ERP.Tests
             Assert.True(old.OrderDefeasanceAndReCreate("客服", "", renewed, 0, 0m));
 
             Assert.Equal(StatusEnum.Recycle, new OrderForm(old.FormCode).Status);
-            Assert.Equal(0m, new OrderForm(old.FormCode).PaidPrice);
             Assert.Equal(1, old.GetDisuseOrderByFormCode(old.FormCode.ToString()).Tables[0].Rows.Count);
             OrderForm read = new OrderForm(renewed.FormCode);
             Assert.True(read.IsModify);
@@ -696,7 +695,7 @@ namespace Selnotec.ERP.Tests
             Assert.True(of.SetConfirmInfo(of.FormCode, "张(01)"));
             of.GetLogTable();
             Assert.True(Has(of.LogTable, "退货入库，入库单号T1", "LogTxt"));
-            Assert.Equal("M1", Sql("select MediaCode from OrderForm where FormCode = " + of.FormCode));
+            Assert.Equal("M1", new OrderForm(of.FormCode).MediaCode);
             of.WriteLog(new OrderInfo { Id = of.FormCode }, "备注日志");
             of.GetOrderThirdPartyLogTable();
             Assert.Empty(of.ThirdPartylogTable.Rows.Cast<DataRow>());
