@@ -1,4 +1,4 @@
--- 发货读取的其他区域的列和表 (属 33_orderform、47_purchase; 尚未合入时在此补上) 及发货单视图
+-- 发货读取的其他区域的列和表 (属 33_orderform; 尚未合入时在此补上) 及发货单视图
 alter table OrderForm add column if not exists MoneyType varchar(10) not null default 'CNY';
 alter table OrderForm add column if not exists TransferID varchar(20);
 alter table OrderForm add column if not exists CallBefore boolean not null default false;
@@ -6,12 +6,6 @@ alter table OrderForm add column if not exists ReceiveTime varchar(200);
 alter table OrderForm add column if not exists NeedInvoice boolean not null default false;
 alter table OrderForm add column if not exists PaymentTypeID varchar(10);
 alter table OrderForm add column if not exists BatchNo varchar(50);
-
--- 退货批次中的包裹单
-create table if not exists ReturnBatchDetail (
-    BatchNo varchar(30) not null,
-    ParcelListNo varchar(30) not null
-);
 
 create view View_SendForm as
 select s.*, t.TransferWay, p.PaymentType, e.CompanyName

@@ -1,5 +1,4 @@
 using System.Data;
-using System.Text.RegularExpressions;
 
 namespace Selnotec.ERP.DAL
 {
@@ -12,14 +11,6 @@ namespace Selnotec.ERP.DAL
         {
             return SqlHelper.ExecuteDataSet("select Code, CodeName from StatusCode where CodeType = @CodeType order by Code",
                 SqlHelper.Param("@CodeType", codeType));
-        }
-
-        /// <summary>
-        /// 分页: condition 为 " WHERE ..." 形式的条件 (可为空)
-        /// </summary>
-        public static DataSet PagingByCondition(string fields, string table, string orderBy, string condition, int pageSize, int pageNo, out int records, out int pages)
-        {
-            return SqlHelper.Paging(fields, table, Regex.Replace(condition ?? "", @"^\s*where\s+", "", RegexOptions.IgnoreCase), orderBy, pageSize, pageNo, out records, out pages);
         }
 
         /// <summary>

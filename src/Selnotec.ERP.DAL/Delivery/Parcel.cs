@@ -39,7 +39,7 @@ namespace Selnotec.ERP.DAL.Delivery
             return SqlHelper.ExecuteDataSet("select distinct p.ParcelListNo, p.HouseCode, p.DeliveryCompanyID, c.DeliveryCompanyName, p.PaymentType, p.DeliveryTime, p.ByPeople, p.Phone, p.MobilePhone, p.Remark,"
                 + " p.Status as StatusId, s.CodeName as StatusName, p.MakeBillBy, p.MakeBillTime, p.InStoreBy, p.InStoreTime, p.TransferFee, p.IsUnClear, p.IsRefund, p.RefundOrderId, p.ServiceRemark, rbd.BatchNo"
                 + " from Parcel p left join DeliveryCompany c on c.DeliveryCompanyID = p.DeliveryCompanyID left join StatusCode s on s.CodeType = 'ParcelStatus' and s.Code = p.Status"
-                + " left join ReturnBatchDetail rbd on rbd.ParcelListNo = p.ParcelListNo left join ParcelDetail d on d.ParcelListNo = p.ParcelListNo "
+                + " left join ReturnBatchDetail rbd on rbd.ParcelNo = p.ParcelListNo left join ParcelDetail d on d.ParcelListNo = p.ParcelListNo "
                 + condition);
         }
 
