@@ -255,11 +255,11 @@ namespace Selnotec.ERP.DAL.Order
         private const string Log = "insert into OrderLog(FormCode, Operater, IP, LogTxt) ";
 
         /// <summary>
-        /// 条件串: 可带或不带 where, 以 and 开头时接在 1=1 后
+        /// 条件串: 可带或不带 where, 以 and 开头时接在 1=1 后; 去掉 T-SQL 的 (nolock)
         /// </summary>
-        private static string Where(string condition)
+        internal static string Where(string condition)
         {
-            string c = (condition ?? string.Empty).Trim();
+            string c = (condition ?? string.Empty).Replace("(nolock)", " ").Replace("(NOLOCK)", " ").Trim();
             if (c.Length == 0) return string.Empty;
             string lower = c.ToLower();
             if (lower.StartsWith("where ")) return " " + c;
