@@ -236,7 +236,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("GC001", payments[1].CardNum);
             Assert.Equal("CNY", payments[1].MoneyType);
             Assert.False(payments[1].IsCancel);
-            Assert.Equal(120m, DatabaseFixture.Scalar("select PaidPrice from OrderForm where FormCode = " + formCode));
+            Assert.Equal(110m, DatabaseFixture.Scalar("select PaidPrice from OrderForm where FormCode = " + formCode));
 
             decimal diff;
             Assert.False(new OrderPayment { FormCode = -1, PaymentTypeID = "3", PaymentSum = 1m }.Add(out diff));

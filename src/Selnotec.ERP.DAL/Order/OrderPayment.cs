@@ -12,13 +12,14 @@ namespace Selnotec.ERP.DAL.Order
         private const string Select = "select p.AutoID, p.FormCode, p.PaymentTypeID, t.PaymentType, p.PaymentBank, p.PaymentComment, p.PaymentSum, p.PaymentTime, p.CardNum, p.MoneyType, p.InputMan, p.ByPeople, p.IsCancel, t.CanReturn from OrderPayment p left join PaymentType t on t.PaymentTypeID = p.PaymentTypeID";
 
         /// <summary>
-        /// 记录一笔付款并累加订单已付金额; diff 为付款后已付超出应付的金额
+        /// 记录一笔付款并累加订单已付金额 (至多到应付); diff 为付款后已付超出应付的金额, 由调用方退回
         /// </summary>
         public bool Add(long formCode, string paymentTypeID, string paymentBank, string paymentComment, decimal paymentSum, DateTime paymentTime, string cardNum, string moneyType, string inputMan, string byPeople, out decimal diff)
         {
             object result = SqlHelper.ExecuteScalar("with p as (insert into OrderPayment(FormCode, PaymentTypeID, PaymentBank, PaymentComment, PaymentSum, PaymentTime, CardNum, MoneyType, InputMan, ByPeople) "
                 + "select @FormCode, @PaymentTypeID, @PaymentBank, @PaymentComment, @PaymentSum, @PaymentTime, @CardNum, @MoneyType, @InputMan, @ByPeople where exists(select 1 from OrderForm where FormCode = @FormCode) returning FormCode, PaymentSum) "
-                + "update OrderForm o set PaidPrice = o.PaidPrice + p.PaymentSum, PayTime = localtimestamp from p where o.FormCode = p.FormCode returning o.PaidPrice - (o.Price + o.TransferPrice + o.AdditionalPrice)",
+                + ", t as (select FormCode, PaidPrice + (select PaymentSum from p) as Paid, Price + TransferPrice + AdditionalPrice as Total from OrderForm where FormCode = @FormCode) "
+                + "update OrderForm o set PaidPrice = least(t.Paid, greatest(t.Total, o.PaidPrice)), PayTime = localtimestamp from p join t on t.FormCode = p.FormCode where o.FormCode = p.FormCode returning t.Paid - t.Total",
                 SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@PaymentTypeID", paymentTypeID), SqlHelper.Param("@PaymentBank", paymentBank), SqlHelper.Param("@PaymentComment", paymentComment),
                 SqlHelper.Param("@PaymentSum", paymentSum), SqlHelper.Param("@PaymentTime", paymentTime), SqlHelper.Param("@CardNum", cardNum), SqlHelper.Param("@MoneyType", moneyType),
                 SqlHelper.Param("@InputMan", inputMan), SqlHelper.Param("@ByPeople", byPeople));
