@@ -689,5 +689,147 @@ namespace Selnotec.ERP.Tests
             batches.AddLog(new ReturnBatchInHouseLog { BatchNo = head.BatchNo, ProductCode = "R2000001", Amount = 1, HandleType = "上架" }, "库管");
             Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from ReturnBatchInHouseLog where BatchNo = '" + head.BatchNo + "' and Oper = '库管'"));
         }
+
+        private static ReturnsDetail Line(string code, string product, int amount)
+        {
+            return new ReturnsDetail(code, product, "0", 0, "衬衫", amount, 10m, 1m, "L", "101", "");
+        }
+
+        [Fact]
+        public void ReturnIsCreatedWithItsLinesViewedAndLoggedOnTheOrder()
+        {
+            string h = NewHouse();
+            long order = NewOrder(100);
+            ReturnsForm forms = new ReturnsForm();
+            ReturnInVoucher voucher = NewVoucher(ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, h, 19.96m);
+            forms.Create(voucher, "客服01", "10.0.0.1");
+            string code = voucher.Code;
+            Assert.StartsWith("T" + h, code);
+            Assert.Equal(new[] { 20m, 29.96m + 0.04m }, new[] { voucher.ProductSum, voucher.TotalSum });
+            Line(code, "R1000001", 2).Add();
+            ReturnInVoucher v = forms.View(code);
+            Assert.Equal(new object[] { ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, 10m, 19.96m, 0, "张三", "101" },
+                new object[] { v.VoucherType, v.OrderCode, v.Freight, v.ReturnMoney, v.StateCode, v.InputerName, v.ReasonID });
+            Assert.Null(forms.View("TNONE"));
+            Selnotec.ERP.BLL.Order.OrderForm orderForm = new Selnotec.ERP.BLL.Order.OrderForm { FormCode = order };
+            orderForm.GetLogTable();
+            Assert.Equal("退货入库，入库单号" + code, One(orderForm.LogTable)["LogTxt"]);
+
+            Assert.Equal(20m, One(forms.GetDetail(code))["Money"]);
+            Assert.Single(forms.GetDetailWithPos(code).Rows);
+            Assert.Equal(20m, forms.GetReturnSumPoints(code).Rows[0]["SumMoney"]);
+            Assert.Single(new ReturnsDetail().ListByNoticeCode(voucher.NoticeCode).Tables[0].Rows);
+            Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { forms.GetByFormCode(order), forms.Search(" and r.FormCode = " + order).Tables[0], forms.QueryByReturnsCode(code, 0),
+                forms.QueryByCondition(1, " and r.FormCode = " + order).Tables[0] }.Select(t => t.Rows.Count));
+            Assert.Equal("退货", forms.GetOrderTask(order).Rows[0]["TaskName"]);
+            Assert.Equal(new[] { 80.04m, 2, 1 }, new[] { forms.GetCanReturnMoney(order), forms.GetProductCount("'" + code + "'"), forms.GetSKUCount(code) });
+            Assert.True(forms.GetRerutnExistByProductAndHouse("R1000001", h));
+            Assert.False(forms.IfReturnRecordRepeated(order));
+            forms.Create(NewVoucher(ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, h, 10m), "客服01", "10.0.0.1");
+            Assert.True(forms.IfReturnRecordRepeated(order));
+        }
+
+        [Fact]
+        public void ReturnIsEditedCancelledAndWorksOutRefundGiftCardAndReplacementMoney()
+        {
+            long order = NewOrder(100, 30), newOrder = NewOrder(30);
+            ReturnsForm forms = new ReturnsForm();
+            ReturnInVoucher voucher = NewVoucher(ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, NewHouse(), 50m);
+            Assert.Equal(50m, forms.CreateReturnsForm(voucher));
+            voucher.ProductSum = 19.95m;
+            voucher.CiXiu = 5m;
+            Assert.True(forms.Update(voucher));
+            Assert.Equal(20m, voucher.ProductSum);
+            voucher.ReturnMoney = 40m;
+            Assert.Equal(60m, forms.UpdateReturnsForm(voucher));
+            Assert.Equal(new[] { 35m, 0m, 30m, 30m, 0m }, new[] { forms.GetRefundMoney(voucher.Code), forms.GetRefundMoney(""), forms.GetGiftCardMoney(voucher.Code),
+                forms.GetGiftCardMoney(order), forms.GetGiftCardMoney(0L) });
+            voucher.ReasonID = "102";
+            forms.UpdateReturnsReason(voucher);
+            Assert.Equal("102", forms.View(voucher.Code).ReasonID);
+
+            Assert.Equal("ReturnsCode cann't be null", Error(() => forms.Cancel("", "客服", "10.0.0.1", "重复")));
+            Assert.Equal(new[] { 1, 0 }, new[] { forms.Cancel(voucher.Code, "客服", "10.0.0.1", "重复"), forms.Cancel(voucher.Code, "客服", "10.0.0.1", "重复") });
+            Assert.False(forms.Update(voucher));
+            Assert.Single(forms.GetCancelByFormCode(order).Tables[0].Rows);
+            Assert.Equal(100m, forms.GetCanReturnMoney(order));
+
+            ReturnInVoucher change = NewVoucher(ReturnInVoucher.ReturnInVoucherType.CHANGE_IN, order, NewHouse(), 50m);
+            forms.CreateReplaceMent(change, "客服01", "10.0.0.1", newOrder);
+            Assert.StartsWith("H", change.Code);
+            Assert.Equal(new[] { true, false }, new[] { forms.IsOnSiteReplacement(change.Code), forms.IsOnSiteReplacement("") });
+            Assert.Equal(new[] { 20m, 0m }, new[] { forms.GetCanUseMoney(change.Code), forms.GetCanUseMoney(null) });
+            Assert.Single(forms.GetChangeByFormCode(order).Tables[0].Rows);
+        }
+
+        [Fact]
+        public void ReturnsInABatchAreMatchedToParcelsEditedAndBookedIn()
+        {
+            string h = NewHouse();
+            long order = NewOrder(100);
+            ReturnBatchHead head = NewBatch(h, order, "P001", "P002");
+            ReturnsForm forms = new ReturnsForm();
+            string matched;
+            ReturnInVoucher voucher = NewVoucher(ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, h, 20m);
+            Assert.True(forms.ParcelDetailMatchingOrder(voucher, "张三01", "10.0.0.1", head.BatchNo, out matched));
+            Assert.Equal("P001", forms.GetParcelNoByReturnsCode(matched));
+            Line(matched, "R3000001", 2).Add();
+            voucher.ExpressCompanyID = 8;
+            Assert.False(forms.ParcelDetailMatchingOrder(voucher, "张三01", "10.0.0.1", head.BatchNo, out matched));
+            Assert.True(forms.ParcelDetailMatchingOrderWithoutUnit(voucher, "张三01", "01", "10.0.0.1", head.BatchNo, out matched));
+            Assert.Equal("P002", forms.GetParcelNoByReturnsCode(matched));
+
+            ReturnInVoucher reject = NewVoucher(ReturnInVoucher.ReturnInVoucherType.REJECT_IN, order, h, 20m);
+            Assert.StartsWith("JS", forms.EditReturn(1, reject, "库管", "10.0.0.1", head.BatchNo, "P009", 8m, true));
+            Line(reject.Code, "R3000001", 1).Add();
+            reject.ProductSum = 10.09m;
+            forms.EditReturn(2, reject, "库管", "10.0.0.1", head.BatchNo);
+            forms.EditReturn(3, reject, "库管", "10.0.0.1", head.BatchNo);
+            DataRow edited = One(forms.QueryByReturnsCode(reject.Code, 0));
+            Assert.Equal(new object[] { 10.1m, 8m }, new[] { edited["ProductSum"], edited["TransferPrice"] });
+
+            head.Status = 1;
+            using (Unit())
+            {
+                Assert.True(forms.EditReturnInByUnit(head, "库管", "10.0.0.1"));
+            }
+            Assert.Equal(0, Stock(h, "R3000001"));
+            Assert.Equal(new[] { true, false }, new[] { forms.EditReturnIn(head, "库管", "10.0.0.1"), forms.EditReturnIn(head, "库管", "10.0.0.1") });
+            Assert.Equal(3, Stock(h, "R3000001"));
+            Assert.Equal(1, forms.View(reject.Code).StateCode);
+            Assert.Equal(3, One(new ReturnsDetail().GetSumByCondition(" and r.BatchNo = '" + head.BatchNo + "'", h).Tables[0])["Amount"]);
+            Assert.Equal(0, forms.Cancel(reject.Code, "客服", "", "已入库"));
+        }
+
+        [Fact]
+        public void BookedInReturnsAreAnalysedAcceptedAndTheirPointsTakenBack()
+        {
+            string h = NewHouse();
+            int user = Convert.ToInt32(DatabaseFixture.Scalar(string.Format("insert into Users(UserName, UserPwd) values('{0}', 'x') returning UserID", Unique("用户"))));
+            DatabaseFixture.Scalar(string.Format("insert into Bank(UserID, Points) values({0}, 100); insert into Product(ProductCode, RootCode, DirCode, ProductName, Points) values('R400000', 'R', 'R4', '衬衫', 15)", user));
+            long order = NewOrder(100, 0, user);
+            ReturnBatchHead head = NewBatch(h, order);
+            ReturnsForm forms = new ReturnsForm();
+            ReturnInVoucher normal = NewVoucher(ReturnInVoucher.ReturnInVoucherType.RETURN_IN, order, h, 20m), reject = NewVoucher(ReturnInVoucher.ReturnInVoucherType.REJECT_IN, order, h, 20m);
+            forms.EditReturn(1, normal, "库管", "10.0.0.1", head.BatchNo);
+            forms.EditReturn(1, reject, "库管", "10.0.0.1", head.BatchNo);
+            Line(normal.Code, "R4000001", 2).Add();
+            Assert.DoesNotContain(normal.Code, forms.GetReturnReceiptNormalReturnsCode().Select(p => p.First));
+            head.Status = 1;
+            Assert.True(forms.EditReturnIn(head, "库管", "10.0.0.1"));
+            Assert.Contains(forms.GetReturnReceiptNormalReturnsCode(), p => p.First == normal.Code && p.Second == order.ToString());
+            Assert.Contains(reject.Code, forms.GetReturnOnSiteRejectReturnsCode().Select(p => p.First));
+
+            string acceptId;
+            Assert.False(forms.AcceptAnalyzeException(normal.Code, out acceptId));
+            forms.UpdateAnalyzeExceptionStatus(normal.Code, 1);
+            Assert.Contains(normal.Code, forms.GetAnalyzeExceptionReturnsCode());
+            Assert.False(forms.AcceptAnalyzeExceptionUpdateUserPoints(normal.Code));
+            Assert.True(forms.AcceptAnalyzeException(normal.Code, out acceptId));
+            Assert.Equal(new[] { true, false }, new[] { forms.IsAcceptMade(acceptId), forms.IsAcceptMade("SLNONE") });
+            Assert.DoesNotContain(normal.Code, forms.GetAnalyzeExceptionReturnsCode());
+            Assert.True(forms.AcceptAnalyzeExceptionUpdateUserPoints(normal.Code));
+            Assert.Equal(70, DatabaseFixture.Scalar("select Points from Bank where UserID = " + user));
+        }
     }
 }
