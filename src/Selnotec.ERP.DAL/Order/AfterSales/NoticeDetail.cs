@@ -43,5 +43,14 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
                 "from OrderDetail d inner join Notice n on n.FormCode = d.FormCode where n.NoticeCode = @NoticeCode order by d.SuitCode, d.SuitRowNo, d.ProductCode",
                 SqlHelper.Param("@NoticeCode", noticeCode));
         }
+
+        /// <summary>
+        /// 订单的退货通知打印数据
+        /// </summary>
+        public DataSet PrintTableByFormCode(long formCode)
+        {
+            return SqlHelper.ExecuteDataSet("select d.NoticeCode, n.FormCode, d.ProductCode, d.ProductName, d.Size, d.Amount, d.SellPrice, d.Amount * d.SellPrice as TotalPrice from NoticeDetail d "
+                + "join Notice n on n.NoticeCode = d.NoticeCode where n.FormCode = @FormCode order by d.NoticeCode, d.ProductCode", SqlHelper.Param("@FormCode", formCode));
+        }
     }
 }
