@@ -7,6 +7,9 @@ alter table OrderForm add column if not exists NeedInvoice boolean not null defa
 alter table OrderForm add column if not exists PaymentTypeID varchar(10);
 alter table OrderForm add column if not exists BatchNo varchar(50);
 
+-- 订单快照的确认 (批次发货后)
+alter table OrderSnapshot add column if not exists ConfirmTime timestamp;
+
 create view View_SendForm as
 select s.*, t.TransferWay, p.PaymentType, e.CompanyName
 from SendForm s

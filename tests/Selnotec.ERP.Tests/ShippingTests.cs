@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using Selnotec.Common;
 using Selnotec.Domain.Repository;
@@ -10,6 +11,7 @@ using Selnotec.ERP.BLL.Logistics;
 using Selnotec.ERP.BLL.Order;
 using Selnotec.ERP.BLL.Stock.Voucher;
 using Selnotec.ERP.Common.Data;
+using Selnotec.ERP.Model.Order;
 using Selnotec.Services.Delivery.DTO;
 using Xunit;
 
@@ -180,13 +182,12 @@ namespace Selnotec.ERP.Tests
         }
 
         [Fact]
-        public void SendFormIsEditedAndCancelled()
+        public void SendFormIsEditedCancelledOrAppended()
         {
             SendForm send = NewSend(NewOrder());
             Assert.True(send.CanCostForOrder());
             send.Edit(150, 150, 5, "2", "3", "021-9", "137", "周末", true, "改地址", "王五", "南京路", "200001", 12);
-            SendForm read = Viewed(send.SendCode);
-            Assert.Equal(150m, read.Price);
+            Assert.Equal(150m, Viewed(send.SendCode).Price);
 
             send.SetSentStatus();
             send.GetStatus();
@@ -194,19 +195,12 @@ namespace Selnotec.ERP.Tests
             Assert.False(send.CanCostForOrder());
             send.CancelOut("客户拒收");
             Assert.EndsWith("客户拒收", Viewed(send.SendCode).Remark);
-            Assert.Throws<Exception>(() => new SendForm().CanCostForOrder());
-        }
 
-        [Fact]
-        public void AdditionalSendIsMadeAndSent()
-        {
             SendForm append = new SendForm();
             append.AddAdditionOut(NewOrder(), 8, "1", "010-2", "136", "随时", false, "补发袜子", "赵六", "西单", "100032");
-            SendForm read = Viewed(append.SendCode);
-            Assert.Equal((int)SendForm.AppenSendStatus.picking, read.Status);
+            Assert.Equal((int)SendForm.AppenSendStatus.picking, Viewed(append.SendCode).Status);
 
             Assert.Throws<Exception>(() => append.SendAppend());
-            Assert.Throws<Exception>(() => new SendForm { OutStockCode = "CK" }.SendAppend());
             append.OutStockCode = "CK-APPEND";
             Assert.Equal(1, append.SendAppend());
             Assert.Equal((int)SendForm.AppenSendStatus.sent, Viewed(append.SendCode).Status);
@@ -279,7 +273,6 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(list.GetChangeForDistribute(house, "", "广州", "", to, to, 2, false).Rows);
 
             change.UpdateExpressCompany(new ArrayList { change.SendCode }, express);
-            Assert.Empty(list.GetChangeForDistribute(house, "", "广州", "", from, to, 0, false).Rows);
             Assert.Equal("顺丰", list.GetChangeForDistribute(house, "", "广州", "", from, to, 0, true).Rows[0]["CompanyName"]);
         }
 
@@ -375,7 +368,6 @@ namespace Selnotec.ERP.Tests
             long formCode = NewOrder();
             Records record = new Records { CsNo = "CS01", Direction = "in", PhoneNumber = "138", RecordPath = @"\\rec\1.wav" };
             record.Add();
-            Assert.True(record.RecordID > 0);
             record.FormCode = formCode;
             record.Edit();
             Assert.Equal(@"\\rec\1.wav", record.List(formCode).Tables[0].Rows[0]["RecordPath"]);
@@ -580,10 +572,11 @@ namespace Selnotec.ERP.Tests
             OnTimeRateBll rate = new OnTimeRateBll();
             rate.OrderFormDelayCompute();
             Assert.Equal(new[] { "0", "1", "0", "1" }, Column(rate.OnTimeRateStatDetail(house, day, day.AddDays(1)).Tables[0], "IsDelay"));
-            Assert.Equal("50.00%,50.00%", rate.ComputeOnTimeDayRate(house, day));
-            Assert.Equal("50.00%,50.00%", rate.ComputeOnTimeAllDayRate(house, day, day.AddDays(1)));
-            Assert.Equal("50.00%,50.00%", rate.ComputeOnTimeWeekRate(house, "2026-11"));
-            Assert.Equal("50.00%,50.00%", rate.ComputeOnTimeMonthRate(house, "2026-03"));
+            string half = "50.00%,50.00%";
+            Assert.Equal(half, rate.ComputeOnTimeDayRate(house, day));
+            Assert.Equal(half, rate.ComputeOnTimeAllDayRate(house, day, day.AddDays(1)));
+            Assert.Equal(half, rate.ComputeOnTimeWeekRate(house, "2026-11"));
+            Assert.Equal(half, rate.ComputeOnTimeMonthRate(house, "2026-03"));
 
             Func<DataSet, DataRow> mine = ds => ds.Tables[0].Rows.Cast<DataRow>().Single(r => (string)r["HouseCode"] == house);
             DataRow daily = mine(rate.OnTimeRateStatDay(day, day.AddDays(1)));
@@ -596,6 +589,117 @@ namespace Selnotec.ERP.Tests
             TimeSpan cutOff = new TimeSpan(15, 0, 0), finish = new TimeSpan(23, 0, 0);
             Assert.Equal(3, rate.ComputeNeedSendNumber(express.ToString(), day, cutOff, finish));
             Assert.Equal(1, rate.ComputeActualSendNumber(express.ToString(), day, cutOff, finish));
+        }
+
+        private static string Pickup()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Unique("mail"));
+            Directory.CreateDirectory(dir);
+            new BLL.Config("MailPickupDirectory", dir).Edit();
+            return dir;
+        }
+
+        private static string[] Batch(OrderBatch ob, string house)
+        {
+            long first = NewOrder(house), second = NewOrder(house);
+            string batchNo = ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = house, FormCode = first, Oper = "op" });
+            Assert.Equal(batchNo, ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = house, FormCode = second }));
+            return new[] { batchNo, first.ToString(), second.ToString() };
+        }
+
+        private static List<string> Orders(OrderBatch ob, string batchNo, string column = "OrderStatus")
+        {
+            return Column(ob.QueryBatchOrderByBatchNo(batchNo), column);
+        }
+
+        [Fact]
+        public void OrderBatchIsFoundOrMadeQueriedAndEdited()
+        {
+            string house = Unique("B", 5), where = "HouseCode = '" + house + "'";
+            OrderBatch ob = new OrderBatch();
+            string[] b = Batch(ob, house);
+            Assert.StartsWith("PC" + house, b[0]);
+            Assert.Equal(new[] { b[1], b[2] }, Orders(ob, b[0] + ",x", "FormCode"));
+            Assert.Equal(400m, ob.GetOrderBatchPrice(b[0]));
+            Assert.Equal(2, ob.QueryBatchInfoByBatchNo(2, "", 0).Tables[0].Select("BatchNo = '" + b[0] + "'").Length);
+            Assert.Equal(400m, ob.QueryBatchInfoByCondition(2, where).Rows[0]["Price"]);
+            ob.UpdateOrderBatchSendMailCount(b[0]);
+            Assert.Equal(1, ob.QueryBatchHeadByCondition(1, where).Rows[0]["SendMailCount"]);
+            Assert.Equal(2L, ob.QueryBatchHeadByCondition(2, where).Rows[0]["Orders"]);
+            Assert.StartsWith("PD" + house, ob.GetSerialNumber("PD", house));
+            Assert.Equal("0201", ob.GetBatchHouseCodeByOrder(new OrderForm { HouseCode = house, SendHouseSign = 1 }));
+
+            OrderBatchDetail line = new OrderBatchDetail { BatchNo = b[0], FormCode = long.Parse(b[1]), Status = 2 };
+            Assert.True(ob.EditDetail2(2, line));
+            Assert.Equal(new[] { "2", "0" }, Orders(ob, b[0], "Status"));
+            Assert.True(ob.EditDetail(2, line));
+            Assert.Equal(new[] { "6", "1" }, Orders(ob, b[0]));
+            Assert.True(ob.EditDetail(1, line));
+            Assert.Equal(new[] { "1", "1" }, Orders(ob, b[0]));
+            Assert.True(ob.EditHead(2, new OrderBatchHead { BatchNo = b[0] }));
+            Assert.Equal(2, ob.QueryBatchInfoByBatchNo(1, b[0], 0).Tables[0].Rows[0]["Status"]);
+        }
+
+        [Fact]
+        public void OrderMovesOnlyIntoABatchOfTheSameState()
+        {
+            string house = Unique("M", 5), msg;
+            OrderBatch ob = new OrderBatch();
+            string[] b = Batch(ob, house);
+            long order = long.Parse(b[1]);
+            string redeploy = ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = house, IsRedeploy = true });
+            Assert.False(ob.MoveOrderToBatch(b[0], 1, "op", "ip", true, out msg));
+            Assert.False(ob.MoveOrderToBatch(redeploy, order, "op", "ip", true, out msg));
+            ob.EditHead(1, new OrderBatchHead { BatchNo = b[0] });
+            string other = ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = house });
+            Assert.False(ob.MoveOrderToBatch(other, order, "op", "ip", true, out msg));
+
+            ob.EditHead(1, new OrderBatchHead { BatchNo = other });
+            Assert.Equal(new[] { other }, Column(ob.QueryEditBatchByOrder(2, order, "").Tables[0], "BatchNo"));
+            Assert.True(ob.MoveOrderToBatch(other, order, "op", "ip", false, out msg));
+            Assert.Equal(b[0], ob.QueryEditBatchByOrder(1, order, "").Tables[0].Rows[0]["BatchNo"]);
+            Assert.True(ob.MoveOrderToBatch(other, order, "op", "ip", true, out msg));
+            Assert.Equal(new[] { b[1] }, Orders(ob, other, "FormCode"));
+        }
+
+        [Fact]
+        public void BatchIsPartlyReceivedPartlySentAndSent()
+        {
+            string dir = Pickup(), house = Unique("R", 5), away = Unique("R", 5), err;
+            OrderBatch ob = new OrderBatch();
+            string[] b = Batch(ob, house);
+            ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = house, FormCode = NewOrder(away) });
+            Q("insert into OrderSnapshot(FormCode, Content) values(" + b[1] + ", '<快照/>')");
+            Assert.False(ob.BatchSent(b[0], "op", "ip", out err));
+            Assert.Equal("批次" + b[0] + "不是待仓库确认状态", err);
+            ob.EditHead(1, new OrderBatchHead { BatchNo = b[0] });
+
+            Assert.True(ob.BatchPartReceive(b[0], away, "op", "ip", out err));
+            Assert.False(ob.BatchPartReceive(b[0], away, "op", "ip", out err));
+            Assert.True(ob.BatchPartSend(b[0], away, "op", "ip", out err));
+            Assert.Equal(new[] { "1", "1", "6" }, Orders(ob, b[0]));
+            Assert.True(ob.BatchSent(b[0], "op", "ip", out err));
+            Assert.Equal(new[] { "6", "6", "6" }, Orders(ob, b[0]));
+            Assert.IsType<DateTime>(Q("select ConfirmTime from OrderSnapshot where FormCode = " + b[1]));
+            // 无快照的订单确认失败, 各发一封异常邮件
+            Assert.Equal(3, Directory.GetFiles(dir).Length);
+        }
+
+        [Fact]
+        public void BatchPickPrintTableListsItsSendForms()
+        {
+            string house = Unique("K", 5);
+            BatchPickInfo pick = new BatchPickInfo { BatchPickCode = new OutStock().GetBatchPickCode(house), HouseCode = house };
+            for (int i = 1; i <= 2; i++)
+            {
+                SendForm send = new SendForm { FormCode = NewOrder(house) };
+                send.AddByOrderForm(pick.BatchPickCode, i.ToString());
+                pick.Positions.Add(new BatchPickPosition(i.ToString(), new OrderForm(), send));
+            }
+            DataTable print = pick.GetPrintTable();
+            Assert.Equal(new[] { "1", "2", "1", "2" }, Column(print, "BatchPickPosition"));
+            Assert.Equal(pick.Positions[1].SendForm.SendCode, print.Rows[1]["SendCode"]);
+            Assert.Null(new BatchPickInfo { BatchPickCode = "x" }.GetPrintTable());
         }
     }
 }

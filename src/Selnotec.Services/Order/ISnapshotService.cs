@@ -8,5 +8,10 @@ namespace Selnotec.Services.Order
     public interface ISnapshotService
     {
         void Save(SnapshotDTO snapshot);
+
+        /// <summary>
+        /// 确认订单的最新快照 (订单已发货, 外网展示)
+        /// </summary>
+        void Confirm(string orderId);
     }
 }

@@ -21,5 +21,17 @@ namespace Selnotec.Services.Order
                     SqlHelper.Param("@Status", snapshot.Status), SqlHelper.Param("@Content", writer.ToString()));
             }
         }
+
+        /// <summary>
+        /// 订单没有快照时抛出异常
+        /// </summary>
+        public void Confirm(string orderId)
+        {
+            if (SqlHelper.ExecuteNonQuery("update OrderSnapshot set ConfirmTime = localtimestamp where SnapshotID = (select max(SnapshotID) from OrderSnapshot where FormCode = @FormCode)",
+                SqlHelper.Param("@FormCode", long.Parse(orderId))) == 0)
+            {
+                throw new System.InvalidOperationException("订单" + orderId + "没有快照");
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ using Selnotec.ERP.Model.Order;
 using System.Collections.Generic;
 
 using Selnotec.Common;
+using Selnotec.Services;
 using Selnotec.Services.Order;
 using Selnotec.ERP.BLL.Customer;
 
