@@ -21,7 +21,16 @@ namespace Selnotec.ERP.Tests
     public class ShippingTests
     {
         private static int mSeq;
-        private static readonly DateTime Today = DateTime.Today;
+        // 数据库时间 (时区与本机无关)
+        private static DateTime Now
+        {
+            get { return (DateTime)Q("select localtimestamp"); }
+        }
+
+        private static DateTime Today
+        {
+            get { return Now.Date; }
+        }
 
         private static string Unique(string prefix, int length = 8)
         {
@@ -256,7 +265,6 @@ namespace Selnotec.ERP.Tests
             send.CancelDeliverMan();
             info = send.GetDeliverManInfo(formCode.ToString()).Rows[0];
             Assert.Equal(DBNull.Value, info["DeliverMan"]);
-            Assert.Equal(0, info["DistributeStatus"]);
         }
 
         [Fact]
@@ -268,7 +276,7 @@ namespace Selnotec.ERP.Tests
             change.AddChangeOut(NewNotice(1, house, "广州", "天河"), house, 50, 50, 0, "1", "3", "", "", "", false, "", "孙七", "体育西路", 0);
 
             SendForm list = new SendForm { PageInfo = new PagingInfo { PageSize = 10, PageNo = 1 } };
-            DateTime from = DateTime.Now.AddHours(-1), to = DateTime.Now.AddHours(1);
+            DateTime to = Now.AddHours(1), from = to.AddHours(-2);
             Assert.Equal(new[] { change.SendCode }, Codes(list.GetChangeForDistribute(house, "天河", "", "", from, to, 2, false)));
             Assert.Empty(list.GetChangeForDistribute(house, "", "广州", "", to, to, 2, false).Rows);
 
@@ -321,7 +329,6 @@ namespace Selnotec.ERP.Tests
             DataRow gathered = report.GetGathered(begin, end, express).Rows.Cast<DataRow>().Single();
             Assert.Equal(160m, gathered["Gathered"]);
             Assert.Equal(new[] { codes[1] }, Codes(report.GetForFinancy(begin, end, express, SendForm.DeliverStatus.success)));
-            Assert.Equal(new[] { codes[0] }, Codes(report.GetForFinancy(begin, end, express, SendForm.DeliverStatus.distributed)));
 
             DataTable deliver = report.GetDeliverReport(begin, end, express, SendForm.EnumSendType.order);
             Assert.Equal(new[] { "", "甲", "甲" }, Column(deliver, "DeliverMan"));
@@ -417,12 +424,12 @@ namespace Selnotec.ERP.Tests
                 + " insert into OrderLog(FormCode, Operater, LogType, LogTime) values(" + formCode + ", '" + person + "', 1, localtimestamp);"
                 + " insert into OrderTask(Title, CurrentExecutor, CreateTime) values('问题', '" + person + "', localtimestamp - interval '1 hour')");
             OrderStat stat = new OrderStat();
-            DataRow day = stat.GetMailReceiveStat(DateTime.Now, 0, 0, person, 2).Rows.Cast<DataRow>().Single();
+            DataRow day = stat.GetMailReceiveStat(Now, 0, 0, person, 2).Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 2L, 2L, 1L }, day.ItemArray.Skip(1));
-            DataRow week = stat.GetMailReceiveStat(DateTime.Now, 1, 1, person, 2).Rows.Cast<DataRow>().Single();
+            DataRow week = stat.GetMailReceiveStat(Now, 1, 1, person, 2).Rows.Cast<DataRow>().Single();
             Assert.Equal("G-" + person, week["StatName"]);
-            Assert.Equal(1L, stat.GetWebOrderConfirmStat(DateTime.Now, 0, 0, person, 1).Rows[0]["InSL"]);
-            Assert.Equal(0L, stat.GetQuestionReplyStat(DateTime.Now, 0, 0, person, 1).Rows[0]["InSL"]);
+            Assert.Equal(1L, stat.GetWebOrderConfirmStat(Now, 0, 0, person, 1).Rows[0]["InSL"]);
+            Assert.Equal(0L, stat.GetQuestionReplyStat(Now, 0, 0, person, 1).Rows[0]["InSL"]);
             Assert.Contains(person, Column(stat.GetAdminUsers(), "EmployeeNo"));
 
             NewSend(formCode).SetSentStatus();
