@@ -1,13 +1,4 @@
--- 发货读取的其他区域的列和表 (属 33_orderform; 尚未合入时在此补上) 及发货单视图
-alter table OrderForm add column if not exists MoneyType varchar(10) not null default 'CNY';
-alter table OrderForm add column if not exists TransferID varchar(20);
-alter table OrderForm add column if not exists CallBefore boolean not null default false;
-alter table OrderForm add column if not exists ReceiveTime varchar(200);
-alter table OrderForm add column if not exists NeedInvoice boolean not null default false;
-alter table OrderForm add column if not exists PaymentTypeID varchar(10);
-alter table OrderForm add column if not exists BatchNo varchar(50);
-
--- 订单快照的确认 (批次发货后)
+-- 发货用到的其他区域的表: 订单快照的确认时间 (33_orderform 的表), 发货单视图 (送货方式、支付方式与快递公司名称)
 alter table OrderSnapshot add column if not exists ConfirmTime timestamp;
 
 create view View_SendForm as
