@@ -1,6 +1,5 @@
 // Stand-in for SQL Server's client over PostgreSQL: SqlConnection hands on to NpgsqlConnection.
 using System;
-using System.Data;
 using Npgsql;
 
 namespace System.Data.SqlClient
@@ -12,16 +11,6 @@ namespace System.Data.SqlClient
         public SqlConnection(string connectionString)
         {
             Inner = new NpgsqlConnection(connectionString);
-        }
-
-        public string ConnectionString
-        {
-            get { return Inner.ConnectionString; }
-        }
-
-        public ConnectionState State
-        {
-            get { return Inner.State; }
         }
 
         public void Open()
@@ -36,7 +25,7 @@ namespace System.Data.SqlClient
 
         public SqlTransaction BeginTransaction()
         {
-            return new SqlTransaction(this, Inner.BeginTransaction());
+            return new SqlTransaction(Inner.BeginTransaction());
         }
 
         public void Dispose()

@@ -64,11 +64,6 @@ namespace System.Data.SqlClient
             return mInner.GetName(i);
         }
 
-        public int GetOrdinal(string name)
-        {
-            return mInner.GetOrdinal(name);
-        }
-
         public Type GetFieldType(int i)
         {
             return ToSqlServerType(mInner.GetFieldType(i));

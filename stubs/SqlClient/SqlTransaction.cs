@@ -7,17 +7,10 @@ namespace System.Data.SqlClient
     public sealed class SqlTransaction : IDisposable
     {
         internal readonly NpgsqlTransaction Inner;
-        private readonly SqlConnection mConnection;
 
-        internal SqlTransaction(SqlConnection connection, NpgsqlTransaction inner)
+        internal SqlTransaction(NpgsqlTransaction inner)
         {
-            mConnection = connection;
             Inner = inner;
-        }
-
-        public SqlConnection Connection
-        {
-            get { return mConnection; }
         }
 
         public void Commit()
