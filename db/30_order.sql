@@ -24,7 +24,12 @@ create table OrderForm (
     PostTime timestamp not null default localtimestamp,
     PayTime timestamp,
     UpdateTime timestamp,
-    FinishTime timestamp
+    FinishTime timestamp,
+    -- 订单类型 (默认 2), 发货时间, 订单总额, 客服工单状态
+    FormType integer not null default 2,
+    SendTime timestamp,
+    TotalPrice numeric(18, 2),
+    TaskStatus integer
 );
 
 create table OrderDetail (
@@ -49,6 +54,9 @@ create index IX_OrderDetail_FormCode on OrderDetail(FormCode);
 create view vOrderDetail as
 select d.*, o.UserID, o.Status, o.OrderType, o.Province, o.City, o.Area, o.HouseCode, o.PostTime
 from OrderDetail d inner join OrderForm o on o.FormCode = d.FormCode;
+
+-- 成本价 (报表用): 在视图 vOrderDetail 之后加上, 视图不含此列
+alter table OrderDetail add column CostPrice numeric(18, 2) default 0;
 
 create table OrderSuit (
     FormCode bigint not null references OrderForm(FormCode),
@@ -127,7 +135,8 @@ create table GiftCard (
     NeedSum numeric(18, 2) not null default 0,
     BeginTime timestamp not null default localtimestamp,
     EndTime timestamp not null,
-    Status integer not null default 0
+    Status integer not null default 0,
+    BatchID varchar(50)
 );
 
 create table GiftCardLog (

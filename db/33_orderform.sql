@@ -20,7 +20,6 @@ alter table OrderForm add column if not exists PaymentTypeID varchar(10);
 alter table OrderForm add column if not exists PaymentType varchar(50);
 alter table OrderForm add column if not exists IsCasing boolean not null default false;
 alter table OrderForm add column if not exists Words varchar(200);
-alter table OrderForm add column if not exists FormType integer not null default 1;
 alter table OrderForm add column if not exists CSNo varchar(20);
 alter table OrderForm add column if not exists CSName varchar(50);
 alter table OrderForm add column if not exists MediaCode varchar(20);

@@ -139,18 +139,18 @@ create table ReturnReasonCategory (
     ProductType varchar(20) not null
 );
 
--- 他处先补上的退换原因表 (编号为 serial) 在此改为本表的字符编号
+-- 退换原因: 字符编号取自 ReturnReasonSeq; ReasonName、IsUse 为报表读取的原因名称与是否启用
 create sequence ReturnReasonSeq start 100;
-create table if not exists ReturnReason (
-    ReasonID varchar(20) primary key
+create table ReturnReason (
+    ReasonID varchar(20) primary key default nextval('ReturnReasonSeq')::text,
+    ReasonName varchar(50),
+    IsUse boolean default true,
+    TypeID varchar(10) not null default '0',
+    Reason varchar(100),
+    CategoryID integer references ReturnReasonCategory(CategoryID)
 );
-alter table ReturnReason alter column ReasonID drop default;
-alter table ReturnReason alter column ReasonID type varchar(20) using ReasonID::varchar;
-alter table ReturnReason alter column ReasonID set default nextval('ReturnReasonSeq')::text;
-alter table ReturnReason
-    add column if not exists TypeID varchar(10) not null default '0',
-    add column if not exists Reason varchar(100),
-    add column if not exists CategoryID integer references ReturnReasonCategory(CategoryID);
+-- 旧的整数编号序列 (编号曾为 serial), 保留以兼容
+create sequence ReturnReason_ReasonID_seq as integer owned by ReturnReason.ReasonID;
 
 insert into ReturnProductType(CodeNo, CodeName, Operator) values (1, '服装', 'system'), (2, '鞋', 'system');
 select setval('returnproducttype_codeno_seq', 2);

@@ -348,59 +348,59 @@ begin
 end $$;
 
 -- 退换货单 (ReturnsType: 0 退货 1 换货 2 拒收 3 退换货 4 退换批次; Status: -1 取消 0 待入库 1 已入库; AnalyzeStatus: 0 未分析 1 异常 2 已受理 3 已处理)
--- 报表的补表文件可能先建了它, 故逐列补上
-create table if not exists ReturnsForm (
-    ReturnsCode varchar(30) primary key
+-- RefundType 为退款方式 (默认 3 现金退款), AuditTime 为审核时间, DiffCount 为退货差异数
+create table ReturnsForm (
+    ReturnsCode varchar(30) primary key,
+    ReturnsType smallint,
+    NoticeCode varchar(50),
+    FormCode bigint,
+    NewFormCode bigint,
+    HouseCode varchar(20),
+    CreateTime timestamp default localtimestamp,
+    InTime timestamp,
+    Remark varchar(500),
+    Maker varchar(50),
+    MakerName varchar(50),
+    Operator varchar(50),
+    TransferPrice numeric(18, 2),
+    ProductSum numeric(18, 2) not null default 0,
+    TotalSum numeric(18, 2) not null default 0,
+    ReturnMoney numeric(18, 2) default 0,
+    CanReturnMoney numeric(18, 2) default 0,
+    CiXiu numeric(18, 2) not null default 0,
+    ZhiBan numeric(18, 2) not null default 0,
+    PackageSum numeric(18, 2) not null default 0,
+    Status integer not null default 0,
+    ExpressCompanyID integer not null default 0,
+    ReasonID varchar(20),
+    BatchNo varchar(30),
+    ParcelNo varchar(50),
+    IsUnClear boolean not null default false,
+    Ip varchar(50),
+    CancelReason varchar(500),
+    CancelOper varchar(50),
+    CancelTime timestamp,
+    AnalyzeStatus integer not null default 0,
+    AcceptID varchar(30),
+    RefundType integer default 3,
+    AuditTime timestamp,
+    DiffCount integer default 0
 );
-alter table ReturnsForm
-    add column if not exists ReturnsType smallint not null default 0,
-    add column if not exists NoticeCode varchar(50),
-    add column if not exists FormCode bigint,
-    add column if not exists NewFormCode bigint,
-    add column if not exists HouseCode varchar(20),
-    add column if not exists CreateTime timestamp default localtimestamp,
-    add column if not exists InTime timestamp,
-    add column if not exists Remark varchar(500),
-    add column if not exists Maker varchar(50),
-    add column if not exists MakerName varchar(50),
-    add column if not exists Operator varchar(50),
-    add column if not exists TransferPrice numeric(18, 2),
-    add column if not exists ProductSum numeric(18, 2) not null default 0,
-    add column if not exists TotalSum numeric(18, 2) not null default 0,
-    add column if not exists ReturnMoney numeric(18, 2) default 0,
-    add column if not exists CanReturnMoney numeric(18, 2) default 0,
-    add column if not exists CiXiu numeric(18, 2) not null default 0,
-    add column if not exists ZhiBan numeric(18, 2) not null default 0,
-    add column if not exists PackageSum numeric(18, 2) not null default 0,
-    add column if not exists Status integer not null default 0,
-    add column if not exists ExpressCompanyID integer not null default 0,
-    add column if not exists ReasonID varchar(20),
-    add column if not exists BatchNo varchar(30),
-    add column if not exists ParcelNo varchar(50),
-    add column if not exists IsUnClear boolean not null default false,
-    add column if not exists Ip varchar(50),
-    add column if not exists CancelReason varchar(500),
-    add column if not exists CancelOper varchar(50),
-    add column if not exists CancelTime timestamp,
-    add column if not exists AnalyzeStatus integer not null default 0,
-    add column if not exists AcceptID varchar(30);
-alter table ReturnsForm alter column ReturnsType type smallint;
 
-create table if not exists ReturnsDetail (
-    ID serial primary key
+create table ReturnsDetail (
+    ID serial primary key,
+    ReturnsCode varchar(30),
+    ProductCode varchar(30),
+    SuitCode varchar(30),
+    SuitRowNo integer not null default 0,
+    ProductName varchar(100),
+    Amount integer default 0,
+    SellPrice numeric(18, 2) not null default 0,
+    Discount numeric(18, 4) not null default 1,
+    Size varchar(20),
+    ReasonID varchar(20),
+    Remark varchar(500)
 );
-alter table ReturnsDetail
-    add column if not exists ReturnsCode varchar(30),
-    add column if not exists ProductCode varchar(30),
-    add column if not exists SuitCode varchar(30),
-    add column if not exists SuitRowNo integer not null default 0,
-    add column if not exists ProductName varchar(100),
-    add column if not exists Amount integer default 0,
-    add column if not exists SellPrice numeric(18, 2) not null default 0,
-    add column if not exists Discount numeric(18, 4) not null default 1,
-    add column if not exists Size varchar(20),
-    add column if not exists ReasonID varchar(20),
-    add column if not exists Remark varchar(500);
 
 -- 退换批次 (收货批次): 抬头、包裹明细、库内处理日志
 create table ReturnBatch (
