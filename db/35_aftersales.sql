@@ -149,9 +149,6 @@ create table ReturnReason (
     Reason varchar(100),
     CategoryID integer references ReturnReasonCategory(CategoryID)
 );
--- 旧的整数编号序列 (编号曾为 serial), 保留以兼容
-create sequence ReturnReason_ReasonID_seq as integer owned by ReturnReason.ReasonID;
-
 insert into ReturnProductType(CodeNo, CodeName, Operator) values (1, '服装', 'system'), (2, '鞋', 'system');
 select setval('returnproducttype_codeno_seq', 2);
 insert into ReturnReasonCategory(CategoryID, CategoryName, ProductType) values (1, '尺码问题', '1'), (2, '质量问题', '1');
