@@ -128,7 +128,8 @@ create table OrderSnapshot (
     TimePoint varchar(50),
     Status varchar(50),
     Content text not null,
-    CreateTime timestamp not null default localtimestamp
+    CreateTime timestamp not null default localtimestamp,
+    ConfirmTime timestamp
 );
 
 -- 礼品卡: 类型与使用限制, 须购商品
