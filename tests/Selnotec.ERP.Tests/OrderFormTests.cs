@@ -236,6 +236,13 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(50m, site.OnSiteBalance);
             Assert.True(OrderForm.OnSiteExchangEnd(onSite.FormCode.ToString()));
             Assert.Equal(1, site.GetOneSitePayment(" and FormCode = " + onSite.FormCode).Rows.Count);
+            Assert.Equal(50m, site.GetOnSiteExchange(onSite.FormCode, true));
+            Assert.Equal(0m, site.GetOnSiteReturnCash(onSite.FormCode, true));
+            OrderForm cheap = new OrderForm { UserID = userId };
+            Fill(cheap, 150m);
+            cheap.CreateOnSiteOrder(notice);
+            Assert.Equal(50m, cheap.GetOnSiteReturnCash(cheap.FormCode, true));
+            Assert.Equal(0m, cheap.GetOnSiteExchange(cheap.FormCode, true));
 
             // 换货订单: 取消积分, 退款金额
             OrderForm replace = new OrderForm { UserID = userId, IsReturnVirtualAccount = true };
@@ -624,6 +631,9 @@ namespace Selnotec.ERP.Tests
 
             PayCash(of, 210m);
             Assert.Equal(210m, of.GetCanReturnPaid());
+            Assert.Equal(210m, of.CalculatePaid());
+            Assert.True(of.IsExistFormCode());
+            Assert.False(new OrderForm { FormCode = long.MaxValue }.IsExistFormCode());
             Assert.True(of.Refundment(60m, "财务", "", "少发"));
             Assert.Equal(150m, new OrderForm(of.FormCode).PaidPrice);
             Assert.Equal(60m, Money(userId));
@@ -633,6 +643,8 @@ namespace Selnotec.ERP.Tests
             Sql("update OrderForm set PrintTime = localtimestamp where FormCode = " + of.FormCode);
             Assert.True(Has(of.GetDisuseOrder(begin, end, -5, 1, "").Tables[0], of.FormCode));
             Assert.True(Has(of.GetDisusedOrder(begin, end).Tables[0], of.FormCode));
+            Assert.True(Has(of.GetCancelledAfterPrint(begin, end).Tables[0], of.FormCode));
+            Assert.False(Has(of.GetCancelledAfterPrint(end, end.AddHours(1)).Tables[0], of.FormCode));
             Assert.Equal(1, of.GetPrintOrderException("and FormCode = " + of.FormCode).Tables[0].Rows.Count);
 
             Assert.True(Has(of.ListPayments().Tables[0], OrderForm.BalanceCode, "PaymentTypeID"));
@@ -656,6 +668,9 @@ namespace Selnotec.ERP.Tests
             of.SuitTable.Rows.Add(2, "S9", "西服套装", 100m, 80m);
             Assert.True(of.ClearAndAddDetail());
             of.GetDetail();
+            Assert.Equal(2, of.AllDetailTable.Rows.Count);
+            of.AllDetailTable.Clear();
+            of.GetDetailTable();
             Assert.Equal(2, of.AllDetailTable.Rows.Count);
             Assert.Equal("西服套装", of.DetailDataTable.Select("SuitCode = 'S9'")[0]["ProductName"]);
             Assert.Equal("西服套装", of.GetSuitDetail().Rows[0]["SuitName"]);

@@ -710,6 +710,10 @@ namespace Selnotec.ERP.Tests
             Assert.Single(forms.GetDetailWithPos(code).Rows);
             Assert.Equal(20m, forms.GetReturnSumPoints(code).Rows[0]["SumMoney"]);
             Assert.Single(new ReturnsDetail().ListByNoticeCode(voucher.NoticeCode).Tables[0].Rows);
+            DatabaseFixture.Scalar("insert into Storage(HouseCode, ProductCode, QualityPos) values('" + h + "', 'R1000001', 'A-01') on conflict (HouseCode, ProductCode) do update set QualityPos = 'A-01'");
+            ReturnsDetail lines = new ReturnsDetail { ReturnsCode = code };
+            Assert.Equal(20m, One(lines.ListByReturnsCode().Tables[0])["Money"]);
+            Assert.Equal("A-01", One(lines.ListByReturnsCodeWithPos().Tables[0])["QualityPos"]);
             Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { forms.GetByFormCode(order), forms.Search(" and r.FormCode = " + order).Tables[0], forms.QueryByReturnsCode(code, 0),
                 forms.QueryByCondition(1, " and r.FormCode = " + order).Tables[0] }.Select(t => t.Rows.Count));
             Assert.Equal("退货", forms.GetOrderTask(order).Rows[0]["TaskName"]);

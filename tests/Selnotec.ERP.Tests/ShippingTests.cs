@@ -228,6 +228,7 @@ namespace Selnotec.ERP.Tests
             send.SetOutStockByOrderForm(formCode.ToString());
             Assert.Equal(send.SendCode, SendForm.GetSendCode(outStock.OutStockCode, formCode));
             Assert.Equal(new[] { send.SendCode }, Codes(outStock.GetSendForm()));
+            Assert.Equal(new[] { formCode.ToString() }, Column(send.ListByOutStockCode(), "FormCode"));
             Assert.Throws<Exception>(() => new SendForm().SetOutStockByOrderForm("1"));
 
             DataRow found = outStock.Search("HouseCode = '" + house + "'").Tables[0].Rows.Cast<DataRow>().Single();
@@ -393,6 +394,22 @@ namespace Selnotec.ERP.Tests
             Assert.True(promotion.Is0825Code2("1M02001"));
             Assert.Equal(new[] { "1T11160", "1T11161" }, promotion.GetTenpayProducts());
             Assert.Equal(new[] { "1P04080" }, Column(promotion.GetCodes_0408(new DateTime(2026, 4, 8)), "ProductCode"));
+            Q("insert into SalesPromotion values ('0806', '单耳帽', '2026-08-06', '2026-08-20'), ('0808', '醒目包', '2026-08-08', '2026-08-31'), ('199Add1', '换购', '2026-01-01', '2026-02-01'),"
+                + " ('0506', '五月', '2026-05-01', '2026-05-31'), ('0727', '七月', '2026-07-27', '2026-08-10'), ('Choice', '五折', '2000-01-01', '2099-12-31');"
+                + " insert into SalesPromotionProduct values ('0506', '1P05060', 1, 20), ('0727', '1P07270', 2, 50), ('Choice', '1C00001', 1, 33)");
+            Assert.False(promotion.Is0806Over(new DateTime(2026, 8, 10)));
+            Assert.True(promotion.Is0806Over(new DateTime(2026, 8, 21)));
+            Assert.False(promotion.Is0808Over(new DateTime(2026, 8, 30)));
+            Assert.True(promotion.Is0808Over(new DateTime(2026, 9, 1)));
+            Assert.False(promotion.Is199Add1Over(new DateTime(2026, 1, 15)));
+            Assert.True(promotion.Is199Add1Over(new DateTime(2026, 3, 1)));
+            Assert.False(promotion.Is0825Over(new DateTime(2026, 9, 1)));
+            Assert.True(promotion.Is0825Over(new DateTime(2026, 10, 1)));
+            Assert.True(promotion.IsHDOver(DateTime.Now));
+            Assert.Equal(new[] { "1P05060" }, Column(promotion.GetCodes_0506(new DateTime(2026, 5, 6)), "ProductCode"));
+            Assert.Empty(promotion.GetCodes_0506(new DateTime(2026, 6, 6)).Rows);
+            Assert.Equal(50m, promotion.GetCodes_0727(new DateTime(2026, 7, 28)).Tables[0].Rows[0]["Price"]);
+            Assert.Equal(new[] { "1C00001" }, Column(promotion.GetChoice(), "ProductCode"));
 
             int ruleId = 0;
             string ruleName = null;

@@ -94,6 +94,10 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode"));
             Assert.Equal(new[] { "0101" }, Col(houses.GetManageByCode(employee, "0101"), "HouseCode"));
             Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageHousesSample(employee, "0100"), "HouseCode"));
+            Assert.Equal(new[] { "0100", "0101", "0104" }, Col(houses.GetManageHouses(employee), "HouseCode"));
+            string material = Unique("M");
+            Sql("insert into Storehouse(HouseCode, ParentNo, HouseType, HouseName, IsCancelled) values ('" + material + "', '0100', 3, '辅料库', true), ('" + material + "2', '0100', 3, '辅料库2', false)");
+            Assert.Equal(new[] { material + "2" }, Col(houses.ListByTypeNew(Storehouse.EnumHouseType.material), "HouseCode"));
         }
 
         [Fact]
@@ -542,6 +546,10 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("零库", rdpl.ToWhere);
             Assert.Equal(new[] { "A-01", "A-02", "" }, Col(auto, "调出货位"));
             Assert.Equal(6, auto.Rows[2]["正品数量"]);
+            DataRow move = rdpl.QueryRedeployHeadInfoAutoQuery(RMode.MoveStockDetail, rdpl.RedeployCode, p1, "01", RType.PalletHand).Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { p1, 5, "A-02" }, new[] { move["ProductCode"], move["Quality"], move["LocationNo"] });
+            Assert.Single(rdpl.QueryRedeployHeadInfoAutoQuery(RMode.Head, rdpl.RedeployCode, p2, "01", RType.PalletHand).Rows);
+            Assert.Empty(rdpl.QueryRedeployHeadInfoAutoQuery(RMode.Head, rdpl.RedeployCode, "", "02", RType.PalletHand).Rows);
             Assert.True(rdpl.QueryDepeloyByProductAndCity(p1, "0101") && !rdpl.QueryDepeloyByProductAndCity(p1, "0201"));
 
             Assert.True(rdpl.RedeployStorage(rdpl.RedeployCode, "keeper"));

@@ -186,6 +186,9 @@ namespace Selnotec.ERP.Tests
             SupplierBll supplier = new SupplierBll { SupplierType = (byte)SupplierType.material };
 
             Assert.Contains(material, Col<int>(supplier.ListBySupplierTypeForDataTable(), "编号"));
+            DataTable byType = supplier.ListBySupplierType().Tables[0];
+            Assert.Contains(material, Col<int>(byType, "SupplierID"));
+            Assert.DoesNotContain(product, Col<int>(byType, "SupplierID"));
             Assert.DoesNotContain(product, Col<int>(supplier.ListForComboBox(), "SupplierID"));
             Assert.Contains(product, Col<int>(supplier.ListForFinishClothes(), "SupplierID"));
             Assert.Contains(entrust, Col<int>(supplier.GetProcSupplier(), "SupplierID"));
