@@ -16,6 +16,7 @@ using Selnotec.ERP.Model.Order;
 using Selnotec.Services;
 using Selnotec.Services.Marketing.DTO;
 using Xunit;
+using static Selnotec.ERP.Tests.DatabaseFixture;
 
 namespace Selnotec.ERP.Tests
 {
@@ -23,11 +24,6 @@ namespace Selnotec.ERP.Tests
     public class CSMailTests
     {
         private static int mOrderSeq;
-
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static List<string> Column(DataTable dt, string column)
         {

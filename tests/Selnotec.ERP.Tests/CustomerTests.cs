@@ -3,16 +3,13 @@ using System.Data;
 using System.Linq;
 using Selnotec.ERP.BLL.Customer;
 using Xunit;
+using static Selnotec.ERP.Tests.DatabaseFixture;
 
 namespace Selnotec.ERP.Tests
 {
     [Collection("db")]
     public class CustomerTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
-        }
 
         private static Users NewUser(string password = "secret1")
         {

@@ -34,6 +34,14 @@ namespace Selnotec.ERP.Tests
             Environment.SetEnvironmentVariable("ERP_CONNSTRING", builder.ConnectionString);
         }
 
+        /// <summary>
+        /// A code no other test uses: the prefix and hex digits.
+        /// </summary>
+        public static string Unique(string prefix, int length = 8)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, length);
+        }
+
         public static object Scalar(string sql)
         {
             using (NpgsqlConnection conn = new NpgsqlConnection(DBConn.ConnString))

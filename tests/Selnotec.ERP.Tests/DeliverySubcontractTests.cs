@@ -6,6 +6,7 @@ using Selnotec.ERP.BLL.Subcontract;
 using Selnotec.ERP.Model.ThirdExpress;
 using Selnotec.Services.Logistics.Subcontract.DTO;
 using Xunit;
+using static Selnotec.ERP.Tests.DatabaseFixture;
 
 namespace Selnotec.ERP.Tests
 {
@@ -85,11 +86,6 @@ namespace Selnotec.ERP.Tests
             string nr;
             dms.OrderThirdPartyEdit(2, list, station, statusNew, statusOld, "op", "", "", "", man, 0, out nr);
             return nr;
-        }
-
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
         private static string OutStoredForm(string supplier, string house, string product, int amount)

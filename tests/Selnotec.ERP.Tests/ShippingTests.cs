@@ -14,6 +14,7 @@ using Selnotec.ERP.Common.Data;
 using Selnotec.ERP.Model.Order;
 using Selnotec.Services.Delivery.DTO;
 using Xunit;
+using static Selnotec.ERP.Tests.DatabaseFixture;
 
 namespace Selnotec.ERP.Tests
 {
@@ -30,11 +31,6 @@ namespace Selnotec.ERP.Tests
         private static DateTime Today
         {
             get { return Now.Date; }
-        }
-
-        private static string Unique(string prefix, int length = 8)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, length);
         }
 
         private static List<string> Column(DataTable dt, string column)

@@ -9,6 +9,7 @@ using Selnotec.ERP.Model.PO;
 using Selnotec.ERP.Model.Supplier;
 using Xunit;
 using SupplierBll = Selnotec.ERP.BLL.Supplier.Supplier;
+using static Selnotec.ERP.Tests.DatabaseFixture;
 
 namespace Selnotec.ERP.Tests
 {
@@ -22,11 +23,6 @@ namespace Selnotec.ERP.Tests
         private static readonly FactoryBll Factories = new FactoryBll();
         private static readonly SupplierBll Suppliers = new SupplierBll();
         private static readonly DateTime None = DateTime.MinValue;
-
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static IEnumerable<T> Col<T>(DataTable table, string column)
         {
