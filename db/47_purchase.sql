@@ -292,6 +292,9 @@ end $$;
 -- 多品上架完成: 按上架记录计入库存
 create or replace function Purchase_MultiInStoreSure(p_code varchar, p_admin varchar) returns void language plpgsql as $$
 begin
+    if not exists (select 1 from Purchase where PurchaseCode = p_code and Status in (1, 11, 12, 13, 14, 16)) then
+        return;
+    end if;
     update PurchaseDetail d set Quality = coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode and x.IsQuality), 0),
         BrokenAmount = coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode and not x.IsQuality), 0)
     where PurchaseCode = p_code;
@@ -312,15 +315,15 @@ begin
         return 0;
     end if;
     if exists (select 1 from PurchaseDetail d left join Storage s on s.HouseCode = p_house and s.ProductCode = d.ProductCode
-               where d.PurchaseCode = p_code and (d.Quality > coalesce(s.Quality, 0) or d.BrokenAmount > coalesce(s.Broken, 0))) then
+               where d.PurchaseCode = p_code and (d.Quality > coalesce(s.Quality, 0) or d.BrokenAmount > coalesce(s.Broken, 0) or d.Unrepaired > coalesce(s.Unrepaired, 0))) then
         return -1;
     end if;
     v_new := VoucherSerialNumber_Get('HC', p_house, 4);
     insert into Purchase(PurchaseCode, HouseCode, SupplierID, SupplierName, Remark, Maker, Status, ContractCode, OriginalPurchaseCode, StoreTime, PurchaseTime, FactoryID)
     select v_new, p_house, SupplierID, SupplierName, p_reason, p_maker, -2, ContractCode, p_code, localtimestamp, localtimestamp, FactoryID from Purchase where PurchaseCode = p_code;
-    insert into PurchaseDetail(PurchaseCode, ProductCode, ClothesCode, ProductName, Unit, Size, Amount, Quality, BrokenAmount, UnitPrice, TaxRate)
-    select v_new, ProductCode, ClothesCode, ProductName, Unit, Size, -Amount, -Quality, -BrokenAmount, UnitPrice, TaxRate from PurchaseDetail where PurchaseCode = p_code;
-    update Storage s set Quality = s.Quality - d.Quality, Broken = s.Broken - d.BrokenAmount from PurchaseDetail d
+    insert into PurchaseDetail(PurchaseCode, ProductCode, ClothesCode, ProductName, Unit, Size, Amount, Quality, BrokenAmount, Unrepaired, UnitPrice, TaxRate)
+    select v_new, ProductCode, ClothesCode, ProductName, Unit, Size, -Amount, -Quality, -BrokenAmount, -Unrepaired, UnitPrice, TaxRate from PurchaseDetail where PurchaseCode = p_code;
+    update Storage s set Quality = s.Quality - d.Quality, Broken = s.Broken - d.BrokenAmount, Unrepaired = s.Unrepaired - d.Unrepaired from PurchaseDetail d
     where d.PurchaseCode = p_code and s.HouseCode = p_house and s.ProductCode = d.ProductCode;
     return 1;
 end $$;
@@ -366,7 +369,6 @@ create table ReturnsForm (
     ProductSum numeric(18, 2) not null default 0,
     TotalSum numeric(18, 2) not null default 0,
     ReturnMoney numeric(18, 2) default 0,
-    CanReturnMoney numeric(18, 2) default 0,
     CiXiu numeric(18, 2) not null default 0,
     ZhiBan numeric(18, 2) not null default 0,
     PackageSum numeric(18, 2) not null default 0,
@@ -450,7 +452,7 @@ begin
     select v_house, d.ProductCode, coalesce(max(d.ProductName), ''), coalesce(max(d.Size), ''), sum(d.Amount) from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode
     where r.BatchNo = p_batch and r.Status = 0 group by d.ProductCode
     on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality;
-    update ReturnsForm set Status = 1, InTime = localtimestamp, Operator = p_oper where BatchNo = p_batch and Status = 0;
+    update ReturnsForm set Status = 1, InTime = localtimestamp, AuditTime = localtimestamp, Operator = p_oper where BatchNo = p_batch and Status = 0;
     update ReturnBatch set Status = p_status, InTime = localtimestamp, Operator = p_oper where BatchNo = p_batch;
     return true;
 end $$;

@@ -180,7 +180,8 @@ namespace Selnotec.ERP.DAL
         /// </summary>
         public DataSet Search(string condition)
         {
-            return SqlHelper.ExecuteDataSet(Heads + "where 1=1 " + condition + " order by p.PurchaseCode; select coalesce(sum(d.Amount), 0)::int, coalesce(sum(d.UnitPrice * d.Amount), 0)" + Lines + "where 1=1 " + condition);
+            return SqlHelper.ExecuteDataSet(Heads + "where p.PurchaseCode in (select p.PurchaseCode from Purchase p left join PurchaseDetail d on d.PurchaseCode = p.PurchaseCode where 1=1 " + condition + ") " +
+                "order by p.PurchaseCode; select coalesce(sum(d.Amount), 0)::int, coalesce(sum(d.UnitPrice * d.Amount), 0)" + Lines + "where 1=1 " + condition);
         }
 
         public DataTable SearchDetailPurchaseAndBackTrack(List<string> pPurchaseCodes, List<string> pBacktrackCodes)

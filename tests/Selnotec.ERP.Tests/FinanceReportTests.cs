@@ -367,7 +367,7 @@ namespace Selnotec.ERP.Tests
         {
             DateTime day = new DateTime(1990, 1, 1).AddDays(NewId() % 3000);
             long[] codes = SeedOrders(day, O("", "", 100, true, "R1", "M", 1, 0, 0), O("", "", 200, false, "R1", "M", 1, 1, 0), O("", "", 50, true, "R2", "M", 1, 0, 1));
-            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime) values"
+            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, TotalSum, CreateTime, InTime) values"
                 + "('T" + codes[0] + "', " + codes[0] + ", 0, 80, 80, " + Q(day.AddHours(12)) + ", null), ('C" + codes[2] + "', " + codes[2] + ", 1, 0, 50, " + Q(day.AddHours(12)) + ", " + Q(day.AddHours(13)) + ")");
             BLL.Report.Report report = new BLL.Report.Report();
             report.GetSummary(day, day.AddDays(1).AddSeconds(-1));
@@ -587,7 +587,7 @@ namespace Selnotec.ERP.Tests
             long[] codes = SeedOrders(day, O("北京", "北京", 20, true, "E1", "M", 2), O("北京", "北京", 30, true, "E2", "L", 1), O("北京", "北京", 15, true, "E3", "S", 3));
             string t = day.ToString("yyyy-MM-dd");
             string emp = "emp" + NewId();
-            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney, CreateTime, InTime, NewFormCode, Operator) values"
+            Sql("insert into ReturnsForm(ReturnsCode, FormCode, ReturnsType, ReturnMoney, TotalSum, CreateTime, InTime, NewFormCode, Operator) values"
                 + "('R" + codes[0] + "', " + codes[0] + ", 0, 20, 20, '" + t + " 10:00', '" + t + " 18:00', null, '" + emp + "'),"
                 + "('C" + codes[0] + "', " + codes[0] + ", 1, 0, 10, '" + t + " 11:00', null, " + codes[2] + ", '" + emp + "'),"
                 + "('D" + codes[0] + "', " + codes[0] + ", 1, 0, 5, '" + t + " 12:00', null, null, 'other'),"

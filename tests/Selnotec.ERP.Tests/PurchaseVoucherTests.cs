@@ -101,6 +101,8 @@ namespace Selnotec.ERP.Tests
             viewed.QualitySum = 2;
             viewed.RemarkAudit = "同意";
             Assert.True(viewed.Save());
+            viewed.View(sc.ScrapNo);
+            Assert.Equal(new object[] { 2, "同意" }, new object[] { viewed.QualitySum, viewed.RemarkAudit });
 
             Scrap.ScrapQueryTimeType make = Scrap.ScrapQueryTimeType.MakeTime;
             Assert.Equal(sc.ScrapNo, sc.GetScrapByConditions(From, To, true, make, h, "S1000001", true, Scrap.ScrapStatusEnum.Confirm, true).Single().ScrapNo);
@@ -130,7 +132,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ScrapLinesAreModifiedReplacedClearedAndOutStocked()
         {
-            string h = NewHouse("S2000001", 0, 5, 0, "S2000002", 0, 4, 0);
+            string h = NewHouse("S2000001", 0, 9, 0, "S2000002", 0, 4, 0);
             string no = NewScrap(h).ScrapNo;
             ScrapDetail lines = new ScrapDetail();
             new ScrapDetail { ScrapNo = no, ProductCode = "S2000001", ProductName = "衬衫", Quality = 2, Unit = "件", Size = "L", UpdateBy = "库管" }.InsertScrapDetail();
@@ -152,7 +154,7 @@ namespace Selnotec.ERP.Tests
             Assert.False(lines.OutStock(no, "S2000001", 4, "10.0.0.1"));
             Assert.True(lines.OutStockBatch(no, "10.0.0.1"));
             Assert.True(lines.ScrapAddBrokenOnWay(no, "S2000002", 2));
-            Assert.Equal(new[] { 1, 0, 2 }, new[] { Stock(h, "S2000001", "Broken"), Stock(h, "S2000002", "Broken"), Stock(h, "S2000002", "BrokenOnWay") });
+            Assert.Equal(new[] { 5, 0, 2 }, new[] { Stock(h, "S2000001", "Broken"), Stock(h, "S2000002", "Broken"), Stock(h, "S2000002", "BrokenOnWay") });
             Assert.True(lines.ClearScrapDetail(no));
             Assert.Empty(lines.GetDetailbyScrapID(no).Rows);
         }
@@ -237,7 +239,7 @@ namespace Selnotec.ERP.Tests
             decimal sum;
             Assert.Equal(b.BacktrackCode, One(viewed.SearchOutStock("", h, "库管", s, "", DateTime.Today, DateTime.Today, -1, -1, "", out amount, out sum))["BacktrackCode"]);
             Assert.Equal(new[] { 6m, 60m }, new[] { amount, sum });
-            Assert.Equal(2, viewed.ExportDetail("", h, "", s, "", DateTime.Today, DateTime.Today.AddDays(1), 0, -1, "").Rows[0]["残品数"]);
+            Assert.Equal(2, viewed.ExportDetail("", h, "", s, "", DateTime.Today, DateTime.Today, 0, -1, "").Rows[0]["残品数"]);
             Assert.Single(viewed.GetByStatus(2, "", L(h)).Rows);
             Assert.Contains(b.BacktrackCode, Col<string>(viewed.GetByStatus1(2, ""), "BacktrackCode"));
             Assert.Single(viewed.Search(" and b.HouseCode = '" + h + "'").Rows);
@@ -292,7 +294,6 @@ namespace Selnotec.ERP.Tests
             DatabaseFixture.Scalar("update Backtrack set PayState = 1 where BacktrackCode = '" + b.BacktrackCode + "'");
             Assert.Equal("返厂单已结算，不能再修改合同号", Error(() => b.UpdateContractCode(b.BacktrackCode, c)));
             Assert.True(b.IsRequireRatify(s, 1m));
-            Assert.False(b.IsRequireRatifyFanKu(s, 0m));
         }
 
         private static Purchase NewPurchase(string house, int supplier, string contract, string product, int amount, decimal price)
@@ -390,6 +391,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(-1, quality);
             Assert.Equal(new[] { true, true, false }, new[] { v.IsEverStored("J2000001", true), v.IsEverStored("J200000", false), v.IsEverStored("J2000002", true) });
             Assert.Equal(3, v.GetRedeployDetailByPurchaseDetail(new Selnotec.ERP.Model.StockRedeploy { Percentage = 0.5m }).DetailList.Single().Quality);
+            Assert.Equal(1, v.HongChongInStore("红冲"));
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { Stock(h, "J2000001"), Stock(h, "J2000001", "Broken"), Stock(h, "J2000001", "Unrepaired") });
         }
 
         [Fact]
@@ -451,7 +454,8 @@ namespace Selnotec.ERP.Tests
             p.UpdateContractCode(p.PurchaseCode, c);
             Assert.Equal(c, Viewed(p.PurchaseCode).ContractCode);
             Assert.Equal("合同号不正确，或者不属于该供应商", Error(() => p.UpdateContractCode(p.PurchaseCode, "HTNONE")));
-            p.RequestPay(L(p.PurchaseCode));
+            p.RequestPay(L(p.PurchaseCode, open.PurchaseCode));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(RequestPayTime) from Purchase where PurchaseCode in ('" + p.PurchaseCode + "', '" + open.PurchaseCode + "')"));
             p.Pay(L(p.PurchaseCode), "财务01");
             Assert.Equal((int)Purchase.PayFlag.approved, Viewed(p.PurchaseCode).PayState);
             Assert.Equal("该单已经结算过了！", Error(() => p.IsBillCanBeAdjust(p.PurchaseCode)));
@@ -478,6 +482,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("A-01", p.ListByPurchaseCodeForMulti(no).Rows[0]["Locations"].ToString().Split(':', ',')[1]);
             Assert.Equal(2, p.ListByPurchaseCodeForMulti("", From, To).Select("PurchaseCode = '" + no + "'").Length);
             p.HouseAdmin = "库管";
+            p.MultiInStroeSure();
             p.MultiInStroeSure();
             Assert.Equal(Purchase.PurchaseStatus.checkin, Viewed(no).StatusEnum);
             Assert.Equal(new[] { 4, 1, 2 }, new[] { Stock(h, "J6000001"), Stock(h, "J6000001", "Broken"), Stock(h, "J6000002") });
@@ -534,6 +539,7 @@ namespace Selnotec.ERP.Tests
             decimal sum;
             Assert.Equal(2, p.Search(bySupplier, out goods, out sum).Rows.Count);
             Assert.Equal(new[] { 8m, 80m }, new[] { goods, sum });
+            Assert.Single(p.Search(bySupplier + " and d.ProductCode = 'J8000002'", out goods, out sum).Rows);
         }
 
         [Fact]
@@ -559,6 +565,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(10m, b.GetUnitPriceByFankuContractCodeSkuId(c, "J9000001").Tables[0].Rows[0]["UnitPrice"]);
             Assert.Equal(0.17m, b.GetInTaxRateByFanKuContractCode(c));
             Assert.Equal(new[] { false, true }, new[] { b.IsRequireRatify(s, 60m), b.IsRequireRatify(s, 61m) });
+            DatabaseFixture.Scalar("update Purchase set TargetSupplierID = " + s + " where PurchaseCode = '" + p.PurchaseCode + "'");
+            Assert.Equal(new[] { false, true }, new[] { b.IsRequireRatifyFanKu(s, 60m), b.IsRequireRatifyFanKu(s, 61m) });
 
             // 统退: 库房中该供应商的商品全部退回
             Backtrack all = new Backtrack { HouseCode = h, SupplierID = s, Maker = "采购" };
@@ -596,6 +604,7 @@ namespace Selnotec.ERP.Tests
             DataRow row = One(line.ListByCondition("11200001", 0, "衬", true, From, To, h));
             Assert.Equal(new object[] { 6, 11m, 0.13m }, new[] { row["Amount"], row["UnitPrice"], row["TaxRate"] });
             Assert.Null(line.ListByCondition("11200001", 99, "", false, From, To, h));
+            Assert.Single(line.ListByCondition("11200001", true, From, To, h).Rows);
             Assert.Single(line.GetPurchasesByProductCode("11200001", "BJ").Rows);
             Assert.Null(line.GetPurchasesByProductCode("11200001", "SH"));
             Assert.Single(line.GetPurchasesByProductBarCode((string)DatabaseFixture.Scalar("select ClothesBarCode('11200001')"), "").Rows);
@@ -664,8 +673,10 @@ namespace Selnotec.ERP.Tests
             Assert.Empty(batches.QueryBatchInfoByBatchNo(2, head.BatchNo).Rows);
             using (Unit())
             {
-                Assert.Equal(2, batches.QueryBatchInfoByBatchNoWithUnitWork(1, head.BatchNo).Rows.Count);
+                Assert.True(batches.EditDetail(1, new ReturnBatchDetail { BatchNo = head.BatchNo, ParcelNo = "P003", FormCode = order }));
+                Assert.Equal(3, batches.QueryBatchInfoByBatchNoWithUnitWork(1, head.BatchNo).Rows.Count);
             }
+            Assert.Equal(2, batches.QueryBatchInfoByBatchNo(1, head.BatchNo).Rows.Count);
             using (SqlDataReader reader = batches.GetReaderByBatchNo(1, head.BatchNo))
             {
                 Assert.True(reader.Read());
@@ -708,7 +719,8 @@ namespace Selnotec.ERP.Tests
 
             Assert.Equal(20m, One(forms.GetDetail(code))["Money"]);
             Assert.Single(forms.GetDetailWithPos(code).Rows);
-            Assert.Equal(20m, forms.GetReturnSumPoints(code).Rows[0]["SumMoney"]);
+            DatabaseFixture.Scalar("insert into Product(ProductCode, RootCode, DirCode, ProductName, Points) values('R100000', 'R', 'R1', '衬衫', 5)");
+            Assert.Equal(new object[] { 20m, 10 }, new[] { forms.GetReturnSumPoints(code).Rows[0]["SumMoney"], forms.GetReturnSumPoints(code).Rows[0]["SumPoints"] });
             Assert.Single(new ReturnsDetail().ListByNoticeCode(voucher.NoticeCode).Tables[0].Rows);
             DatabaseFixture.Scalar("insert into Storage(HouseCode, ProductCode, QualityPos) values('" + h + "', 'R1000001', 'A-01') on conflict (HouseCode, ProductCode) do update set QualityPos = 'A-01'");
             ReturnsDetail lines = new ReturnsDetail { ReturnsCode = code };
@@ -781,7 +793,7 @@ namespace Selnotec.ERP.Tests
             forms.EditReturn(2, reject, "库管", "10.0.0.1", head.BatchNo);
             forms.EditReturn(3, reject, "库管", "10.0.0.1", head.BatchNo);
             DataRow edited = One(forms.QueryByReturnsCode(reject.Code, 0));
-            Assert.Equal(new object[] { 10.1m, 8m }, new[] { edited["ProductSum"], edited["TransferPrice"] });
+            Assert.Equal(new object[] { 10.1m, 8m, true }, new[] { edited["ProductSum"], edited["TransferPrice"], edited["IsUnClear"] });
 
             head.Status = 1;
             using (Unit())
@@ -812,6 +824,7 @@ namespace Selnotec.ERP.Tests
             Assert.DoesNotContain(normal.Code, forms.GetReturnReceiptNormalReturnsCode().Select(p => p.First));
             head.Status = 1;
             Assert.True(forms.EditReturnIn(head, "库管", "10.0.0.1"));
+            Assert.Equal(1L, DatabaseFixture.Scalar("select count(AuditTime) from ReturnsForm where ReturnsCode = '" + normal.Code + "'"));
             Assert.Contains(forms.GetReturnReceiptNormalReturnsCode(), p => p.First == normal.Code && p.Second == order.ToString());
             Assert.Contains(reject.Code, forms.GetReturnOnSiteRejectReturnsCode().Select(p => p.First));
 
@@ -823,7 +836,7 @@ namespace Selnotec.ERP.Tests
             Assert.True(forms.AcceptAnalyzeException(normal.Code, out acceptId));
             Assert.Equal(new[] { true, false }, new[] { forms.IsAcceptMade(acceptId), forms.IsAcceptMade("SLNONE") });
             Assert.DoesNotContain(normal.Code, forms.GetAnalyzeExceptionReturnsCode());
-            Assert.True(forms.AcceptAnalyzeExceptionUpdateUserPoints(normal.Code));
+            Assert.Equal(new[] { true, false }, new[] { forms.AcceptAnalyzeExceptionUpdateUserPoints(normal.Code), forms.AcceptAnalyzeExceptionUpdateUserPoints(normal.Code) });
             Assert.Equal(70, DatabaseFixture.Scalar("select Points from Bank where UserID = " + user));
         }
     }

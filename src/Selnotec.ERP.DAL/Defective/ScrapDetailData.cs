@@ -7,9 +7,9 @@ namespace Selnotec.ERP.DAL.Defective
     /// </summary>
     public class ScrapDetailData
     {
-        private const string OutStockSql = "with d as (select sd.ScrapNo, sd.ProductCode, s.HouseCode, {0} as Amount from ScrapDetail sd join Scrap s on s.ScrapNo = sd.ScrapNo where sd.ScrapNo = @ScrapNo{1}), " +
+        private const string OutStockSql = "with d as (select sd.ScrapNo, sd.ProductCode, s.HouseCode, {0} as Amount from ScrapDetail sd join Scrap s on s.ScrapNo = sd.ScrapNo where sd.ScrapNo = @ScrapNo and sd.OutAmount + {0} <= sd.Quality{1}), " +
             "st as (update Storage t set Broken = t.Broken - d.Amount from d where t.HouseCode = d.HouseCode and t.ProductCode = d.ProductCode and t.Broken >= d.Amount returning t.ProductCode) " +
-            "update ScrapDetail sd set OutAmount = d.Amount, OutIP = @IP from d where sd.ScrapNo = d.ScrapNo and sd.ProductCode = d.ProductCode and d.ProductCode in (select ProductCode from st)";
+            "update ScrapDetail sd set OutAmount = sd.OutAmount + d.Amount, OutIP = @IP from d where sd.ScrapNo = d.ScrapNo and sd.ProductCode = d.ProductCode and d.ProductCode in (select ProductCode from st)";
 
         public DataSet GetDetailbyScrapID(string scrapId)
         {
@@ -38,7 +38,7 @@ namespace Selnotec.ERP.DAL.Defective
         }
 
         /// <summary>
-        /// 报废出库: 扣减报废单库房的残品库存, 不足则不出
+        /// 报废出库: 扣减报废单库房的残品库存, 不足或超出报废数则不出
         /// </summary>
         public bool OutStock(string scrapNo, string productCode, int amount, string ip)
         {

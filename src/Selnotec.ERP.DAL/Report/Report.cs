@@ -37,11 +37,11 @@ namespace Selnotec.ERP.DAL.Report
                 + " sum(d.OrderAmount * d.CostPrice) as SentOrdersCost, sum(d.OrderAmount * d.SellPrice) as SentOrdersSell"
                 + " from OrderForm f left join OrderDetail d on d.FormCode = f.FormCode where f.SendTime between @Begin and @End) s,"
                 + " (select count(*) filter (where ReturnsType = 0) as ReturnOrders, sum(ReturnMoney) filter (where ReturnsType = 0) as ReturnSum,"
-                + " count(*) filter (where ReturnsType = 1) as ChangeOrders, sum(CanReturnMoney) filter (where ReturnsType = 1) as ChangeSum,"
-                + " count(*) filter (where ReturnsType = 2) as RejectOrders, sum(CanReturnMoney) filter (where ReturnsType = 2) as RejectSum,"
+                + " count(*) filter (where ReturnsType = 1) as ChangeOrders, sum(TotalSum) filter (where ReturnsType = 1) as ChangeSum,"
+                + " count(*) filter (where ReturnsType = 2) as RejectOrders, sum(TotalSum) filter (where ReturnsType = 2) as RejectSum,"
                 + " count(*) filter (where ReturnsType is null) as notypeReturn, sum(ReturnMoney) filter (where ReturnsType is null) as notypeReturnSum"
                 + " from ReturnsForm where CreateTime between @Begin and @End) r,"
-                + " (select count(*) as ChangeIn, sum(CanReturnMoney) as ChangeInSum from ReturnsForm where ReturnsType = 1 and InTime between @Begin and @End) ci",
+                + " (select count(*) as ChangeIn, sum(TotalSum) as ChangeInSum from ReturnsForm where ReturnsType = 1 and InTime between @Begin and @End) ci",
                 SqlHelper.Param("@Begin", begin), SqlHelper.Param("@End", end)).CreateDataReader();
         }
 
@@ -105,7 +105,7 @@ namespace Selnotec.ERP.DAL.Report
         public DataSet GetAfterSaleDetail(int y, int m)
         {
             return SqlHelper.ExecuteDataSet("select r.ReturnsCode as 退换货单号, r.FormCode as 订单号, case r.ReturnsType when 0 then '退货' when 1 then '换货' when 2 then '拒收' else '其他' end as 类型,"
-                + " r.ReturnMoney as 退款金额, r.CanReturnMoney as 应退金额, r.CreateTime as 申请时间, r.InTime as 入库时间 from ReturnsForm r"
+                + " r.ReturnMoney as 退款金额, r.TotalSum as 应退金额, r.CreateTime as 申请时间, r.InTime as 入库时间 from ReturnsForm r"
                 + " where r.CreateTime >= make_date(@Y, @M, 1) and r.CreateTime < make_date(@Y, @M, 1) + interval '1 month' order by r.CreateTime, r.ReturnsCode",
                 SqlHelper.Param("@Y", y), SqlHelper.Param("@M", m));
         }

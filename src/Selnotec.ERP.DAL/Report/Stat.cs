@@ -229,7 +229,7 @@ namespace Selnotec.ERP.DAL.Report
         /// </summary>
         public DataSet AfterSalesView(DateTime begin, DateTime end, out int orders, out int ordersSum, out int changeOut)
         {
-            DataSet ds = Query("select ReturnsCode, FormCode, ReturnsType, ReturnMoney, CanReturnMoney from ReturnsForm where CreateTime between @Begin and @End order by ReturnsCode;"
+            DataSet ds = Query("select ReturnsCode, FormCode, ReturnsType, ReturnMoney, TotalSum as CanReturnMoney from ReturnsForm where CreateTime between @Begin and @End order by ReturnsCode;"
                 + " select o.FormCode, o.Price, coalesce(sum(d.OrderAmount), 0) as Amount from OrderForm o left join OrderDetail d on d.FormCode = o.FormCode where o.SendTime between @Begin and @End group by o.FormCode, o.Price;"
                 + " select d.FormCode, d.ProductCode, d.OrderAmount as Amount, d.SellPrice from ReturnsForm r join OrderDetail d on cast(d.FormCode as varchar(30)) = cast(r.NewFormCode as varchar(30))"
                 + " where r.ReturnsType = 1 and r.CreateTime between @Begin and @End", begin, end);
@@ -245,14 +245,14 @@ namespace Selnotec.ERP.DAL.Report
 
         public DataSet RepetitiousChangeView(DateTime begin, DateTime end)
         {
-            return Query("select FormCode as 订单号, count(*) as 换货次数, sum(CanReturnMoney) as 换货金额 from ReturnsForm where ReturnsType = 1 and CreateTime between @Begin and @End"
+            return Query("select FormCode as 订单号, count(*) as 换货次数, sum(TotalSum) as 换货金额 from ReturnsForm where ReturnsType = 1 and CreateTime between @Begin and @End"
                 + " group by FormCode having count(*) > 1 order by 1", begin, end);
         }
 
         public List<string[]> GetReturnReplaceBaseStat(DateTime begin, DateTime end)
         {
             List<string[]> list = new List<string[]>();
-            foreach (DataRow row in Query("select case ReturnsType when 0 then '退货' when 1 then '换货' when 2 then '拒收' else '其他' end, count(*), coalesce(sum(CanReturnMoney), 0)"
+            foreach (DataRow row in Query("select case ReturnsType when 0 then '退货' when 1 then '换货' when 2 then '拒收' else '其他' end, count(*), coalesce(sum(TotalSum), 0)"
                 + " from ReturnsForm where CreateTime between @Begin and @End group by ReturnsType order by ReturnsType", begin, end).Tables[0].Rows)
             {
                 list.Add(new string[] { Convert.ToString(row[0]), Convert.ToString(row[1]), Convert.ToString(row[2]) });

@@ -141,7 +141,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         {
             return SqlHelper.ExecuteDataTable("select b.BacktrackCode as 退供单号, b.HouseCode as 仓库, s.SupplierName as 供应商, b.ContractCode as 合同号, b.AuditTime as 出库时间, d.ProductCode as 商品编号, " +
                 "d.ProductName as 商品名称, d.Size as 尺码, d.Quality as 正品数, d.Broken as 残品数, d.Unrepaired as 待修数, d.UnitPrice as 单价 " + OutStockWhere + "order by b.BacktrackCode, d.ProductCode",
-                OutStockParams(backtrackCode, houseCode, byPeople, supplierID, employeeNo, beginTime, endTime, payState, backType, contractId));
+                OutStockParams(backtrackCode, houseCode, byPeople, supplierID, employeeNo, beginTime.Date, endTime.Date.AddDays(1), payState, backType, contractId));
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         private const string Insert = "insert into ReturnsForm(ReturnsCode, ReturnsType, NoticeCode, FormCode, NewFormCode, HouseCode, Remark, Maker, MakerName, TransferPrice, ProductSum, TotalSum, ReturnMoney, " +
             "ExpressCompanyID, ReasonID, CiXiu, ZhiBan, PackageSum, BatchNo, ParcelNo, IsUnClear, Ip, Operator) ";
         private const string InsertList = "@Code, @Type, @NoticeCode::varchar, @FormCode, @NewFormCode::bigint, @HouseCode::varchar, @Remark::varchar, @Maker::varchar, @MakerName::varchar, @Freight, @ProductSum, " +
-            "@TotalSum, @ReturnMoney, @ExpressCompanyID, @ReasonID::varchar, @CiXiu, @ZhiBan, @PackageSum, @BatchNo::varchar, @ParcelNo::varchar, @IsUnClear, @Ip::varchar, @Operator::varchar";
+            "@TotalSum, @ReturnMoney, @ExpressCompanyID, @ReasonID::varchar, @CiXiu, @ZhiBan, @PackageSum, @BatchNo::varchar, @ParcelNo::varchar, coalesce(@IsUnClear::boolean, false), @Ip::varchar, @Operator::varchar";
         private const string InsertValues = "values (" + InsertList + ")";
         private const string CanReturnMoney = "select coalesce((select Price from OrderForm where FormCode = @FormCode), 0) - coalesce((select sum(ReturnMoney) from ReturnsForm where FormCode = @FormCode and Status <> -1), 0)";
         private const string RefundMoney = "greatest(coalesce(r.ReturnMoney, 0) - r.CiXiu - r.ZhiBan - r.PackageSum, 0)";
@@ -104,21 +104,21 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
 
         public void EditReturn(int editType, ReturnInVoucher voucher, string batchNo, string oper)
         {
-            EditReturn(editType, voucher, batchNo, oper, null, null, false, null);
+            EditReturn(editType, voucher, batchNo, oper, null, null, null, null);
         }
 
         public void EditReturn(int editType, ReturnInVoucher voucher, string batchNo, string oper, string ip)
         {
-            EditReturn(editType, voucher, batchNo, oper, null, null, false, ip);
+            EditReturn(editType, voucher, batchNo, oper, null, null, null, ip);
         }
 
         /// <summary>
         /// editType 1: 在批次中新建退换货单 (单号已生成); 其它: 把已有单据归入批次并改金额
         /// </summary>
-        public void EditReturn(int editType, ReturnInVoucher voucher, string batchNo, string oper, string parcelNo, decimal? transferFee, bool isUnClear, string ip)
+        public void EditReturn(int editType, ReturnInVoucher voucher, string batchNo, string oper, string parcelNo, decimal? transferFee, bool? isUnClear, string ip)
         {
             SqlHelper.ExecuteNonQuery(editType == 1 ? Insert + InsertValues : "update ReturnsForm set BatchNo = @BatchNo, ProductSum = @ProductSum, TotalSum = @TotalSum, ReturnMoney = @ReturnMoney, " +
-                "TransferPrice = coalesce(@Fee, TransferPrice), ParcelNo = coalesce(@ParcelNo, ParcelNo), IsUnClear = @IsUnClear, Ip = coalesce(@Ip, Ip), Operator = @Operator where ReturnsCode = @Code",
+                "TransferPrice = coalesce(@Fee, TransferPrice), ParcelNo = coalesce(@ParcelNo, ParcelNo), IsUnClear = coalesce(@IsUnClear::boolean, IsUnClear), Ip = coalesce(@Ip, Ip), Operator = @Operator where ReturnsCode = @Code",
                 VoucherParams(voucher, batchNo, oper, parcelNo, isUnClear, ip, transferFee));
         }
 
@@ -267,12 +267,13 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         }
 
         /// <summary>
-        /// 已受理的单据: 扣回退货商品的积分并记积分流水
+        /// 已受理的单据: 扣回退货商品的积分并记积分流水 (只扣一次)
         /// </summary>
         public bool AcceptAnalyzeExceptionUpdateUserPoints(string returnsId)
         {
             return SqlHelper.ExecuteNonQuery("with p as (select o.UserID, (select coalesce(sum(pr.Points * d.Amount), 0) from ReturnsDetail d join Product pr on pr.ProductCode = left(d.ProductCode, 7) " +
-                "where d.ReturnsCode = r.ReturnsCode)::int as Points from ReturnsForm r join OrderForm o on o.FormCode = r.FormCode where r.ReturnsCode = @Code and r.AnalyzeStatus = 2), " +
+                "where d.ReturnsCode = r.ReturnsCode)::int as Points from ReturnsForm r join OrderForm o on o.FormCode = r.FormCode where r.ReturnsCode = @Code and r.AnalyzeStatus = 2 " +
+                "and not exists (select 1 from PointsIO i where i.RelateCode = r.ReturnsCode)), " +
                 "b as (update Bank set Points = Bank.Points - p.Points from p where Bank.UserID = p.UserID and p.Points > 0 returning Bank.UserID) " +
                 "insert into PointsIO(UserID, Points, RelateCode, Remark) select p.UserID, -p.Points, @Code, '退货扣回积分' from p join b on b.UserID = p.UserID", SqlHelper.Param("@Code", returnsId)) > 0;
         }
@@ -335,7 +336,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
                 " from x returning ReturnsCode) update ReturnBatchDetail d set ReturnsCode = i.ReturnsCode from x, i where d.BatchNo = x.BatchNo and d.ParcelNo = x.ParcelNo", parms.ToArray()) > 0;
         }
 
-        private static SqlParameter[] VoucherParams(ReturnInVoucher v, string batchNo, string oper, string parcelNo, bool isUnClear, string ip, decimal? fee, long? newFormCode = null)
+        private static SqlParameter[] VoucherParams(ReturnInVoucher v, string batchNo, string oper, string parcelNo, bool? isUnClear, string ip, decimal? fee, long? newFormCode = null)
         {
             return new SqlParameter[] { SqlHelper.Param("@Code", v.Code), SqlHelper.Param("@Type", (short)v.VoucherType), SqlHelper.Param("@NoticeCode", v.NoticeCode), SqlHelper.Param("@FormCode", v.OrderCode),
                 SqlHelper.Param("@NewFormCode", newFormCode), SqlHelper.Param("@HouseCode", v.HouseCode), SqlHelper.Param("@Remark", v.Remark), SqlHelper.Param("@Maker", v.Inputer ?? oper),
