@@ -293,9 +293,13 @@ namespace Selnotec.ERP.DAL
             SqlHelper.ExecuteNonQuery("update Purchase set RequestPayTime = localtimestamp where PurchaseCode = any(@Codes) and Status = 2 and PayState = 0", SqlHelper.Param("@Codes", purchaseCode.ToArray()));
         }
 
+        /// <summary>
+        /// 结算: 所列进货单, 及同列的已出库退供单 (冲减货款)
+        /// </summary>
         public void Pay(List<string> purchaseCode, string staffID)
         {
-            SqlHelper.ExecuteNonQuery("update Purchase set PayState = 1, PayTime = localtimestamp, PayStaff = @Staff where PurchaseCode = any(@Codes) and Status = 2 and PayState = 0",
+            SqlHelper.ExecuteNonQuery("update Purchase set PayState = 1, PayTime = localtimestamp, PayStaff = @Staff where PurchaseCode = any(@Codes) and Status = 2 and PayState = 0; " +
+                "update Backtrack set PayState = 1 where BacktrackCode = any(@Codes) and Status = 2 and PayState = 0",
                 SqlHelper.Param("@Codes", purchaseCode.ToArray()), SqlHelper.Param("@Staff", staffID));
         }
 

@@ -237,7 +237,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new object[] { 2, "经理", "北京退货处" }, new object[] { viewed.Status, viewed.Manager, viewed.BackAddress });
             int amount;
             decimal sum;
-            Assert.Equal(b.BacktrackCode, One(viewed.SearchOutStock("", h, "库管", s, "", DateTime.Today, DateTime.Today, -1, -1, "", out amount, out sum))["BacktrackCode"]);
+            Assert.Equal(b.BacktrackCode, One(viewed.SearchOutStock("", h, "库管", s, "", DateTime.Today, DateTime.Today, -1, 0, "", out amount, out sum))["BacktrackCode"]);
             Assert.Equal(new[] { 6m, 60m }, new[] { amount, sum });
             Assert.Equal(2, viewed.ExportDetail("", h, "", s, "", DateTime.Today, DateTime.Today, 0, -1, "").Rows[0]["残品数"]);
             Assert.Single(viewed.GetByStatus(2, "", L(h)).Rows);
@@ -567,6 +567,10 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { false, true }, new[] { b.IsRequireRatify(s, 60m), b.IsRequireRatify(s, 61m) });
             DatabaseFixture.Scalar("update Purchase set TargetSupplierID = " + s + " where PurchaseCode = '" + p.PurchaseCode + "'");
             Assert.Equal(new[] { false, true }, new[] { b.IsRequireRatifyFanKu(s, 60m), b.IsRequireRatifyFanKu(s, 61m) });
+            p.Pay(backtracks, "财务01");
+            int amount;
+            decimal sum;
+            Assert.Single(b.SearchOutStock(b.BacktrackCode, "", "", 0, "", DateTime.Today, DateTime.Today, 1, -1, "", out amount, out sum).Rows);
 
             // 统退: 库房中该供应商的商品全部退回
             Backtrack all = new Backtrack { HouseCode = h, SupplierID = s, Maker = "采购" };

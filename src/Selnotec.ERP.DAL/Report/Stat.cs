@@ -306,8 +306,8 @@ namespace Selnotec.ERP.DAL.Report
         /// </summary>
         public DataTable GetReturnReplaceStatForPerson(DateTime end, int byDayOrByWeek, int flag, string employeeNo)
         {
-            return Query("select Operator as 经办人, count(*) filter (where ReturnsType = 0) as 退货, count(*) filter (where ReturnsType = 1) as 换货, count(*) filter (where ReturnsType = 2) as 拒收,"
-                + " count(*) as 合计 from ReturnsForm where CreateTime >= @Begin and CreateTime < @End" + (flag == 1 ? " and Operator = @Operator" : "") + " group by Operator order by Operator",
+            return Query("select coalesce(Operator, Maker) as 经办人, count(*) filter (where ReturnsType = 0) as 退货, count(*) filter (where ReturnsType = 1) as 换货, count(*) filter (where ReturnsType = 2) as 拒收,"
+                + " count(*) as 合计 from ReturnsForm where CreateTime >= @Begin and CreateTime < @End" + (flag == 1 ? " and coalesce(Operator, Maker) = @Operator" : "") + " group by 1 order by 1",
                 end.Date.AddDays(byDayOrByWeek == 0 ? 0 : -6), end.Date.AddDays(1), SqlHelper.Param("@Operator", employeeNo)).Tables[0];
         }
 

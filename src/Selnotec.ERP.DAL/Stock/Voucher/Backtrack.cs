@@ -16,7 +16,7 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         private const string OutStockWhere = "from Backtrack b join BacktrackDetail d on d.BacktrackCode = b.BacktrackCode left join Supplier s on s.SupplierID = b.SupplierID " +
             "where b.Status = 2 and b.AuditTime >= @Begin and b.AuditTime < @End and (@Code = '' or b.BacktrackCode = @Code) and (@HouseCode = '' or b.HouseCode = @HouseCode) " +
             "and (@ByPeople = '' or b.HouseAdmin = @ByPeople) and (@SupplierID = 0 or b.SupplierID = @SupplierID) and (@PayState < 0 or b.PayState = @PayState) " +
-            "and (@BackType < 0 or b.BacktrackType = @BackType::varchar) and (@ContractCode = '' or b.ContractCode = @ContractCode) and " + ManagedBy;
+            "and (@BackType < 0 or coalesce(nullif(b.BacktrackType, ''), '0') = @BackType::varchar) and (@ContractCode = '' or b.ContractCode = @ContractCode) and " + ManagedBy;
         private const string UnpaidPurchase = "select coalesce(sum(d.UnitPrice * d.Quality), 0) from Purchase p join PurchaseDetail d on d.PurchaseCode = p.PurchaseCode where p.Status = 2 and p.PayState = 0 and ";
 
         /// <summary>
