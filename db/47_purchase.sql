@@ -273,7 +273,7 @@ create table PurchaseAdjust (
     AdjustTime timestamp not null default localtimestamp
 );
 
--- 入库: 明细的正品/残品/待修数计入 p_house 的库存; 样品入库以进货数为正品数
+-- 入库: 明细的正品/残品/待修数计入 p_house 的库存; 样品入库以进货数为正品数. 明细的 CreateTime 为入库时间 (质检报表按它查)
 create or replace function Purchase_InStore(p_code varchar, p_admin varchar, p_house varchar, p_sample boolean) returns boolean language plpgsql as $$
 begin
     if not exists (select 1 from Purchase where PurchaseCode = p_code and case when p_sample then Status = 1 else Status in (1, 11, 12, 13, 14, 16) end) then
@@ -286,6 +286,7 @@ begin
     select p_house, ProductCode, coalesce(ProductName, ''), coalesce(Unit, '件'), coalesce(Size, ''), Quality, BrokenAmount, Unrepaired from PurchaseDetail where PurchaseCode = p_code
     on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, Broken = Storage.Broken + excluded.Broken, Unrepaired = Storage.Unrepaired + excluded.Unrepaired;
     update Purchase set Status = 2, HouseAdmin = p_admin, StoreTime = localtimestamp, PurchaseTime = localtimestamp where PurchaseCode = p_code;
+    update PurchaseDetail set CreateTime = localtimestamp where PurchaseCode = p_code;
     return true;
 end $$;
 
@@ -303,6 +304,7 @@ begin
     from PurchasePlus x join PurchaseDetail d on d.PurchaseCode = x.PurchaseCode and d.ProductCode = x.ProductCode where x.PurchaseCode = p_code group by x.HouseCode, x.ProductCode
     on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, Broken = Storage.Broken + excluded.Broken;
     update Purchase set Status = 2, HouseAdmin = p_admin, StoreTime = localtimestamp, PurchaseTime = localtimestamp where PurchaseCode = p_code;
+    update PurchaseDetail set CreateTime = localtimestamp where PurchaseCode = p_code;
 end $$;
 
 -- 红冲入库: 生成负数进货单并扣减库存; 0 未入库或已红冲 -1 库存不足 1 成功

@@ -125,7 +125,7 @@ namespace Selnotec.ERP.DAL
         }
 
         /// <summary>
-        /// 该单品最近一张未入库进货单的数量和到货时间
+        /// 该单品最近一张未入库进货单的数量和到货时间; 返回系统中是否有该单品 (有商品资料或进货单)
         /// </summary>
         public bool CheckProduct(string clothesCode, out int amount, out string arriveTime)
         {
@@ -133,7 +133,7 @@ namespace Selnotec.ERP.DAL
                 SqlHelper.Param("@Code", clothesCode));
             amount = table.Rows.Count == 0 ? 0 : (int)table.Rows[0]["Amount"];
             arriveTime = table.Rows.Count == 0 ? "" : table.Rows[0]["ArriveTime"].ToString();
-            return table.Rows.Count > 0;
+            return table.Rows.Count > 0 || Convert.ToInt32(SqlHelper.ExecuteScalar("select count(*) from Clothes where ClothesCode = @Code", SqlHelper.Param("@Code", clothesCode))) > 0;
         }
 
         public DataTable SearchToCheckIn(List<string> arrHouse, int status, int supplierId)

@@ -372,9 +372,11 @@ namespace Selnotec.ERP.Tests
             p.GetDetail();
             p.DetailTable.Rows[0]["Broken"] = 2;
             p.UpdateDetailTable(p.DetailTable);
+            DatabaseFixture.Scalar("update PurchaseDetail set CreateTime = CreateTime - interval '10 days' where PurchaseCode = '" + p.PurchaseCode + "'");
             p.HouseAdmin = "库管";
             Assert.True(p.InStore());
             Assert.False(p.InStore());
+            Assert.Single(p.SearchToCheckIn(h, "J2000001", From, To, true).Rows);
 
             Purchase v = Viewed(p.PurchaseCode);
             Assert.Equal("已确认入库", v.IsStatusInStockForHouse);
@@ -511,6 +513,9 @@ namespace Selnotec.ERP.Tests
             Assert.True(p.CheckProduct("J7000001", out amount, out arrive));
             Assert.Equal(new object[] { 4, DateTime.Today.AddDays(3).ToString("yyyy-MM-dd") }, new object[] { amount, arrive });
             Assert.False(p.CheckProduct("J7000009", out amount, out arrive));
+            DatabaseFixture.Scalar("insert into Product(ProductCode, RootCode, DirCode, ProductName) values('J700000', 'J', 'J7', '衬衫'); insert into Clothes(ClothesCode, ProductCode) values('J7000009', 'J700000')");
+            Assert.True(p.CheckProduct("J7000009", out amount, out arrive));
+            Assert.Equal(0, amount);
 
             string bySupplier = " and p.SupplierID = " + s;
             Assert.Equal(1m, p.StatFinishClothes(bySupplier).Rows[0]["QualityRate"]);
