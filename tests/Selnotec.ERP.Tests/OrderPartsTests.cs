@@ -368,7 +368,7 @@ namespace Selnotec.ERP.Tests
         }
             private static string Unique(string prefix)
         {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+            return DatabaseFixture.Unique(prefix, 10);
         }
 
         private static RefundLog Log(string text)

@@ -19,7 +19,7 @@ namespace Selnotec.ERP.Tests
 
         private static string Unique(string prefix)
         {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 7);
+            return DatabaseFixture.Unique(prefix, 7);
         }
 
         // 库存、供应商、合同、订单属其它区域, 在此直接写入
