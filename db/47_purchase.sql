@@ -85,6 +85,7 @@ begin
     select HouseCode, TypeID into v_house, v_type from Bad where BadID = p_bad;
     update Storage set
         Quality = Quality + case v_type when 0 then -p_amount when 1 then p_amount when 3 then p_amount else 0 end,
+        ForOrder = ForOrder + case v_type when 0 then -p_amount when 1 then p_amount when 3 then p_amount else 0 end,
         Broken = Broken + case v_type when 0 then p_amount when 1 then -p_amount when 2 then -p_amount else 0 end,
         Unrepaired = Unrepaired + case v_type when 2 then p_amount when 3 then -p_amount else 0 end
     where HouseCode = v_house and ProductCode = p_product
@@ -156,7 +157,7 @@ begin
                where d.BacktrackCode = p_code and d.Broken > coalesce(s.Broken, 0)) then
         return -3;
     end if;
-    update Storage s set Quality = s.Quality - d.Quality, Broken = s.Broken - d.Broken, Unrepaired = s.Unrepaired - d.Unrepaired
+    update Storage s set Quality = s.Quality - d.Quality, ForOrder = s.ForOrder - d.Quality, Broken = s.Broken - d.Broken, Unrepaired = s.Unrepaired - d.Unrepaired
     from BacktrackDetail d where d.BacktrackCode = p_code and s.HouseCode = v_house and s.ProductCode = d.ProductCode;
     update Backtrack set Status = 2, HouseAdmin = p_admin, AuditTime = localtimestamp where BacktrackCode = p_code;
     return 1;
@@ -282,9 +283,9 @@ begin
     if p_sample then
         update PurchaseDetail set Quality = Amount where PurchaseCode = p_code;
     end if;
-    insert into Storage(HouseCode, ProductCode, ProductName, Unit, Size, Quality, Broken, Unrepaired)
-    select p_house, ProductCode, coalesce(ProductName, ''), coalesce(Unit, '件'), coalesce(Size, ''), Quality, BrokenAmount, Unrepaired from PurchaseDetail where PurchaseCode = p_code
-    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, Broken = Storage.Broken + excluded.Broken, Unrepaired = Storage.Unrepaired + excluded.Unrepaired;
+    insert into Storage(HouseCode, ProductCode, ProductName, Unit, Size, Quality, ForOrder, Broken, Unrepaired)
+    select p_house, ProductCode, coalesce(ProductName, ''), coalesce(Unit, '件'), coalesce(Size, ''), Quality, Quality, BrokenAmount, Unrepaired from PurchaseDetail where PurchaseCode = p_code
+    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, ForOrder = Storage.ForOrder + excluded.ForOrder, Broken = Storage.Broken + excluded.Broken, Unrepaired = Storage.Unrepaired + excluded.Unrepaired;
     update Purchase set Status = 2, HouseAdmin = p_admin, StoreTime = localtimestamp, PurchaseTime = localtimestamp where PurchaseCode = p_code;
     update PurchaseDetail set CreateTime = localtimestamp where PurchaseCode = p_code;
     return true;
@@ -299,10 +300,10 @@ begin
     update PurchaseDetail d set Quality = coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode and x.IsQuality), 0),
         BrokenAmount = coalesce((select sum(Amount) from PurchasePlus x where x.PurchaseCode = d.PurchaseCode and x.ProductCode = d.ProductCode and not x.IsQuality), 0)
     where PurchaseCode = p_code;
-    insert into Storage(HouseCode, ProductCode, ProductName, Quality, Broken)
-    select x.HouseCode, x.ProductCode, coalesce(max(d.ProductName), ''), coalesce(sum(x.Amount) filter (where x.IsQuality), 0), coalesce(sum(x.Amount) filter (where not x.IsQuality), 0)
+    insert into Storage(HouseCode, ProductCode, ProductName, Quality, ForOrder, Broken)
+    select x.HouseCode, x.ProductCode, coalesce(max(d.ProductName), ''), coalesce(sum(x.Amount) filter (where x.IsQuality), 0), coalesce(sum(x.Amount) filter (where x.IsQuality), 0), coalesce(sum(x.Amount) filter (where not x.IsQuality), 0)
     from PurchasePlus x join PurchaseDetail d on d.PurchaseCode = x.PurchaseCode and d.ProductCode = x.ProductCode where x.PurchaseCode = p_code group by x.HouseCode, x.ProductCode
-    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, Broken = Storage.Broken + excluded.Broken;
+    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, ForOrder = Storage.ForOrder + excluded.ForOrder, Broken = Storage.Broken + excluded.Broken;
     update Purchase set Status = 2, HouseAdmin = p_admin, StoreTime = localtimestamp, PurchaseTime = localtimestamp where PurchaseCode = p_code;
     update PurchaseDetail set CreateTime = localtimestamp where PurchaseCode = p_code;
 end $$;
@@ -325,7 +326,7 @@ begin
     select v_new, p_house, SupplierID, SupplierName, p_reason, p_maker, -2, ContractCode, p_code, localtimestamp, localtimestamp, FactoryID from Purchase where PurchaseCode = p_code;
     insert into PurchaseDetail(PurchaseCode, ProductCode, ClothesCode, ProductName, Unit, Size, Amount, Quality, BrokenAmount, Unrepaired, UnitPrice, TaxRate)
     select v_new, ProductCode, ClothesCode, ProductName, Unit, Size, -Amount, -Quality, -BrokenAmount, -Unrepaired, UnitPrice, TaxRate from PurchaseDetail where PurchaseCode = p_code;
-    update Storage s set Quality = s.Quality - d.Quality, Broken = s.Broken - d.BrokenAmount, Unrepaired = s.Unrepaired - d.Unrepaired from PurchaseDetail d
+    update Storage s set Quality = s.Quality - d.Quality, ForOrder = s.ForOrder - d.Quality, Broken = s.Broken - d.BrokenAmount, Unrepaired = s.Unrepaired - d.Unrepaired from PurchaseDetail d
     where d.PurchaseCode = p_code and s.HouseCode = p_house and s.ProductCode = d.ProductCode;
     return 1;
 end $$;
@@ -346,7 +347,7 @@ begin
         UnitPrice = case when p_type = 3 then p_new else UnitPrice end, Weight = case when p_type = 4 then p_new else Weight end
     where PurchaseCode = p_code and ProductCode = p_product;
     if p_type = 2 and v_status = 2 then
-        update Storage set Quality = Quality + (p_new - p_old)::integer where HouseCode = v_house and ProductCode = p_product;
+        update Storage set Quality = Quality + (p_new - p_old)::integer, ForOrder = ForOrder + (p_new - p_old)::integer where HouseCode = v_house and ProductCode = p_product;
     end if;
     insert into PurchaseAdjust(PurchaseCode, ProductCode, AdjustType, OldVal, NewVal, IfFirst, Oper) values (p_code, p_product, p_type, p_old, p_new, p_first, p_oper);
     return true;
@@ -450,10 +451,10 @@ begin
     if v_house is null then
         return false;
     end if;
-    insert into Storage(HouseCode, ProductCode, ProductName, Size, Quality)
-    select v_house, d.ProductCode, coalesce(max(d.ProductName), ''), coalesce(max(d.Size), ''), sum(d.Amount) from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode
+    insert into Storage(HouseCode, ProductCode, ProductName, Size, Quality, ForOrder)
+    select v_house, d.ProductCode, coalesce(max(d.ProductName), ''), coalesce(max(d.Size), ''), sum(d.Amount), sum(d.Amount) from ReturnsForm r join ReturnsDetail d on d.ReturnsCode = r.ReturnsCode
     where r.BatchNo = p_batch and r.Status = 0 group by d.ProductCode
-    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality;
+    on conflict (HouseCode, ProductCode) do update set Quality = Storage.Quality + excluded.Quality, ForOrder = Storage.ForOrder + excluded.ForOrder;
     update ReturnsForm set Status = 1, InTime = localtimestamp, AuditTime = localtimestamp, Operator = p_oper where BatchNo = p_batch and Status = 0;
     update ReturnBatch set Status = p_status, InTime = localtimestamp, Operator = p_oper where BatchNo = p_batch;
     return true;

@@ -407,6 +407,8 @@ namespace Selnotec.ERP.Tests
             details[0].OrderAmount = 20;
             of.UpdateGroupPurchase(of.FormCode, house, "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
             Assert.Equal(5, Convert.ToInt32(Sql(string.Format("select ForOrder from Storage where HouseCode = '{0}' and ProductCode = '{1}'", house, sku))));
+            Assert.Empty(Selnotec.ERP.BLL.Stock.Storage.GetOOSList(house, of.GetModel(of.FormCode)));
+            Assert.Equal(of.FormCode, new Selnotec.ERP.BLL.Stock.Storage().StorageForOrderOccupyQuery(house, sku).Rows[0]["OrderID"]);
             OrderForm read = new OrderForm(of.FormCode);
             Assert.True(read.IsGroupPurchase);
             Assert.Equal(",团购订单(需刺绣)", read.GroupPurchaseDesc);

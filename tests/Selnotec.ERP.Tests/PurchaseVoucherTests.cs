@@ -436,6 +436,15 @@ namespace Selnotec.ERP.Tests
         }
 
         [Fact]
+        public void StockStoredInByAPurchaseCanBeRedeployed()
+        {
+            Purchase p = StoredPurchase(NewHouse(), NewSupplier(), null, "J4000002", 10, 10, 10m);
+            Redeploy r = new Redeploy();
+            r.AddByPurchase(p.PurchaseCode, NewHouse(), 0.5m, "m");
+            Assert.True(r.RedeployStorage(r.RedeployCode, "库管"));
+        }
+
+        [Fact]
         public void PurchaseLinesAreAdjustedOnlyWhenStoredAndUnpaidAndContractChangesAreChecked()
         {
             int s = NewSupplier();

@@ -337,6 +337,7 @@ namespace Selnotec.ERP.DAL.Order
                     Convert.ToDecimal(d["Discount"]), d["Size"].ToString(), d["SuitCode"].ToString(), Convert.ToInt32(d["SuitRowNo"]), Convert.ToInt32(d["Points"]), Convert.ToInt32(d["PresentPoint"]));
                 detail.Order = o;
                 detail.DistributeAmount = Convert.ToInt32(d["DistributeAmount"]);
+                detail.LineId = Convert.ToInt32(d["AutoID"]);
                 o.Details.Add(detail);
             }
             return o;
@@ -692,7 +693,10 @@ namespace Selnotec.ERP.DAL.Order
                 + "where d.FormCode = @FormCode group by o.HouseCode, d.ProductCode), "
                 + "u as (update Storage s set ForOrder = s.ForOrder + case when @Release then n.Amount else -n.Amount end from n where s.HouseCode = n.HouseCode and s.ProductCode = n.ProductCode "
                 + "and (@Release or s.ForOrder >= n.Amount) returning 1), "
-                + "d as (update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode and (select count(*) from u) = (select count(*) from n)) "
+                + "d as (update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode and (select count(*) from u) = (select count(*) from n)), "
+                + "o as (insert into StorageOccupy(HouseCode, ProductCode, OrderID, LineID, Amount) select o.HouseCode, d.ProductCode, d.FormCode, d.AutoID, d.OrderAmount from OrderDetail d join OrderForm o on o.FormCode = d.FormCode "
+                + "where d.FormCode = @FormCode and not @Release and (select count(*) from u) = (select count(*) from n) on conflict (HouseCode, LineID) do update set Amount = StorageOccupy.Amount + excluded.Amount), "
+                + "r as (delete from StorageOccupy where OrderID = @FormCode and @Release and (select count(*) from u) = (select count(*) from n)) "
                 + "select (select count(*) from n) > 0 and (select count(*) from u) = (select count(*) from n)", P("@FormCode", orderId), P("@Release", isRelease)));
         }
 
