@@ -22,6 +22,7 @@ namespace Selnotec.ERP.BLL
         private int mIsPos;
 
         private static DataSet dtProvince;
+        private static DataSet dtProvinceNew;
 
         public Area()
         { }
@@ -534,11 +535,11 @@ namespace Selnotec.ERP.BLL
        /// <returns></returns>
        public System.Data.DataSet GetProvincesNew()
        {
-            if (dtProvince == null)
+            if (dtProvinceNew == null)
             {
-                dtProvince = mArea.GetProvincesNew();
+                dtProvinceNew = mArea.GetProvincesNew();
             }
-            return dtProvince;
+            return dtProvinceNew;
        }
 
         public DataSet GetCitiesByProvinceNew()

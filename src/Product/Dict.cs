@@ -22,14 +22,14 @@ namespace Selnotec.ERP.BLL.Product
 				return dsAll;
 			}
 		}
-		private static DataSet dsAllByProduct = null;
+		private static System.Collections.Hashtable dsAllByProduct = System.Collections.Hashtable.Synchronized(new System.Collections.Hashtable());
 		public DataSet GetProductDict(string productCode)
 		{
-			if (dsAllByProduct == null)
+			if (dsAllByProduct[productCode] == null)
 			{
-				dsAllByProduct = mData.GetProductDict(productCode);
+				dsAllByProduct[productCode] = mData.GetProductDict(productCode);
 			}
-			return dsAllByProduct;
+			return (DataSet)dsAllByProduct[productCode];
 		}
 
 		public DataSet GetProductCategory() 

@@ -249,6 +249,7 @@ namespace Selnotec.ERP.Tests
 
             NoticeQueryArgumentsDTO args = new NoticeQueryArgumentsDTO { HouseId = house, StatusId = 35, ExpressCompanyId = express + ",x", BeginTime = DateTime.Today, EndTime = DateTime.Today };
             Assert.Equal(notice, notices.GetNoticesByArguments(args).Single().NoticeId);
+            Assert.Equal(notice, notices.GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house, StatusId = 35 }).Single().NoticeId);
             args.BeginTime = DateTime.Today.AddDays(1);
             args.EndTime = DateTime.Today.AddDays(2);
             Assert.Empty(notices.GetNoticesByArguments(args));
@@ -270,6 +271,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(3, page.Records);
             Assert.Equal(2, page.Pages);
             Assert.Equal("售后专员", page.NoticeList.Single().Maker);
+            Assert.Equal(3, new Notice1().GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house }, 2, 1).Records);
         }
 
         [Fact]

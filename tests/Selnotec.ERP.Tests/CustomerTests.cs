@@ -746,7 +746,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("自提点", area.GetRemarkNew("440305"));
             Assert.Equal("上门自提", Rows(area.GetAreaExpressNew("440305")).Single(r => (string)r["HouseCode"] == house)["TransferWay"]);
             Assert.Contains(Rows(area.ExportAreaSettingNew()), r => (string)r["仓库"] == house);
-            Assert.Contains(Rows(area.GetProvincesNew()), r => (string)r["ProvinceID"] == "440000");
+            Assert.False(area.GetProvinces().Tables[0].Columns.Contains("SettingCount"));
+            Assert.True(Convert.ToInt64(Rows(area.GetProvincesNew()).Single(r => (string)r["ProvinceID"] == "440000")["SettingCount"]) >= 1);
             Assert.True(Convert.ToInt64(Rows(area.GetCitiesByProvinceNew()).Single(r => (string)r["CityID"] == "440300")["SettingCount"]) >= 1);
             Assert.True(Convert.ToInt64(Rows(area.GetAreasByCityNew("440300")).Single()["SettingCount"]) >= 1);
             area.AreaSettingNew("440305", house, "5", "", "3", "", "", "", "", "tester", "ip", 1);

@@ -308,6 +308,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("广州结存", dt.TableName);
             Assert.Equal(3m, dt.Rows.Find("P9")["数量"]);
 
+            new ReflectCallDAL("GetHouse", "仓库", null, null).mCallBack(out dt);
+            Assert.Equal("仓库", dt.TableName);
             new ReflectCallDAL("NoSuchQuery", "x", new object[] { month, "GZ" }, null).mCallBack(out dt);
             Assert.Null(dt);
             Exception ex = Assert.Throws<Exception>(() => new ReflectCallDAL("GetEndStockByHouse", "x", new object[] { month, 5 }, null).mCallBack(out dt));

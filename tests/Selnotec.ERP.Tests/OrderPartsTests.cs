@@ -585,15 +585,16 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(7302, info.UserID);
 
             Assert.False(refund.IsExistRefund(returns));
-            NewRefund(formCode, 88m, returns).Add(Log("创建"));
+            int id = NewRefund(formCode, 88m, returns).Add(Log("创建"));
             NewRefund(formCode, 40m, other).Add(Log("创建"));
             Assert.True(refund.IsExistRefund(returns));
             Assert.Equal(88m, refund.GetRefundMoney(returns, formCode));
             Assert.Equal(128m, refund.GetRefundMoneyByUnit(returns, formCode));
 
-            Refund update = NewRefund(formCode, 0m, returns);
-            update.UpdateRefund(returns, 80m, "cs02", "客服乙", "客服乙", "10.0.0.2");
+            refund.UpdateRefund(returns, 80m, "cs02", "客服乙", "客服乙", "10.0.0.2");
             Assert.Equal(80m, refund.GetRefundMoney(returns, formCode));
+            Assert.Equal(id, refund.RefundID);
+            Assert.Equal(new[] { "创建", "更新退款单。" }, Logs(refund, "ReturnsCode = '" + returns + "'"));
         }
 
         [Fact]

@@ -542,6 +542,7 @@ namespace Selnotec.ERP.Tests
             Assert.NotEmpty(Dict.AllDict.Tables[0].Select("RootCode = '1' and ParaNo = 7 and PropCode = 'W'"));
             DataTable product = new Dict().GetProductDict("1A1111W").Tables[0];
             Assert.All(product.Rows.Cast<DataRow>(), r => Assert.Equal("A", r["CategoryCode"]));
+            Assert.Empty(new Dict().GetProductDict("1Q1111W").Tables[0].Rows);
             Assert.Equal("赠品", new Dict().GetProductCategory().Tables[0].Select("CategoryCode = 'G'")[0]["RootName"]);
         }
 

@@ -32,7 +32,7 @@ namespace Selnotec.ERP.BLL.Finance
                     parametersLength = _parameters.Length;
                 //方法签名字符串
                 string[] pSite = new string[2] { "", "" };
-                if (_parameters.Length > 1)
+                if (parametersLength > 1)
                 {
                     for (int i = 0; i < _parameters.Length; i++)
                     {

@@ -206,12 +206,14 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
         }
 
         /// <summary>
-        /// 修改退换货单未处理退款单的金额
+        /// 修改退换货单未处理退款单的金额并给它记日志, 返回其退款单ID
         /// </summary>
-        public void UpdateRefund(string returnsCode, decimal backMoney, string inputMan, string inputManName)
+        public int UpdateRefund(string returnsCode, decimal backMoney, string inputMan, string inputManName, Model.Financy.RefundLog modelRefundLog)
         {
-            SqlHelper.ExecuteNonQuery("update Refund set GatherSum = @GatherSum, InputMan = @InputMan, InputManName = @InputManName where ReturnsCode = @ReturnsCode and Status = 0",
-                SqlHelper.Param("@ReturnsCode", returnsCode), SqlHelper.Param("@GatherSum", backMoney), SqlHelper.Param("@InputMan", inputMan), SqlHelper.Param("@InputManName", inputManName));
+            return Convert.ToInt32(SqlHelper.ExecuteScalar("with r as (update Refund set GatherSum = @GatherSum, InputMan = @InputMan, InputManName = @InputManName where ReturnsCode = @ReturnsCode and Status = 0 returning RefundID) "
+                + "insert into RefundLog(RefundID, Operater, LogTxt, IP) select RefundID, @Operater, @LogTxt, @IP from r returning RefundID",
+                SqlHelper.Param("@ReturnsCode", returnsCode), SqlHelper.Param("@GatherSum", backMoney), SqlHelper.Param("@InputMan", inputMan), SqlHelper.Param("@InputManName", inputManName),
+                SqlHelper.Param("@Operater", modelRefundLog.Operater), SqlHelper.Param("@LogTxt", modelRefundLog.LogTxt), SqlHelper.Param("@IP", modelRefundLog.IP)));
         }
 
         /// <summary>

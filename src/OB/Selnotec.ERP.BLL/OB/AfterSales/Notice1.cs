@@ -34,7 +34,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 if (!string.IsNullOrEmpty(args.HouseId)) queryText.AppendFormat("and n.HouseCode = '{0}' ", SqlEscape(args.HouseId));
                 //快递公司
                 if (!string.IsNullOrEmpty(args.ExpressCompanyId) && !args.ExpressCompanyId.Equals("0")) queryText.AppendFormat(" and n.ExpressCompanyID in( {0} )", ToIdList(args.ExpressCompanyId));
-                if (!args.BeginTime.ToString().Equals("0001-1-1 0:00:00")) queryText.AppendFormat("and datediff(d,CreateTime,'{0}')<=0 and datediff(d,CreateTime,'{1}')>=0 ", args.BeginTime, args.EndTime);
+                if (args.BeginTime != DateTime.MinValue) queryText.AppendFormat("and datediff(d,CreateTime,'{0}')<=0 and datediff(d,CreateTime,'{1}')>=0 ", args.BeginTime, args.EndTime);
 
             }
             DataSet ds = noticeDal.GetNoticeByCondition(queryText.ToString());
@@ -103,7 +103,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 if (!string.IsNullOrEmpty(args.HouseId)) queryText.AppendFormat("and n.HouseCode = '{0}' ", SqlEscape(args.HouseId));
                 //快递公司
                 if (!string.IsNullOrEmpty(args.ExpressCompanyId) && !args.ExpressCompanyId.Equals("0")) queryText.AppendFormat(" and n.ExpressCompanyID in( {0} )", ToIdList(args.ExpressCompanyId));
-                if (!args.BeginTime.ToString().Equals("0001-1-1 0:00:00")) queryText.AppendFormat("and datediff(d,CreateTime,'{0}')<=0 and datediff(d,CreateTime,'{1}')>=0 ", args.BeginTime, args.EndTime);
+                if (args.BeginTime != DateTime.MinValue) queryText.AppendFormat("and datediff(d,CreateTime,'{0}')<=0 and datediff(d,CreateTime,'{1}')>=0 ", args.BeginTime, args.EndTime);
 
             }
             return queryText.ToString();

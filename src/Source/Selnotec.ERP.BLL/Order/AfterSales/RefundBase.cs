@@ -842,12 +842,11 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// <param name="ip"></param>
         public void UpdateRefund(string returnsCode, decimal backMoney, string inputMan, string inputManName, string operater, string ip)
         {
-            mRefundData.UpdateRefund(returnsCode, backMoney, inputMan, inputManName);
             Selnotec.ERP.Model.Financy.RefundLog log = new Selnotec.ERP.Model.Financy.RefundLog();
             log.Operater = operater;
             log.LogTxt = "更新退款单。";
             log.IP = ip;
-            this.RefundID = this.Add(log);
+            this.RefundID = mRefundData.UpdateRefund(returnsCode, backMoney, inputMan, inputManName, log);
         }
 
         /// <summary>
