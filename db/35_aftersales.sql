@@ -139,11 +139,10 @@ create table ReturnReasonCategory (
     ProductType varchar(20) not null
 );
 
--- 退换原因: 字符编号取自 ReturnReasonSeq; ReasonName、IsUse 为报表读取的原因名称与是否启用
+-- 退换原因: 字符编号取自 ReturnReasonSeq; IsUse 为报表读取的是否启用
 create sequence ReturnReasonSeq start 100;
 create table ReturnReason (
     ReasonID varchar(20) primary key default nextval('ReturnReasonSeq')::text,
-    ReasonName varchar(50),
     IsUse boolean default true,
     TypeID varchar(10) not null default '0',
     Reason varchar(100),

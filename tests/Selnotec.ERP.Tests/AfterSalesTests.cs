@@ -299,7 +299,8 @@ namespace Selnotec.ERP.Tests
             notice.StatusId = (int)NoticeStatus.WaitTransfer;
             notices.ModifyNotice(notice);
             Assert.Equal((int)NoticeStatus.Cancellation, notices.GetNoticeByNoticeId(code).StatusId);
-            string newCode = Convert.ToString(DatabaseFixture.Scalar("select NoticeCode from Notice where FormCode = " + form + " and NoticeCode <> '" + code + "'"));
+            string newCode = notices.GetNoticesByArguments(new NoticeQueryArgumentsDTO { OrderId = form }).Single(n => n.NoticeId != code).NoticeId;
+            Assert.Equal(2, notices.GetNoticesByArguments(new NoticeQueryArgumentsDTO { OrderId = form }, 10, 1).Records);
             NoticeDTO created = notices.GetNoticeByNoticeId(newCode);
             Assert.Equal("待配送", created.Status);
             Assert.Equal(2, created.DetailList.Single().Amount);
@@ -601,9 +602,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(second, page.Rows.Cast<DataRow>().Single()["AcceptCode"]);
             Assert.Equal(2, pages);
 
-            Assert.True(applications.SetStation(first, 2, "kf", "10.0.0.1"));
+            Assert.True(applications.SetStation(form, 2, "kf", "10.0.0.1"));
             Assert.False(applications.SetStation(-1, 2, "kf", "10.0.0.1"));
-            Assert.Single(applications.PagingByCondition("a.FormCode = " + form + " and a.StationID = 2", 10, 1, out records, out pages).Rows);
+            Assert.Equal(2, applications.PagingByCondition("a.FormCode = " + form + " and a.StationID = 2", 10, 1, out records, out pages).Rows.Count);
             Assert.Equal(1L, DatabaseFixture.Scalar("select count(*) from ApplicationLog where AcceptCode = " + first));
         }
 

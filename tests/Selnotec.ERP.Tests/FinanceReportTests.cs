@@ -256,9 +256,10 @@ namespace Selnotec.ERP.Tests
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "期末结存.xml")));
             Assert.Equal(1L, Sql("select count(*) from FinanceQueryLog where UserCode = 'E02' and QueryName = 'GetEndStock'"));
 
-            DataTable purchases = Purchases(false);
-            purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 9m);
-            object result = new Algorithm().mInvertedMethod(0, ref purchases, ref stock, XSortType.DESC, XIntelligenceType.AutoSplit, false);
+            DataTable purchases = Purchases(true);
+            purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 9m, "CG001");
+            stock.Columns.Add("相关单据");
+            object result = new Algorithm { vBillCodeF = "单据编码", vRelatedBillCodeF = "相关单据" }.mInvertedMethod(ref purchases, ref stock, XSortType.DESC, XIntelligenceType.AutoSplit);
             Assert.Equal(40m, stock.Rows.Find(new object[] { "BJ", "P1" })["成本金额"]);
             Assert.Equal("P2", ((DataSet)result).Tables["未分摊商品"].Rows[0]["产品编码"]);
 
@@ -619,13 +620,17 @@ namespace Selnotec.ERP.Tests
         public void StatListsHousesBrandsReasonsAndCategories()
         {
             string house = "RH" + NewId() % 10000000;
-            Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(ReasonName, IsUse) values('尺码不合适', true), ('停用原因', false)");
+            Sql("insert into Storehouse(HouseCode, HouseName) values('" + house + "', '报表库'); insert into ReturnReason(Reason, IsUse) values('停用原因', false)");
+            new BLL.Order.AfterSales.ReturnReason().InsertNewReasonDetail("褪色" + house, "2");
             Stat stat = new Stat();
             Assert.Contains(stat.GetAllStoreHouse().Rows.Cast<DataRow>(), r => (string)r["HouseCode"] == house);
             Sql("insert into Brand(Name) values('品牌" + house + "')");
             Assert.Contains(Rows(stat.GetAllBrand()), r => (string)r["Name"] == "品牌" + house);
-            Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => "停用原因".Equals(r["ReasonName"]));
-            Assert.DoesNotContain(stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>(), r => "停用原因".Equals(r["ReasonName"]));
+            Assert.Contains(stat.GetReturnReason().Rows.Cast<DataRow>(), r => "停用原因".Equals(r["Reason"]));
+            string[] used = stat.GetReturnReasonForAddReason().Rows.Cast<DataRow>().Select(r => r["Reason"] as string).ToArray();
+            Assert.Contains("尺码偏大", used);
+            Assert.Contains("褪色" + house, used);
+            Assert.DoesNotContain("停用原因", used);
             Hashtable categories = stat.GetCategoryCodeAndName();
             Assert.Equal("服装", categories["1"]);
         }

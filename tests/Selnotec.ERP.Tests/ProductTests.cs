@@ -683,10 +683,11 @@ namespace Selnotec.ERP.Tests
                 "insert into OrderForm(FormCode, Price, PostTime, FormType, ExpressCompanyID) values" +
                 "('" + a + "', 135, '2031-03-02 10:00', 1, 11), ('" + b + "', 45, '2031-03-03 10:00', 1, 12), ('" + c + "', 90, '2031-03-03 11:00', 2, 11);" +
                 "insert into OrderDetail(FormCode, ProductCode, OrderAmount, SellPrice) values" +
-                "('" + a + "', '1A1111WM', 1, 90), ('" + a + "', '1T1116WM', 1, 45), ('" + b + "', '1T1116WM', 1, 45), ('" + c + "', '1A1111WS', 1, 90)");
+                "('" + a + "', '1A1111WM', 1, 90), ('" + a + "', '1T1116WM', 1, 45), ('" + b + "', '1T1116WM', 1, 45), ('" + b + "', '1A1112BL', 1, 90), ('" + c + "', '1A1111WS', 1, 90)");
             BLL.Report.CallCenter report = new BLL.Report.CallCenter();
             DataTable byCategory = report.StatByProductCategory(new DateTime(2031, 3, 1), new DateTime(2031, 3, 31));
             Assert.Equal(new[] { "纯棉牛津纺衬衫", "圆领T恤" }, byCategory.Rows.Cast<DataRow>().Select(r => (string)r[1]));
+            Assert.Equal(180m, byCategory.Rows[0]["Money"]);
             Assert.Equal(2L, byCategory.Rows[1]["Amount"]);
             Assert.Equal(90m, byCategory.Rows[1]["Money"]);
 

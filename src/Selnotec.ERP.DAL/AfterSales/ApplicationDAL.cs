@@ -48,11 +48,11 @@ namespace Selnotec.ERP.DAL.AfterSales
         /// <summary>
         /// 改变申请的状态并记日志
         /// </summary>
-        public bool SetStation(long acceptCode, int stationID, string oper, string ip)
+        public bool SetStation(long formCode, int stationID, string oper, string ip)
         {
-            return SqlHelper.ExecuteNonQuery("with a as (update AfterSalesApplication set StationID = @StationID, UpdateTime = getdate() where AcceptCode = @AcceptCode returning AcceptCode, StationID) " +
+            return SqlHelper.ExecuteNonQuery("with a as (update AfterSalesApplication set StationID = @StationID, UpdateTime = getdate() where FormCode = @FormCode returning AcceptCode, StationID) " +
                 "insert into ApplicationLog(AcceptCode, StationID, Operator, IP) select AcceptCode, StationID, @Operator, @IP from a",
-                SqlHelper.Param("@AcceptCode", acceptCode), SqlHelper.Param("@StationID", stationID), SqlHelper.Param("@Operator", oper), SqlHelper.Param("@IP", ip)) > 0;
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@StationID", stationID), SqlHelper.Param("@Operator", oper), SqlHelper.Param("@IP", ip)) > 0;
         }
 
         public DataTable GetApplicationByIdForPrint(string applicationId)

@@ -34,7 +34,7 @@ namespace Selnotec.ERP.DAL.Finance
         public DataTable GetEndStock(SortedList<string, object> param)
         {
             return SqlHelper.ExecuteDataTable("select HouseCode as 仓库编码, ProductCode as 产品编码, CountTime as 时间, Quantity as 待分数量,"
-                + " cast(null as timestamp) as 相关日期, cast(0 as numeric) as 成本单价, cast(0 as numeric) as 成本金额"
+                + " cast(null as timestamp) as 相关日期, cast(null as numeric) as 成本单价, cast(0 as numeric) as 成本金额"
                 + " from FinanceStockBalance where MonthNo = @monthno and HouseCode like coalesce(@housecode, '%') and ProductCode like coalesce(@productcode, '%')"
                 + " order by HouseCode, ProductCode",
                 SqlHelper.Param("@monthno", param["@monthno"]), SqlHelper.Param("@housecode", param["@housecode"]), SqlHelper.Param("@productcode", param["@productcode"]));

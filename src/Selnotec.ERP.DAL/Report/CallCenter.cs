@@ -10,9 +10,9 @@ namespace Selnotec.ERP.DAL.Report
     {
         public DataTable StatByProductCategory(DateTime begin, DateTime end)
         {
-            return SqlHelper.ExecuteDataTable("select p.DirCode as CategoryCode, p.ProductName, sum(d.OrderAmount) as Amount, sum(d.OrderAmount * d.SellPrice) as Money " +
+            return SqlHelper.ExecuteDataTable("select p.DirCode as CategoryCode, min(p.ProductName) as ProductName, sum(d.OrderAmount) as Amount, sum(d.OrderAmount * d.SellPrice) as Money " +
                 "from OrderDetail d join OrderForm f on f.FormCode = d.FormCode join Product p on p.ProductCode = substr(d.ProductCode, 1, 7) " +
-                "where f.FormType = 1 and f.PostTime between @Begin and @End group by p.DirCode, p.ProductName order by p.DirCode, p.ProductName",
+                "where f.FormType = 1 and f.PostTime between @Begin and @End group by p.DirCode, regexp_replace(p.ProductName, ' [^ ]*$', '') order by CategoryCode, ProductName",
                 SqlHelper.Param("@Begin", begin), SqlHelper.Param("@End", end));
         }
 

@@ -319,7 +319,7 @@ namespace Selnotec.ERP.DAL.Report
 
         public DataTable GetReturnReason()
         {
-            return SqlHelper.ExecuteDataTable("select ReasonID, ReasonName, IsUse from ReturnReason order by ReasonID");
+            return SqlHelper.ExecuteDataTable("select ReasonID, Reason, IsUse from ReturnReason order by ReasonID");
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace Selnotec.ERP.DAL.Report
         /// </summary>
         public DataTable GetReturnReasonForAddReason()
         {
-            return SqlHelper.ExecuteDataTable("select ReasonID, ReasonName from ReturnReason where IsUse order by ReasonID");
+            return SqlHelper.ExecuteDataTable("select ReasonID, Reason from ReturnReason where IsUse order by ReasonID");
         }
 
         /// <summary>
