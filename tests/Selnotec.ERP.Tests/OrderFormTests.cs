@@ -276,7 +276,11 @@ namespace Selnotec.ERP.Tests
             Assert.False(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
             Assert.True(of.SetStatusToDistribute("库", "", "配货员"));
             Assert.True(of.SetStatusToPack("库", "", "打包员", 1.5m, "B1"));
-            Assert.True(of.SetStatusToOutStock(of.FormCode, "库", "", "BATCH1", 0, out string msg));
+            BLL.Order.OrderBatch ob = new BLL.Order.OrderBatch();
+            string batchNo = ob.FindOrCreateActiveBatch(new OrderBatchHead { HouseCode = "BJ", FormCode = of.FormCode });
+            Assert.True(of.SetStatusToOutStock(of.FormCode, "库", "", batchNo, 2, out string msg));
+            DataRow line = ob.QueryBatchOrderByBatchNo(batchNo).Select("FormCode = " + of.FormCode)[0];
+            Assert.True(line["Status"].Equals(2) && line["SendTime"] != DBNull.Value);
             Assert.True(of.SetStatusToSent("库", "", out msg));
             of.View();
             Assert.Equal(StatusEnum.SendOut, of.Status);
@@ -436,6 +440,7 @@ namespace Selnotec.ERP.Tests
             Sql("insert into PointToTran(UserID, Points) values(" + userId + ", 1500)");
             OrderInfo order = NewOrderInfo(userId);
             order.IsPointsEqualFreight1500 = true;
+            order.Payments.Add(new OrderPaymentInfo { ByPeople = "客服", Order = order, Card = new GiftCard { CardID = NewCard(100m), CardPass = "pw" } });
             OrderForm of = new OrderForm();
             of.Create(order, 0);
             Assert.Equal(500, of.GetUserPointsFromBank(userId));
@@ -446,14 +451,16 @@ namespace Selnotec.ERP.Tests
             changed.ShipInfo.Comment = "改了";
             changed.IsPointsEqualFreight1500 = false;
             changed.Details.RemoveAt(1);
-            changed.SumInfo.GoodsSum = 100m;
+            changed.SumInfo.GoodsSum = 30m;
             changed.SumInfo.DiscountSum = 0m;
             current.BuildModifyLog(changed, "客服", "");
             Assert.Equal(2, changed.Logs.Count);
-            of.Modify(changed, true, 0);
+            of.Modify(changed, true, 1);
             OrderForm read = new OrderForm(order.Id);
             Assert.Equal("新地址", read.Address);
-            Assert.Equal(100m, read.Price);
+            Assert.Equal(30m, read.Price);
+            Assert.Equal(40m, read.PaidPrice);
+            Assert.Equal(60m, read.ListCardExp().Tables[0].Rows[0]["Balance"]);
             Assert.Single(read.GetDetailList());
             Assert.Equal(2000, of.GetUserPointsFromBank(userId));
             read.GetLogTable();
@@ -462,10 +469,11 @@ namespace Selnotec.ERP.Tests
 
             // 客服直接改订单信息与运费; 已发货的不能再改
             read.Comment = "客服备注";
-            read.ModifyForOPS(0);
-            read.UpdateTransferPrice(0m);
+            read.TransferPrice = 0m;
+            read.ModifyForOPS(1);
             Assert.Equal("客服备注", new OrderForm(order.Id).Comment);
-            Assert.Equal(0m, new OrderForm(order.Id).TransferPrice);
+            Assert.Equal(30m, new OrderForm(order.Id).PaidPrice);
+            Assert.Equal(70m, read.ListCardExp().Tables[0].Rows[0]["Balance"]);
             Assert.Throws<Exception>(() => new OrderForm().ModifyForOPS(0));
             Sql("update OrderForm set Status = 6 where FormCode = " + order.Id);
             Assert.Equal("订单已发货，不能再修改", Assert.Throws<Exception>(() => of.Modify(changed, false, 0)).Message);

@@ -428,14 +428,16 @@ namespace Selnotec.ERP.Tests
         public void OrderStatCountsByPersonOrGroup()
         {
             string person = Unique("E", 7);
-            long formCode = NewOrder();
+            long formCode = NewOrder(status: 0);
             Q("insert into CSDept(DeptNo, DeptName, Manager) values('" + person + "', '客服部', '" + person + "');"
                 + " insert into CSEmployee(EmployeeNo, Name, DeptNo) values('" + person + "', '组长', '" + person + "');"
                 + " insert into CSDeptGroupEmployee(EmployeeNo, GroupNo) values('" + person + "', 'G-" + person + "');"
                 + " insert into MailReceive(Subject, HandledPerson, CreateTime, HandledTime) values ('a', '" + person + "', localtimestamp - interval '3 hours', localtimestamp - interval '2 hours'),"
                 + " ('b', '" + person + "', localtimestamp - interval '5 hours', localtimestamp), ('c', '" + person + "', localtimestamp - interval '2 days', null);"
-                + " insert into OrderLog(FormCode, Operater, LogType, LogTime) values(" + formCode + ", '" + person + "', 1, localtimestamp);"
                 + " insert into OrderTask(Title, CurrentExecutor, CreateTime) values('问题', '" + person + "', localtimestamp - interval '1 hour')");
+            OrderForm of = new OrderForm(formCode);
+            of.Log.Operater = person;
+            Assert.True(of.ChangeStatus(OrderForm.StatusEnum.Sure));
             OrderStat stat = new OrderStat();
             DataRow day = stat.GetMailReceiveStat(Now, 0, 0, person, 2).Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 2L, 2L, 1L }, day.ItemArray.Skip(1));

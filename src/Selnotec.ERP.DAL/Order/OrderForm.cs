@@ -119,6 +119,20 @@ namespace Selnotec.ERP.DAL.Order
         }
 
         /// <summary>
+        /// 已付超出应付的部分退回: 卡付的退回该卡 (至多该卡所付, @Must 为 1 时全部退回该卡, 卡的付款可减成负数), 其余退回会员账户
+        /// </summary>
+        private const string ReturnOver = "; with o as (select FormCode, UserID, PaidPrice - (Price + TransferPrice + AdditionalPrice) as Over from OrderForm where FormCode = @FormCode), "
+            + "c as (select p.AutoID, p.CardNum, p.PaymentSum from OrderPayment p join GiftCard g on g.CardID = p.CardNum where p.FormCode = @FormCode and not p.IsCancel order by p.AutoID desc limit 1), "
+            + "r as (select o.*, c.AutoID, c.CardNum, case when c.AutoID is null then 0 when @Must = 1 or k.UserID is null then o.Over else least(o.Over, c.PaymentSum) end as ToCard "
+            + "from o left join c on true left join Bank k on k.UserID = o.UserID where o.Over > 0 and (c.AutoID is not null or k.UserID is not null)), "
+            + "f as (update OrderForm set PaidPrice = PaidPrice - r.Over from r where OrderForm.FormCode = r.FormCode), "
+            + "p as (update OrderPayment set PaymentSum = PaymentSum - r.ToCard from r where OrderPayment.AutoID = r.AutoID), "
+            + "g as (update GiftCard set Balance = Balance + r.ToCard from r where GiftCard.CardID = r.CardNum), "
+            + "l as (insert into GiftCardLog(CardID, UserID, FormCode, Amount, Operater, Remark) select CardNum, UserID, FormCode, ToCard, '系统', '订单修改后多付金额' from r where ToCard > 0), "
+            + "b as (update Bank set UserMoney = UserMoney + r.Over - r.ToCard from r where Bank.UserID = r.UserID and r.Over > r.ToCard) "
+            + "insert into BankIO(UserID, FormCode, MoneySum, Direction, PaymentTypeID, InputMan, ByPeople, Remark) select UserID, FormCode, Over - ToCard, true, '06', '系统', '系统', '订单修改后多付金额' from r where Over > ToCard";
+
+        /// <summary>
         /// 修改订单; 明细有变时整体替换明细
         /// </summary>
         public void Modify(OrderInfo order, bool detailIsChanged, int isMustReturnMoneyToProductCard)
@@ -128,7 +142,7 @@ namespace Selnotec.ERP.DAL.Order
                 + "ExpressCompanyID = nullif(@ExpressCompanyID, 0), Price = @Price, Discount = @Discount, TransferPrice = @TransferPrice, PaymentTypeID = @PaymentTypeID, PaymentType = @PaymentType, HouseCode = @HouseCode, "
                 + "NeedInvoice = @NeedInvoice, InvoiceType = @InvoiceType, InvoiceTitle = @InvoiceTitle, UpdateTime = localtimestamp where FormCode = @Id returning FormCode), "
                 + "x as (delete from OrderDetail where FormCode = @Id and @Changed) "
-                + InsertDetails + " where @Changed", Join(OrderParams(order), Join(DetailParams(order.Details), P("@Changed", detailIsChanged))));
+                + InsertDetails + " where @Changed" + ReturnOver, Join(OrderParams(order), Join(DetailParams(order.Details), P("@Changed", detailIsChanged), P("@FormCode", order.Id), P("@Must", isMustReturnMoneyToProductCard))));
         }
         #endregion
 
@@ -348,12 +362,12 @@ namespace Selnotec.ERP.DAL.Order
                 + "TransferID = @TransferID, TransferWay = @TransferWay, TransferPrice = @TransferPrice, PackageSum = @PackageSum, CallBefore = @CallBefore, NeedInvoice = @NeedInvoice, InvoiceTitle = @InvoiceTitle, "
                 + "InvoiceType = @InvoiceType, SysInvoiceNo = @SysInvoiceNo, TaxInvoiceNo = @TaxInvoiceNo, Comment = @Comment, Email = @Email, IsCasing = @IsCasing, Words = @Words, PaymentTypeID = @PaymentTypeID, "
                 + "PaymentType = @PaymentType, HouseCode = @HouseCode, ExpressCompanyID = nullif(@ExpressCompanyID, 0), Price = @Price, PremiumPartPrice = @PremiumPartPrice, AreaID = @AreaID, SendHouseSign = @SendHouseSign, "
-                + "Points = @Points, UpdateTime = localtimestamp where FormCode = @FormCode",
+                + "Points = @Points, UpdateTime = localtimestamp where FormCode = @FormCode" + ReturnOver,
                 P("@FormCode", formCode), P("@Addressee", addressee), P("@Province", province), P("@City", city), P("@Area", area), P("@Address", address), P("@Postalcode", postalcode), P("@Phone", phone),
                 P("@MobilePhone", mobilePhone), P("@TransferID", transferID), P("@TransferWay", transferWay), P("@TransferPrice", transferPrice), P("@PackageSum", packageSum), P("@CallBefore", callBefore),
                 P("@NeedInvoice", needInvoice), P("@InvoiceTitle", invoiceTitle), P("@InvoiceType", invoiceType), P("@SysInvoiceNo", sysInvoiceNo), P("@TaxInvoiceNo", taxInvoiceNo), P("@Comment", comment),
                 P("@Email", email), P("@IsCasing", isCasing), P("@Words", words), P("@PaymentTypeID", paymentTypeID), P("@PaymentType", paymentType), P("@HouseCode", houseCode), P("@ExpressCompanyID", expressCompanyID),
-                P("@Price", price), P("@PremiumPartPrice", premiumPartPrice), P("@AreaID", areaID), P("@SendHouseSign", sendHouseSign), P("@Points", points));
+                P("@Price", price), P("@PremiumPartPrice", premiumPartPrice), P("@AreaID", areaID), P("@SendHouseSign", sendHouseSign), P("@Points", points), P("@Must", isMustReturnMoneyToProductCard));
         }
 
         public void UpdateTransferPrice(long formCode, decimal price)
@@ -478,7 +492,9 @@ namespace Selnotec.ERP.DAL.Order
 
         public bool UpdateStatusToOutStock(long formCode, string oper, string ip, string batchNo, int batchDetailStatus, out string msg)
         {
-            bool ok = Step(formCode, "Status = 5, OutStockTime = localtimestamp, OutStockManName = @Oper, BatchNo = @BatchNo", "4", oper, ip, "出库, 批次" + batchNo, P("@BatchNo", batchNo));
+            bool ok = SqlHelper.ExecuteNonQuery("with f as (update OrderForm set Status = 5, OutStockTime = localtimestamp, OutStockManName = @Oper, BatchNo = @BatchNo, UpdateTime = localtimestamp where FormCode = @FormCode and Status = 4 returning FormCode), "
+                + "b as (update OrderBatchDetail d set Status = @DetailStatus, SendTime = case when @DetailStatus = 2 then localtimestamp else d.SendTime end, Oper = @Oper, UpdateTime = localtimestamp from f where d.FormCode = f.FormCode and d.BatchNo = @BatchNo) "
+                + Log + "select FormCode, @Oper, @IP, @LogTxt from f", P("@FormCode", formCode), P("@Oper", oper), P("@IP", ip), P("@LogTxt", "出库, 批次" + batchNo), P("@BatchNo", batchNo), P("@DetailStatus", batchDetailStatus)) > 0;
             msg = ok ? "成功" : "订单未打包, 不能出库";
             return ok;
         }

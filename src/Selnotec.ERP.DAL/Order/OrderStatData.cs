@@ -25,11 +25,11 @@ namespace Selnotec.ERP.DAL.Order
         }
 
         /// <summary>
-        /// 订单确认: 订单日志中类型为 1 (确认) 的记录
+        /// 订单确认: 订单改为有效待分配时写的日志
         /// </summary>
         public DataTable GetWebOrderConfirmStat(DateTime end, int byDayOrByWeek, int personOrGroup, string employeeNo, int slHour)
         {
-            return Stat("select l.Operater as Person, o.PostTime as StartTime, l.LogTime as DoneTime from OrderLog l inner join OrderForm o on o.FormCode = l.FormCode where l.LogType = 1",
+            return Stat("select l.Operater as Person, o.PostTime as StartTime, l.LogTime as DoneTime from OrderLog l inner join OrderForm o on o.FormCode = l.FormCode where l.LogTxt like '%修改状态为:有效待分配%'",
                 end, byDayOrByWeek, personOrGroup, employeeNo, slHour);
         }
 
