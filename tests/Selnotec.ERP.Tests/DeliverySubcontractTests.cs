@@ -686,8 +686,8 @@ namespace Selnotec.ERP.Tests
             // 订单、退换货单和库房没有本模块的写入方法, 直接写入
             DatabaseFixture.Scalar("insert into OrderForm(FormCode, Addressee, Address, Phone) values('" + order + "', '李四', '海淀', '010'); " +
                 "insert into OrderDetail(FormCode, ProductCode, ProductName, Size, OrderAmount, SellPrice) values('" + order + "', 'P1', '衬衫', 'L', 1, 99), ('" + order + "', 'P1', '衬衫', 'L', 2, 99); " +
-                "insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('R" + order + "', " + order + ", 99); insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('R" + order + "', 'P1', '" + order % 100000 + "'); " +
-                "insert into ReturnReason(ReasonID, Reason) values('" + order % 100000 + "', '尺码不合适'); insert into Storehouse(HouseCode, HouseName) values('" + house + "', '测试库')");
+                "insert into ReturnsForm(ReturnsCode, FormCode, ReturnMoney) values('R" + order + "', " + order + ", 99); insert into ReturnsDetail(ReturnsCode, ProductCode, ReasonID) values('R" + order + "', 'P1', 'T" + order % 100000 + "'); " +
+                "insert into ReturnReason(ReasonID, Reason) values('T" + order % 100000 + "', '尺码不合适'); insert into Storehouse(HouseCode, HouseName) values('" + house + "', '测试库')");
 
             Assert.Equal(99m, dms.GetReturnCash(order));
             Assert.Equal(0m, dms.GetReturnCash(0));
