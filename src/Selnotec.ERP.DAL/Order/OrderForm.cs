@@ -464,9 +464,17 @@ namespace Selnotec.ERP.DAL.Order
 
         private bool Step(long formCode, string set, string from, string oper, string ip, string logTxt, params SqlParameter[] more)
         {
+            return Step(formCode, set, from, string.Empty, oper, ip, logTxt, more);
+        }
+
+        /// <summary>
+        /// also: 随状态变更一起执行的 CTE (以 ", " 开头, 可引用 f)
+        /// </summary>
+        private bool Step(long formCode, string set, string from, string also, string oper, string ip, string logTxt, SqlParameter[] more)
+        {
             List<SqlParameter> ps = new List<SqlParameter> { P("@FormCode", formCode), P("@Oper", oper), P("@IP", ip), P("@LogTxt", logTxt) };
             ps.AddRange(more);
-            return SqlHelper.ExecuteNonQuery("with f as (update OrderForm set " + set + ", UpdateTime = localtimestamp where FormCode = @FormCode and Status in (" + from + ") returning FormCode) "
+            return SqlHelper.ExecuteNonQuery("with f as (update OrderForm set " + set + ", UpdateTime = localtimestamp where FormCode = @FormCode and Status in (" + from + ") returning FormCode)" + also + " "
                 + Log + "select FormCode, @Oper, @IP, @LogTxt from f", ps.ToArray()) > 0;
         }
 
@@ -493,9 +501,9 @@ namespace Selnotec.ERP.DAL.Order
 
         public bool UpdateStatusToOutStock(long formCode, string oper, string ip, string batchNo, int batchDetailStatus, out string msg)
         {
-            bool ok = SqlHelper.ExecuteNonQuery("with f as (update OrderForm set Status = 5, OutStockTime = localtimestamp, OutStockManName = @Oper, BatchNo = @BatchNo, UpdateTime = localtimestamp where FormCode = @FormCode and Status = 4 returning FormCode), "
-                + "b as (update OrderBatchDetail d set Status = @DetailStatus, SendTime = case when @DetailStatus = 2 then localtimestamp else d.SendTime end, Oper = @Oper, UpdateTime = localtimestamp from f where d.FormCode = f.FormCode and d.BatchNo = @BatchNo) "
-                + Log + "select FormCode, @Oper, @IP, @LogTxt from f", P("@FormCode", formCode), P("@Oper", oper), P("@IP", ip), P("@LogTxt", "出库, 批次" + batchNo), P("@BatchNo", batchNo), P("@DetailStatus", batchDetailStatus)) > 0;
+            bool ok = Step(formCode, "Status = 5, OutStockTime = localtimestamp, OutStockManName = @Oper, BatchNo = @BatchNo", "4",
+                ", b as (update OrderBatchDetail d set Status = @DetailStatus, SendTime = case when @DetailStatus = 2 then localtimestamp else d.SendTime end, Oper = @Oper, UpdateTime = localtimestamp from f where d.FormCode = f.FormCode and d.BatchNo = @BatchNo)",
+                oper, ip, "出库, 批次" + batchNo, new[] { P("@BatchNo", batchNo), P("@DetailStatus", batchDetailStatus) });
             msg = ok ? "成功" : "订单未打包, 不能出库";
             return ok;
         }
@@ -709,11 +717,12 @@ namespace Selnotec.ERP.DAL.Order
                 + "where d.FormCode = @FormCode group by o.HouseCode, d.ProductCode), "
                 + "u as (update Storage s set ForOrder = s.ForOrder + case when @Release then n.Amount else -n.Amount end from n where s.HouseCode = n.HouseCode and s.ProductCode = n.ProductCode "
                 + "and (@Release or s.ForOrder >= n.Amount) returning 1), "
-                + "d as (update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode and (select count(*) from u) = (select count(*) from n)), "
+                + "k as (select (select count(*) from u) = (select count(*) from n) as AllDone), "
+                + "d as (update OrderDetail set DistributeAmount = case when @Release then 0 else OrderAmount end where FormCode = @FormCode and (select AllDone from k)), "
                 + "o as (insert into StorageOccupy(HouseCode, ProductCode, OrderID, LineID, Amount) select o.HouseCode, d.ProductCode, d.FormCode, d.AutoID, d.OrderAmount from OrderDetail d join OrderForm o on o.FormCode = d.FormCode "
-                + "where d.FormCode = @FormCode and not @Release and (select count(*) from u) = (select count(*) from n) on conflict (HouseCode, LineID) do update set Amount = StorageOccupy.Amount + excluded.Amount), "
-                + "r as (delete from StorageOccupy where OrderID = @FormCode and @Release and (select count(*) from u) = (select count(*) from n)) "
-                + "select (select count(*) from n) > 0 and (select count(*) from u) = (select count(*) from n)", P("@FormCode", orderId), P("@Release", isRelease)));
+                + "where d.FormCode = @FormCode and not @Release and (select AllDone from k) on conflict (HouseCode, LineID) do update set Amount = StorageOccupy.Amount + excluded.Amount), "
+                + "r as (delete from StorageOccupy where OrderID = @FormCode and @Release and (select AllDone from k)) "
+                + "select (select count(*) from n) > 0 and (select AllDone from k)", P("@FormCode", orderId), P("@Release", isRelease)));
         }
 
         public int GetDistributeAmount(long orderId, string clothesCode, string suitCode, int suitRowNo)
