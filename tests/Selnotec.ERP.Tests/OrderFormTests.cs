@@ -402,7 +402,7 @@ namespace Selnotec.ERP.Tests
             int userId = NewUser();
             OrderForm of = PlaceOrder(userId, price: 2000m, payment: OrderForm.AlipayCode);
             PayCash(of, 2010m);
-            string house = Unique("G").Substring(0, 10), sku = Unique("K");
+            string house = DatabaseFixture.Unique("G", 9), sku = Unique("K");
             Sql(string.Format("insert into Storage(HouseCode, ProductCode, ForOrder) values('{0}', '{1}', 25)", house, sku));
             List<OrderDetailInfo> details = new List<OrderDetailInfo> { new OrderDetailInfo(of.FormCode, sku, "衬衫", "件", 20, 95m, 0, "L", "0", 1, 0, 0) };
             details[0].OrderAmount = 30;
@@ -410,6 +410,8 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(2000m, new OrderForm(of.FormCode).Price);
             details[0].OrderAmount = 20;
             of.UpdateGroupPurchase(of.FormCode, house, "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
+            of.UpdateGroupPurchase(of.FormCode, house, "北京", "北京", "朝阳区", "110105", "团购地址", OrderForm.GetGroupPrice(2000m), 100m, 50m, 30m, details);
+            Assert.Equal(20, Convert.ToInt32(Sql(string.Format("select sum(Amount) from StorageOccupy where HouseCode = '{0}' and ProductCode = '{1}'", house, sku))));
             Assert.Equal(5, Convert.ToInt32(Sql(string.Format("select ForOrder from Storage where HouseCode = '{0}' and ProductCode = '{1}'", house, sku))));
             Assert.Empty(Selnotec.ERP.BLL.Stock.Storage.GetOOSList(house, of.GetModel(of.FormCode)));
             Assert.Equal(of.FormCode, new Selnotec.ERP.BLL.Stock.Storage().StorageForOrderOccupyQuery(house, sku).Rows[0]["OrderID"]);
@@ -429,6 +431,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(50m, read.GetEmbroideryZhiBanSum(" and FormCode = " + of.FormCode));
             Assert.Equal(20, Convert.ToInt32(read.EmbroideryExportByCondition(" and FormCode = " + of.FormCode).Rows[0][4]));
             Assert.Equal(8500m, OrderForm.GetGroupPrice(10000m));
+            Assert.True(new OrderForm(of.FormCode).ReleaseForOrder("客服", "", "作废", 0));
+            Assert.Equal(25, Convert.ToInt32(Sql(string.Format("select ForOrder from Storage where HouseCode = '{0}' and ProductCode = '{1}'", house, sku))));
+            Assert.Null(Sql("select 1 from StorageOccupy where OrderID = " + of.FormCode));
 
             OrderForm campaign = PlaceOrder(NewUser());
             Assert.Equal(1, campaign.CampaignOrderAuditing(campaign.FormCode, "市场", "ip"));

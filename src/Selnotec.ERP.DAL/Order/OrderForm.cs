@@ -267,6 +267,12 @@ namespace Selnotec.ERP.DAL.Order
         #region 加载与修改
         private const string ViewSql = "select * from vOrderForm where FormCode = @FormCode";
         private const string Log = "insert into OrderLog(FormCode, Operater, IP, LogTxt) ";
+        /// <summary>
+        /// 订单 (CTE f) 占用的库存还回占用时库房的可定量, 删去占用记录
+        /// </summary>
+        private const string GiveBack = "r as (delete from StorageOccupy where OrderID in (select FormCode from f) returning HouseCode, ProductCode, Amount), "
+            + "g as (update Storage s set ForOrder = s.ForOrder + r.Amount from (select HouseCode, ProductCode, sum(Amount) as Amount from r group by HouseCode, ProductCode) r "
+            + "where s.HouseCode = r.HouseCode and s.ProductCode = r.ProductCode) ";
 
         /// <summary>
         /// 条件串: 可带或不带 where, 以 and 开头时接在 1=1 后; 去掉 T-SQL 的 (nolock)
@@ -447,7 +453,7 @@ namespace Selnotec.ERP.DAL.Order
         {
             return SqlHelper.ExecuteNonQuery("with f as (update OrderForm set Status = -5, PaidPrice = 0, UpdateTime = localtimestamp where FormCode = @FormCode and Status <> -5 and Status <> 6 and Status < 20 returning FormCode), "
                 + "p as (update OrderPayment set IsCancel = true from f where OrderPayment.FormCode = f.FormCode), d as (update OrderDetail set DistributeAmount = 0 from f where OrderDetail.FormCode = f.FormCode), "
-                + "u as (insert into DisuseOrder(FormCode, Status, DisuseFlow, UserName) select FormCode, -5, @Source, @Oper from f on conflict (FormCode) do nothing) "
+                + "u as (insert into DisuseOrder(FormCode, Status, DisuseFlow, UserName) select FormCode, -5, @Source, @Oper from f on conflict (FormCode) do nothing), " + GiveBack
                 + Log + "select FormCode, @Oper, @IP, @Remark from f", P("@FormCode", formCode), P("@Oper", oper), P("@IP", ip), P("@Remark", remark), P("@Source", zuoFeiSource)) > 0;
         }
 
@@ -742,7 +748,7 @@ namespace Selnotec.ERP.DAL.Order
         public void UpdateGroupPurchase(long orderID, string houseCode, string province, string city, string area, string areaID, string address, decimal price, decimal discount, decimal zhiban, decimal cixiu, List<OrderDetailInfo> details)
         {
             SqlHelper.ExecuteNonQuery("with f as (update OrderForm set HouseCode = @HouseCode, Province = @Province, City = @City, Area = @Area, AreaID = @AreaID, Address = @Address, Price = @Price, Discount = @Discount, "
-                + "ZhiBan = @ZhiBan, CiXiu = @CiXiu, GPState = 0, UpdateTime = localtimestamp where FormCode = @FormCode returning FormCode), x as (delete from OrderDetail where FormCode = @FormCode) " + InsertDetails,
+                + "ZhiBan = @ZhiBan, CiXiu = @CiXiu, GPState = 0, UpdateTime = localtimestamp where FormCode = @FormCode returning FormCode), x as (delete from OrderDetail where FormCode = @FormCode), " + GiveBack + InsertDetails,
                 Join(DetailParams(details), P("@FormCode", orderID), P("@HouseCode", houseCode), P("@Province", province), P("@City", city), P("@Area", area), P("@AreaID", areaID), P("@Address", address),
                     P("@Price", price), P("@Discount", discount), P("@ZhiBan", zhiban), P("@CiXiu", cixiu)));
         }
