@@ -57,7 +57,7 @@ namespace Selnotec.ERP.BLL.Customer
 
         public void View()
         {
-            SqlDataReader rs = mBankData.View(this.mUserID);
+            using SqlDataReader rs = mBankData.View(this.mUserID);
             if (rs.Read())
             {
                 this.mUserID = Convert.ToInt32(rs["UserID"]);

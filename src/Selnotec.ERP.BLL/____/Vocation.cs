@@ -64,6 +64,7 @@ namespace Selnotec.ERP.BLL.Customer
         public void Add()
         {
             this.mVocationData.Add(this.mVocationName);
+            dt = null;
         }
 
         /// <summary>
@@ -72,6 +73,7 @@ namespace Selnotec.ERP.BLL.Customer
         public void Edit()
         {
             this.mVocationData.Edit(this.mVocationID, this.mVocationName);
+            dt = null;
         }
 
         /// <summary>
@@ -80,7 +82,7 @@ namespace Selnotec.ERP.BLL.Customer
         /// <returns></returns>
         public VocationCollection ListAll()
         {
-            SqlDataReader rs = this.mVocationData.ListAll();
+            using SqlDataReader rs = this.mVocationData.ListAll();
 
             VocationCollection clist = new VocationCollection();
 

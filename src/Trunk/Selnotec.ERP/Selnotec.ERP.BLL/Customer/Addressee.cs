@@ -130,7 +130,7 @@ namespace Selnotec.ERP.BLL.Customer
         }
 		public void View()
 		{
-			SqlDataReader dr= mAddresseeData.View(mAddresseeID);
+			using SqlDataReader dr= mAddresseeData.View(mAddresseeID);
 			if(dr.Read())
 			{
 				mAddresseeID = Convert.ToInt32(dr["AddresseeID"]);
@@ -155,7 +155,7 @@ namespace Selnotec.ERP.BLL.Customer
 		/// <returns></returns>
 		public AddresseeCollection ListByUserID()
 		{
-			SqlDataReader dr= mAddresseeData.ListByUserID(mUserID);
+			using SqlDataReader dr= mAddresseeData.ListByUserID(mUserID);
 			AddresseeCollection ac = new AddresseeCollection();
 			while(dr.Read())
 			{

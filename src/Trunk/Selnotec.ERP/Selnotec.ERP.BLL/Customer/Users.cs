@@ -233,7 +233,7 @@ namespace Selnotec.ERP.BLL.Customer
                 return;
             }
 
-            SqlDataReader dr = mUsersData.View(mUserID);
+            using SqlDataReader dr = mUsersData.View(mUserID);
             if (dr.Read())
             {
                 DrToObj(dr);
@@ -257,7 +257,7 @@ namespace Selnotec.ERP.BLL.Customer
                 return;
             }
 
-            SqlDataReader dr = mUsersData.View(pUserName);
+            using SqlDataReader dr = mUsersData.View(pUserName);
             if (dr.Read())
             {
                 DrToObj(dr);
@@ -277,7 +277,7 @@ namespace Selnotec.ERP.BLL.Customer
         /// <param name="orderNo">订单编号-订单编号；orig_form-原始订单编号</param>
         public void ViewByOrder(long orderNo)
         {
-            SqlDataReader dr = mUsersData.ViewByOrder(orderNo);
+            using SqlDataReader dr = mUsersData.ViewByOrder(orderNo);
             if (dr.Read())
             {
                 DrToObj(dr);
@@ -573,6 +573,7 @@ namespace Selnotec.ERP.BLL.Customer
             }
             else if (mUserID != sourceType.UserId)
             {
+                sourceType = new UserSourceType();
                 sourceType.UserId = mUserID;
                 using (SqlDataReader dr = mUsersData.GetUserSourceType(mUserID))
                 {
@@ -606,7 +607,7 @@ namespace Selnotec.ERP.BLL.Customer
 
         //Regex checkName
         private static Regex userNameRegx = new Regex(@"^[a-z0-9][a-z0-9_\.\-@]{2,48}[a-z0-9_]$");
-        private static Regex emailRegx = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+        private static Regex emailRegx = new Regex(@"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
 
         private static int userNameMinLength = 4;
         private static int userNameMaxLength = 50;
