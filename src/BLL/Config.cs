@@ -741,10 +741,12 @@ namespace Selnotec.ERP.BLL
                 {
                     string sPayments = mConfigData.View("TenPayPayments");
                     string[] sContent = sPayments.Split(',');
+                    List<string> payments = new List<string>();
                     foreach (string sId in sContent)
                     {
-                        tenPayPayments.Add(sId);
+                        payments.Add(sId);
                     }
+                    tenPayPayments = payments;
                     return tenPayPayments;
                 }
                 else

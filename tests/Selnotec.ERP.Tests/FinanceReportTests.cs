@@ -136,6 +136,7 @@ namespace Selnotec.ERP.Tests
             purchases.Rows.Add("P1", 10m, new DateTime(2026, 1, 1), 5m);
             purchases.Rows.Add("P1", 12m, new DateTime(2026, 2, 1), 3m);
             purchases.Rows.Add("P3", 8m, new DateTime(2026, 1, 5), -2m);
+            purchases.Rows.Add("P3", 9m, new DateTime(2026, 1, 2), 5m);
             DataTable stock = StockToApportion(false);
             stock.Rows.Add("P1", new DateTime(2026, 3, 31), 4m);
             stock.Rows.Add("P2", new DateTime(2026, 3, 31), 6m);
@@ -151,6 +152,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new object[] { "P1", 3m, new DateTime(2026, 2, 1), 12m, 36m }, Cells(stock.Rows[0], "产品编码", "待分数量", "相关日期", "成本单价", "成本金额"));
             Assert.Equal(new object[] { "P1", 1m, new DateTime(2026, 1, 1), 10m, 10m }, Cells(stock.Rows[1], "产品编码", "待分数量", "相关日期", "成本单价", "成本金额"));
             Assert.Equal(4m, purchases.Select("产品编码 = 'P1'").Single()["入库数量"]);
+            // 跳过负采入后分摊的入库同样扣减
+            Assert.Equal(9m, stock.Rows[3]["成本金额"]);
+            Assert.Equal(4m, purchases.Select("产品编码 = 'P3' and 入库数量 > 0").Single()["入库数量"]);
             Assert.Equal(new double[] { 0, 1, 2, 3 }, progress);
             // 无采购入库的商品和负采入商品各成一表
             Assert.Equal(6m, result.Tables["未分摊商品"].Rows[0]["未分摊数量"]);
@@ -188,17 +192,34 @@ namespace Selnotec.ERP.Tests
             purchases.Rows.Add("P1", 12m, new DateTime(2026, 2, 1), 5m, "CG002", "SH", "采购", "SH", "S02");
             stock = StockToApportion(true);
             stock.Rows.Add("P1", new DateTime(2026, 3, 31), 7m, null, null, null, null, "BJ");
+            stock.Rows.Add("", new DateTime(2026, 3, 31), 1m, null, null, null, null, "BJ");
             algorithm.vBillTypeF = "单据类型";
             algorithm.vRelatedHouseCodeF = "相关仓库";
             algorithm.vRelatedSupplierCode = "供应商";
             DataSet mixed = (DataSet)algorithm.mInvertedMethod(ref purchases, ref stock, XSortType.DESC, false);
             Assert.Equal(new object[] { 5m, 50m, "CG001", "BJ", "S01" }, Cells(stock.Rows[0], "待分数量", "成本金额", "相关单据", "相关仓库", "供应商"));
             Assert.Equal(new object[] { "BJ", "P1", 2m }, mixed.Tables["未分摊商品"].Rows[0].ItemArray.Take(3));
+            Assert.Equal(new object[] { "BJ", "Null", 0m }, mixed.Tables["未分摊商品"].Rows[1].ItemArray.Take(3));
 
             DataTable bad = new DataTable();
             bad.Columns.Add("产品编码", typeof(string));
             bad.Rows.Add("P1");
             Assert.IsType<string>(new Algorithm().mInvertedMethod(ref purchases, ref bad, XSortType.ASC, XIntelligenceType.AutoSplit));
+        }
+
+        [Fact]
+        public void AlgorithmRelationMatchCostsToTheCent()
+        {
+            DataTable output = Purchases(true);
+            output.Columns.Add("时间", typeof(DateTime));
+            output.Columns.Add("成本单价", typeof(decimal));
+            output.Rows.Add("P1", 1m, new DateTime(2026, 1, 1), 5m, "CK001", null, null, null, null, new DateTime(2026, 1, 1), 1.25m);
+            DataTable input = StockToApportion(false);
+            input.Columns.Add("入库单价", typeof(decimal));
+            input.Columns.Add("入库数量", typeof(decimal));
+            input.Rows.Add("P1", new DateTime(2026, 3, 31), 3m, null, null, 0m, null, 3m);
+            new Algorithm { vBillCodeF = "单据编码" }.mRelationMatch(ref input, output, XSortType.DESC);
+            Assert.Equal(new object[] { 1.25m, 3.75m }, Cells(input.Rows[0], "入库单价", "成本金额"));
         }
 
         private static FinanceParameter Lookup(string method, object obligate03)
@@ -315,6 +336,8 @@ namespace Selnotec.ERP.Tests
             Assert.Null(dt);
             Exception ex = Assert.Throws<Exception>(() => new ReflectCallDAL("GetEndStockByHouse", "x", new object[] { month, 5 }, null).mCallBack(out dt));
             Assert.Equal("查询传递参数类型不匹配", ex.Message);
+            new ReflectCallDAL("GetEndStockByHouse", "x", new object[] { month, null }, null).mCallBack(out dt);
+            Assert.Empty(dt.Rows);
             Assert.Equal("错误", new FinancePromptInfo().mGetInfoContent(FinancePromptInfo.xPromptCode.P_016));
         }
 

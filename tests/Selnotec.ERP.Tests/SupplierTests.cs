@@ -131,10 +131,13 @@ namespace Selnotec.ERP.Tests
         public void CLRValidChecksPhonesMobilesPostalCodesAndChinese()
         {
             Assert.Equal(new[] { true, true, false }, new[] { "010-58000000", "(010)58000000转123", "12345" }.Select(CLRValid.IsValidPhone));
-            Assert.Equal(new[] { true, false }, new[] { "13912345678", "18912345678" }.Select(CLRValid.IsValidMobile));
-            Assert.Equal(new[] { true, false }, new[] { "100010", "1000" }.Select(CLRValid.IsValidPostalCode));
+            Assert.Equal(new[] { true, true, false, false }, new[] { "13912345678", "18912345678", "tel:13912345678", "13912345678 x" }.Select(CLRValid.IsValidMobile));
+            Assert.Equal(new[] { true, false, false }, new[] { "100010", "1000", "邮编 100010" }.Select(CLRValid.IsValidPostalCode));
             Assert.Equal(new[] { true, false }, new[] { "abc凡客", "vancl" }.Select(CLRValid.IsCnString));
             Assert.True(CLRValid.RegExCompiledMatch("^HT\\d+$", "HT001"));
+            // 列值为 NULL
+            Assert.Equal(new[] { false, false, false, false }, new Func<string, bool>[] { CLRValid.IsValidPhone, CLRValid.IsValidMobile, CLRValid.IsValidPostalCode, CLRValid.IsCnString }.Select(f => f(null)));
+            Assert.False(CLRValid.RegExCompiledMatch("^HT\\d+$", null));
         }
 
         [Fact]

@@ -607,6 +607,8 @@ namespace Selnotec.ERP.BLL.Finance
                             dtObjectData.Rows[i][this.vRelatedDateF] = dr[f][this.vInStockDatetimeF];
                             dtObjectData.Rows[i][this.vRelatedPriceF] = priceValue;
                             SumTotal += decimal.Round(thirdValue * priceValue, 2);
+                            if (secValue == 0) dtPurchase.Rows.Remove(dr[f].Row);
+                            else dr[f].Row[this.vInStockQuantityF] = secValue * (-1);
                             f = dr.Count;
                         }
                         else
@@ -858,7 +860,7 @@ namespace Selnotec.ERP.BLL.Finance
                     }
                     if (dtObjectData.Rows[i][this.vProductCodeF] == null || string.IsNullOrEmpty(dtObjectData.Rows[i][this.vProductCodeF].ToString()) || dtObjectData.Rows[i][this.vProductCodeF].ToString().Trim() == "-")
                     {
-                        mNullRecord("Null", 0, "1900-01-01");
+                        mNullRecord("Null", 0, "1900-01-01", dtObjectData.Rows[i][vOutHouseCodeF].ToString().Trim());
                         continue;
                     }
                     if (decimal.Parse(dtObjectData.Rows[i][this.vWaitAssignedAmountF].ToString()) == decimal.Zero) continue;
@@ -1040,7 +1042,7 @@ namespace Selnotec.ERP.BLL.Finance
                     }
                     if (dtObjectData.Rows[i][this.vProductCodeF] == null || string.IsNullOrEmpty(dtObjectData.Rows[i][this.vProductCodeF].ToString()) || dtObjectData.Rows[i][this.vProductCodeF].ToString().Trim() == "-")
                     {
-                        mNullRecord("Null", 0, "1900-01-01");
+                        mNullRecord("Null", 0, "1900-01-01", dtObjectData.Rows[i][vOutHouseCodeF].ToString().Trim());
                         continue;
                     }
                     if (decimal.Parse(dtObjectData.Rows[i][this.vWaitAssignedAmountF].ToString()) == decimal.Zero) continue;
@@ -1324,6 +1326,8 @@ namespace Selnotec.ERP.BLL.Finance
                             dtObjectData.Rows[i][this.vRelatedDateF] = dr[f][this.vInStockDatetimeF];
                             dtObjectData.Rows[i][this.vRelatedPriceF] = priceValue;
                             SumTotal += decimal.Round(thirdValue * priceValue, 2);
+                            if (secValue == 0) dtPurchase.Rows.Remove(dr[f].Row);
+                            else dr[f].Row[this.vInStockQuantityF] = secValue * (-1);
                             f = dr.Count;
                         }
                         else
@@ -1430,7 +1434,7 @@ namespace Selnotec.ERP.BLL.Finance
                         {
                             #region 首次满足情况 待分数量小于等于入库数量
                             dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()));
+                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
 
                             break;
                             #endregion
@@ -1439,7 +1443,7 @@ namespace Selnotec.ERP.BLL.Finance
                         {
                             #region 待分数量大于入库数量 做拆分
                             dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()));
+                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
                             System.Data.DataRow dtrow = dtIntput.NewRow();
                             dtrow.ItemArray = dtIntput.Rows[i].ItemArray;
                             if (IsnegativeQty)
@@ -1464,7 +1468,7 @@ namespace Selnotec.ERP.BLL.Finance
                         {
                             //等于待分数量或大于 不做拆分
                             dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()));
+                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
                             break;
                         }
                         else

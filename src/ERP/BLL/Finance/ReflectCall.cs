@@ -37,7 +37,7 @@ namespace Selnotec.ERP.BLL.Finance
                     for (int i = 0; i < _parameters.Length; i++)
                     {
                         if (_parameters[i] == null)
-                            pSite[0] += typeof(string).ToString();
+                            pSite[0] += "_" + typeof(string).ToString();
                         else
                             pSite[0] += "_" + _parameters[i].GetType().ToString();
                     }
@@ -71,7 +71,7 @@ namespace Selnotec.ERP.BLL.Finance
                     return;
                 }
                 //判定返回结果类型，异常类型，直接丢出
-                if (result == (object)typeof(Exception))
+                if (result is Exception)
                 {
                     throw (Exception)result;
                 }

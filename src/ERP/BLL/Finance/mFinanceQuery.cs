@@ -325,7 +325,7 @@ namespace Selnotec.ERP.BLL.Finance
                     orgDS.Tables[titleName].DefaultView[0].Delete();
                     i--;
                 }
-                if (dt != null ||
+                if (dt != null &&
                     dt.Rows.Count > 0)
                 {
                     orgDS.Tables.Add(dt.Copy());

@@ -243,10 +243,11 @@ namespace Selnotec.ERP.BLL.PO
         {
             if (payTypes == null)
             {
-                payTypes = new List<DictInfo>();
-                payTypes.Add(new DictInfo(0, "预付款"));
-                payTypes.Add(new DictInfo(1, "货到付款"));
-                payTypes.Add(new DictInfo(2, "质量保证金"));
+                List<DictInfo> types = new List<DictInfo>();
+                types.Add(new DictInfo(0, "预付款"));
+                types.Add(new DictInfo(1, "货到付款"));
+                types.Add(new DictInfo(2, "质量保证金"));
+                payTypes = types;
             }
             return payTypes;
         }
@@ -636,7 +637,7 @@ namespace Selnotec.ERP.BLL.PO
             if (!supplierID.HasValue && string.IsNullOrEmpty(contractCodes))
                 return null;
 
-            string ContractCodes = (contractCodes ?? string.Empty).Trim().Replace('，', ',');
+            string ContractCodes = (contractCodes ?? string.Empty).Trim().Replace('，', ',').Replace(" ", "");
 
             DataTable dt = dal.StatCurrentUncompletedPayment(string.Empty);
 

@@ -52,7 +52,7 @@ public class CLRValid
     [SqlFunction(IsDeterministic = true, IsPrecise = true)]
     public static bool RegExCompiledMatch(String pattern, String matchString)
     {
-        return Regex.IsMatch(matchString, pattern, RegexOptions.Compiled);
+        return matchString != null && Regex.IsMatch(matchString, pattern, RegexOptions.Compiled);
     }
 
     /// <summary>
@@ -64,27 +64,27 @@ public class CLRValid
     public static bool IsValidPhone(string phone)
     {
         string pattern = "^(\\d{7,8}|(\\(|\\（)\\d{3,4}(\\)|\\）)\\d{7,8}|\\d{3,4}(-?)\\d{7,8})(((-|转)\\d{1,9})?)$";
-        return Regex.IsMatch(phone, pattern, RegexOptions.Compiled);
+        return phone != null && Regex.IsMatch(phone, pattern, RegexOptions.Compiled);
     }
 
     [SqlFunction(IsDeterministic = true, IsPrecise = true)]
     public static bool IsValidMobile(string mobile)
     {
-        string pattern = "\\b1(3|5)\\d{9}\\b";
-        return Regex.IsMatch(mobile, pattern, RegexOptions.Compiled);
+        string pattern = "^1[3-9]\\d{9}$";
+        return mobile != null && Regex.IsMatch(mobile, pattern, RegexOptions.Compiled);
     }
 
     [SqlFunction(IsDeterministic = true, IsPrecise = true)]
     public static bool IsValidPostalCode(string code)
     {
-        string pattern = "\\b\\d{6}\\b";
-        return Regex.IsMatch(code, pattern, RegexOptions.Compiled);
+        string pattern = "^\\d{6}$";
+        return code != null && Regex.IsMatch(code, pattern, RegexOptions.Compiled);
     }
 
     [SqlFunction(IsDeterministic = true, IsPrecise = true)]
     public static bool IsCnString(string str)
     {
-        string pattern = "[\\u4e00-\\uf900]";
-        return Regex.IsMatch(str, pattern, RegexOptions.Compiled);
+        string pattern = "[\\u4e00-\\u9fff]";
+        return str != null && Regex.IsMatch(str, pattern, RegexOptions.Compiled);
     }
 }
