@@ -107,7 +107,7 @@ namespace Selnotec.ERP.Tests
         [Fact]
         public void ProductSettingsAreUpdatedOneByOneOrFromAnEditedTable()
         {
-            BLL.Product.Product product = new BLL.Product.Product { ProductCode = "1A1112B", VPrice = 130, Price = 110, ProductSPrice = 99, IsSpe = true, IsDuanMa = true };
+            BLL.Product.Product product = new BLL.Product.Product { ProductCode = "1A1112B", VPrice = 130, Price = 110, ProductSPrice = 99, IsSpe = true, IsDuanMa = true, IsOff = false };
             product.UpdateSetting("tester");
             BLL.Product.Product read = ViewProduct("1A1112B");
             Assert.Equal(130m, read.VPrice);
@@ -120,7 +120,9 @@ namespace Selnotec.ERP.Tests
             Assert.Equal("产品 1A1112B 纯棉牛津纺衬衫 蓝色 的特惠价不能小于等于0或大于售价", product.UpdateDataTable(dt, "tester"));
             dt.Rows[0]["SPrice"] = 95m;
             dt.Rows[0]["IsDuanMa"] = false;
+            dt.Rows[0]["IsOff"] = true;
             Assert.Equal("", product.UpdateDataTable(dt, "tester"));
+            Assert.True(ViewProduct("1A1112B").IsOff);
             Assert.False(ProductCodeMethod.IsDuanMa("1A1112B"));
             Assert.Equal(95m, product.GetByCondition("ProductCode = '1A1112B'").Rows[0]["SPrice"]);
         }

@@ -91,7 +91,7 @@ namespace Selnotec.ERP.Tests
 
             string employee = Unique("E");
             Sql("insert into StorehouseManager(EmployeeNo, HouseCode) values ('" + employee + "', '0100'), ('" + employee + "', '0101'), ('" + employee + "', '0104')");
-            Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode"));
+            Assert.Equal(new[] { "0101" }, Col(houses.GetManageByType(employee, Storehouse.EnumHouseType.small), "HouseCode"));
             Assert.Equal(new[] { "0101" }, Col(houses.GetManageByCode(employee, "0101"), "HouseCode"));
             Assert.Equal(new[] { "0100", "0104" }, Col(houses.GetManageHousesSample(employee, "0100"), "HouseCode"));
             Assert.Equal(new[] { "0100", "0101", "0104" }, Col(houses.GetManageHouses(employee), "HouseCode"));
@@ -698,6 +698,7 @@ namespace Selnotec.ERP.Tests
             items.Rows.Add(p1, 2);
             Assert.False(Storage.IsOOS(house, items));
             items.Rows.Add(p2, 1);
+            items.Rows.Add(p1, 3);
             Assert.Equal(new[] { p2 }, Storage.GetOOSList(house, items));
             Assert.Equal(new[] { p1 }, Storage.GetOOSList(house, new Dictionary<string, int> { { p1, 4 }, { p2, 0 } }));
 

@@ -483,6 +483,7 @@ namespace Selnotec.ERP.BLL.Stock
                     DataRow dr = dtProductCode.Rows[i];
                     string productcode = dr["Productcode"].ToString();
                     int ordernum = Convert.ToInt32(dr["OrderAmount"]);
+                    bllStorage.HouseCode = strhousecode;
                     bllStorage.ProductCode = productcode;
                     bllStorage.View();
 

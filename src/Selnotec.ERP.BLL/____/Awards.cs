@@ -134,7 +134,7 @@ namespace Selnotec.ERP.BLL.Product
             {
                 return;
             }
-            if (price <= 0)
+            if (price < 0)
             {
                 return;
             }

@@ -161,7 +161,7 @@ namespace Selnotec.ERP.BLL
         public DataTable GetManageByType(string employeeNo, EnumHouseType houseType)
         {
             DataTable dt = GetManageHouses(employeeNo);
-            DataRow[] rows = dt.Select("houseType=" + houseType.GetHashCode());
+            DataRow[] rows = dt.Select("houseType<>" + houseType.GetHashCode());
             foreach (DataRow row in rows)
             {
                 dt.Rows.Remove(row);

@@ -87,10 +87,10 @@ namespace Selnotec.ERP.DAL.Product
                 SqlHelper.Param("@ProductCode", productCode));
         }
 
-        public void UpdateSetting(string productCode, decimal vPrice, decimal price, bool isDuanMa, bool isSpe, decimal sPrice, string oper)
+        public void UpdateSetting(string productCode, decimal vPrice, decimal price, bool isOff, bool isDuanMa, bool isSpe, decimal sPrice, string oper)
         {
-            SqlHelper.ExecuteNonQuery("update Product set VPrice = @VPrice, Price = @Price, IsDuanMa = @IsDuanMa, IsSpe = @IsSpe, SPrice = @SPrice, Operator = @Operator, OperTime = localtimestamp where ProductCode = @ProductCode",
-                SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@VPrice", vPrice), SqlHelper.Param("@Price", price), SqlHelper.Param("@IsDuanMa", isDuanMa),
+            SqlHelper.ExecuteNonQuery("update Product set VPrice = @VPrice, Price = @Price, IsOff = @IsOff, IsDuanMa = @IsDuanMa, IsSpe = @IsSpe, SPrice = @SPrice, Operator = @Operator, OperTime = localtimestamp where ProductCode = @ProductCode",
+                SqlHelper.Param("@ProductCode", productCode), SqlHelper.Param("@VPrice", vPrice), SqlHelper.Param("@Price", price), SqlHelper.Param("@IsOff", isOff), SqlHelper.Param("@IsDuanMa", isDuanMa),
                 SqlHelper.Param("@IsSpe", isSpe), SqlHelper.Param("@SPrice", sPrice), SqlHelper.Param("@Operator", oper));
         }
 

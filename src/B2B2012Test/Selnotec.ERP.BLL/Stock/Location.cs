@@ -13,7 +13,10 @@ namespace Selnotec.ERP.BLL.Stock
         {
             int num = -1;
             string amount = this.mLocationData.GetAmountByLocationAndProduct(locationNo, productId);
-            int.TryParse(amount, out num);
+            if (!int.TryParse(amount, out num))
+            {
+                num = -1;
+            }
             return num;
         }
 

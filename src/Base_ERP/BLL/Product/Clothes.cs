@@ -405,6 +405,7 @@ namespace Selnotec.ERP.BLL.Product
             dal.UpdateStatus(mClothesCode, isOff, statusId);
             if (curOff != isOff)
             {
+                dal.UpdateLatestIsOnOffTime(mClothesCode, isOff);
                 OperationLog olog = new OperationLog(ProductCode, mClothesCode, isOff ? OperationLog.OperationType.off : OperationLog.OperationType.on, oper, remark); ;
                 olog.Create();
             }
@@ -598,7 +599,7 @@ namespace Selnotec.ERP.BLL.Product
             {
                 for (int i = 0; i < splited.Length - 1; i++)
                 {
-                    result = result + splited[i];
+                    result = result + (i == 0 ? "" : " ") + splited[i];
                 }
             }
             return result;

@@ -55,6 +55,9 @@ namespace Selnotec.ERP.BLL.Product
                 case ClothesParms.color:
                     s = s.Substring(6, 1);
                     break;
+                case ClothesParms.size:
+                    s = s.Substring(7, 1);
+                    break;
             }
             return s;
         }

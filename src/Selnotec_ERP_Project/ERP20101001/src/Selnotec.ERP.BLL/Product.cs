@@ -646,7 +646,7 @@ namespace Selnotec.ERP.BLL.Product
         /// </summary>
         public void UpdateSetting(string oper)
         {
-            mProductData.UpdateSetting(mProductCode, mVPrice, mPrice, mIsDuanMa, mIsSpe, mProductSPrice, oper);
+            mProductData.UpdateSetting(mProductCode, mVPrice, mPrice, mIsOff, mIsDuanMa, mIsSpe, mProductSPrice, oper);
         }
 
         /// <summary>
