@@ -29,12 +29,12 @@ namespace Selnotec.ERP.Tests
             return userId;
         }
 
-        private static OrderForm PlaceOrder(int userId, decimal price = 200m, StatusEnum status = StatusEnum.Unsure, string payment = OrderForm.CODCode)
+        private static OrderForm PlaceOrder(int userId, decimal price = 200m, StatusEnum status = StatusEnum.Unsure, string payment = OrderForm.CODCode, object suitRowNo = null)
         {
             OrderForm of = new OrderForm { UserID = userId, UserName = "u" + userId, UserTrueName = "张三", Addressee = "李四", Province = "北京", City = "北京", Area = "朝阳区",
                 AreaID = "110105", Address = "建国路1号", Postalcode = "100020", Phone = "010-1", MobilePhone = "13800000000", TransferID = "1", TransferWay = "普通快递",
                 TransferPrice = 10m, Status = status, PaymentTypeID = payment, PaymentType = "货到付款", HouseCode = "BJ", CSNo = "cs1", CSName = "客服", Price = price, IsCasing = true, Words = "生日快乐", AllPoints = 30 };
-            of.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 2, price / 2, "L", "0", 1, price, false, 0, 0, 0, "0", price / 2, "", "", 0m);
+            of.AllDetailTable.Rows.Add("P0001001", "衬衫", "件", 2, price / 2, "L", "0", suitRowNo ?? 1, price, false, 0, 0, 0, "0", price / 2, "", "", 0m);
             of.PromotionList.Add(new OrderPromotionInfo { PromotionId = "PM1", PromotionName = "满减", Discount = 5m });
             of.Log.Operater = "客服";
             of.Create();
@@ -73,6 +73,10 @@ namespace Selnotec.ERP.Tests
             Assert.True(read.IsAppliedPromotion(of.FormCode, "PM1"));
             Assert.Equal("满减", read.GetPromotionByFormCode(of.FormCode).Rows[0]["PromotionName"]);
             Assert.Throws<Exception>(() => new OrderForm().Create());
+
+            // 明细行号为空时按 1 存
+            OrderForm noRowNo = PlaceOrder(userId, suitRowNo: DBNull.Value);
+            Assert.Equal(1, of.GetModel(noRowNo.FormCode).Details.Single().SuitSerial);
         }
 
         private static bool Has(DataTable dt, object value, string column = "FormCode")
@@ -177,8 +181,11 @@ namespace Selnotec.ERP.Tests
             swap.OperatorInfo.CsName = "客服";
             swap.SumInfo.GoodsSum = 100m;
             swap.SumInfo.Freight = 10m;
-            swap.Details.Add(new OrderDetailInfo(0, "P0001002", "衬衫", "件", 1, 100m, 0, "M", "0", 1, 0, 0));
+            swap.Details.Add(new OrderDetailInfo(0, "P0001002", "衬衫", "件", 1, 50m, 0, "M", "0", 1, 0, 0));
+            swap.Details.Add(new OrderDetailInfo(0, "P0001003", "领带", "条", 1, 0m, 0, "", "0", 1, 0, 0));
+            swap.Details.Add(new OrderDetailInfo(0, "P0001002", "衬衫", "件", 1, 50m, 0, "M", "0", 1, 0, 0));
             of.CreateSwapOrder(swap, true);
+            Assert.Equal(new[] { "P0001002:2", "P0001003:1" }, of.GetModel(swap.Id).Details.Select(d => d.ProductCode + ":" + d.OrderAmount).OrderBy(s => s));
 
             OrderForm read = new OrderForm(swap.Id);
             Assert.Equal(110m, read.PaidPrice);

@@ -502,7 +502,7 @@ namespace Selnotec.ERP.Tests
             int done = NewRefund(formCode, 60m).Add(Log("创建"));
             Refund refund = new Refund();
             refund.FinanceEdit(1, cancelled, "账号有误", "退回客服", 0m, 0m, null, Log("取消退款"), 9);
-            refund.FinanceEdit(2, done, "", "已核款", 60m, 2m, "工行", Log("完成核款"), 9);
+            refund.FinanceEdit(2, done, "", "已核款", 60m, 2.5m, "工行", Log("完成核款"), 9);
 
             Refund read = new Refund { RefundID = cancelled };
             read.View();
@@ -511,7 +511,7 @@ namespace Selnotec.ERP.Tests
             read = new Refund { RefundID = done };
             read.View();
             Assert.Equal(EnumStatus.Done, read.Status);
-            Assert.Equal(2m, read.HandlingCharge);
+            Assert.Equal(2.5m, read.HandlingCharge);
             Assert.Equal("工行", read.RefundBank);
             Assert.Equal(new[] { "创建", "完成核款" }, Logs(refund, "RefundID = " + done));
         }
@@ -576,7 +576,12 @@ namespace Selnotec.ERP.Tests
             Assert.True(refund.IsFreightInput(other));
             Assert.Equal(12m, refund.FreightMoney(returns));
 
-            Refund info = refund.GetRefundInfoByReturnCode(returns);
+            Refund info;
+            using (IUnitOfWork work = ServiceLocator.GetObject<IUnitOfWorkFactory>("adoNetUnitOfWorkFactory").GetInstance(UnitOfWorkDefinition.DefaultDefinition))
+            {
+                info = refund.GetRefundInfoByReturnCode(returns);
+                Assert.Equal(12m, refund.FreightMoney(returns));
+            }
             Assert.Equal(formCode, info.FormCode);
             Assert.Equal(notice, info.NoticeCode);
             Assert.Equal("现金退款", info.RefundTypeName);
@@ -624,9 +629,11 @@ namespace Selnotec.ERP.Tests
             int id = pre.Add(Log("下传退款单"));
             Assert.False(pre.IsNeedInput(returns));
 
+            DatabaseFixture.Scalar("update PreRefund set HandlingCharge = 1.5 where RefundID = " + id);
             PreRefund read = new PreRefund { RefundID = id };
             read.View();
             Assert.Equal(35m, read.GatherSum);
+            Assert.Equal(1.5m, read.HandlingCharge);
             Assert.Equal("银行退款", read.RefundTypeName);
             PreRefund byApplication = new PreRefund();
             byApplication.GetByAplicationId(returns);

@@ -516,7 +516,7 @@ namespace Selnotec.ERP.Tests
             Assert.Equal(new[] { no }, parcels.GetParcelList(new ParcelQueryDTO { PhoneOrMobilePhone = "13911112222", HouseId = house, DateTimeRangeTypeId = "1", DateTimeBegin = Today, DateTimeEnd = Today }).Select(p => p.ParcelNo));
             Assert.Equal(new[] { no }, parcels.GetParcelList(new ParcelQueryDTO { ClothesName = "领", HouseId = house, PaymentTypeId = "0", DeliveryCompanyId = company.ToString() }).Select(p => p.ParcelNo));
             Q("insert into ReturnBatch(BatchNo, BatchType) values('RB-" + no + "', 1); insert into ReturnBatchDetail(BatchNo, ParcelNo) values('RB-" + no + "', '" + no + "')");
-            Assert.Equal("RB-" + no, parcels.GetParcelList(new ParcelQueryDTO { ReturnBatchId = "RB-" + no }).Single().BatchNo);
+            Assert.Equal("RB-" + no, parcels.GetParcelList(new ParcelQueryDTO { ReturnBatchId = "RB-" + no, ClothesCode = "SKU-P" }).Single().BatchNo);
 
             parcels.UpdateParcelRefundInfo(no, true, "TK001");
             Assert.Equal("TK001", parcels.GetParcelInfo(no).RefundOrderId);

@@ -52,7 +52,7 @@ namespace Selnotec.ERP.BLL.Order
                     {
                         this.mSuitCode = row["SuitCode"].ToString();
                     }
-                    if (row["SuitRowNo"] != null)
+                    if (row["SuitRowNo"] != DBNull.Value)
                     {
                         this.mSuitRowNo = Convert.ToInt32(row["SuitRowNo"]);
                     }

@@ -240,7 +240,7 @@ namespace Selnotec.ERP.BLL.Delivery
 
             if (!string.IsNullOrEmpty(queryInfo.ReturnBatchId))
             {
-                strWhereClause.AppendFormat(" AND rbd.BatchNo='{0}' order by p.MakeBillTime desc", EscapeSqlValue(queryInfo.ReturnBatchId));
+                strWhereClause.AppendFormat(" AND rbd.BatchNo='{0}'", EscapeSqlValue(queryInfo.ReturnBatchId));
             }
 
             if (!string.IsNullOrEmpty(queryInfo.ClothesCode))
@@ -251,6 +251,11 @@ namespace Selnotec.ERP.BLL.Delivery
             if (!string.IsNullOrEmpty(queryInfo.ClothesName))
             {
                 strWhereClause.AppendFormat(" AND productName like '%{0}%'", EscapeSqlValue(queryInfo.ClothesName));
+            }
+
+            if (!string.IsNullOrEmpty(queryInfo.ReturnBatchId))
+            {
+                strWhereClause.Append(" order by p.MakeBillTime desc");
             }
             return strWhereClause.ToString();
         }

@@ -1158,7 +1158,7 @@ namespace Selnotec.ERP.BLL.Order {
         public string GroupPurchaseDesc {
             get { 
                 if(IsGroupPurchase) groupPurchaseDesc = ",团购订单"; 
-                if (CiXiu > 0) groupPurchaseDesc += "(需刺绣)";
+                if (CiXiu > 0) return groupPurchaseDesc + "(需刺绣)";
                 return groupPurchaseDesc;
             }
             set { groupPurchaseDesc = value; }
@@ -1543,7 +1543,7 @@ namespace Selnotec.ERP.BLL.Order {
             foreach (OrderDetailInfo item1 in order.Details) {
                 if (item1.IsSuitItem || item1.IsLargess) continue;
                 foreach (OrderDetailInfo item2 in order.Details) {
-                    if (item1 != item2 && item1.SuitCode == item2.SuitCode) {
+                    if (item1 != item2 && item1.SuitCode == item2.SuitCode && item1.ProductCode == item2.ProductCode && !toRemove.Contains(item2)) {
                         toRemove.Add(item1);
                         //合并到大号件
                         item2.OrderAmount += item1.OrderAmount;
@@ -1650,7 +1650,7 @@ namespace Selnotec.ERP.BLL.Order {
                 remain = oddment - perUnit * mDetail[maxIndex].OrderAmount;
             }
             if (remain > 0) {
-                mDetail[minIndex].Discount += Math.Round(remain / mDetail[minIndex].OrderAmount, 3);
+                mDetail[minIndex].Discount -= Math.Round(remain / mDetail[minIndex].OrderAmount, 3);
             }
         }
 

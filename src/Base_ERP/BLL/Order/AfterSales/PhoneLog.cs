@@ -277,36 +277,42 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         public void View()
         {
             SqlDataReader dr = mPhoneLogData.View(mLogID);
-            if (dr.Read())
+            try
             {
-                TypeID = Convert.ToInt32(dr["TypeID"]);
-                TypeName = dr["TypeName"].ToString();
-                FormCode = long.Parse(dr["FormCode"].ToString());
-                UserID = Convert.ToInt32(dr["UserID"]);
-                UserName = dr["UserName"].ToString();
-                TrueName = dr["TrueName"].ToString();
-                Phone = dr["Phone"].ToString();
-                Mobile = dr["Mobile"].ToString();
-                Address = dr["Address"].ToString();
-                Postalcode = dr["Postalcode"].ToString();
-                LogText = dr["LogText"].ToString();
-                InputMan = dr["InputMan"].ToString();
-                ByDept = dr["ByDept"].ToString();
-                ByPeople = dr["ByPeople"].ToString();
-                InputTime = Convert.ToDateTime(dr["InputTime"]);
-                UpdateTime = Convert.ToDateTime(dr["UpdateTime"]);
-                Result = dr["Result"].ToString();
-                Status = Convert.ToInt32(dr["Status"]);
-                UpdateLog = dr["UpdateLog"].ToString();
-                MediaCode = dr["MediaCode"].ToString();
-                mSalesType= dr["SalesType"] != DBNull.Value ? Convert.ToInt32(dr["SalesType"]) : 0;
+                if (dr.Read())
+                {
+                    TypeID = Convert.ToInt32(dr["TypeID"]);
+                    TypeName = dr["TypeName"].ToString();
+                    FormCode = long.Parse(dr["FormCode"].ToString());
+                    UserID = Convert.ToInt32(dr["UserID"]);
+                    UserName = dr["UserName"].ToString();
+                    TrueName = dr["TrueName"].ToString();
+                    Phone = dr["Phone"].ToString();
+                    Mobile = dr["Mobile"].ToString();
+                    Address = dr["Address"].ToString();
+                    Postalcode = dr["Postalcode"].ToString();
+                    LogText = dr["LogText"].ToString();
+                    InputMan = dr["InputMan"].ToString();
+                    ByDept = dr["ByDept"].ToString();
+                    ByPeople = dr["ByPeople"].ToString();
+                    InputTime = Convert.ToDateTime(dr["InputTime"]);
+                    UpdateTime = Convert.ToDateTime(dr["UpdateTime"]);
+                    Result = dr["Result"].ToString();
+                    Status = Convert.ToInt32(dr["Status"]);
+                    UpdateLog = dr["UpdateLog"].ToString();
+                    MediaCode = dr["MediaCode"].ToString();
+                    mSalesType= dr["SalesType"] != DBNull.Value ? Convert.ToInt32(dr["SalesType"]) : 0;
+                }
+                else
+                {
+                    mLogID = 0;
+                }
             }
-            else
+            finally
             {
-                mLogID = 0;
+                dr.Close();
+                dr.Dispose();            
             }
-            dr.Close();
-            dr.Dispose();            
         }
 
         /// <summary>

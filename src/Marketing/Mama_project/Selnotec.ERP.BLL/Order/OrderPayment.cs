@@ -175,25 +175,31 @@ namespace Selnotec.ERP.BLL.Order
         {
             System.Data.SqlClient.SqlDataReader reader = mOrderPaymentData.ListByFormCode(mFormCode);
             OrderPaymentCollection lists = new OrderPaymentCollection();
-            while (reader.Read())
+            try
             {
-                OrderPayment m = new OrderPayment();
+                while (reader.Read())
+                {
+                    OrderPayment m = new OrderPayment();
 
-                m.mAutoID = Convert.ToInt32(reader["AutoID"]);
-                m.mFormCode = Convert.ToInt64(reader["FormCode"]);
-                m.mPaymentTypeID = reader["PaymentTypeID"].ToString();
-                m.mPaymentType = reader["PaymentType"].ToString();
-                m.mPaymentBank = reader["PaymentBank"].ToString();
-                m.mPaymentComment = reader["PaymentComment"].ToString();
-                m.mPaymentSum = Math.Round(Convert.ToDecimal(reader["PaymentSum"]), 2);
-                m.mPaymentTime = Convert.ToDateTime(reader["PaymentTime"]);
-                m.mCardNum = reader["CardNum"].ToString();
-                m.mMoneyType = reader["MoneyType"].ToString();
-                m.mIsCancel = Convert.ToBoolean(reader["IsCancel"]);
-                lists.Add(m);
+                    m.mAutoID = Convert.ToInt32(reader["AutoID"]);
+                    m.mFormCode = Convert.ToInt64(reader["FormCode"]);
+                    m.mPaymentTypeID = reader["PaymentTypeID"].ToString();
+                    m.mPaymentType = reader["PaymentType"].ToString();
+                    m.mPaymentBank = reader["PaymentBank"].ToString();
+                    m.mPaymentComment = reader["PaymentComment"].ToString();
+                    m.mPaymentSum = Math.Round(Convert.ToDecimal(reader["PaymentSum"]), 2);
+                    m.mPaymentTime = Convert.ToDateTime(reader["PaymentTime"]);
+                    m.mCardNum = reader["CardNum"].ToString();
+                    m.mMoneyType = reader["MoneyType"].ToString();
+                    m.mIsCancel = Convert.ToBoolean(reader["IsCancel"]);
+                    lists.Add(m);
+                }
             }
-            reader.Close();
-            reader.Dispose();
+            finally
+            {
+                reader.Close();
+                reader.Dispose();
+            }
             return lists;
         }
 

@@ -242,6 +242,10 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         {
             NoticeDTO notice = new NoticeDTO();
             DataSet dataset = noticeDal.GetNoticeByNoticeId(noticeId);
+            if (dataset.Tables[0].Rows.Count == 0)
+            {
+                return null;
+            }
             TransformToNoticeDTO(notice, dataset.Tables[0].Rows[0]);
             List<NoticeDetailDTO> detailList = new List<NoticeDetailDTO>();
             NoticeDetailDTO noticeDetail;

@@ -533,7 +533,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                     this.AccountNumber = dr["AccountNumber"].ToString();
                     if (!Convert.IsDBNull(dr["HandlingCharge"]))
                     {
-                        this.HandlingCharge = Convert.ToInt32(dr["HandlingCharge"]);
+                        this.HandlingCharge = Convert.ToDecimal(dr["HandlingCharge"]);
                     }
                     else
                     {
@@ -710,6 +710,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 newReturn.Mobile = odr["MobilePhone"].ToString();
                 newReturn.UserID = Convert.ToInt32(odr["UserID"]);
             }
+            odr.Close();
             return newReturn;
         }
 
@@ -1031,7 +1032,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 this.AccountNumber = dr["AccountNumber"].ToString();
                 if (!Convert.IsDBNull(dr["HandlingCharge"]))
                 {
-                    this.HandlingCharge = Convert.ToInt32(dr["HandlingCharge"]);
+                    this.HandlingCharge = Convert.ToDecimal(dr["HandlingCharge"]);
                 }
                 else
                 {
