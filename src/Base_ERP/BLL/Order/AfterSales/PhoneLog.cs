@@ -276,43 +276,37 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// </summary>
         public void View()
         {
-            SqlDataReader dr = mPhoneLogData.View(mLogID);
-            try
+            using SqlDataReader dr = mPhoneLogData.View(mLogID);
+            if (dr.Read())
             {
-                if (dr.Read())
-                {
-                    TypeID = Convert.ToInt32(dr["TypeID"]);
-                    TypeName = dr["TypeName"].ToString();
-                    FormCode = long.Parse(dr["FormCode"].ToString());
-                    UserID = Convert.ToInt32(dr["UserID"]);
-                    UserName = dr["UserName"].ToString();
-                    TrueName = dr["TrueName"].ToString();
-                    Phone = dr["Phone"].ToString();
-                    Mobile = dr["Mobile"].ToString();
-                    Address = dr["Address"].ToString();
-                    Postalcode = dr["Postalcode"].ToString();
-                    LogText = dr["LogText"].ToString();
-                    InputMan = dr["InputMan"].ToString();
-                    ByDept = dr["ByDept"].ToString();
-                    ByPeople = dr["ByPeople"].ToString();
-                    InputTime = Convert.ToDateTime(dr["InputTime"]);
-                    UpdateTime = Convert.ToDateTime(dr["UpdateTime"]);
-                    Result = dr["Result"].ToString();
-                    Status = Convert.ToInt32(dr["Status"]);
-                    UpdateLog = dr["UpdateLog"].ToString();
-                    MediaCode = dr["MediaCode"].ToString();
-                    mSalesType= dr["SalesType"] != DBNull.Value ? Convert.ToInt32(dr["SalesType"]) : 0;
-                }
-                else
-                {
-                    mLogID = 0;
-                }
+                TypeID = Convert.ToInt32(dr["TypeID"]);
+                TypeName = dr["TypeName"].ToString();
+                FormCode = long.Parse(dr["FormCode"].ToString());
+                UserID = Convert.ToInt32(dr["UserID"]);
+                UserName = dr["UserName"].ToString();
+                TrueName = dr["TrueName"].ToString();
+                Phone = dr["Phone"].ToString();
+                Mobile = dr["Mobile"].ToString();
+                Address = dr["Address"].ToString();
+                Postalcode = dr["Postalcode"].ToString();
+                LogText = dr["LogText"].ToString();
+                InputMan = dr["InputMan"].ToString();
+                ByDept = dr["ByDept"].ToString();
+                ByPeople = dr["ByPeople"].ToString();
+                InputTime = Convert.ToDateTime(dr["InputTime"]);
+                UpdateTime = Convert.ToDateTime(dr["UpdateTime"]);
+                Result = dr["Result"].ToString();
+                Status = Convert.ToInt32(dr["Status"]);
+                UpdateLog = dr["UpdateLog"].ToString();
+                MediaCode = dr["MediaCode"].ToString();
+                mSalesType= dr["SalesType"] != DBNull.Value ? Convert.ToInt32(dr["SalesType"]) : 0;
             }
-            finally
+            else
             {
-                dr.Close();
-                dr.Dispose();            
+                mLogID = 0;
             }
+            dr.Close();
+            dr.Dispose();            
         }
 
         /// <summary>

@@ -173,33 +173,27 @@ namespace Selnotec.ERP.BLL.Order
         /// <returns></returns>
         public OrderPaymentCollection ListByFormCode()
         {
-            System.Data.SqlClient.SqlDataReader reader = mOrderPaymentData.ListByFormCode(mFormCode);
+            using System.Data.SqlClient.SqlDataReader reader = mOrderPaymentData.ListByFormCode(mFormCode);
             OrderPaymentCollection lists = new OrderPaymentCollection();
-            try
+            while (reader.Read())
             {
-                while (reader.Read())
-                {
-                    OrderPayment m = new OrderPayment();
+                OrderPayment m = new OrderPayment();
 
-                    m.mAutoID = Convert.ToInt32(reader["AutoID"]);
-                    m.mFormCode = Convert.ToInt64(reader["FormCode"]);
-                    m.mPaymentTypeID = reader["PaymentTypeID"].ToString();
-                    m.mPaymentType = reader["PaymentType"].ToString();
-                    m.mPaymentBank = reader["PaymentBank"].ToString();
-                    m.mPaymentComment = reader["PaymentComment"].ToString();
-                    m.mPaymentSum = Math.Round(Convert.ToDecimal(reader["PaymentSum"]), 2);
-                    m.mPaymentTime = Convert.ToDateTime(reader["PaymentTime"]);
-                    m.mCardNum = reader["CardNum"].ToString();
-                    m.mMoneyType = reader["MoneyType"].ToString();
-                    m.mIsCancel = Convert.ToBoolean(reader["IsCancel"]);
-                    lists.Add(m);
-                }
+                m.mAutoID = Convert.ToInt32(reader["AutoID"]);
+                m.mFormCode = Convert.ToInt64(reader["FormCode"]);
+                m.mPaymentTypeID = reader["PaymentTypeID"].ToString();
+                m.mPaymentType = reader["PaymentType"].ToString();
+                m.mPaymentBank = reader["PaymentBank"].ToString();
+                m.mPaymentComment = reader["PaymentComment"].ToString();
+                m.mPaymentSum = Math.Round(Convert.ToDecimal(reader["PaymentSum"]), 2);
+                m.mPaymentTime = Convert.ToDateTime(reader["PaymentTime"]);
+                m.mCardNum = reader["CardNum"].ToString();
+                m.mMoneyType = reader["MoneyType"].ToString();
+                m.mIsCancel = Convert.ToBoolean(reader["IsCancel"]);
+                lists.Add(m);
             }
-            finally
-            {
-                reader.Close();
-                reader.Dispose();
-            }
+            reader.Close();
+            reader.Dispose();
             return lists;
         }
 

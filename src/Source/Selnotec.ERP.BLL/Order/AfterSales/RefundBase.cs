@@ -696,7 +696,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         public Refund GetRefundInfoByReturnCode(string returnsCode)
         {
             Refund newReturn = new Refund();
-            SqlDataReader odr = mRefundData.GetRefundInfoByReturnCode(returnsCode);
+            using SqlDataReader odr = mRefundData.GetRefundInfoByReturnCode(returnsCode);
             if (odr.Read())
             {
                 newReturn.FormCode = Convert.ToInt64(odr["NewFormCode"]);
@@ -710,7 +710,6 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 newReturn.Mobile = odr["MobilePhone"].ToString();
                 newReturn.UserID = Convert.ToInt32(odr["UserID"]);
             }
-            odr.Close();
             return newReturn;
         }
 

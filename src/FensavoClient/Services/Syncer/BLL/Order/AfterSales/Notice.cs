@@ -683,55 +683,49 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
             { return; }
             else
             {
-                SqlDataReader sdr = mNoticeData.View(mNoticeCode);
-                try
+                using SqlDataReader sdr = mNoticeData.View(mNoticeCode);
+                if (sdr.Read())
                 {
-                    if (sdr.Read())
-                    {
-                        NoticeCode = sdr["NoticeCode"].ToString();
-                        NoticeTypeEnum = (EnumNoticeType)System.Enum.Parse(typeof(EnumNoticeType), sdr["NoticeType"].ToString());
-                        FormCode = Convert.ToInt64(sdr["FormCode"]);
-                        UserID = Convert.ToInt32(sdr["UserID"]);
-                        mUserName = sdr["UserName"].ToString();
-                        mTrueName = sdr["TrueName"].ToString();
-                        HouseCode = sdr["HouseCode"].ToString();
-                        MoneyType = sdr["MoneyType"].ToString();
-                        CountryID = sdr["CountryID"].ToString();
-                        Province = sdr["Province"].ToString();
-                        City = sdr["City"].ToString();
-                        Area = sdr["Area"].ToString ();
-                        Addressee = sdr["Addressee"].ToString();
-                        Phone = sdr["Phone"].ToString();
-                        MobilePhone = sdr["MobilePhone"].ToString();
-                        Address = sdr["Address"].ToString();
-                        Postalcode = sdr["Postalcode"].ToString();
-                        TransferID = sdr["TransferID"].ToString();
-                        PaymentTypeID = sdr["PaymentTypeID"].ToString();
-                        CallBefore = Convert.ToBoolean(sdr["CallBefore"]);
-                        ReceiveTime = sdr["ReceiveTime"].ToString();
-                        Remark = sdr["Remark"].ToString();
-                        Paid = Math.Round(Convert.ToDecimal(sdr["Paid"]), 2);
-                        TotalSum = Math.Round(Convert.ToDecimal(sdr["TotalSum"]), 2);
-                        AdditionalPrice = Math.Round(Convert.ToDecimal(sdr["AdditionalPrice"]), 2);
-                        Maker = sdr["Maker"].ToString();
-                        CreateTime = Convert.ToDateTime(sdr["CreateTime"]);
-                        mInTime = sdr["InTime"] != DBNull.Value ? Convert.ToDateTime(sdr["InTime"]) : DateTime.MinValue;
-                        mOutTime = sdr["OutTime"] != DBNull.Value ? Convert.ToDateTime(sdr["OutTime"]) : DateTime.MinValue;
-                        NoticeStatusEnum = (EnumNoticeStatus)System.Enum.Parse(typeof(EnumNoticeStatus), sdr["Status"].ToString());
-                        mStatusName = sdr["StatusName"].ToString();
-                        Reason = sdr["Reason"].ToString();
-                        ReasonID = sdr["ReasonID"].ToString();
-                        mRefundType = (EnumRefundType)System.Enum.Parse(typeof(EnumRefundType), sdr["RefundType"].ToString());
-                        mGetType = (EnumGetType)System.Enum.Parse(typeof(EnumGetType), sdr["GetType"].ToString());
-                        mExpressCompanyName = sdr["CompanyName"] != DBNull.Value ? sdr["CompanyName"].ToString() : "";
-                        mNewFormCode = sdr["NewFormCode"] != DBNull.Value ? Convert.ToInt64(sdr["NewFormCode"]) : 0;
-                    }
+                    NoticeCode = sdr["NoticeCode"].ToString();
+                    NoticeTypeEnum = (EnumNoticeType)System.Enum.Parse(typeof(EnumNoticeType), sdr["NoticeType"].ToString());
+                    FormCode = Convert.ToInt64(sdr["FormCode"]);
+                    UserID = Convert.ToInt32(sdr["UserID"]);
+                    mUserName = sdr["UserName"].ToString();
+                    mTrueName = sdr["TrueName"].ToString();
+                    HouseCode = sdr["HouseCode"].ToString();
+                    MoneyType = sdr["MoneyType"].ToString();
+                    CountryID = sdr["CountryID"].ToString();
+                    Province = sdr["Province"].ToString();
+                    City = sdr["City"].ToString();
+                    Area = sdr["Area"].ToString ();
+                    Addressee = sdr["Addressee"].ToString();
+                    Phone = sdr["Phone"].ToString();
+                    MobilePhone = sdr["MobilePhone"].ToString();
+                    Address = sdr["Address"].ToString();
+                    Postalcode = sdr["Postalcode"].ToString();
+                    TransferID = sdr["TransferID"].ToString();
+                    PaymentTypeID = sdr["PaymentTypeID"].ToString();
+                    CallBefore = Convert.ToBoolean(sdr["CallBefore"]);
+                    ReceiveTime = sdr["ReceiveTime"].ToString();
+                    Remark = sdr["Remark"].ToString();
+                    Paid = Math.Round(Convert.ToDecimal(sdr["Paid"]), 2);
+                    TotalSum = Math.Round(Convert.ToDecimal(sdr["TotalSum"]), 2);
+                    AdditionalPrice = Math.Round(Convert.ToDecimal(sdr["AdditionalPrice"]), 2);
+                    Maker = sdr["Maker"].ToString();
+                    CreateTime = Convert.ToDateTime(sdr["CreateTime"]);
+                    mInTime = sdr["InTime"] != DBNull.Value ? Convert.ToDateTime(sdr["InTime"]) : DateTime.MinValue;
+                    mOutTime = sdr["OutTime"] != DBNull.Value ? Convert.ToDateTime(sdr["OutTime"]) : DateTime.MinValue;
+                    NoticeStatusEnum = (EnumNoticeStatus)System.Enum.Parse(typeof(EnumNoticeStatus), sdr["Status"].ToString());
+                    mStatusName = sdr["StatusName"].ToString();
+                    Reason = sdr["Reason"].ToString();
+                    ReasonID = sdr["ReasonID"].ToString();
+                    mRefundType = (EnumRefundType)System.Enum.Parse(typeof(EnumRefundType), sdr["RefundType"].ToString());
+                    mGetType = (EnumGetType)System.Enum.Parse(typeof(EnumGetType), sdr["GetType"].ToString());
+                    mExpressCompanyName = sdr["CompanyName"] != DBNull.Value ? sdr["CompanyName"].ToString() : "";
+                    mNewFormCode = sdr["NewFormCode"] != DBNull.Value ? Convert.ToInt64(sdr["NewFormCode"]) : 0;
                 }
-                finally
-                {
-                    sdr.Close();
-                    sdr.Dispose();
-                }
+                sdr.Close();
+                sdr.Dispose();
             }
         }
         #endregion
