@@ -276,7 +276,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// </summary>
         public void View()
         {
-            SqlDataReader dr = mPhoneLogData.View(mLogID);
+            using SqlDataReader dr = mPhoneLogData.View(mLogID);
             if (dr.Read())
             {
                 TypeID = Convert.ToInt32(dr["TypeID"]);

@@ -173,7 +173,7 @@ namespace Selnotec.ERP.BLL.Order
         /// <returns></returns>
         public OrderPaymentCollection ListByFormCode()
         {
-            System.Data.SqlClient.SqlDataReader reader = mOrderPaymentData.ListByFormCode(mFormCode);
+            using System.Data.SqlClient.SqlDataReader reader = mOrderPaymentData.ListByFormCode(mFormCode);
             OrderPaymentCollection lists = new OrderPaymentCollection();
             while (reader.Read())
             {

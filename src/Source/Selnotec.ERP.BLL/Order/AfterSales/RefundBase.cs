@@ -533,7 +533,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                     this.AccountNumber = dr["AccountNumber"].ToString();
                     if (!Convert.IsDBNull(dr["HandlingCharge"]))
                     {
-                        this.HandlingCharge = Convert.ToInt32(dr["HandlingCharge"]);
+                        this.HandlingCharge = Convert.ToDecimal(dr["HandlingCharge"]);
                     }
                     else
                     {
@@ -696,7 +696,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         public Refund GetRefundInfoByReturnCode(string returnsCode)
         {
             Refund newReturn = new Refund();
-            SqlDataReader odr = mRefundData.GetRefundInfoByReturnCode(returnsCode);
+            using SqlDataReader odr = mRefundData.GetRefundInfoByReturnCode(returnsCode);
             if (odr.Read())
             {
                 newReturn.FormCode = Convert.ToInt64(odr["NewFormCode"]);
@@ -1031,7 +1031,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
                 this.AccountNumber = dr["AccountNumber"].ToString();
                 if (!Convert.IsDBNull(dr["HandlingCharge"]))
                 {
-                    this.HandlingCharge = Convert.ToInt32(dr["HandlingCharge"]);
+                    this.HandlingCharge = Convert.ToDecimal(dr["HandlingCharge"]);
                 }
                 else
                 {

@@ -683,7 +683,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
             { return; }
             else
             {
-                SqlDataReader sdr = mNoticeData.View(mNoticeCode);
+                using SqlDataReader sdr = mNoticeData.View(mNoticeCode);
                 if (sdr.Read())
                 {
                     NoticeCode = sdr["NoticeCode"].ToString();
