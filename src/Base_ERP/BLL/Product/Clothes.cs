@@ -92,7 +92,7 @@ namespace Selnotec.ERP.BLL.Product
         {
             if (string.IsNullOrEmpty(mClothesCode))
                 return;
-            SqlDataReader reader = dal.View(mClothesCode, isInc);
+            using SqlDataReader reader = dal.View(mClothesCode, isInc);
             if (reader.Read())
             {
                 mClothesCode = reader["ClothesCode"].ToString();
