@@ -313,14 +313,8 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
                         _typeName = "订单需求";
                         break;
                     }
-                case Selnotec.ERP.DAL.Stock.Voucher.Redeploy.Type.Pallet:
-                    _typeName = "整库向零库自动调拨";
-                    break;
-                case Selnotec.ERP.DAL.Stock.Voucher.Redeploy.Type.PalletHand:
-                    _typeName = "整库向零库手动调拨";
-                    break;
-                case Selnotec.ERP.DAL.Stock.Voucher.Redeploy.Type.IunitHand:
-                    _typeName = "零库向整库手动调拨";
+                default:
+                    _typeName = new Redeploy().GetReasonName(enumType);
                     break;
             }
             return _typeName;
