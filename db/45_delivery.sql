@@ -226,7 +226,7 @@ create table OrderThirdParty (
 );
 create index ix_OrderThirdParty_FormCode on OrderThirdParty(FormCode);
 
--- 第三方配送日志(操作日志与导入的物流动作), 列同 46_order_thirdparty_log.sql 所补的表
+-- 第三方配送日志(操作日志与导入的物流动作)
 create table OrderThirdPartyLog (
     LogID serial primary key,
     FormCode bigint not null,
