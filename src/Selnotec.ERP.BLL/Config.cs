@@ -114,7 +114,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (giftPackPrice == (decimal)-1)
+                if (giftPackPrice == -1)
                 {
                     giftPackPrice = decimal.Parse(mConfigData.View("GiftPackPrice"));
                 }
@@ -140,7 +140,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (freeTransfer == (decimal)-1)
+                if (freeTransfer == -1)
                 {
                     freeTransfer = decimal.Parse(mConfigData.View("FreeTransfer"));
                 }
@@ -160,7 +160,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (splitPrice == (decimal)-1)
+                if (splitPrice == -1)
                 {
                     splitPrice = Decimal.Parse(mConfigData.View("SplitPrice"));
                 }
@@ -180,7 +180,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (belowSplitOwe == (decimal)0)
+                if (belowSplitOwe == 0)
                 {
                     belowSplitOwe = decimal.Parse(mConfigData.View("BelowSplitOwe"));
                 }
@@ -200,7 +200,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (aboveSplitOwePercent == (decimal)0)
+                if (aboveSplitOwePercent == 0)
                 {
                     aboveSplitOwePercent = decimal.Parse(mConfigData.View("AboveSplitOwePercent"));
                 }
@@ -220,7 +220,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (orderMaxOwe == (decimal)0)
+                if (orderMaxOwe == 0)
                 {
                     orderMaxOwe = decimal.Parse(mConfigData.View("OrderMaxOwe"));
                 }
@@ -240,7 +240,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (userMaxOwe == (decimal)0)
+                if (userMaxOwe == 0)
                 {
                     userMaxOwe = decimal.Parse(mConfigData.View("UserMaxOwe"));
                 }
@@ -462,7 +462,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mXunleiPrice == (decimal)-1)
+                if (mXunleiPrice == -1)
                 {
                     mXunleiPrice = decimal.Parse(mConfigData.View("XunleiPrice"));
                 }
@@ -482,7 +482,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mXunleiDec == (decimal)-1)
+                if (mXunleiDec == -1)
                 {
                     mXunleiDec = decimal.Parse(mConfigData.View("XunleiDec"));
                 }
@@ -502,7 +502,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mAugustPrice == (decimal)-1)
+                if (mAugustPrice == -1)
                 {
                     mAugustPrice = decimal.Parse(mConfigData.View("AugustPrice"));
                 }
@@ -522,7 +522,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mAugustDec == (decimal)-1)
+                if (mAugustDec == -1)
                 {
                     mAugustDec = decimal.Parse(mConfigData.View("AugustDec"));
                 }
@@ -562,7 +562,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mPhoneCmbChinaPrice == (decimal)-1)
+                if (mPhoneCmbChinaPrice == -1)
                 {
                     mPhoneCmbChinaPrice = decimal.Parse(mConfigData.View("PhoneCmbChinaPrice"));
                 }
@@ -582,7 +582,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (mPhoneCmbChinaDec == (decimal)-1)
+                if (mPhoneCmbChinaDec == -1)
                 {
                     mPhoneCmbChinaDec = decimal.Parse(mConfigData.View("PhoneCmbChinaDec"));
                 }
@@ -717,7 +717,7 @@ namespace Selnotec.ERP.BLL
         {
             get
             {
-                if (tenPayDiscount == (decimal)-1)
+                if (tenPayDiscount == -1)
                 {
                     tenPayDiscount = decimal.Parse(mConfigData.View("TenPayDiscount"));
                 }
