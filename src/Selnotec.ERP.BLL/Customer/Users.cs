@@ -487,11 +487,10 @@ namespace Selnotec.ERP.BLL.Customer
         /// 标识用户为黑名单
         /// </summary>
         /// <param name="userID"></param>
-        /// <param name="isBlicklist"></param>
-        public int UpdateBlacklist(int blackType,int userID, bool isBlicklist, string reasion)
+        /// <param name="isBlacklist"></param>
+        public int UpdateBlacklist(int blackType,int userID, bool isBlacklist, string reason)
         {
-            int rst = mUsersData.UpdateBlacklist(blackType,userID, isBlicklist, reasion);
-            return rst;
+            return mUsersData.UpdateBlacklist(blackType,userID, isBlacklist, reason);
 
         }
 
