@@ -9,8 +9,7 @@ namespace Selnotec.ERP.BLL.GiftCard
         public IList<GiftCardInfoModel> GetGiftCardInfoList(int userId)
         {
             GiftCardInfomation carInfoOperate = new GiftCardInfomation();
-            IList<GiftCardInfoModel> cardInfo = carInfoOperate.GetGiftCardInfo(userId);
-            return cardInfo;
+            return carInfoOperate.GetGiftCardInfo(userId);
         }
 
         /// <summary>
