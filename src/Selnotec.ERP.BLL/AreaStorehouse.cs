@@ -4,9 +4,9 @@ namespace Selnotec.ERP.BLL
     {
         private DAL.AreaStorehouse mAreaStorehouseData = new DAL.AreaStorehouse();
 
-        public void Edit(string mAreaID, string mHouseCode)
+        public void Edit(string areaID, string houseCode)
         {
-            mAreaStorehouseData.Edit(mAreaID, mHouseCode);
+            mAreaStorehouseData.Edit(areaID, houseCode);
         }
 
         public string GetHousecode(string areaID)
