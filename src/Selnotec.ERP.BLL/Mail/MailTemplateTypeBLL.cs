@@ -6,37 +6,37 @@ namespace Selnotec.ERP.BLL.Mail
 {
     public class MailTemplateTypeBLL
     {
-        private static MailTemplateTypeDAL mailTemplateDA = new MailTemplateTypeDAL();
+        private static MailTemplateTypeDAL mailTemplateTypeDA = new MailTemplateTypeDAL();
 
         public int Add(MailTemplateType mailTemplateType)
         {
-            mailTemplateType.CategoryID = mailTemplateDA.Add(mailTemplateType.CategoryName, mailTemplateType.Desp, mailTemplateType.ParentID);
+            mailTemplateType.CategoryID = mailTemplateTypeDA.Add(mailTemplateType.CategoryName, mailTemplateType.Desp, mailTemplateType.ParentID);
             return mailTemplateType.CategoryID;
         }
 
         public void Rename(int cateID, string name)
         {
-            mailTemplateDA.Rename(cateID, name);
+            mailTemplateTypeDA.Rename(cateID, name);
         }
 
         public int Delete(int cateID)
         {
-            return mailTemplateDA.Delete(cateID);
+            return mailTemplateTypeDA.Delete(cateID);
         }
 
         public void UpdateParentID(int cateID, int parentID)
         {
-            mailTemplateDA.UpdateParentID(cateID, parentID);
+            mailTemplateTypeDA.UpdateParentID(cateID, parentID);
         }
 
         public DataTable ListAll()
         {
-            return mailTemplateDA.ListAll();
+            return mailTemplateTypeDA.ListAll();
         }
 
         public DataTable Search(string keyword)
         {
-            return mailTemplateDA.Search(keyword);
+            return mailTemplateTypeDA.Search(keyword);
         }
     }
 }
