@@ -383,11 +383,11 @@ namespace Selnotec.ERP.BLL.Supplier
         {
             get
             {
-                return Convert.ToInt32((decimal)(this.taxRate * 100M));
+                return Convert.ToInt32(this.taxRate * 100M);
             }
             set
             {
-                this.taxRate = Math.Round((decimal)(((decimal)Convert.ToInt32(value)) / 100M), 2, MidpointRounding.AwayFromZero);
+                this.taxRate = Math.Round(value / 100M, 2, MidpointRounding.AwayFromZero);
             }
         }
 
