@@ -313,8 +313,7 @@ namespace Selnotec.ERP.BLL.PO
             if (payInfo.Contract == null || string.IsNullOrEmpty(payInfo.Contract.Code))
                 throw new ArgumentNullException("payInfo.Contract");
 
-            bool ret = dal.AddPrepayDetail(payInfo);
-            return ret;
+            return dal.AddPrepayDetail(payInfo);
         }
 
 
@@ -354,12 +353,12 @@ namespace Selnotec.ERP.BLL.PO
 
         public IList<PrePayDetailInfo> GetPrepayBySupplier(int supplierId, int status)
         {
-            return new ContractInfo { PrepayDetail = dal.GetPrepayBySupplier(supplierId, status) }.PrepayDetail;
+            return dal.GetPrepayBySupplier(supplierId, status);
         }
 
         public IList<PrePayDetailInfo> GetPrepayByPayInfoId(int payInfoId)
         {
-            return new ContractInfo { PrepayDetail = dal.GetPrepayByPayInfoId(payInfoId) }.PrepayDetail;
+            return dal.GetPrepayByPayInfoId(payInfoId);
         }
 
         /// <summary>
@@ -509,7 +508,7 @@ namespace Selnotec.ERP.BLL.PO
                 gathering.AlreadyMoney = curm;
 
                 paymode = new DictInfo(payModeId, string.Empty);
-                gathering.PayMode = paymode; ;
+                gathering.PayMode = paymode;
 
                 invoicetype = new DictInfo(invoiceType, string.Empty);
                 gathering.InvoiceType = invoicetype;
