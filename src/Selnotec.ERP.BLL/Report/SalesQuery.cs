@@ -69,8 +69,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery(hsParam);
-                return obj;
+                return dal.mGetSaleQuery(hsParam);
             }
             catch (Exception ex)
             {
@@ -86,8 +85,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery1(hsParam);
-                return obj;
+                return dal.mGetSaleQuery1(hsParam);
             }
             catch (Exception ex)
             {
@@ -103,8 +101,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery2(hsParam);
-                return obj;
+                return dal.mGetSaleQuery2(hsParam);
             }
             catch (Exception ex)
             {
@@ -120,8 +117,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery3(hsParam);
-                return obj;
+                return dal.mGetSaleQuery3(hsParam);
             }
             catch (Exception ex)
             {
@@ -137,8 +133,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery4(hsParam);
-                return obj;
+                return dal.mGetSaleQuery4(hsParam);
             }
             catch (Exception ex)
             {
@@ -154,8 +149,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery5(hsParam);
-                return obj;
+                return dal.mGetSaleQuery5(hsParam);
             }
             catch (Exception ex)
             {
@@ -171,8 +165,7 @@ namespace Selnotec.ERP.BLL.Report
         {
             try
             {
-                Object obj = dal.mGetSaleQuery6(hsParam);
-                return obj;
+                return dal.mGetSaleQuery6(hsParam);
             }
             catch (Exception ex)
             {

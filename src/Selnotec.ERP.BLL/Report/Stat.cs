@@ -67,18 +67,15 @@ namespace Selnotec.ERP.BLL.Report
         }
         public DataTable MediaStat(DateTime beginTime, DateTime endTime)
         {
-            DataSet ds = mData.GetOrderByMedia(beginTime, endTime);
-            return ds.Tables[0];
+            return mData.GetOrderByMedia(beginTime, endTime).Tables[0];
         }
         public DataTable CategoryStat(DateTime beginTime, DateTime endTime)
         {
-            DataSet ds = mData.GetProductCategoryStat(beginTime, endTime);
-            return ds.Tables[0];
+            return mData.GetProductCategoryStat(beginTime, endTime).Tables[0];
         }
         public DataTable ShirtStat(DateTime beginTime, DateTime endTime)
         {
-            DataSet ds = mData.GetShirtStat(beginTime, endTime);
-            return ds.Tables[0];
+            return mData.GetShirtStat(beginTime, endTime).Tables[0];
         }
         public DataTable PantsStat(DateTime beginTime, DateTime endTime)
         {
