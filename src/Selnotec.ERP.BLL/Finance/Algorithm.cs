@@ -1378,38 +1378,38 @@ namespace Selnotec.ERP.BLL.Finance
         /// <summary>
         /// 关联匹配记录模式
         /// </summary>
-        /// <param name="dtIntput">待分摊数据集</param>
+        /// <param name="dtInput">待分摊数据集</param>
         /// <param name="dtOutput">需要匹配的数据集</param>
         /// <param name="sType">排序类型</param>
         /// <returns></returns>
-        internal System.Data.DataTable mRelationMatch(ref System.Data.DataTable dtIntput, DataTable dtOutput, XSortType sType)
+        internal System.Data.DataTable mRelationMatch(ref System.Data.DataTable dtInput, DataTable dtOutput, XSortType sType)
         {
             System.Data.DataTable result = new DataTable();//返回结果
             try
             {
-                result = dtIntput.Clone();
+                result = dtInput.Clone();
                 dtOutput.PrimaryKey = new DataColumn[3] { dtOutput.Columns[this.vBillCodeF], dtOutput.Columns[this.vProductCodeF], dtOutput.Columns[this.vDateTime] };
                 bool IsnegativeQty = false;
-                for (int i = 0; i < dtIntput.Rows.Count; i++)
+                for (int i = 0; i < dtInput.Rows.Count; i++)
                 {
                     #region 待分摊的数据进行分摊
-                    if (dtIntput.Rows[i][this.vProductCodeF] == null || string.IsNullOrEmpty(dtIntput.Rows[i][this.vProductCodeF].ToString().Trim()) || dtIntput.Rows[i][this.vProductCodeF].ToString().Trim() == "-")
+                    if (dtInput.Rows[i][this.vProductCodeF] == null || string.IsNullOrEmpty(dtInput.Rows[i][this.vProductCodeF].ToString().Trim()) || dtInput.Rows[i][this.vProductCodeF].ToString().Trim() == "-")
                     {
                         mNullRecord("Null", 0, "1900-01-01");
                         continue;
                     }
-                    if (decimal.Parse(dtIntput.Rows[i][this.vWaitAssignedAmountF].ToString()) == decimal.Zero) continue;
+                    if (decimal.Parse(dtInput.Rows[i][this.vWaitAssignedAmountF].ToString()) == decimal.Zero) continue;
                     DataView dr = dtOutput.DefaultView;
-                    dr.RowFilter = vProductCodeF + " = '" + dtIntput.Rows[i][vProductCodeF].ToString().Trim() + "' ";
+                    dr.RowFilter = vProductCodeF + " = '" + dtInput.Rows[i][vProductCodeF].ToString().Trim() + "' ";
                     dr.Sort = this.vInStockDatetimeF + " " + sType.ToString();
                     if (dr == null || dr.Count <= 0)
                     {
-                        result.Rows.Add(dtIntput.Rows[i].ItemArray);
+                        result.Rows.Add(dtInput.Rows[i].ItemArray);
                         dr.RowFilter = null;
                         continue;
                     }
                     //待分数量
-                    decimal wanValue = decimal.Parse(dtIntput.Rows[i][this.vWaitAssignedAmountF].ToString());
+                    decimal wanValue = decimal.Parse(dtInput.Rows[i][this.vWaitAssignedAmountF].ToString());
                     if (wanValue == decimal.Zero) continue;
                     //判断待分数量正负
                     if (wanValue < 0) { IsnegativeQty = true; wanValue = System.Math.Abs(wanValue); }
@@ -1426,15 +1426,15 @@ namespace Selnotec.ERP.BLL.Finance
                         //存在负入库
                         if (System.Text.RegularExpressions.Regex.IsMatch(qtyValue.ToString(), "^-[0-9]"))
                         {
-                            mNullRecord(dtIntput.Rows[i][this.vProductCodeF].ToString().Trim(), secValue, priceValue);
+                            mNullRecord(dtInput.Rows[i][this.vProductCodeF].ToString().Trim(), secValue, priceValue);
                             continue;
                         }
                         secValue = secValue - qtyValue;
                         if (secValue <= 0 && f == 0)
                         {
                             #region 首次满足情况 待分数量小于等于入库数量
-                            dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
+                            dtInput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
+                            dtInput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtInput.Rows[i][this.vInStockQuantityF].ToString()), 2);
 
                             break;
                             #endregion
@@ -1442,33 +1442,33 @@ namespace Selnotec.ERP.BLL.Finance
                         else if (secValue > 0)
                         {
                             #region 待分数量大于入库数量 做拆分
-                            dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
-                            System.Data.DataRow dtrow = dtIntput.NewRow();
-                            dtrow.ItemArray = dtIntput.Rows[i].ItemArray;
+                            dtInput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
+                            dtInput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtInput.Rows[i][this.vInStockQuantityF].ToString()), 2);
+                            System.Data.DataRow dtrow = dtInput.NewRow();
+                            dtrow.ItemArray = dtInput.Rows[i].ItemArray;
                             if (IsnegativeQty)
                             {
                                 dtrow[this.vWaitAssignedAmountF] = secValue * (-1);
                                 dtrow[this.vRelatedDateF] = "1900-01-01";
                                 dtrow[this.vRelatedPriceF] = 0;
-                                dtIntput.Rows[i][this.vWaitAssignedAmountF] = qtyValue * (-1);
+                                dtInput.Rows[i][this.vWaitAssignedAmountF] = qtyValue * (-1);
                             }
                             else
                             {
                                 dtrow[this.vWaitAssignedAmountF] = secValue;
                                 dtrow[this.vRelatedDateF] = "1900-01-01";
                                 dtrow[this.vRelatedPriceF] = 0;
-                                dtIntput.Rows[i][this.vWaitAssignedAmountF] = qtyValue;
+                                dtInput.Rows[i][this.vWaitAssignedAmountF] = qtyValue;
                             }
-                            dtIntput.Rows.InsertAt(dtrow, i + 1);
+                            dtInput.Rows.InsertAt(dtrow, i + 1);
                             break;
                             #endregion
                         }
                         else if (secValue <= 0 && (qtyValue - secValue) >= 0)
                         {
                             //等于待分数量或大于 不做拆分
-                            dtIntput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
-                            dtIntput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtIntput.Rows[i][this.vInStockQuantityF].ToString()), 2);
+                            dtInput.Rows[i][this.vInStockPriceF] = dr[f][this.vRelatedPriceF];
+                            dtInput.Rows[i][this.vCostTotalNameF] = decimal.Round(decimal.Parse(dr[f][this.vRelatedPriceF].ToString()) * decimal.Parse(dtInput.Rows[i][this.vInStockQuantityF].ToString()), 2);
                             break;
                         }
                         else
@@ -1477,7 +1477,7 @@ namespace Selnotec.ERP.BLL.Finance
                             dr.RowFilter = null;
                             //弹出提示 不进行分摊
                             throw new Exception("待分数量大于累计入库数量，部分数量无法分摊合计金额，终止合算！" + "\r\n"
-                                + this.vProductCodeF + "：" + dtIntput.Rows[i][this.vProductCodeF].ToString().Trim() + "\r\n"
+                                + this.vProductCodeF + "：" + dtInput.Rows[i][this.vProductCodeF].ToString().Trim() + "\r\n"
                                 + "剩余数量 ：" + secValue.ToString() + "");
                             #endregion
                         }
