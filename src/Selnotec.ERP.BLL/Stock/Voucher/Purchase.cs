@@ -170,11 +170,11 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
 
         private string receivingHouseCode;
 
-        private int bx;
+        private int orderState;
         public int OrderState
         {
-            get { return bx; }
-            set { bx = value; }
+            get { return orderState; }
+            set { orderState = value; }
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         {
             get
             {
-                return mStatus == 2 ? "已确认入库" : "未确认入库";
+                return mStatus == (int)PurchaseStatus.checkin ? "已确认入库" : "未确认入库";
             }
         }
 
@@ -852,15 +852,15 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
             decimal percentage = stockRedeploy.Percentage;
             foreach (DataRow dr in mDetail.Rows)
             {
-                int Qulity = (Int32)(Convert.ToDecimal(dr["Quality"]) * percentage);
-                if (Qulity > 0)
+                int quality = (Int32)(Convert.ToDecimal(dr["Quality"]) * percentage);
+                if (quality > 0)
                 {
                     Selnotec.ERP.Model.RedeployDetail redeployDetail = new Selnotec.ERP.Model.RedeployDetail();
                     redeployDetail.ProductCode = dr["ProductCode"].ToString();
                     redeployDetail.ProductName = dr["ProductName"].ToString();
                     redeployDetail.Unit = dr["Unit"].ToString();
                     redeployDetail.Size = dr["Size"].ToString();
-                    redeployDetail.Quality = Qulity;
+                    redeployDetail.Quality = quality;
                     stockRedeploy.AddItem(redeployDetail);
                 }
             }
