@@ -279,29 +279,29 @@ namespace Selnotec.ERP.BLL.Defective
         /// </summary>
         public string ConvertTimeTypeToName(ScrapQueryTimeType type)
         {
-            string dbName = "";
+            string name = "";
             switch (type)
             {
                 case ScrapQueryTimeType.UpdateTime:
-                    dbName = "最后更新时间";
+                    name = "最后更新时间";
                     break;
                 case ScrapQueryTimeType.MakeTime:
-                    dbName = "库房制单时间";
+                    name = "库房制单时间";
                     break;
                 case ScrapQueryTimeType.ConfirmTime:
-                    dbName = "质检确认时间";
+                    name = "质检确认时间";
                     break;
                 case ScrapQueryTimeType.AuditTime:
-                    dbName = "财务审核时间";
+                    name = "财务审核时间";
                     break;
                 case ScrapQueryTimeType.OutStockTime:
-                    dbName = "库房出库时间";
+                    name = "库房出库时间";
                     break;
                 case ScrapQueryTimeType.CancelTime:
-                    dbName = "库房取消时间";
+                    name = "库房取消时间";
                     break;
             }
-            return dbName;
+            return name;
         }
         /// <summary>
         /// 查询，以主键
@@ -405,36 +405,36 @@ namespace Selnotec.ERP.BLL.Defective
         /// </summary>
         public bool ValidStatus()
         {
-            bool invalid = false;
+            bool valid = false;
             switch (this.Status)
             {
                 case ScrapStatusEnum.Make:
                 case ScrapStatusEnum.Confirm:
                 case ScrapStatusEnum.Audit:
-                    invalid = true;
+                    valid = true;
                     break;
                 default:
                     break;
             }
-            return invalid;
+            return valid;
         }
         /// <summary>
         /// 找出任意状态是否有效
         /// </summary>
         public bool ValidStatus(ScrapStatusEnum statusEnum)
         {
-            bool invalid = false;
+            bool valid = false;
             switch (statusEnum)
             {
                 case ScrapStatusEnum.Make:
                 case ScrapStatusEnum.Confirm:
                 case ScrapStatusEnum.Audit:
-                    invalid = true;
+                    valid = true;
                     break;
                 default:
                     break;
             }
-            return invalid;
+            return valid;
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace Selnotec.ERP.BLL.Defective
         {
             string strSql = "";
             if (!string.IsNullOrEmpty(this.HouseCode)) strSql += ",HouseCode='" + EscapeSql(this.HouseCode) + "'";
-            if (StatusName!=null) strSql += ",Status='" + ((int)Status).GetHashCode() + "'";
+            if (StatusName!=null) strSql += ",Status='" + (int)Status + "'";
             if (QualitySum > 0) strSql += ",QualitySum=" + QualitySum;
             if (!string.IsNullOrEmpty(MakeBy)) strSql += ",MakeBy='" + EscapeSql(MakeBy) + "',MakeTime='" + MakeTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
             if (!string.IsNullOrEmpty(ConfirmBy)) strSql += ",ConfirmBy='" + EscapeSql(ConfirmBy) + "',ConfirmTime='" + ConfirmTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
@@ -482,7 +482,7 @@ namespace Selnotec.ERP.BLL.Defective
         {
             string strSql = "";
             if (!string.IsNullOrEmpty(this.HouseCode)) strSql += ",HouseCode='" + EscapeSql(this.HouseCode) + "'";
-            if (StatusName != null) strSql += ",Status='" + ((int)Status).GetHashCode() + "'";
+            if (StatusName != null) strSql += ",Status='" + (int)Status + "'";
             if (QualitySum > 0) strSql += ",QualitySum=" + QualitySum;
             if (!string.IsNullOrEmpty(RemarkMake)) strSql += ",RemarkMake='" + EscapeSql(RemarkMake) + "'";
             if (!string.IsNullOrEmpty(RemarkConfirm)) strSql += ",RemarkConfirm='" + EscapeSql(RemarkConfirm) + "'";
@@ -528,7 +528,7 @@ namespace Selnotec.ERP.BLL.Defective
             for(int i=0;i<statuss.Length;i++)
             {
                 if (ValidStatus((ScrapStatusEnum)statuss.GetValue(i)))
-                    status += "'" + ((int)statuss.GetValue(i)).GetHashCode() + "'";
+                    status += "'" + (int)statuss.GetValue(i) + "'";
             }
                 
             if (!string.IsNullOrEmpty(status)) status = " and s.status in(" + status.Replace("''", "','") + ")";
@@ -543,7 +543,7 @@ namespace Selnotec.ERP.BLL.Defective
             if (isByTimeQuery) strSql += " and s." + ConvertTimeTypeToDbName(timeType) + " between '" + startTime + "' and '" + endTime + "'";
             if (!string.IsNullOrEmpty(houseCode)) strSql += " and s.HouseCode='" + EscapeSql(houseCode) + "'";
             if (!string.IsNullOrEmpty(productCode)) strSql += " and sd.productCode='" + EscapeSql(productCode) + "'";
-            if (isByStatus) strSql += " and s.status='" + ((int)statusEnum).GetHashCode() + "'";
+            if (isByStatus) strSql += " and s.status='" + (int)statusEnum + "'";
             if (onlyShowValid) strSql += ValidStatusToDB();
             DataSet ds=_scrapData.GetScrapByConditions(strSql);
             if (ds == null) return null;
@@ -571,7 +571,7 @@ namespace Selnotec.ERP.BLL.Defective
             if (isByTimeQuery) strSql += " and s." + ConvertTimeTypeToDbName(timeType) + " between '" + startTime + "' and '" + endTime + "'";
             if (!string.IsNullOrEmpty(houseCode)) strSql += " and s.HouseCode='" + EscapeSql(houseCode) + "'";
             if (!string.IsNullOrEmpty(productCode)) strSql += " and sd.productCode='" + EscapeSql(productCode) + "'";
-            if (isByStatus) strSql += " and s.status='" + ((int)statusEnum).GetHashCode() + "'";
+            if (isByStatus) strSql += " and s.status='" + (int)statusEnum + "'";
             if (showValid) strSql += ValidStatusToDB();
             DataSet ds = _scrapData.GetScrapDetailForExcelOutput(strSql);
             if (ds == null) return null;
