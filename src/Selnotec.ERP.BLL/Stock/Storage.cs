@@ -281,8 +281,7 @@ namespace Selnotec.ERP.BLL.Stock
 
         public DataSet QueryByCondition(string houseCode, string productCode, string stockPos, int filterIndex)
         {
-            DataSet ds = mStorageData.QueryByCondition(houseCode, productCode, stockPos, filterIndex);
-            return ds;
+            return mStorageData.QueryByCondition(houseCode, productCode, stockPos, filterIndex);
         }
 
         public DataSet ListForFiliale()

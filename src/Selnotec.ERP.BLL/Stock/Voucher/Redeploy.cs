@@ -555,10 +555,10 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         /// 更新调拨单打印计数
         /// </summary>
         /// <param name="redeployNo">调拨单号</param>
-        /// <param name="mDistrictCode">仓库编号</param>
-        public bool UpdateRedeployPrintCount(string redeployNo, string mDistrictCode, DAL.Stock.Voucher.Redeploy.Type type)
+        /// <param name="districtCode">仓库编号</param>
+        public bool UpdateRedeployPrintCount(string redeployNo, string districtCode, DAL.Stock.Voucher.Redeploy.Type type)
         {
-            return mRedeployData.UpdateReployPrintCount(redeployNo, mDistrictCode, type);
+            return mRedeployData.UpdateReployPrintCount(redeployNo, districtCode, type);
         }
 
         /// <summary>
@@ -662,7 +662,7 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         public string JudgeHouseCode(int type, int districtId)
         {
             string _resultHouseCode = string.Empty;
-            if (type == 4)//整库向零库
+            if (type == (int)DAL.Stock.Voucher.Redeploy.Type.PalletHand)//整库向零库
             {
                 switch (districtId)
                 {
@@ -677,7 +677,7 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
                         break;
                 }
             }
-            else if (type == 5)//零库向整库
+            else if (type == (int)DAL.Stock.Voucher.Redeploy.Type.IunitHand)//零库向整库
             {
                 switch (districtId)
                 {
@@ -764,10 +764,9 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         /// </summary>
         public bool InsertOneBigToSmall(int index, string productCode, int quality, string staff, int ifDelete, out int iReturn)
         {
-            bool result = mRedeployData.InsertOneBigToSmall(
+            return mRedeployData.InsertOneBigToSmall(
                 index, this.RedeployCode, productCode, quality, staff, ifDelete, out iReturn
                 );
-            return result;
         }
 
         /// <summary>
@@ -775,10 +774,9 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         /// </summary>
         public bool InsertOneSmallToBig(int index, string productCode, int quality, string staff, string locationNo, int ifDelete, out int iReturn)
         {
-            bool result = mRedeployData.InsertOneSmallToBig(
+            return mRedeployData.InsertOneSmallToBig(
                 index, this.RedeployCode, productCode, quality, staff, locationNo, ifDelete, out iReturn
                 );
-            return result;
         }
 
         /// <summary>
