@@ -92,11 +92,11 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         /// <summary>
         /// 更新借出单的破损量
         /// </summary>
-        /// <param name="fromCode"></param>
+        /// <param name="formCode"></param>
         /// <param name="productCode"></param>
-        public void UpdateLoanDetailReturnBroken(string fromCode, string productCode)
+        public void UpdateLoanDetailReturnBroken(string formCode, string productCode)
         {
-            mLoanDetailData.UpdateLoanDetailReturnBroken(fromCode, productCode);
+            mLoanDetailData.UpdateLoanDetailReturnBroken(formCode, productCode);
         }
 
         /// <summary>

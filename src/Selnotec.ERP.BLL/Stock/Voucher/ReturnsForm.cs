@@ -129,12 +129,12 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
             voucher.Code = GetSerialNumber(voucher.VoucherType, voucher.HouseCode);
             dal.Create(voucher);
 
-            Selnotec.ERP.BLL.Order.OrderForm search = new Selnotec.ERP.BLL.Order.OrderForm();
-            search.FormCode = voucher.OrderCode;
-            search.Log.LogTxt = string.Format("{0}入库，入库单号{1}", ReturnInVoucher.GetVoucherTypeName(voucher.VoucherType), voucher.Code);
-            search.Log.Operater = oper;
-            search.Log.IP = ip;
-            search.AddLog();
+            Selnotec.ERP.BLL.Order.OrderForm order = new Selnotec.ERP.BLL.Order.OrderForm();
+            order.FormCode = voucher.OrderCode;
+            order.Log.LogTxt = string.Format("{0}入库，入库单号{1}", ReturnInVoucher.GetVoucherTypeName(voucher.VoucherType), voucher.Code);
+            order.Log.Operater = oper;
+            order.Log.IP = ip;
+            order.AddLog();
         }
 
         public ReturnInVoucher View(string returnsCode)

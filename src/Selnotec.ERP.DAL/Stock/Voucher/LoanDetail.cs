@@ -29,11 +29,11 @@ namespace Selnotec.ERP.DAL.Stock.Voucher
         /// <summary>
         /// 借出单的破损量 = 其还单中该商品的破损合计
         /// </summary>
-        public void UpdateLoanDetailReturnBroken(string fromCode, string productCode)
+        public void UpdateLoanDetailReturnBroken(string formCode, string productCode)
         {
             SqlHelper.ExecuteNonQuery("update LoanDetail set ReturnBroken = (select coalesce(sum(d.Broken), 0) from LoanDetail d join LoanForm f on f.FormCode = d.FormCode " +
                 "where f.RelFormCode = @FormCode and f.Status <> -1 and d.ProductCode = @ProductCode) where FormCode = @FormCode and ProductCode = @ProductCode",
-                SqlHelper.Param("@FormCode", fromCode), SqlHelper.Param("@ProductCode", productCode));
+                SqlHelper.Param("@FormCode", formCode), SqlHelper.Param("@ProductCode", productCode));
         }
 
         public void AddIn(string formCode, string productCode, string productName, string unit, int amount, int broken, string size, string remark, decimal price)
