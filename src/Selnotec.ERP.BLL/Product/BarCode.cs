@@ -53,8 +53,7 @@ namespace Selnotec.ERP.BLL.Product
 
         private static string CharacterToNumber(string productCode)
         {
-            string _productCode = productCode;
-            char[] codeArray = _productCode.ToCharArray();
+            char[] codeArray = productCode.ToCharArray();
             //第一个码是数字，不用转换，直接连接
             //连续六个连续别是前四个数转换，后两个数不需要转换，直接连接
             //在把结果连
@@ -62,25 +61,21 @@ namespace Selnotec.ERP.BLL.Product
             string code23 = SingleToDouble(codeArray[5]);
             string code45 = SingleToDouble(codeArray[6]);
             string code67 = SingleToDouble(codeArray[7]);
-            string code12 = string.Concat(codeArray[0], code11, codeArray[2], codeArray[3], codeArray[4], code23, code45, code67);
-            return code12;
+            return string.Concat(codeArray[0], code11, codeArray[2], codeArray[3], codeArray[4], code23, code45, code67);
         }
 
         private static string SingleToDouble(char singleCode)
         {
-            char _singleCode = singleCode;
-
-            if (_singleCode >= 'A' && _singleCode <= 'Z')
+            if (singleCode >= 'A' && singleCode <= 'Z')
             {
-                return (10 + (_singleCode - 'A')).ToString();
+                return (10 + (singleCode - 'A')).ToString();
             }
-            return "0" + (_singleCode);
+            return "0" + (singleCode);
         }
 
         private static string GetVerifyCode(string code12)
         {
-            string _code12 = code12;
-            char[] code12Array = _code12.ToCharArray();
+            char[] code12Array = code12.ToCharArray();
             //奇数*3 三的倍数相同位置相乘相加，加上偶数序列相加，乘以3得出结果
             int result1 = Convert.ToInt32(code12Array[11].ToString()) + Convert.ToInt32(code12Array[9].ToString()) +
                           Convert.ToInt32(code12Array[7].ToString()) + Convert.ToInt32(code12Array[5].ToString()) +
