@@ -205,10 +205,10 @@ namespace Selnotec.ERP.BLL.Product
         //查看同一类下所有单件
         public DataSet PagingAllByDirCode()
         {
-            int pageCount;
+            int recordCount;
             int pagesCount;
-            DataSet ds = dal.PagingAllByDirCode(SubCode, mPage.PageSize, mPage.PageNo, out pageCount, out pagesCount);
-            mPage.Records = pageCount;
+            DataSet ds = dal.PagingAllByDirCode(SubCode, mPage.PageSize, mPage.PageNo, out recordCount, out pagesCount);
+            mPage.Records = recordCount;
             mPage.Pages = pagesCount;
             return ds;
         }
@@ -216,10 +216,10 @@ namespace Selnotec.ERP.BLL.Product
         //根据条件查产品分页
         public DataSet PagingByCondition(string condition)
         {
-            int pageCount;
+            int recordCount;
             int pagesCount;
-            DataSet ds = dal.PagingByCondition(condition, mPage.PageSize, mPage.PageNo, out pageCount, out pagesCount);
-            mPage.Records = pageCount;
+            DataSet ds = dal.PagingByCondition(condition, mPage.PageSize, mPage.PageNo, out recordCount, out pagesCount);
+            mPage.Records = recordCount;
             mPage.Pages = pagesCount;
             return ds;
         }
@@ -424,10 +424,10 @@ namespace Selnotec.ERP.BLL.Product
         //根据条件查自选套装分页
         public DataSet PagingSelfSuitByCondition(string condition)
         {
-            int pageCount;
+            int recordCount;
             int pagesCount;
-            DataSet ds = dal.PagingSelfSuitByCondition(condition, mPage.PageSize, mPage.PageNo, out pageCount, out pagesCount);
-            mPage.Records = pageCount;
+            DataSet ds = dal.PagingSelfSuitByCondition(condition, mPage.PageSize, mPage.PageNo, out recordCount, out pagesCount);
+            mPage.Records = recordCount;
             mPage.Pages = pagesCount;
             return ds;
         }
@@ -435,10 +435,10 @@ namespace Selnotec.ERP.BLL.Product
         //根据网站条件查自选套装分页
         public DataSet PagingSelfSuitByWebCondition(string condition)
         {
-            int pageCount;
+            int recordCount;
             int pagesCount;
-            DataSet ds = dal.PagingSelfSuitByWebCondition(condition, mPage.PageSize, mPage.PageNo, out pageCount, out pagesCount);
-            mPage.Records = pageCount;
+            DataSet ds = dal.PagingSelfSuitByWebCondition(condition, mPage.PageSize, mPage.PageNo, out recordCount, out pagesCount);
+            mPage.Records = recordCount;
             mPage.Pages = pagesCount;
             return ds;
         }

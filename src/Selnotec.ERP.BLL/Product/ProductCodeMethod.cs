@@ -127,12 +127,12 @@ namespace Selnotec.ERP.BLL.Product
         public static bool IsDuanMa(string productCode)
         {
             
-            if (productCode.Length > 7)
+            if (productCode.Length > ProductCodeLength)
             {
-                productCode = productCode.Substring(0, 7);
+                productCode = productCode.Substring(0, ProductCodeLength);
             }
-            Selnotec.ERP.DAL.Product.Product mProductCodeMethod = new Selnotec.ERP.DAL.Product.Product();
-            return mProductCodeMethod.IsDuanMa(productCode);
+            Selnotec.ERP.DAL.Product.Product productData = new Selnotec.ERP.DAL.Product.Product();
+            return productData.IsDuanMa(productCode);
         }
 
         /// <summary>
