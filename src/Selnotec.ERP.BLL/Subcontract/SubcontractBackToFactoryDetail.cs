@@ -8,9 +8,9 @@ namespace Selnotec.ERP.BLL.Subcontract
     {
         private readonly Selnotec.ERP.DAL.Subcontract.SubcontractBackToFactoryDetail dal = new Selnotec.ERP.DAL.Subcontract.SubcontractBackToFactoryDetail();
 
-        public long Create(SubcontractBackToFactoryDetailDTO subcontractBackToFactoryFormDTO)
+        public long Create(SubcontractBackToFactoryDetailDTO subcontractBackToFactoryDetailDTO)
         {
-            return dal.Create(subcontractBackToFactoryFormDTO);
+            return dal.Create(subcontractBackToFactoryDetailDTO);
         }
 
         public IList<SubcontractBackToFactoryDetailDTO> GetBybackToFactoryFormId(string formId)

@@ -41,12 +41,12 @@ namespace Selnotec.ERP.BLL.Subcontract
         /// <summary>
         /// 根据出库单Id和出库单中的产品Id获取已经完成的入库数量
         /// </summary>
-        /// <param name="outFromId"></param>
+        /// <param name="outFormId"></param>
         /// <param name="outProductId"></param>
         /// <returns>已经完成的入库数量</returns>
-        public int GetInStoreAmountByOutFormIdAndOutProductId(string outFromId, string outProductId)
+        public int GetInStoreAmountByOutFormIdAndOutProductId(string outFormId, string outProductId)
         {
-            return dal.GetInStoreAmountByOutFormIdAndOutProductId(outFromId, outProductId);
+            return dal.GetInStoreAmountByOutFormIdAndOutProductId(outFormId, outProductId);
         }
 
         /// <summary>

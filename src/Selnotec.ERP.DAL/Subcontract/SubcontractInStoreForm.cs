@@ -30,10 +30,10 @@ namespace Selnotec.ERP.DAL.Subcontract
             return ToList(SqlHelper.ExecuteDataTable(Fields + " where InStorePlanId = @InStorePlanId order by Id", SqlHelper.Param("@InStorePlanId", inStorePlanId)));
         }
 
-        public int GetInStoreAmountByOutFormIdAndOutProductId(string outFromId, string outProductId)
+        public int GetInStoreAmountByOutFormIdAndOutProductId(string outFormId, string outProductId)
         {
             return Convert.ToInt32(SqlHelper.ExecuteScalar("select coalesce(sum(Amount), 0) from SubcontractInStoreDetail where OutFormId = @OutFormId and OutProductId = @OutProductId",
-                SqlHelper.Param("@OutFormId", outFromId), SqlHelper.Param("@OutProductId", outProductId)));
+                SqlHelper.Param("@OutFormId", outFormId), SqlHelper.Param("@OutProductId", outProductId)));
         }
 
         public IList<SubcontractInStoreFormDTO> GetAllInStoreForm()
