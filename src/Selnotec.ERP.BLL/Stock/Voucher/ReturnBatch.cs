@@ -55,13 +55,13 @@ namespace Selnotec.ERP.BLL.Stock.Voucher
         /// <summary>
         /// 得到一个出库单据的所有单品
         /// </summary>
-        /// <param name="mFormCode">出库单的ID</param>
+        /// <param name="formCode">出库单的ID</param>
         /// <returns>返回相应的单品列表</returns>
-        public DataTable ListEveryProduct(long mFormCode)
+        public DataTable ListEveryProduct(long formCode)
         {
             OrderDetail oDetail = new OrderDetail();
 
-            return oDetail.ListEveryProducts(mFormCode).Tables[0];
+            return oDetail.ListEveryProducts(formCode).Tables[0];
         }
 
         /// <summary>
