@@ -233,13 +233,13 @@ namespace Selnotec.ERP.Tests
         }
 
         [Fact]
-        public void Notice1FindsNoticesByIdOrderOrHouseExpressStatusAndDays()
+        public void NoticeServiceFindsNoticesByIdOrderOrHouseExpressStatusAndDays()
         {
             int express = NewExpressCompany();
             long form = NewFormCode();
             string house = Unique("H");
             string notice = InsertNotice(form, express, house);
-            Notice1 notices = new Notice1();
+            NoticeService notices = new NoticeService();
 
             NoticeDTO byId = notices.GetNoticesByArguments(new NoticeQueryArgumentsDTO { NoticeId = notice }).Single();
             Assert.Equal(form, byId.OrderId);
@@ -259,7 +259,7 @@ namespace Selnotec.ERP.Tests
         }
 
         [Fact]
-        public void Notice1PagesNoticesWithTheMakersName()
+        public void NoticeServicePagesNoticesWithTheMakersName()
         {
             int express = NewExpressCompany();
             string house = Unique("H");
@@ -267,21 +267,21 @@ namespace Selnotec.ERP.Tests
             {
                 InsertNotice(NewFormCode(), express, house);
             }
-            NoticePagingDTO page = new Notice1().GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house, ExpressCompanyId = express.ToString(), BeginTime = DateTime.Today, EndTime = DateTime.Today }, 2, 2);
+            NoticePagingDTO page = new NoticeService().GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house, ExpressCompanyId = express.ToString(), BeginTime = DateTime.Today, EndTime = DateTime.Today }, 2, 2);
             Assert.Equal(3, page.Records);
             Assert.Equal(2, page.Pages);
             Assert.Equal("售后专员", page.NoticeList.Single().Maker);
-            Assert.Equal(3, new Notice1().GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house }, 2, 1).Records);
+            Assert.Equal(3, new NoticeService().GetNoticesByArguments(new NoticeQueryArgumentsDTO { HouseId = house }, 2, 1).Records);
         }
 
         [Fact]
-        public void Notice1ReadsANoticeWithItsLinesAndModifiesIt()
+        public void NoticeServiceReadsANoticeWithItsLinesAndModifiesIt()
         {
             int express = NewExpressCompany();
             long form = NewFormCode();
             string code = InsertNotice(form, express, "BJ");
             new NoticeDetail { NoticeCode = code, ProductCode = "1A1111WM", ProductName = "衬衫", Amount = 1, SellPrice = 90m, ReasonID = "2" }.Add();
-            Notice1 notices = new Notice1();
+            NoticeService notices = new NoticeService();
 
             NoticeDTO notice = notices.GetNoticeByNoticeId(code);
             Assert.Equal("开线", notice.DetailList.Single().Reason);

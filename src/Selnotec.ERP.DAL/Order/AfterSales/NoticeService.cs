@@ -6,7 +6,7 @@ namespace Selnotec.ERP.DAL.Order.AfterSales
     /// <summary>
     /// 通知单 (按条件查询, 修改); 快递公司与员工只取用到的列, 以免与通知单的列重名; 未定配送站 (0) 的通知单配一个空名的快递公司
     /// </summary>
-    public class Notice1
+    public class NoticeService
     {
         private const string NoticeFrom = "Notice n, NoticeStatus ns, (select ExpressCompanyID, CompanyName from ExpressCompany union all select 0, '') ec ";
 

@@ -7,9 +7,9 @@ using System.Text;
 
 namespace Selnotec.ERP.BLL.Order.AfterSales
 {
-    public class Notice1
+    public class NoticeService
     {
-        private readonly Selnotec.ERP.DAL.Order.AfterSales.Notice1 noticeDal = new Selnotec.ERP.DAL.Order.AfterSales.Notice1();
+        private readonly Selnotec.ERP.DAL.Order.AfterSales.NoticeService noticeDal = new Selnotec.ERP.DAL.Order.AfterSales.NoticeService();
 
         #region 通知单列表查询
         /// <summary>
