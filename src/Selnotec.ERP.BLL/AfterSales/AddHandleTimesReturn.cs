@@ -8,7 +8,7 @@ namespace Selnotec.ERP.BLL.AfterSales
         /// <summary>
         /// 可增加处理次数
         /// </summary>
-        CanAddHandleTime = 0x0,
+        CanAddHandleTime = 0,
         /// <summary>
         /// 已增加3次
         /// </summary>

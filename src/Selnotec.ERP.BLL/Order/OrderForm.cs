@@ -1517,7 +1517,7 @@ namespace Selnotec.ERP.BLL.Order {
                     //价格计算放到销售出库单录入此处仅作为退款用
                     decimal payment = mOrderFormData.PayForSwapOrder(order);
                     bool flag = (string.IsNullOrEmpty(order.NoticeId) || !this.ExistsChangeOrder(order.NoticeId));
-                    if (payment - (decimal)order.SumInfo.DiscountSum > 0 && flag)
+                    if (payment - order.SumInfo.DiscountSum > 0 && flag)
                     {
                         Bank bank = new Bank { UserID = order.UserID };
                         bank.SetUserMoney(payment, "系统", string.Empty, "换货差价产生退款");
@@ -2445,8 +2445,8 @@ namespace Selnotec.ERP.BLL.Order {
                 }
             }
             GiftCardLogInfo log = new GiftCardLogInfo(order.UserID, order.Id, pay, item.ByPeople,"", string.Empty);
-            Selnotec.Card.GiftCard.EnumResult result2 = card.Use(card.CardID, card.CardPass, order.SumInfo.GoodsSum, log, order.ContainsExperienceGoods(), order.ContainsSpecialGoods());
-            if (result2 == Selnotec.Card.GiftCard.EnumResult.sucess)
+            Selnotec.Card.GiftCard.EnumResult useResult = card.Use(card.CardID, card.CardPass, order.SumInfo.GoodsSum, log, order.ContainsExperienceGoods(), order.ContainsSpecialGoods());
+            if (useResult == Selnotec.Card.GiftCard.EnumResult.sucess)
             {
                 item.TypeId = Selnotec.Card.GiftCard.GetPayType(card.CardType);
                 item.PaySum = pay;

@@ -145,9 +145,9 @@ namespace Selnotec.ERP.BLL.ThirdExpress
         /// <param name="pages"></param>
         /// <returns></returns>
         public DataSet PagingByCondition(int iIndex, int expressCompanyID, string status, string orderForm,
-            DateTime timeBegin, DateTime timeEnd, string timeType, int replaceType, string province, string city, string area1, int pageSize, int pageNo, out int records, out int pages)
+            DateTime timeBegin, DateTime timeEnd, string timeType, int replaceType, string province, string city, string area, int pageSize, int pageNo, out int records, out int pages)
         {
-            DataSet dataSet = oeData.PagingByCondition(iIndex, expressCompanyID, status, orderForm, timeBegin, timeEnd, timeType, replaceType, province, city, area1, pageSize, pageNo, out records, out pages);
+            DataSet dataSet = oeData.PagingByCondition(iIndex, expressCompanyID, status, orderForm, timeBegin, timeEnd, timeType, replaceType, province, city, area, pageSize, pageNo, out records, out pages);
 
             mPage.Records = records;
             mPage.Pages = pages;

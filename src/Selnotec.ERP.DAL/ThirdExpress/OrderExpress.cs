@@ -83,11 +83,11 @@ namespace Selnotec.ERP.DAL.ThirdExpress
         }
 
         public DataSet PagingByCondition(int iIndex, int expressCompanyID, string status, string orderForm, DateTime timeBegin, DateTime timeEnd, string timeType, int replaceType,
-            string province, string city, string area1, int pageSize, int pageNo, out int records, out int pages)
+            string province, string city, string area, int pageSize, int pageNo, out int records, out int pages)
         {
             return new OrderThirdPartyCondition().Station(expressCompanyID).Status(status).Form(iIndex, orderForm)
                 .Time(OrderThirdPartyCondition.TimeColumn(timeType), timeBegin, timeEnd).ReplaceType(replaceType)
-                .Equal("o.Province", province).Equal("o.City", city).Equal("o.Area", area1).Paging("order by o.ID", pageSize, pageNo, out records, out pages);
+                .Equal("o.Province", province).Equal("o.City", city).Equal("o.Area", area).Paging("order by o.ID", pageSize, pageNo, out records, out pages);
         }
 
         /// <summary>
