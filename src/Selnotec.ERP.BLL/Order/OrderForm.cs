@@ -1122,7 +1122,7 @@ namespace Selnotec.ERP.BLL.Order {
         /// 是否上门换货
         /// </summary>
         public bool IsOnSite {
-            get { return replacementType == ((byte)2); }
+            get { return replacementType == 2; }
         }
 
 		private string boxNo;
@@ -1570,12 +1570,12 @@ namespace Selnotec.ERP.BLL.Order {
         /// <param name="order"></param>
         public void CalculateDetailOddmentDiscount(OrderInfo order)
         {
-            decimal getFinalSumSum = 0;//计算购物明细的最终实际销售价格的和
+            decimal finalPriceSum = 0;//计算购物明细的最终实际销售价格的和
             decimal discountSum = 0;
             foreach (OrderDetailInfo detail in order.Details)
             {
                 discountSum += detail.Discount * detail.OrderAmount;
-                getFinalSumSum += detail.FinalSellPrice * detail.OrderAmount;
+                finalPriceSum += detail.FinalSellPrice * detail.OrderAmount;
 
             }
             decimal oddment = order.SumInfo.DiscountSum - discountSum; //明细订单优惠没有计算进去的订单级优惠
@@ -1583,29 +1583,29 @@ namespace Selnotec.ERP.BLL.Order {
             //如果订单优惠和明细优惠基本相等不会有余数就可不进行余数计算
             if (oddment <= 0) return;
 
-            var maxAmountIndex = -1; //数量最小的明细序号
-            var minAmountIndex = int.MaxValue; //最小数量
+            var minAmountIndex = -1; //数量最小的明细序号
+            var minAmount = int.MaxValue; //最小数量
             var loopIndex = 0; //序号
             decimal calcedOddment = 0;
             foreach (OrderDetailInfo detail in order.Details)
             {
-                var discount = Math.Round((detail.FinalSellPrice / getFinalSumSum) * oddment, 3);
+                var discount = Math.Round((detail.FinalSellPrice / finalPriceSum) * oddment, 3);
                 detail.Discount += discount;
                 calcedOddment += discount * detail.OrderAmount;
 
-                if (detail.OrderAmount < minAmountIndex)
+                if (detail.OrderAmount < minAmount)
                 {
-                    minAmountIndex = detail.OrderAmount;
-                    maxAmountIndex = loopIndex;
+                    minAmount = detail.OrderAmount;
+                    minAmountIndex = loopIndex;
                 }
                 loopIndex++;
             }
 
             //把余数最终处理完，避免订单和明细优惠折扣均分后有遗留部分给明细最小订单来填补
             decimal lastOddment = oddment - calcedOddment;
-            if (lastOddment > 0 && maxAmountIndex != -1)
+            if (lastOddment > 0 && minAmountIndex != -1)
             {
-                order.Details[maxAmountIndex].Discount += Math.Round((lastOddment / order.Details[maxAmountIndex].OrderAmount), 3);
+                order.Details[minAmountIndex].Discount += Math.Round((lastOddment / order.Details[minAmountIndex].OrderAmount), 3);
             }
         }
 
@@ -2576,7 +2576,7 @@ namespace Selnotec.ERP.BLL.Order {
             }
             msg = "成功";
             if (newStatus == StatusEnum.Cancel) {
-                if (mStatus.GetHashCode() == 6 || mStatus.GetHashCode() >= 20) {
+                if (mStatus.GetHashCode() == (int)StatusEnum.SendOut || mStatus.GetHashCode() >= (int)StatusEnum.EnterStation) {
                     msg = "订单已送出,不能取消订单";
                     return false;
                 }
@@ -3101,8 +3101,7 @@ namespace Selnotec.ERP.BLL.Order {
         /// 获取送货时间选项
         /// </summary>
         public static string[] GetDeliveryTime() {
-            string[] times = new string[] { "工作日、双休日与假日均可送货", "只双休日、假日送货（工作日不用送）", "只工作日送货（双休日、假日不用送）（注：写字楼 / 商用地址客户请选择）", "学校地址 / 地址白天没人，请尽量安排其他时间送货（注：特别安排可能超出预计送货天数）" };
-            return times;
+            return new string[] { "工作日、双休日与假日均可送货", "只双休日、假日送货（工作日不用送）", "只工作日送货（双休日、假日不用送）（注：写字楼 / 商用地址客户请选择）", "学校地址 / 地址白天没人，请尽量安排其他时间送货（注：特别安排可能超出预计送货天数）" };
         }
 
         /// <summary>
@@ -3538,18 +3537,18 @@ namespace Selnotec.ERP.BLL.Order {
         /// 是否有效状态
         /// </summary>
         public static bool IsValid(int statusID) {
-            return statusID > 0 && statusID != 10;
+            return statusID > 0 && statusID != (int)StatusEnum.WaitPay;
         }
 
         /// <summary>
         /// 是否已发货状态
         /// </summary>
         public static bool IsSentStatus(int statusID) {
-            return statusID == 6 || statusID >= 20;
+            return statusID == (int)StatusEnum.SendOut || statusID >= (int)StatusEnum.EnterStation;
         }
 
         public static bool IsRefuse(int statusID) {
-            return statusID == -6;
+            return statusID == (int)StatusEnum.Refuse;
         }
 
         public static bool IsCanPay(int statusID) {
@@ -3557,15 +3556,15 @@ namespace Selnotec.ERP.BLL.Order {
         }
 
         public static bool IsRecycle(int statusID) {
-            return statusID == -5;
+            return statusID == (int)StatusEnum.Recycle;
         }
 
         public static bool IsPrintNotSend(int statusID) {
-            return statusID > 1 && statusID < 5;
+            return statusID > (int)StatusEnum.Sure && statusID < (int)StatusEnum.OutStock;
         }
 
         public static bool IsShipNotSuccess(int statusID) {
-            return statusID >= 20 && statusID < 25;
+            return statusID >= (int)StatusEnum.EnterStation && statusID < (int)StatusEnum.SendSuccess;
         }
 
         public bool IsHaveCorrespondingAccept(long orderId) {
@@ -3783,11 +3782,11 @@ namespace Selnotec.ERP.BLL.Order {
         /// <summary>
         /// 打印异常订单转为待核
         /// </summary>
-        public void UpdatePrintOrderException(long formCode, string mOperator, string ip) {
+        public void UpdatePrintOrderException(long formCode, string oper, string ip) {
             mOrderFormData.UpdateStatusToCSDeal(formCode);
             if (formCode > 0) {
                 mLog.FormCode = formCode;
-                mLog.Operater = mOperator;
+                mLog.Operater = oper;
                 mLog.IP = ip;
                 mLog.LogTxt += "打印时因未支付完成,被转为待核";
                 mLog.Add();

@@ -1066,8 +1066,8 @@ namespace Selnotec.ERP.BLL.Order
             {
                 throw new Exception("空的发货单号");
             }
-            SendDetail sendDatai = new SendDetail();
-            sendDatai.Clear(this.mSendCode);
+            SendDetail sendDetailData = new SendDetail();
+            sendDetailData.Clear(this.mSendCode);
         }
 
         public void PayForChange(string paymentID, string bank, decimal sum,
