@@ -660,26 +660,26 @@ namespace Selnotec.ERP.BLL.DMS
         #endregion
 
 
-        public Decimal GetReturnCash(Int64 mFormCode)
+        public Decimal GetReturnCash(Int64 formCode)
         {
-            if (mFormCode > 0)
+            if (formCode > 0)
             {
                 Selnotec.ERP.DAL.Order.OrderDetail dalOrderDetail = new DAL.Order.OrderDetail();
-                return dalOrderDetail.GetReturnCash(mFormCode.ToString());
+                return dalOrderDetail.GetReturnCash(formCode.ToString());
             }
             else
                 return 0;
         }
 
-        public DataSet GetPrintReturnTableByFormCode(Int64 mFormCode)
+        public DataSet GetPrintReturnTableByFormCode(Int64 formCode)
         {
-            DataSet mDataSet = new DataSet();
-            if (mFormCode > 0)
+            DataSet ds = new DataSet();
+            if (formCode > 0)
             {
                 Selnotec.ERP.DAL.Order.OrderDetail dalOrderDetail = new DAL.Order.OrderDetail();
-                mDataSet = dalOrderDetail.PrintReturnTableByFormCode(mFormCode);
+                ds = dalOrderDetail.PrintReturnTableByFormCode(formCode);
             }
-            return mDataSet;
+            return ds;
         }
 
         #region 订单转站
@@ -945,7 +945,7 @@ namespace Selnotec.ERP.BLL.DMS
                                                string Province, string City, string Address, string UserID, string PassWord, string oper)
         {
             int outValue = 0;
-            return outValue = dalOrderThirdPartyData.AddSubStationInfo(ExpressCompanyID, CompanyName, CompanyAllName, LinkName, PostCode, Tel, Email,
+            return dalOrderThirdPartyData.AddSubStationInfo(ExpressCompanyID, CompanyName, CompanyAllName, LinkName, PostCode, Tel, Email,
                                                Province, City, Address, UserID, PassWord, oper, out outValue);
         }
 
@@ -970,7 +970,7 @@ namespace Selnotec.ERP.BLL.DMS
                                                string Province, string City, string Address, string UserID, string PassWord, string oper)
         {
             int outValue = 0;
-            return outValue = dalOrderThirdPartyData.EditSubStationInfo(SubexpressCompanyID, CompanyName, CompanyAllName, LinkName, PostCode, Tel, Email,
+            return dalOrderThirdPartyData.EditSubStationInfo(SubexpressCompanyID, CompanyName, CompanyAllName, LinkName, PostCode, Tel, Email,
                                                 Province, City, Address, UserID, PassWord, oper, out outValue);
         }
 
@@ -1027,7 +1027,7 @@ namespace Selnotec.ERP.BLL.DMS
         public int AddDeliveryManInfo(int ExpressCompanyID, string DeliveryManName, int sex, string Tel, string Email, int type, string oper)
         {
             int outValue = 0;
-            return outValue = dalOrderThirdPartyData.AddDeliveryManInfo(ExpressCompanyID, DeliveryManName, sex, Tel, Email, type, oper, out outValue);
+            return dalOrderThirdPartyData.AddDeliveryManInfo(ExpressCompanyID, DeliveryManName, sex, Tel, Email, type, oper, out outValue);
         }
 
         /// <summary>
@@ -1054,7 +1054,7 @@ namespace Selnotec.ERP.BLL.DMS
         public int EditDeliveryManInfo(int deliveryManID, string deliveryManName, string tel, string mail, int sex, string oper)
         {
             int outValue = 0;
-            return outValue = dalOrderThirdPartyData.EditDeliveryManInfo(deliveryManID, deliveryManName, tel, mail, sex, oper, out outValue);
+            return dalOrderThirdPartyData.EditDeliveryManInfo(deliveryManID, deliveryManName, tel, mail, sex, oper, out outValue);
         }
 
         /// <summary>
