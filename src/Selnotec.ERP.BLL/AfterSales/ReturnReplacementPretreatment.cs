@@ -24,8 +24,7 @@ namespace Selnotec.ERP.BLL.AfterSales
         public DataTable GetAfterSalesReceiptOrder(ReturnReplacementInfoQueryCriteriaDTO returnReplacementInfoQueryCriteriaDTO, out int returnCnt)
         {
             string conditionwhere = BuildConditionString(returnReplacementInfoQueryCriteriaDTO);
-            DataTable dt = returnReplacementPretreatmentDAL.GetAfterSalesReceiptOrder(conditionwhere, out returnCnt);
-            return dt;
+            return returnReplacementPretreatmentDAL.GetAfterSalesReceiptOrder(conditionwhere, out returnCnt);
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Selnotec.ERP.BLL.AfterSales
         /// <returns></returns>
         public DataTable GetAssignedPretreatedReturnReplacementInfo(String IsDraw,String CSNo, String CSIp, out int returnCnt)
         {
-            DataTable result = returnReplacementPretreatmentDAL.GetAssignedPretreatedReturnReplacementInfo(IsDraw,CSNo, CSIp, out returnCnt);
-            return result;
+            return returnReplacementPretreatmentDAL.GetAssignedPretreatedReturnReplacementInfo(IsDraw,CSNo, CSIp, out returnCnt);
         }
 
         /// <summary>
@@ -77,11 +75,11 @@ namespace Selnotec.ERP.BLL.AfterSales
                 listOrderDetail.Add(exchangeProductItem);
             }
 
-            String formCode = pretreatedReplaceDetails.ReturnsId;
+            String returnsCode = pretreatedReplaceDetails.ReturnsId;
             String remark = pretreatedReplaceDetails.Remark;
-            String refundmengt = pretreatedReplaceDetails.Refundment;
+            String refundment = pretreatedReplaceDetails.Refundment;
             int returnType = pretreatedReplaceDetails.ReturnsTypeId;
-            returnReplacementPretreatmentDAL.SavePretreatmentReturnReplacementInfo(staffNO, iP, preFrom, formCode, remark, refundmengt, returnType, listReturnInDetail, listOrderDetail);
+            returnReplacementPretreatmentDAL.SavePretreatmentReturnReplacementInfo(staffNO, iP, preFrom, returnsCode, remark, refundment, returnType, listReturnInDetail, listOrderDetail);
         }
 
 
@@ -92,9 +90,8 @@ namespace Selnotec.ERP.BLL.AfterSales
         /// <returns></returns>
         public DataTable GetReturnsInfoByReturnsId(String ReturnId)
         {
-            DAL.Stock.Voucher.ReturnsDetail dr = new DAL.Stock.Voucher.ReturnsDetail();
-            DataTable dt = dr.ListByReturnsCode(ReturnId).Tables[0];
-            return dt;
+            DAL.Stock.Voucher.ReturnsDetail returnsDetailData = new DAL.Stock.Voucher.ReturnsDetail();
+            return returnsDetailData.ListByReturnsCode(ReturnId).Tables[0];
         }
 
         /// <summary>
@@ -106,8 +103,7 @@ namespace Selnotec.ERP.BLL.AfterSales
         /// <returns></returns>
         public DataTable GetPretreatmentReturnReplacementDetail(int Flag, String ReturnId)
         {
-            DataTable dt = returnReplacementPretreatmentDAL.GetPretreatmentReturnReplacementDetail(Flag, ReturnId);
-            return dt;
+            return returnReplacementPretreatmentDAL.GetPretreatmentReturnReplacementDetail(Flag, ReturnId);
         }
 
 

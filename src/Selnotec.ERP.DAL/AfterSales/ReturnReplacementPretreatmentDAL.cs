@@ -46,10 +46,10 @@ namespace Selnotec.ERP.DAL.AfterSales
         /// <summary>
         /// 预处理单与其明细一起保存 (同一批语句)
         /// </summary>
-        public void SavePretreatmentReturnReplacementInfo(string staffNO, string iP, int preFrom, string formCode, string remark, string refundment, int returnType, IList<ReturnInDetail> returnDetails, IList<OrderDetailInfo> exchangeDetails)
+        public void SavePretreatmentReturnReplacementInfo(string staffNO, string iP, int preFrom, string returnsCode, string remark, string refundment, int returnType, IList<ReturnInDetail> returnDetails, IList<OrderDetailInfo> exchangeDetails)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
-            parms.Add(SqlHelper.Param("@ReturnsCode", formCode));
+            parms.Add(SqlHelper.Param("@ReturnsCode", returnsCode));
             parms.Add(SqlHelper.Param("@CSNo", staffNO));
             parms.Add(SqlHelper.Param("@CSIp", iP));
             parms.Add(SqlHelper.Param("@PreFrom", preFrom));

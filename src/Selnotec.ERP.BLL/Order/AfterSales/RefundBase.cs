@@ -645,8 +645,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// <returns></returns>
         public DataTable GetReaderTransferForExcelByCondition(string condition)
         {
-            DataTable dt = mRefundData.GetReaderTransferForExcelByCondition(condition);
-            return dt;
+            return mRefundData.GetReaderTransferForExcelByCondition(condition);
         }
 
         /// <summary>
@@ -778,7 +777,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// <param name="ip">操作IP</param>
         public void Create(string inputMan, string inputManName, decimal backMoney, string operater, string ip)
         {
-            this.RefundTypeID = 3;//现金退款
+            this.RefundTypeID = (int)EnumRefundType.Cash;//现金退款
             this.RefundTypeName = "现金退款";
             this.InputMan = inputMan;
             this.InputManName = inputManName;
@@ -1121,14 +1120,12 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
 
         public DataTable ListAll()
         {
-            DataTable dt = mPhoneLogTypeData.ListAll().Tables[0];
-            return dt;
+            return mPhoneLogTypeData.ListAll().Tables[0];
         }
 
         public DataTable ListValid()
         {
-            DataTable dt = mPhoneLogTypeData.ListValid().Tables[0];
-            return dt;
+            return mPhoneLogTypeData.ListValid().Tables[0];
         }
 
         public DataTable ListAllWithHeader()
