@@ -890,17 +890,17 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// <param name="expressCompanyID"></param>
         public void UpdateExpressCompany(ArrayList arrNoticeCode, int expressCompanyID)
         {
-            string noticeCode = "";
+            string noticeCodes = "";
             foreach (object noticeNo in arrNoticeCode)
             {
-                noticeCode += string.Format("'{0}',", Convert.ToString(noticeNo).Replace("'", "''"));
+                noticeCodes += string.Format("'{0}',", Convert.ToString(noticeNo).Replace("'", "''"));
             }
-            if (noticeCode.Length == 0)
+            if (noticeCodes.Length == 0)
             {
                 return;
             }
-            noticeCode = noticeCode.TrimEnd(new char[] { ',' });
-            mNoticeData.UpdateExpressCompany(noticeCode, expressCompanyID);
+            noticeCodes = noticeCodes.TrimEnd(new char[] { ',' });
+            mNoticeData.UpdateExpressCompany(noticeCodes, expressCompanyID);
         }
         #region 逆向物流派件
 

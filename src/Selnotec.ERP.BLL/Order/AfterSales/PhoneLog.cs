@@ -314,11 +314,11 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         /// </summary>
         public System.Data.DataSet PagingByCondition(string condition)
         {
-            int pageCount;
-            int pagesCount;
-            System.Data.DataSet ds = mPhoneLogData.PagingByCondition(condition, mPage.PageSize, mPage.PageNo, out pageCount, out pagesCount);
-            mPage.Records = pageCount;
-            mPage.Pages = pagesCount;
+            int records;
+            int pages;
+            System.Data.DataSet ds = mPhoneLogData.PagingByCondition(condition, mPage.PageSize, mPage.PageNo, out records, out pages);
+            mPage.Records = records;
+            mPage.Pages = pages;
             return ds;
         }
 
