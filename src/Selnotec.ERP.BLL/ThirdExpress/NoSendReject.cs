@@ -59,12 +59,12 @@ namespace Selnotec.ERP.BLL.ThirdExpress
         /// <summary>
         /// 列出商品信息（订单明细）
         /// </summary>
-        /// <param name="mFormCode"></param>
+        /// <param name="formCode"></param>
         /// <returns></returns>
-        public DataTable ListEveryProduct(long mFormCode)
+        public DataTable ListEveryProduct(long formCode)
         {
             DAL.Order.OrderDetail oecData = new Selnotec.ERP.DAL.Order.OrderDetail();
-            return oecData.ListEveryProducts(mFormCode).Tables[0];
+            return oecData.ListEveryProducts(formCode).Tables[0];
         }
 
         /// <summary>
