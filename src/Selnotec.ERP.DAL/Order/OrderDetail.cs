@@ -167,11 +167,11 @@ namespace Selnotec.ERP.DAL.Order
             return string.IsNullOrEmpty(condition) ? "" : " where " + condition;
         }
 
-        private static SqlParameter[] DetailParams(string p, long formCode, string productCode, string productName, string unit, int orderAmount, decimal sellPrice, string size, string suitCode, int suitRowNo, int points, string productType)
+        private static SqlParameter[] DetailParams(string prefix, long formCode, string productCode, string productName, string unit, int orderAmount, decimal sellPrice, string size, string suitCode, int suitRowNo, int points, string productType)
         {
-            return new SqlParameter[] { SqlHelper.Param(p + "FormCode", formCode), SqlHelper.Param(p + "ProductCode", productCode), SqlHelper.Param(p + "ProductName", productName),
-                SqlHelper.Param(p + "Unit", unit), SqlHelper.Param(p + "OrderAmount", orderAmount), SqlHelper.Param(p + "SellPrice", sellPrice), SqlHelper.Param(p + "Size", size),
-                SqlHelper.Param(p + "SuitCode", suitCode), SqlHelper.Param(p + "SuitRowNo", suitRowNo), SqlHelper.Param(p + "Points", points), SqlHelper.Param(p + "ProductType", productType) };
+            return new SqlParameter[] { SqlHelper.Param(prefix + "FormCode", formCode), SqlHelper.Param(prefix + "ProductCode", productCode), SqlHelper.Param(prefix + "ProductName", productName),
+                SqlHelper.Param(prefix + "Unit", unit), SqlHelper.Param(prefix + "OrderAmount", orderAmount), SqlHelper.Param(prefix + "SellPrice", sellPrice), SqlHelper.Param(prefix + "Size", size),
+                SqlHelper.Param(prefix + "SuitCode", suitCode), SqlHelper.Param(prefix + "SuitRowNo", suitRowNo), SqlHelper.Param(prefix + "Points", points), SqlHelper.Param(prefix + "ProductType", productType) };
         }
 
         private const string DetailFields = "d.ProductCode, d.ProductName, d.Unit, d.OrderAmount, d.SellPrice, d.Size, d.SuitCode, d.SuitRowNo, (d.SellPrice - d.Discount) * d.OrderAmount as TotalPrice, "
