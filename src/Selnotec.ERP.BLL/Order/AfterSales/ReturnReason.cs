@@ -35,7 +35,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
             set
             {
                 mType = value;
-                mTypeID = mType.GetHashCode().ToString();
+                mTypeID = ((int)mType).ToString();
             }
         }
 
@@ -60,7 +60,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
 
         public DataTable ListByTypeID(ReasonType type)
         {
-            return mReturnReasonData.ListByTypeID(type.GetHashCode().ToString()).Tables[0];
+            return mReturnReasonData.ListByTypeID(((int)type).ToString()).Tables[0];
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Selnotec.ERP.BLL.Order.AfterSales
         public Dictionary<string, string> ListByTypeId(ReasonType type)
         {
             Dictionary<string, string> lst = new Dictionary<string, string>();
-            foreach (DataRow dr in mReturnReasonData.ListByTypeID(type.GetHashCode().ToString()).Tables[0].Rows)
+            foreach (DataRow dr in mReturnReasonData.ListByTypeID(((int)type).ToString()).Tables[0].Rows)
             {
                 lst.Add(dr["ReasonID"].ToString(), dr["Reason"].ToString());
             }
